@@ -101,7 +101,7 @@ public class DataPersistenceManager : MonoBehaviour
         string fullPath = Path.Combine(path, file);
         if (File.Exists(fullPath))
         {
-            controls.CTRL.dialog_window(LocalDictionary.dictionary["saveOwerwrite"], LocalDictionary.dictionary["okay"], LocalDictionary.dictionary["cancel"], DPM.Save, controls.CTRL.close_dialog_window);
+            controls.CTRL.dialog_window(LocalDictionary.dictionary["saveOwerwrite"], LocalDictionary.dictionary["okay"], LocalDictionary.dictionary["cancel"], DPM.Save, controls.CTRL.close_dialog_window, false, false, 1);
         } else
         {
             Save();
@@ -336,7 +336,7 @@ public class DataPersistenceManager : MonoBehaviour
         // menu and uses its panel.
         if (controls.CTRL != null) //Используемая панель - из основного меню
         {
-            controls.CTRL.dialog_window(LocalDictionary.dictionary["deleteFile"], LocalDictionary.dictionary["okay"], LocalDictionary.dictionary["cancel"], DPM.DeleteFile, controls.CTRL.close_dialog_window);
+            controls.CTRL.dialog_window(LocalDictionary.dictionary["deleteFile"], LocalDictionary.dictionary["okay"], LocalDictionary.dictionary["cancel"], DPM.DeleteFile, controls.CTRL.close_dialog_window, false, false, 1);
             return;
         }
         //Нет панели вызвано из стартового меню

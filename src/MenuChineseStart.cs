@@ -1,7 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using Advertisment;
+using static Advertisment;
 
 /// <summary>
 /// Shows the regional start and health screens only on a first start with the regional flag set;

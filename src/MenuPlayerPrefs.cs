@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using System;
-using Advertisment;
+using static Advertisment;
 
 /// <summary>
 /// Loads settings and progress from PlayerPrefs on Awake and writes them back in groups; the public

@@ -1,0 +1,35 @@
+using UnityEngine;
+
+/// <summary>
+/// The first panel of the main menu ("Panel_Menu"). Back here leaves the game. When the menu
+/// is reached through "next mission", it opens the mission panel on the mission after the one
+/// just finished.
+/// </summary>
+public class Panel_Menu : MonoBehaviour
+{
+    void Start()
+    {
+        // The finished mission's "return_in_menu_link" was kept alive into this scene.
+        GameObject link = GameObject.Find("return_in_menu_link");
+        if (link == null)
+            return;
+        string scene_name = link.GetComponent<return_in_menu>().scene_name;
+        Destroy(link);
+        int finished;
+        if (scene_name == null || !scene_name.StartsWith("mission_") || !int.TryParse(scene_name.Replace("mission_", ""), out finished))
+            return;
+        MenuPlayerPrefs[] prefs = FindObjectsOfType<MenuPlayerPrefs>();
+        if (prefs.Length > 0)
+        {
+            prefs[0].mission_value = Mathf.Min(finished + 1, Mathf.Max(prefs[0].mission_number_value, 1));
+            prefs[0].SaveMissionPrefs();
+        }
+        GameObject.Find("Canvas").transform.Find("Panel_Mission_Menu").gameObject.SetActive(true);
+        gameObject.SetActive(false);
+    }
+
+    public void Escape()
+    {
+        Application.Quit();
+    }
+}

@@ -1,0 +1,361 @@
+// Stand-in for the Unity engine: UnityEngine.SceneManagement (scenes registered by the player) and AsyncOperation.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+
+namespace UnityEngine
+{
+    public class AsyncOperation : YieldInstruction
+    {
+        internal float m_progress;
+        internal bool m_done;
+        internal Action m_activate;
+
+        public bool isDone
+        {
+            get { return m_done; }
+        }
+
+        public float progress
+        {
+            get { return m_progress; }
+        }
+
+        public bool allowSceneActivation { get; set; } = true;
+
+        public int priority { get; set; }
+
+        public event Action<AsyncOperation> completed;
+
+        // One frame of loading: progress rises to 0.9, then the scene is activated when allowed.
+        internal void Step()
+        {
+            if (m_done) return;
+            if (m_progress < 0.9f)
+            {
+                m_progress = Math.Min(0.9f, m_progress + 0.3f);
+                return;
+            }
+            if (!allowSceneActivation) return;
+            m_activate();
+            m_progress = 1f;
+            m_done = true;
+            completed?.Invoke(this);
+        }
+    }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode
+    {
+        Single = 0,
+        Additive = 1
+    }
+
+    sealed class SceneData
+    {
+        static int s_nextHandle = 1;
+
+        internal readonly int handle = s_nextHandle++;
+        internal string name;
+        internal int buildIndex;
+        internal bool loaded;
+
+        internal SceneData(string name, int buildIndex, bool loaded)
+        {
+            this.name = name;
+            this.buildIndex = buildIndex;
+            this.loaded = loaded;
+        }
+    }
+
+    public struct Scene
+    {
+        internal SceneData m_data;
+
+        internal Scene(SceneData data)
+        {
+            m_data = data;
+        }
+
+        public int handle
+        {
+            get { return m_data == null ? 0 : m_data.handle; }
+        }
+
+        public string name
+        {
+            get { return m_data == null ? null : m_data.name; }
+        }
+
+        public string path
+        {
+            get { return m_data == null || m_data.buildIndex < 0 ? "" : SceneManager.PathOf(m_data.name); }
+        }
+
+        public int buildIndex
+        {
+            get { return m_data == null ? -1 : m_data.buildIndex; }
+        }
+
+        public bool isLoaded
+        {
+            get { return m_data != null && m_data.loaded; }
+        }
+
+        public bool IsValid()
+        {
+            return m_data != null;
+        }
+
+        public GameObject[] GetRootGameObjects()
+        {
+            List<GameObject> roots = new List<GameObject>();
+            foreach (GameObject go in Lifecycle.AllObjects())
+            {
+                if (go.transform.m_parent == null && go.m_scene == m_data) roots.Add(go);
+            }
+            return roots.ToArray();
+        }
+
+        public static bool operator ==(Scene lhs, Scene rhs)
+        {
+            return lhs.m_data == rhs.m_data;
+        }
+
+        public static bool operator !=(Scene lhs, Scene rhs)
+        {
+            return lhs.m_data != rhs.m_data;
+        }
+
+        public override bool Equals(object other)
+        {
+            return other is Scene s && s == this;
+        }
+
+        public override int GetHashCode()
+        {
+            return handle;
+        }
+    }
+
+    public static class SceneManager
+    {
+        static readonly List<KeyValuePair<string, Action>> s_build = new List<KeyValuePair<string, Action>>();
+        static readonly List<SceneData> s_loaded = new List<SceneData>();
+        static readonly List<KeyValuePair<int, LoadSceneMode>> s_pendingLoads = new List<KeyValuePair<int, LoadSceneMode>>();
+        static readonly List<AsyncOperation> s_async = new List<AsyncOperation>();
+        static SceneData s_active;
+        static SceneData s_building;
+
+        internal static readonly SceneData DontDestroyScene = new SceneData("DontDestroyOnLoad", -1, true);
+        // Objects registered as assets (Resources.Register) belong to no loaded scene.
+        internal static readonly SceneData AssetScene = new SceneData("", -1, false);
+
+        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+
+        // Registers a scene in build order ("Assets/Scenes/<name>.unity") with the code that
+        // creates its objects.
+        public static void Register(string name, Action build)
+        {
+            s_build.Add(new KeyValuePair<string, Action>(name, build));
+        }
+
+        internal static string NameOf(int buildIndex)
+        {
+            return s_build[buildIndex].Key;
+        }
+
+        internal static string PathOf(string name)
+        {
+            return "Assets/Scenes/" + name + ".unity";
+        }
+
+        public static int sceneCountInBuildSettings
+        {
+            get { return s_build.Count; }
+        }
+
+        public static int sceneCount
+        {
+            get { return s_loaded.Count; }
+        }
+
+        public static Scene GetActiveScene()
+        {
+            return new Scene(Active());
+        }
+
+        public static bool SetActiveScene(Scene scene)
+        {
+            if (scene.m_data == null || !scene.m_data.loaded || scene.m_data == DontDestroyScene) return false;
+            s_active = scene.m_data;
+            return true;
+        }
+
+        static SceneData Active()
+        {
+            if (s_active == null)
+            {
+                s_active = new SceneData("", -1, true);
+                s_loaded.Add(s_active);
+            }
+            return s_active;
+        }
+
+        internal static SceneData SceneForNewObject()
+        {
+            return s_building ?? Active();
+        }
+
+        public static void MoveGameObjectToScene(GameObject go, Scene scene)
+        {
+            if (go == null || scene.m_data == null) return;
+            go.transform.root.gameObject.SetSceneOfTree(scene.m_data);
+        }
+
+        static int IndexOf(string sceneName)
+        {
+            for (int i = 0; i < s_build.Count; i++)
+            {
+                if (s_build[i].Key == sceneName || PathOf(s_build[i].Key) == sceneName) return i;
+            }
+            return -1;
+        }
+
+        public static void LoadScene(string sceneName)
+        {
+            LoadScene(sceneName, LoadSceneMode.Single);
+        }
+
+        public static void LoadScene(int sceneBuildIndex)
+        {
+            LoadScene(sceneBuildIndex, LoadSceneMode.Single);
+        }
+
+        public static void LoadScene(string sceneName, LoadSceneMode mode)
+        {
+            int index = IndexOf(sceneName);
+            if (index < 0)
+            {
+                Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings.");
+                return;
+            }
+            LoadScene(index, mode);
+        }
+
+        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
+        {
+            if (sceneBuildIndex < 0 || sceneBuildIndex >= s_build.Count)
+            {
+                Debug.LogError("Cannot load scene: Invalid scene build index " + sceneBuildIndex + ".");
+                return;
+            }
+            if (PlayerLoop.InFrame) s_pendingLoads.Add(new KeyValuePair<int, LoadSceneMode>(sceneBuildIndex, mode));
+            else DoLoad(sceneBuildIndex, mode);
+        }
+
+        public static AsyncOperation LoadSceneAsync(string sceneName)
+        {
+            return LoadSceneAsync(sceneName, LoadSceneMode.Single);
+        }
+
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+        {
+            int index = IndexOf(sceneName);
+            if (index < 0)
+            {
+                Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings.");
+                return null;
+            }
+            return LoadSceneAsync(index, mode);
+        }
+
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
+        {
+            return LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
+        }
+
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
+        {
+            if (sceneBuildIndex < 0 || sceneBuildIndex >= s_build.Count)
+            {
+                Debug.LogError("Cannot load scene: Invalid scene build index " + sceneBuildIndex + ".");
+                return null;
+            }
+            AsyncOperation op = new AsyncOperation();
+            op.m_activate = () => DoLoad(sceneBuildIndex, mode);
+            s_async.Add(op);
+            return op;
+        }
+
+        static void DoLoad(int index, LoadSceneMode mode)
+        {
+            if (mode == LoadSceneMode.Single)
+            {
+                foreach (GameObject go in Lifecycle.AllObjects().ToArray())
+                {
+                    if (go.m_destroyed || go.transform.m_parent != null) continue;
+                    if (go.m_scene == DontDestroyScene || go.m_scene == AssetScene) continue;
+                    Lifecycle.DestroyNow(go);
+                }
+                foreach (SceneData sd in s_loaded) sd.loaded = false;
+                s_loaded.Clear();
+                s_active = null;
+            }
+            SceneData scene = new SceneData(s_build[index].Key, index, true);
+            s_loaded.Add(scene);
+            if (s_active == null || mode == LoadSceneMode.Single) s_active = scene;
+            SceneData previous = s_building;
+            s_building = scene;
+            Lifecycle.BeginDefer();
+            try
+            {
+                s_build[index].Value?.Invoke();
+            }
+            finally
+            {
+                s_building = previous;
+                Lifecycle.EndDefer();
+            }
+            sceneLoaded?.Invoke(new Scene(scene), mode);
+        }
+
+        internal static void StepAsync()
+        {
+            foreach (AsyncOperation op in s_async.ToArray()) op.Step();
+            s_async.RemoveAll(op => op.isDone);
+        }
+
+        internal static void ProcessPendingLoads()
+        {
+            while (s_pendingLoads.Count > 0)
+            {
+                KeyValuePair<int, LoadSceneMode> load = s_pendingLoads[0];
+                s_pendingLoads.RemoveAt(0);
+                DoLoad(load.Key, load.Value);
+            }
+        }
+
+        internal static void ResetAll()
+        {
+            s_build.Clear();
+            s_loaded.Clear();
+            s_pendingLoads.Clear();
+            s_async.Clear();
+            s_active = null;
+            s_building = null;
+            sceneLoaded = null;
+        }
+    }
+
+    public static class SceneUtility
+    {
+        public static string GetScenePathByBuildIndex(int buildIndex)
+        {
+            if (buildIndex < 0 || buildIndex >= SceneManager.sceneCountInBuildSettings) return "";
+            return SceneManager.PathOf(SceneManager.NameOf(buildIndex));
+        }
+    }
+}

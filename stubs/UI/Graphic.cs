@@ -1,0 +1,89 @@
+// Stand-in for the Unity engine: UI.Graphic, MaskableGraphic, Image, Text (plain data; nothing is drawn).
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class Graphic : UIBehaviour
+    {
+        public Color color = Color.white;
+        public bool raycastTarget = true;
+        Material m_Material;
+
+        static Material s_DefaultMaterial;
+        public static Material defaultGraphicMaterial
+        {
+            get
+            {
+                if (s_DefaultMaterial == null) s_DefaultMaterial = new Material { name = "Default UI Material" };
+                return s_DefaultMaterial;
+            }
+        }
+
+        // The material set by a script, else the shared default one.
+        public virtual Material material
+        {
+            get { return m_Material != null ? m_Material : defaultGraphicMaterial; }
+            set { m_Material = value; }
+        }
+
+        public RectTransform rectTransform { get { return GetComponent<RectTransform>(); } }
+        public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
+    }
+
+    public class MaskableGraphic : Graphic
+    {
+        public bool maskable = true;
+    }
+
+    public class Image : MaskableGraphic
+    {
+        public enum Type
+        {
+            Simple = 0,
+            Sliced = 1,
+            Tiled = 2,
+            Filled = 3
+        }
+
+        public enum FillMethod
+        {
+            Horizontal = 0,
+            Vertical = 1,
+            Radial90 = 2,
+            Radial180 = 3,
+            Radial360 = 4
+        }
+
+        public Sprite sprite;
+        Sprite m_OverrideSprite;
+        float m_FillAmount = 1f;
+        public Type type = Type.Simple;
+        public FillMethod fillMethod = FillMethod.Radial360;
+        public int fillOrigin;
+        public bool fillClockwise = true;
+        public bool preserveAspect;
+
+        // The sprite shown: the override when set, else sprite.
+        public Sprite overrideSprite
+        {
+            get { return m_OverrideSprite != null ? m_OverrideSprite : sprite; }
+            set { m_OverrideSprite = value; }
+        }
+
+        public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
+    }
+
+    public class Text : MaskableGraphic
+    {
+        public string text = "";
+        public Font font;
+        public int fontSize = 14;
+        public FontStyle fontStyle = FontStyle.Normal;
+        public float lineSpacing = 1f;
+        public TextAnchor alignment = TextAnchor.UpperLeft;
+        public bool supportRichText = true;
+        public bool resizeTextForBestFit;
+        public int resizeTextMinSize = 10;
+        public int resizeTextMaxSize = 40;
+    }
+}
