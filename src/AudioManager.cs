@@ -71,6 +71,9 @@ public class AudioManager : MonoBehaviour
     {
         if (sounds == null) sounds = new Sound[0];
 
+        // Index 0 is the default engine loop: a train whose engine id was never set (0) sounds
+        // like a locomotive, not like the music.
+        Get_Sound_Index("main_engine");
         music = Get_Sound_Index("music");
         menu_click = Get_Sound_Index("menu_click");
         objective_complete = Get_Sound_Index("objective_complete");

@@ -17,6 +17,11 @@ public class Blocker : MonoBehaviour
 
     private void Start()
     {
+        // disabled after a load: the state comes from the save
+        if (!enabled)
+        {
+            return;
+        }
         // Random.value is 0..1, so a chance of 1 or more always closes the blocker.
         Set_blocked(Random.value <= propability);
     }

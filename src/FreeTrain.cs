@@ -183,7 +183,7 @@ public class FreeTrain : MonoBehaviour, IDataPersistence
     {
         if (objgen == null)
             objgen = GameObject.Find("objects").GetComponent<ObjectsGenerator>();
-        if (audiomanager == null)
+        if (audiomanager == null && GameObject.Find("AudioManager"))
             audiomanager = GameObject.Find("AudioManager").GetComponent<AudioManager>();
         if (pathanalizer != null)
             return;
@@ -942,6 +942,7 @@ public class FreeTrain : MonoBehaviour, IDataPersistence
     {
         if (!repair_train_running)
         {
+            ensure_refs();
             StartCoroutine(repair_train_coroutine());
             audiomanager.Play_UI_Sound_Unpaused(audiomanager.menu_click);
         }

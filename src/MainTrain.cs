@@ -22,7 +22,7 @@ public class MainTrain : MonoBehaviour, IDataPersistence
     public int svistok;
     public float max_speed = 70f;
     public float engine_force = 30000f;         // traction force of a healthy engine
-    public float brake_force = 120000f;
+    public float brake_force = 40000f;
     public float mass = 200000f;                // mass of the own wagons
     public float koef_air_resistance = 4f;
     public float koef_friction = 70f;
@@ -33,6 +33,7 @@ public class MainTrain : MonoBehaviour, IDataPersistence
     public float lengthExceeding = -1f;         // part of the train allowed out of a platform
     public float between_wagon_distance = 0.4f;
     public float connect_distance = 2.5f;       // coupler ends closer than this can couple
+    public float connect_overlap = 10f;         // or run this far into them
     public float connect_speed_limit = 2f;
     public float shock_duration = 5f;
     public float shock_speed_duration = 2f;
@@ -122,6 +123,9 @@ public class MainTrain : MonoBehaviour, IDataPersistence
     private int[] station_border;
     private int[][] station_type;
     private int[][] station_side;
+    private int[] next_point;
+    private int[] prev_point;
+    private int[] is_switch;
 
     //////////BLOCKS//////////
     public int next_block_point;
@@ -184,6 +188,8 @@ public class MainTrain : MonoBehaviour, IDataPersistence
     private bool freetrain_move_to_right_distance_running;
 
     private bool first_start = true;
+    private bool start_done;
+    private bool driving_since_awake;
     private WaitForSeconds disconnect_delay = new WaitForSeconds(0.1f);
 
     ///////////////////////////////////////////////////////////////////////////
@@ -269,6 +275,14 @@ public class MainTrain : MonoBehaviour, IDataPersistence
     public void Start()
     {
         init_references();
+        // The engine's own first Start of a locomotive that was switched off in Awake comes when it
+        // is first switched on, i.e. when it has just been given a consist to drive: nothing to reset.
+        if (!start_done && driving_since_awake)
+        {
+            start_done = true;
+            return;
+        }
+        start_done = true;
         reset_running_state();
         if (!base_train)
         {
@@ -359,6 +373,9 @@ public class MainTrain : MonoBehaviour, IDataPersistence
             station_border = pathanalizer.station_border;
             station_type = pathanalizer.station_type;
             station_side = pathanalizer.station_side;
+            next_point = pathanalizer.next_point;
+            prev_point = pathanalizer.prev_point;
+            is_switch = pathanalizer.is_switch;
         }
         if (objgen == null && GameObject.Find("objects") != null)
         {
@@ -753,7 +770,7 @@ public class MainTrain : MonoBehaviour, IDataPersistence
         float wagons_mass = mass * Mathf.Max(1, Real_wagon_count) / Mathf.Max(1, own_wagon_count);
         float source = is_electric ? power_mult : (fuel > 0 ? 1f : 0f);
         float throttle = train_collided ? 0f : engine_force_mult;
-        float drive = throttle * engine_force_cur * source + Mathf.Max(0f, engine_force_ext);
+        float drive = train_collided ? 0f : throttle * engine_force_cur * source + Mathf.Max(0f, engine_force_ext);
         if (speed >= max_speed)
         {
             drive = 0;
@@ -762,7 +779,8 @@ public class MainTrain : MonoBehaviour, IDataPersistence
         {
             drive *= max_speed - speed;
         }
-        float brake = brake_force_mult * brake_force + crash_brake_force;
+        // Every wagon brakes, so the braking force grows with the mass of the consist.
+        float brake = (brake_force_mult * brake_force + crash_brake_force) * wagons_mass / mass;
         if (all_power_status && ctrl != null)
         {
             brake += brake_force_mult * ctrl.CalculateAllBrakePower();
@@ -809,6 +827,13 @@ public class MainTrain : MonoBehaviour, IDataPersistence
         int guard = 0;
         while (cur_dist < calc_speed)
         {
+            // The end of the track stops the train with its head at the last point.
+            if (is_end_of_track(cur, increment))
+            {
+                speed = 0;
+                calc_speed = cur_dist;
+                return points[cur];
+            }
             points_passed_cur = points_passed_cur > points_passed_count ? 0 : points_passed_cur + 1;
             points_passed[points_passed_cur] = cur;
             points_passed_increment[points_passed_cur] = increment;
@@ -836,6 +861,15 @@ public class MainTrain : MonoBehaviour, IDataPersistence
         if (dir.sqrMagnitude < 0.0000001f)
             return last;
         return last + Vector3.Normalize(dir) * temp_dist;
+    }
+
+    private bool is_end_of_track(int p, int inc)
+    {
+        if (station_border[p] == -10)
+            return true;
+        if (is_switch[p] >= 0)
+            return false;
+        return (inc > 0 ? next_point[p] : prev_point[p]) == p;
     }
 
     /// <summary>
@@ -1434,8 +1468,8 @@ public class MainTrain : MonoBehaviour, IDataPersistence
     }
 
     /// <summary>
-    /// Looks for an idle, uncrashed FreeTrain whose head or tail coupler is within connect_distance
-    /// of this train's head or tail, lying on the same line and slow enough.
+    /// Looks for an uncrashed, slow FreeTrain whose head or tail coupler is within connect_distance
+    /// ahead of this train's head or tail (or up to connect_overlap inside it) on the same line.
     /// </summary>
     private bool find_train_to_connect(out FreeTrain found, out bool at_head, out bool ft_head_touches)
     {
@@ -1451,7 +1485,7 @@ public class MainTrain : MonoBehaviour, IDataPersistence
             return false;
         }
         FreeTrain[] trains = Object.FindObjectsOfType<FreeTrain>();
-        float best = connect_distance;
+        float best = float.MaxValue;
         Vector3 head_dir = wagon_pos[0] - wagon_pos_2[0];
         Vector3 tail_dir = wagon_pos_2[Real_wagon_count - 1] - wagon_pos[Real_wagon_count - 1];
         for (int i = 0; i < trains.Length; i++)
@@ -1481,20 +1515,24 @@ public class MainTrain : MonoBehaviour, IDataPersistence
 
     private void check_end(FreeTrain ft, Vector3 my_end, Vector3 my_dir, Vector3 ft_end, bool head, bool ft_head, ref float best, ref FreeTrain found, ref bool at_head, ref bool ft_head_touches)
     {
-        float d = Vector3.Distance(my_end, ft_end);
-        if (d >= best)
+        if (my_dir.sqrMagnitude < 0.0001f)
             return;
-        // The other end must lie ahead of this end (or just inside it) and the other train must run
-        // along the same line.
-        if (my_dir.sqrMagnitude > 0.0001f && Vector3.Dot(ft_end - my_end, Vector3.Normalize(my_dir)) < -connect_distance)
+        Vector3 dir = Vector3.Normalize(my_dir);
+        Vector3 offset = ft_end - my_end;
+        // The other end lies ahead of this end, or a little inside it (nothing stops a train
+        // running into standing wagons), and on the same line.
+        float along = Vector3.Dot(offset, dir);
+        if (along > connect_distance || along < -connect_overlap)
+            return;
+        if ((offset - dir * along).sqrMagnitude > 2.25f)
             return;
         int k = ft_head ? 0 : ft.Real_wagon_count - 1;
         Vector3 ft_dir = ft.wagon_pos[k] - ft.wagon_pos_2[k];
-        if (my_dir.sqrMagnitude > 0.0001f && ft_dir.sqrMagnitude > 0.0001f)
-        {
-            if (Mathf.Abs(Vector3.Dot(Vector3.Normalize(my_dir), Vector3.Normalize(ft_dir))) < 0.8f)
-                return;
-        }
+        if (ft_dir.sqrMagnitude > 0.0001f && Mathf.Abs(Vector3.Dot(dir, Vector3.Normalize(ft_dir))) < 0.8f)
+            return;
+        float d = Mathf.Abs(along);
+        if (d >= best)
+            return;
         best = d;
         found = ft;
         at_head = head;
@@ -1863,10 +1901,27 @@ public class MainTrain : MonoBehaviour, IDataPersistence
             }
         }
         ft.last_axis_distance = third_axis_of(from + count - 1);
-        copy_ring(ring, ring_inc, ring_cur, ft.points_passed, ft.points_passed_increment, out int ft_ring_cur);
-        ft.points_passed_cur = ft_ring_cur;
+        // The free train keeps the ring length of the train that hands the wagons over.
+        if (ft.points_passed == null || ft.points_passed.Length != ring.Length)
+        {
+            ft.points_passed = new int[ring.Length];
+            ft.points_passed_increment = new int[ring.Length];
+        }
+        System.Array.Copy(ring, ft.points_passed, ring.Length);
+        System.Array.Copy(ring_inc, ft.points_passed_increment, ring.Length);
+        ft.points_passed_cur = ring_cur;
         ft.setpos();
         ft.enabled = true;
+        if (pathanalizer != null)
+        {
+            float span = 2f;
+            for (int i = from; i < from + count; i++)
+            {
+                if (wagon_tc[i] != null)
+                    span += wagon_tc[i].first_axis + wagon_tc[i].second_axis + wagon_tc[i].third_axis + between_wagon_distance;
+            }
+            walk_span(head_cur, ft.points_passed, ring_cur, span, ft.train_id, true);
+        }
     }
 
     ///////////////////////////////////////////////////////////////////////////
@@ -2061,6 +2116,7 @@ public class MainTrain : MonoBehaviour, IDataPersistence
         engine_force_ext = 0;
         calc_speed = 0;
         semaphore_passed = false;
+        driving_since_awake = true;
         enabled = true;
         place_wagons(false);
         electric_power_mult = pathanalizer.get_current_point_electricity(cur);
@@ -2672,9 +2728,10 @@ public class MainTrain : MonoBehaviour, IDataPersistence
     }
 
     /// <summary>
-    /// The snowplough button: a tap (mode 0) raises or lowers the whole plough, the wings and then
-    /// the lower blade; a hold (mode 1) on a lowered plough moves only the lower blade. status is
-    /// the step to start from (1 for a new press, a saved step after loading).
+    /// The snowplough button: a tap (mode 0) lowers or raises the whole plough, the wings and then
+    /// the lower blade (the reverse order going up); a hold (mode 1) on a lowered plough moves only
+    /// the lower blade. status 1 is a new press; a saved step (±(11..12), +100 for the blade
+    /// only) resumes a loaded game. Started on controls.
     /// </summary>
     public IEnumerator turn_snowplow_mode_coroutine(int mode, int status)
     {
@@ -2683,23 +2740,32 @@ public class MainTrain : MonoBehaviour, IDataPersistence
             yield break;
         }
         turn_snowplow_mode_coroutine_running = true;
-        int direction = status < 0 ? -1 : (status > 10 ? 1 : (snowplow_plug < 0.5f ? 1 : -1));
-        int step = Mathf.Abs(status) % 10;
-        if (status == 1)
+        int direction;
+        int step;
+        bool blade_only;
+        if (Mathf.Abs(status) > 10)
         {
+            direction = status > 0 ? 1 : -1;
+            blade_only = Mathf.Abs(status) >= 100;
+            step = Mathf.Abs(status) % 100 - 10;
+        }
+        else if (mode == 1 && snowplow_plug > 0.5f)
+        {
+            blade_only = true;
+            step = 2;
+            direction = snowplow_plug_niz < 0.5f ? 1 : -1;
+        }
+        else
+        {
+            blade_only = false;
             step = 1;
-            if (mode == 1 && snowplow_plug > 0.5f)
-            {
-                step = 2;
-                direction = snowplow_plug_niz < 0.5f ? 1 : -1;
-            }
+            direction = snowplow_plug < 0.5f ? 1 : -1;
         }
         float target = direction > 0 ? 1f : 0f;
-        // Going down: wings first, then the lower blade; going up: the reverse order.
         for (; step <= 2; step++)
         {
-            snowplow_status = (step + (direction > 0 ? 10 : 0)) * (direction > 0 ? 1 : -1);
-            bool wings = (direction > 0) == (step == 1);
+            snowplow_status = direction * (step + 10 + (blade_only ? 100 : 0));
+            bool wings = !blade_only && ((direction > 0) == (step == 1));
             while (true)
             {
                 if (wings)
@@ -2718,7 +2784,7 @@ public class MainTrain : MonoBehaviour, IDataPersistence
                 set_snowplow_parts(snowplow_plug, snowplow_plug_niz);
                 yield return null;
             }
-            if (mode == 1 && status == 1 && step == 2)
+            if (blade_only)
                 break;
         }
         snowplow_mode = snowplow_plug;
@@ -2814,3 +2880,350 @@ public class MainTrain : MonoBehaviour, IDataPersistence
         if (ctrl != null && ctrl.train == this)
             ctrl.set_shock_info(0);
     }
+
+    ///////////////////////////////////////////////////////////////////////////
+    //////////SAVE AND LOAD//////////
+    ///////////////////////////////////////////////////////////////////////////
+
+    /// <summary>
+    /// Each name is written once per save, so the first writer wins. The consist is stored by
+    /// wagon ids so that it can be rebuilt from controls' wagon lookup.
+    /// </summary>
+    public void SaveData(ref GameData data)
+    {
+        if (data.MainTrains.ContainsKey(name))
+        {
+            return;
+        }
+        MainTrainData s = new MainTrainData();
+        s.enabled = enabled;
+        s.train_id = train_id;
+        s.contains_repair_wagon = contains_repair_wagon;
+        s.repair_mode = repair_mode;
+        s.train_need_to_station = need_to_station;
+        s.contains_snowplow_wagon = contains_snowplow_wagon;
+        s.contains_broken_wheels_wagon = contains_broken_wheels_wagon;
+        s.snowplow_mode = snowplow_mode;
+        s.Real_wagon_count = Real_wagon_count;
+        s.disconnect_index = disconnect_index;
+        s.index_for_target = index_for_target;
+        s.fuel = fuel;
+        s.resource = resource;
+        s.freetrain_start_index = freetrain_start_index;
+        s.freetrain_distance = freetrain_distance;
+        s.freetrain_distance_to_set = freetrain_distance_to_set;
+        s.connect_status = connect_status;
+        s.headlight_status = headlight_status;
+        s.insidelight_status = insidelight_status;
+        s.all_power_status = all_power_status;
+        s.pos = pos;
+        s.pos_for_reverse = pos_for_reverse;
+        s.reversed = reversed;
+        s.reversed_int = reversed ? -1 : 1;
+        s.train_collided = train_collided;
+        s.speed = speed;
+        s.speed_sign = speed_sign;
+        s.engine_force_cur = engine_force_cur;
+        s.crash_brake_force = crash_brake_force;
+        s.increment = increment;
+        s.station_side_cur = station_side_cur;
+        s.station_number_cur = station_number_cur;
+        s.station_path_number_cur = station_path_number_cur;
+        s.station_type_cur = station_type_cur;
+        s.station_number_last = station_number_last;
+        s.cur = cur;
+        s.start_cur = start_cur;
+        s.start_points = start_points;
+        s.start_increment = start_increment;
+        s.points_passed = (int[])points_passed.Clone();
+        s.points_passed_increment = (int[])points_passed_increment.Clone();
+        s.points_passed_cur = points_passed_cur;
+        s.lastblock = lastblock;
+        s.lastpoint = lastpoint;
+        s.block_point_to_check = block_point_to_check;
+        s.block_point_to_check_increment = block_point_to_check_increment;
+        s.reserved = reserved;
+        s.last_reserved_next_block_point = last_reserved_next_block_point;
+        s.next_block_point = next_block_point;
+        s.shock_coroutine_running = shock_coroutine_running;
+        s.shock_type = shock_type;
+        s.shock_type_last = shock_type_last;
+        s.shock_time = shock_time;
+        s.shock_speed_time = shock_speed_time;
+        s.allow_door_open = allow_door_open;
+        s.doors_status = doors_status;
+        s.doors_moving = doors_moving;
+        s.door_anim = door_anim;
+        s.freetrain_move_to_right_distance_running = freetrain_move_to_right_distance_running;
+        s.turn_repair_mode_coroutine_running = turn_repair_mode_coroutine_running;
+        s.turn_repair_mode_is_going_to_be_on = turn_repair_mode_is_going_to_be_on;
+        s.repair_train_functionality_running = repair_train_functionality_running;
+        s.turn_snowplow_mode_coroutine_running = turn_snowplow_mode_coroutine_running;
+        s.turn_snowplow_mode_coroutine_Plug = snowplow_plug;
+        s.turn_snowplow_mode_coroutine_PlugNiz = snowplow_plug_niz;
+        s.turn_snowplow_mode_coroutine_status = snowplow_status;
+
+        int n = Real_wagon_count;
+        s.wagon_collided = new bool[n];
+        s.trainIsControlling = new bool[n];
+        s.collision_type = new byte[n];
+        s.wagonGameObjectActive = new bool[n];
+        s.wagonRBPosition = new Vector3[n];
+        s.wagonRBRotation = new Quaternion[n];
+        s.wagonRBVelocity = new Vector3[n];
+        s.wagonRBAngularVelocity = new Vector3[n];
+        s.wagon_id = new int[n];
+        s.userType = new byte[n];
+        s.need_to_station = new bool[n];
+        s.has_broken_wheels = new bool[n];
+        s.wagon_reversed_int = new int[n];
+        s.wagon_door_anim = new List<float>();
+        s.wagon_animationTime_1 = new List<float>();
+        s.wagon_animationTime_2 = new List<float>();
+        s.wagon_repair_mode = new List<float>();
+        s.wagon_repair_mode_sign = new List<float>();
+        s.wagon_snowplow_mode = new List<float>();
+        s.wagon_snowplow_animation = new List<float>();
+        for (int i = 0; i < n; i++)
+        {
+            TrainCollisionMain tc = wagon_tc[i];
+            s.wagon_collided[i] = wagon_collided[i];
+            s.wagonGameObjectActive[i] = wagon[i].gameObject.activeSelf;
+            if (tc != null)
+            {
+                s.trainIsControlling[i] = enabled && tc.collision_type == 0 && tc.mtcur == this;
+                s.collision_type[i] = tc.collision_type;
+                s.wagon_id[i] = tc.wagon_id;
+                s.userType[i] = tc.userType;
+                s.need_to_station[i] = tc.need_to_station;
+                s.has_broken_wheels[i] = tc.has_broken_wheels;
+                s.wagon_reversed_int[i] = tc.reversed_int;
+            }
+            if (wagon_collided[i])
+            {
+                s.wagonRBPosition[i] = wagon[i].position;
+                s.wagonRBRotation[i] = wagon[i].rotation;
+                if (wagon_rb[i] != null)
+                {
+                    s.wagonRBVelocity[i] = wagon_rb[i].velocity;
+                    s.wagonRBAngularVelocity[i] = wagon_rb[i].angularVelocity;
+                }
+            }
+            bool own_doors = is_own(i) && allow_door_open;
+            bool repair_part = tc != null && wagon_is_repair(i);
+            bool snowplow_part = tc != null && wagon_is_snowplow(i);
+            s.wagon_door_anim.Add(own_doors ? door_anim : 0f);
+            s.wagon_animationTime_1.Add(repair_part ? repair_mode : 0f);
+            s.wagon_animationTime_2.Add(snowplow_part ? snowplow_plug_niz : 0f);
+            s.wagon_repair_mode.Add(repair_part ? repair_mode : 0f);
+            s.wagon_repair_mode_sign.Add(repair_part && turn_repair_mode_coroutine_running ? (turn_repair_mode_is_going_to_be_on ? 1f : -1f) : 0f);
+            s.wagon_snowplow_mode.Add(snowplow_part ? snowplow_plug : 0f);
+            s.wagon_snowplow_animation.Add(snowplow_part ? snowplow_plug_niz : 0f);
+        }
+        data.MainTrains.Add(name, s);
+    }
+
+    /// <summary>
+    /// Restores a saved train. The driven train rebuilds its consist from the saved wagon ids,
+    /// puts every wagon back on the track (crashed ones at their saved pose), resumes its
+    /// animations and is handed to controls. The occupation of the track is restored by
+    /// PathAnalizer after all loaders have run.
+    /// </summary>
+    public void LoadData(ref GameData data)
+    {
+        if (data.MainTrains == null || !data.MainTrains.ContainsKey(name))
+        {
+            return;
+        }
+        MainTrainData d = data.MainTrains[name];
+        init_references();
+        StopAllCoroutines();
+
+        train_id = d.train_id;
+        need_to_station = d.train_need_to_station;
+        fuel = d.fuel;
+        resource = d.resource;
+        engine_force_cur = d.engine_force_cur;
+        headlight_status = d.headlight_status;
+        insidelight_status = d.insidelight_status;
+        start_cur = d.start_cur;
+        start_increment = d.start_increment;
+        if (d.start_points != null)
+            start_points = d.start_points;
+        station_number_last = d.station_number_last;
+        freetrain_distance = d.freetrain_distance;
+        freetrain_distance_to_set = d.freetrain_distance_to_set;
+        freetrain_move_to_right_distance_running = false;
+        engine_force_mult = 0;
+        brake_force_mult = 0;
+        engine_force_ext = 0;
+
+        if (!d.enabled)
+        {
+            reset_consist_to_own(false);
+            connect_status = false;
+            all_power_status = false;
+            speed = 0;
+            calc_speed = 0;
+            repair_mode = d.repair_mode;
+            snowplow_plug = d.turn_snowplow_mode_coroutine_Plug;
+            snowplow_plug_niz = d.turn_snowplow_mode_coroutine_PlugNiz;
+            snowplow_mode = d.snowplow_mode;
+            enabled = false;
+            return;
+        }
+
+        int n = d.Real_wagon_count;
+        ensure_capacity(n);
+        bool rebuilt = ctrl != null && d.wagon_id != null && d.wagon_id.Length >= n && n > 0;
+        if (rebuilt)
+        {
+            for (int i = 0; i < n; i++)
+            {
+                if (ctrl.GetWagonByID(d.wagon_id[i]) == null)
+                    rebuilt = false;
+            }
+        }
+        if (rebuilt)
+        {
+            Real_wagon_count = n;
+            for (int i = 0; i < n; i++)
+            {
+                set_wagon(i, ctrl.GetWagonByID(d.wagon_id[i]).transform);
+            }
+        }
+        else
+        {
+            reset_consist_to_own(false);
+            n = Real_wagon_count;
+        }
+        for (int i = 0; i < n; i++)
+        {
+            TrainCollisionMain tc = wagon_tc[i];
+            wagon_collided[i] = d.wagon_collided != null && i < d.wagon_collided.Length && d.wagon_collided[i];
+            wagon_crash_handled[i] = wagon_collided[i];
+            if (d.wagonGameObjectActive != null && i < d.wagonGameObjectActive.Length)
+                wagon[i].gameObject.SetActive(d.wagonGameObjectActive[i]);
+            if (tc == null)
+                continue;
+            if (d.wagon_reversed_int != null && i < d.wagon_reversed_int.Length && tc.reversed_int != d.wagon_reversed_int[i])
+                reverseByWagon(i);
+            if (d.need_to_station != null && i < d.need_to_station.Length)
+                tc.need_to_station = d.need_to_station[i];
+            if (d.has_broken_wheels != null && i < d.has_broken_wheels.Length)
+                tc.has_broken_wheels = d.has_broken_wheels[i];
+            if (d.userType != null && i < d.userType.Length)
+                tc.userType = d.userType[i];
+            tc.collided = wagon_collided[i];
+            tc.alreadyLoaded = true;
+            register_wagon(i);
+        }
+        calculate_axis_distances();
+
+        if (d.points_passed != null && d.points_passed.Length > 2)
+        {
+            points_passed = (int[])d.points_passed.Clone();
+            points_passed_increment = (int[])d.points_passed_increment.Clone();
+            points_passed_count = points_passed.Length - 2;
+        }
+        points_passed_cur = d.points_passed_cur;
+        cur = d.cur;
+        increment = d.increment;
+        pos = d.pos;
+        pos_for_reverse = d.pos_for_reverse;
+        reversed = d.reversed;
+        speed = d.speed;
+        speed_sign = 1;
+        calc_speed = 0;
+        crash_brake_force = d.crash_brake_force;
+        train_collided = d.train_collided;
+        crash_processed = d.train_collided;
+        station_side_cur = d.station_side_cur;
+        station_number_cur = d.station_number_cur;
+        station_path_number_cur = d.station_path_number_cur;
+        station_type_cur = d.station_type_cur;
+        lastblock = d.lastblock;
+        lastpoint = d.lastpoint;
+        block_point_to_check = d.block_point_to_check;
+        block_point_to_check_increment = d.block_point_to_check_increment;
+        reserved = d.reserved;
+        last_reserved_next_block_point = d.last_reserved_next_block_point;
+        next_block_point = d.next_block_point;
+        semaphore_passed = false;
+        all_power_status = d.all_power_status;
+        disconnect_index = d.disconnect_index;
+        index_for_target = d.index_for_target;
+        allow_door_open = d.allow_door_open;
+        doors_status = d.doors_status;
+        doors_moving = false;
+        door_anim = d.door_anim;
+        repair_mode = d.repair_mode;
+        snowplow_plug = d.turn_snowplow_mode_coroutine_Plug;
+        snowplow_plug_niz = d.turn_snowplow_mode_coroutine_PlugNiz;
+        snowplow_mode = d.snowplow_mode;
+        snowplow_status = 0;
+        turn_repair_mode_coroutine_running = false;
+        turn_snowplow_mode_coroutine_running = false;
+        repair_train_functionality_running = false;
+        shock_coroutine_running = false;
+        shock_type = d.shock_type;
+        shock_type_last = d.shock_type_last;
+        shock_time = d.shock_time;
+        shock_speed_time = d.shock_speed_time;
+
+        driving_since_awake = true;
+        enabled = true;
+        if (pathanalizer != null)
+        {
+            place_wagons(false);
+            electric_power_mult = pathanalizer.get_current_point_electricity(cur);
+            power_mult = electric_power_mult;
+        }
+        for (int i = 0; i < n; i++)
+        {
+            if (!wagon_collided[i])
+                continue;
+            if (wagon_tc[i] != null)
+                wagon_tc[i].SetCollidedProperties();
+            if (d.wagonRBPosition != null && i < d.wagonRBPosition.Length)
+            {
+                wagon[i].position = d.wagonRBPosition[i];
+                wagon[i].rotation = d.wagonRBRotation[i];
+                if (wagon_rb[i] != null)
+                {
+                    wagon_rb[i].velocity = d.wagonRBVelocity[i];
+                    wagon_rb[i].angularVelocity = d.wagonRBAngularVelocity[i];
+                }
+            }
+        }
+        consist_changed();
+        contains_broken_wheels_wagon = contains_broken_wheels_wagon || d.contains_broken_wheels_wagon;
+        disconnect_index = d.disconnect_index;
+        index_for_target = d.index_for_target;
+
+        door_animation();
+        if (d.doors_moving)
+        {
+            door_anim = Mathf.Clamp01(door_anim);
+            doors_moving = true;
+            StartCoroutine("door_coroutine", d.doors_status);
+        }
+        set_repair_parts(repair_mode);
+        set_snowplow_parts(snowplow_plug, snowplow_plug_niz);
+        if (d.turn_repair_mode_coroutine_running)
+            StartCoroutine("turn_repair_mode_coroutine", d.turn_repair_mode_is_going_to_be_on);
+        if (d.turn_snowplow_mode_coroutine_running && d.turn_snowplow_mode_coroutine_status != 0 && ctrl != null)
+            ctrl.StartCoroutine(turn_snowplow_mode_coroutine(0, d.turn_snowplow_mode_coroutine_status));
+        if (d.repair_train_functionality_running)
+            repair_train_functionality();
+        if (d.shock_coroutine_running && shock_time > 0)
+            StartCoroutine("shock_coroutine");
+        apply_lights();
+        apply_inside_lights();
+        SmokeEnableDisable(true);
+        if (ctrl != null)
+        {
+            ctrl.SetTrainAfterLoad(this);
+        }
+    }
+}

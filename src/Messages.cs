@@ -33,7 +33,7 @@ public class Messages : MonoBehaviour, IDataPersistence
     private int last_added_message = -1;
 
     private GameObject panel;
-    private RectTransform content;
+    private Transform content;
     private List<GameObject> rows;
     private int shown_log_rows;
     private Image lamp;
@@ -42,7 +42,7 @@ public class Messages : MonoBehaviour, IDataPersistence
     void Awake()
     {
         MES = this;
-        messages = new Message[log_size];
+        messages = new Message[Mathf.Max(1, log_size)];
     }
 
     void OnDestroy()
@@ -111,19 +111,19 @@ public class Messages : MonoBehaviour, IDataPersistence
 
         shown_log_rows = cur_message;
         int total = cur_message + Messages_list.Count;
-        RectTransform template = rows[0].GetComponent<RectTransform>();
+        RectTransform template = rows[0].transform as RectTransform;
         for (int r = rows.Count; r < total; r++)
         {
             int row_index = r;
             GameObject row = Instantiate(rows[0]);
-            row.transform.SetParent(content.transform);
+            row.transform.SetParent(content);
             row.transform.localScale = rows[0].transform.localScale;
             row.transform.GetChild(2).GetComponent<Button>().onClick.AddListener(delegate { row_action(row_index); });
             row.transform.GetChild(3).GetComponent<Button>().onClick.AddListener(delegate { row_delete(row_index); });
             rows.Add(row);
         }
 
-        float row_height = template.sizeDelta.y;
+        float row_height = template != null ? template.sizeDelta.y : 0f;
         for (int r = 0; r < total; r++)
         {
             Transform row = rows[r].transform;
@@ -149,17 +149,25 @@ public class Messages : MonoBehaviour, IDataPersistence
                 delete.transform.GetChild(0).GetComponent<Text>().text = LocalDictionary.dictionary["delete"];
             }
             // Rows are stacked downwards from the template's place, newest at the bottom.
-            Vector2 pos = template.anchoredPosition;
-            pos.y -= r * row_height;
-            rows[r].GetComponent<RectTransform>().anchoredPosition = pos;
+            RectTransform row_rect = row as RectTransform;
+            if (template != null && row_rect != null)
+            {
+                Vector2 pos = template.anchoredPosition;
+                pos.y -= r * row_height;
+                row_rect.anchoredPosition = pos;
+            }
         }
         for (int r = total; r < rows.Count; r++)
         {
             rows[r].SetActive(false);
         }
-        Vector2 size = content.sizeDelta;
-        size.y = total * row_height;
-        content.sizeDelta = size;
+        RectTransform content_rect = content as RectTransform;
+        if (content_rect != null)
+        {
+            Vector2 size = content_rect.sizeDelta;
+            size.y = total * row_height;
+            content_rect.sizeDelta = size;
+        }
     }
 
     /// <summary>
@@ -174,10 +182,13 @@ public class Messages : MonoBehaviour, IDataPersistence
     private void move_down()
     {
         init_ui();
-        RectTransform viewport = content.parent.GetComponent<RectTransform>();
-        Vector2 pos = content.anchoredPosition;
-        pos.y = Mathf.Max(0f, content.sizeDelta.y - viewport.sizeDelta.y);
-        content.anchoredPosition = pos;
+        RectTransform content_rect = content as RectTransform;
+        RectTransform viewport = content.parent as RectTransform;
+        if (content_rect == null || viewport == null)
+            return;
+        Vector2 pos = content_rect.anchoredPosition;
+        pos.y = Mathf.Max(0f, content_rect.sizeDelta.y - viewport.sizeDelta.y);
+        content_rect.anchoredPosition = pos;
     }
 
     /// <summary>
@@ -225,7 +236,7 @@ public class Messages : MonoBehaviour, IDataPersistence
         }
         else
         {
-            messages = new Message[log_size];
+            messages = new Message[Mathf.Max(1, log_size)];
             cur_message = 0;
             last_added_message = -1;
         }
@@ -334,9 +345,9 @@ public class Messages : MonoBehaviour, IDataPersistence
         if (panel != null)
             return;
         panel = GameObject.Find("Canvas").transform.Find("Panel_Messages").gameObject;
-        content = panel.transform.Find("Scroll View").Find("Viewport").Find("Content").GetComponent<RectTransform>();
+        content = panel.transform.Find("Scroll View").Find("Viewport").Find("Content");
         rows = new List<GameObject>();
-        GameObject template = content.transform.Find("Message").gameObject;
+        GameObject template = content.Find("Message").gameObject;
         template.transform.GetChild(2).GetComponent<Button>().onClick.AddListener(delegate { row_action(0); });
         template.transform.GetChild(3).GetComponent<Button>().onClick.AddListener(delegate { row_delete(0); });
         rows.Add(template);

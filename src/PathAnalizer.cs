@@ -154,26 +154,29 @@ public class PathAnalizer : MonoBehaviour
         {
             train = GameObject.Find("train").GetComponent<MainTrain>();
         }
-        find_target_wagons_indicator();
+        if (target_wagons_indicator_full == null)
+        {
+            // controls hides the indicator in its Start, so inactive objects are searched too
+            Target_wagons_indicator[] found = FindObjectsOfType<Target_wagons_indicator>(true);
+            if (found.Length > 0)
+            {
+                target_wagons_indicator_full = found[0];
+            }
+        }
+    }
+
+    private void OnDestroy()
+    {
+        if (PA == this)
+        {
+            PA = null;
+        }
     }
 
     private void Update()
     {
-        if (target_wagons_indicator_full == null)
-        {
-            find_target_wagons_indicator();
-        }
         track_main_train_switch();
         process_display_queue();
-    }
-
-    private void find_target_wagons_indicator()
-    {
-        GameObject go = GameObject.Find("target_wagons_indicator");
-        if (go)
-        {
-            target_wagons_indicator_full = go.GetComponent<Target_wagons_indicator>();
-        }
     }
 
     // =====================================================================================
@@ -739,15 +742,15 @@ public class PathAnalizer : MonoBehaviour
         init();
         if (!valid(p)) return first_point_with_block();
         int bp = walk_target(walk(p, inc, null, int.MinValue));
-        return points_block[bp] >= 0 ? bp : nearest_block_point(bp);
+        return points_block[bp] >= 0 && points_path[bp] >= 0 ? bp : nearest_block_point(bp);
     }
 
     private int nearest_block_point(int p)
     {
         for (int d = 0; d < point_count; d++)
         {
-            if (p - d >= 0 && points_block[p - d] >= 0) return p - d;
-            if (p + d < point_count && points_block[p + d] >= 0) return p + d;
+            if (p - d >= 0 && points_block[p - d] >= 0 && points_path[p - d] >= 0) return p - d;
+            if (p + d < point_count && points_block[p + d] >= 0 && points_path[p + d] >= 0) return p + d;
         }
         return 0;
     }
@@ -876,9 +879,9 @@ public class PathAnalizer : MonoBehaviour
     public void deoccupy(int p, int id)
     {
         if (!block_of(p, out int b, out int r)) return;
-        if (b >= 0 && blocks[b] == id)
+        if (b >= 0)
         {
-            blocks[b] = -1;
+            if (blocks[b] == id) blocks[b] = -1;
             release_switches(b, id, false);
         }
         if (r >= 0 && paths[r] == id && !route_has_block_of(r, blocks, id)) paths[r] = -1;
@@ -911,9 +914,9 @@ public class PathAnalizer : MonoBehaviour
     public void dereserve(int p, int id)
     {
         if (!block_of(p, out int b, out int r)) return;
-        if (b >= 0 && blocks_reserve[b] == id)
+        if (b >= 0)
         {
-            blocks_reserve[b] = -1;
+            if (blocks_reserve[b] == id) blocks_reserve[b] = -1;
             release_switches(b, id, false);
         }
         if (r >= 0 && paths_reserve[r] == id && !route_has_block_of(r, blocks_reserve, id)) paths_reserve[r] = -1;
@@ -2007,8 +2010,8 @@ public class PathAnalizer : MonoBehaviour
     // =====================================================================================
 
     /// <summary>
-    /// Asks to show target targetNum as 'type' (-1: hide the target), delay seconds after the
-    /// requests before it have been shown. The old target is hidden while the new one waits.
+    /// Asks to show target targetNum as 'type' (-1: hide the target). Requests are handled in
+    /// order, one a frame; the newest waits delay seconds, with the old target hidden meanwhile.
     /// </summary>
     public void displaytarget_by_num_queue(int type, int targetNum, float delay = 1f)
     {
@@ -2036,7 +2039,9 @@ public class PathAnalizer : MonoBehaviour
         }
         if (queue_wait < 0)
         {
-            queue_wait = Mathf.Max(0f, q.delay);
+            // only the newest request waits its delay; older ones are passed through at once
+            bool newest = (target_number_cur + 1) % targets_queue.Length == target_number_last_added;
+            queue_wait = newest ? Mathf.Max(0f, q.delay) : 0f;
             target_marker_shown = false;
             apply_visibility();
         }

@@ -483,7 +483,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                 yield return delay_5sec;
             }
             yield return delay_5sec;
-            StartCoroutine(BreakWheelsOnBrake());
+            StartCoroutine(BreakWheelsOnBrake(0));
             yield return null;
         }
     }

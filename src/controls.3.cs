@@ -844,7 +844,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
             if (hit.collider.name == "post")
             {
                 dialog_window(LocalDictionary.dictionary["sorttypesel"], LocalDictionary.dictionary["sorttype1"], LocalDictionary.dictionary["sorttype2"],
-                      () => { set_sort_type(0); }, () => { set_sort_type(1); }, reset_display_gapfiller: true);
+                      () => { set_sort_type(0); }, () => { set_sort_type(1); }, false, false, -1);
             }
         }
         else

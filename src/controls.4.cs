@@ -918,14 +918,14 @@ public partial class controls : MonoBehaviour, IDataPersistence
                 // the accident ends the mission.
                 if (free_hunt_mode)
                 {
-                    dialog_window(LocalDictionary.dictionary["mission_fail_accident"], LocalDictionary.dictionary["okay"], "", close_dialog_window, null, false, true);
+                    dialog_window(LocalDictionary.dictionary["mission_fail_accident"], LocalDictionary.dictionary["okay"], "", close_dialog_window, null, false, true, -1);
                     currentTarget = -10;
                     signal_arrow_on_screen.Set_Train_to_Display(train.gameObject);
                     pathanalizer.displaytarget_by_num_queue(-1, 0, 1);
                 }
                 else
                 {
-                    dialog_window(LocalDictionary.dictionary["mission_fail_accident"], LocalDictionary.dictionary["okay"], "", close_dialog_window, null, false, true);
+                    dialog_window(LocalDictionary.dictionary["mission_fail_accident"], LocalDictionary.dictionary["okay"], "", close_dialog_window, null, false, true, -1);
 
                     // collided is still true from the detection, and only the spot_to_target
                     // branch clears it. The search therefore stops only on a spot_to_target whose

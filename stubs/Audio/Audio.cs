@@ -35,7 +35,9 @@ namespace UnityEngine
         public static float volume = 1f;
     }
 
-    // Playing lasts from Play or PlayOneShot until Stop (clip lengths are not timed).
+    // Playing lasts from Play or PlayOneShot until Stop; a clip with a length (not looping) also
+    // ends after that length, in unscaled time. A missing or blank clip (length 0) plays until Stop.
+    // Switching the source off or its object inactive stops it.
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
@@ -57,12 +59,29 @@ namespace UnityEngine
 
         bool playing;
         bool paused;
+        float endsAt;
+        float remaining;
 
         public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
 
-        public bool isPlaying { get { return playing && !paused; } }
+        public bool isPlaying
+        {
+            get
+            {
+                if (!playing || paused) return false;
+                if (Time.unscaledTime < endsAt && CanPlay) return true;
+                playing = false;
+                return false;
+            }
+        }
 
         bool CanPlay { get { return enabled && gameObject.activeInHierarchy; } }
+
+        float EndOf(AudioClip c, bool looping)
+        {
+            if (looping || c == null || c.length <= 0f || pitch == 0f) return float.PositiveInfinity;
+            return Time.unscaledTime + c.length / System.Math.Abs(pitch);
+        }
 
         public void Play()
         {
@@ -70,6 +89,7 @@ namespace UnityEngine
             playing = true;
             paused = false;
             time = 0f;
+            endsAt = EndOf(clip, loop);
         }
 
         public void PlayDelayed(float delay) { Play(); }
@@ -79,6 +99,8 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
             if (!CanPlay) return;
+            float end = EndOf(clip, false);
+            endsAt = isPlaying ? System.Math.Max(endsAt, end) : end;
             playing = true;
             paused = false;
         }
@@ -91,10 +113,17 @@ namespace UnityEngine
 
         public void Pause()
         {
-            if (playing) paused = true;
+            if (!isPlaying) return;
+            paused = true;
+            remaining = endsAt - Time.unscaledTime;
         }
 
-        public void UnPause() { paused = false; }
+        public void UnPause()
+        {
+            if (!paused) return;
+            paused = false;
+            endsAt = Time.unscaledTime + remaining;
+        }
 
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
