@@ -135,7 +135,7 @@ public class Car : MonoBehaviour, IDataPersistence
         }
         float delta = Time.fixedDeltaTime;
         Vector3 dir = Vector3.Normalize(points[cur] - pos);
-        bool blocked = collider_ahead || controls.CTRL.CheckIfOtherCarNear(car_id, pos + dir * look_ahead);
+        bool blocked = collider_ahead || (controls.CTRL != null && controls.CTRL.CheckIfOtherCarNear(car_id, pos + dir * look_ahead));
         collider_ahead = false;
 
         if (blocked)

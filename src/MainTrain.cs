@@ -2045,6 +2045,9 @@ public class MainTrain : MonoBehaviour, IDataPersistence
         pos = ft.pos;
         pos_for_reverse = ft.pos_for_reverse;
         speed = ft.speed;
+        station_number_cur = -1;
+        disconnect_index = 0;
+        index_for_target = -1;
         Real_wagon_count = n;
         for (int i = 0; i < n; i++)
         {
@@ -2096,6 +2099,8 @@ public class MainTrain : MonoBehaviour, IDataPersistence
         for (int i = 0; i < Real_wagon_count; i++)
         {
             register_wagon(i);
+            if (index_for_target == -1 && !is_own(i))
+                index_for_target = i;
         }
         calculate_axis_distances();
         // The lead own wagon tells which way this locomotive faces now.
