@@ -150,7 +150,8 @@ public static class Program
             if (!text.enabled || text.text == null) continue;
             if (shown.TryGetValue(text, out string last) ? last == text.text : text.text == "") continue;
             shown[text] = text.text;
-            Console.WriteLine(t + text.name + ": " + text.text.Replace("\r", "").Replace("\n", " / "));
+            string name = text.name.StartsWith("Text_") || text.transform.parent == null ? text.name : text.transform.parent.name + "/" + text.name;
+            Console.WriteLine(t + name + ": " + text.text.Replace("\r", "").Replace("\n", " / "));
         }
     }
 

@@ -17,7 +17,7 @@ public class Car : MonoBehaviour, IDataPersistence
     public float speed_max = 12f;
     public float accel = 2f;
     public float brake_accel = 6f;
-    public float look_ahead = 10f;
+    public float look_ahead = 16f;
     public float car_length = 4.5f;
     public float crash_impulse = 500f;
 

@@ -265,6 +265,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         }
         
         pause = false;      
+        keyboard_input_enabled = true;
         set_controls_for_train_type();
         if (Advertisment.AD)
         {

@@ -1,0 +1,535 @@
+using System;
+using System.Collections;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+/// <summary>
+/// The scenes, built in code with only the objects the scripts look up: "main_menu", and one
+/// small level (a loop line with three passenger stations, a switch to a cargo siding, signals,
+/// the player's train, a cut of free wagons and an AI train) under the names the menu loads:
+/// "mission_1" and the free-play level "free_play".
+/// </summary>
+public static class Scenes
+{
+    public const string Menu = "main_menu";
+    public const string Mission = "mission_1";
+    public const string FreePlay = "free_play";
+    public const string LevelName = "yard";                    // ObjectsGenerator.Level_name
+    public static readonly string[] FreePlayTasks = { "free_hunt", "passenger" };
+
+    public static void RegisterAll()
+    {
+        SceneManager.Register(Menu, BuildMenu);
+        SceneManager.Register(Mission, BuildLevel);
+        SceneManager.Register(FreePlay, BuildLevel);
+    }
+
+    // ======================= helpers =======================
+
+    const int UiLayer = 5;
+
+    public static GameObject Go(string name, Transform parent, params Type[] types)
+    {
+        GameObject go = new GameObject(name, types);
+        if (parent != null) go.transform.SetParent(parent, false);
+        foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>()) SerializedDefaults(mb);
+        foreach (Renderer r in go.GetComponents<Renderer>()) r.sharedMaterial = new Material { name = name };
+        return go;
+    }
+
+    public static Component Add(GameObject go, Type t)
+    {
+        Component c = go.AddComponent(t);
+        if (c is MonoBehaviour mb) SerializedDefaults(mb);
+        return c;
+    }
+
+    // As Unity's scene loading leaves them: serialized arrays, lists, strings and events are
+    // never null.
+    static void SerializedDefaults(MonoBehaviour mb)
+    {
+        if (mb.GetType().Assembly == typeof(Camera).Assembly) return;
+        foreach (FieldInfo f in mb.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+        {
+            if (f.IsNotSerialized || f.IsInitOnly || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
+            if (f.GetValue(mb) != null) continue;
+            Type t = f.FieldType;
+            if (t.IsArray) f.SetValue(mb, Array.CreateInstance(t.GetElementType(), 0));
+            else if (t == typeof(string)) f.SetValue(mb, "");
+            else if (typeof(UnityEventBase).IsAssignableFrom(t) || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>)))
+                f.SetValue(mb, Activator.CreateInstance(t));
+        }
+    }
+
+    // A UI element at (x, y) canvas pixels from the centre, w by h pixels, in front of its parent.
+    public static GameObject Ui(string name, Transform parent, float x, float y, float w, float h, params Type[] types)
+    {
+        GameObject go = Go(name, parent, typeof(RectTransform));
+        foreach (Type t in types) Add(go, t);
+        RectTransform rt = (RectTransform)go.transform;
+        rt.localPosition = new Vector3(x, y, -1f);
+        rt.sizeDelta = new Vector2(w, h);
+        return go;
+    }
+
+    // A button whose click the interface camera's ray finds by name (a box on the UI layer).
+    static GameObject Hit(string name, Transform parent, float x, float y, params Type[] types)
+    {
+        GameObject go = Ui(name, parent, x, y, 120, 120, types);
+        if (go.GetComponent<Image>() == null) go.AddComponent<Image>();
+        go.AddComponent<BoxCollider>().size = new Vector3(120, 120, 1);
+        return go;
+    }
+
+    static Button UiButton(string name, Transform parent, float x, float y, string label, UnityAction click, string textName = "Text")
+    {
+        GameObject go = Ui(name, parent, x, y, 300, 80, typeof(Image), typeof(Button));
+        Ui(textName, go.transform, 0, 0, 300, 80, typeof(Text)).GetComponent<Text>().text = label;
+        Button b = go.GetComponent<Button>();
+        if (click != null) b.onClick.AddListener(click);
+        return b;
+    }
+
+    static Text UiText(string name, Transform parent, float x, float y, string text = "")
+    {
+        Text t = Ui(name, parent, x, y, 300, 60, typeof(Text)).GetComponent<Text>();
+        t.text = text;
+        return t;
+    }
+
+    static Slider UiSlider(string name, Transform parent, float x, float y)
+    {
+        GameObject go = Ui(name, parent, x, y, 300, 30, typeof(Slider));
+        Ui("Fill", Ui("Fill Area", go.transform, 0, 0, 300, 30).transform, 0, 0, 300, 30, typeof(Image));
+        return go.GetComponent<Slider>();
+    }
+
+    // Save/load list row template "Scroll Parent/Scroll View/Viewport/Content/File": date, name,
+    // action button, delete button.
+    static void FileList(Transform panel, string rowName, string scrollRoot = "Scroll Parent")
+    {
+        Transform t = panel;
+        foreach (string n in new[] { scrollRoot, "Scroll View", "Viewport", "Content" })
+            if (n != null) t = Ui(n, t, 0, 0, 800, 400).transform;
+        Transform row = Ui(rowName, t, 0, 150, 800, 60).transform;
+        UiText("Text_Date", row, -300, 0);
+        UiText("Text_Name", row, -100, 0);
+        UiButton("Button_Action", row, 150, 0, "", null);
+        UiButton("Button_Delete", row, 320, 0, "", null);
+    }
+
+    static void SetLayer(Transform t, int layer)
+    {
+        t.gameObject.layer = layer;
+        for (int i = 0; i < t.childCount; i++) SetLayer(t.GetChild(i), layer);
+    }
+
+    static void Show(GameObject on, GameObject off)
+    {
+        if (off != null) off.SetActive(false);
+        if (on != null) on.SetActive(true);
+    }
+
+    // A wagon: a Rigidbody root tagged "wagon" with its TrainCollisionMain and box (origin at the
+    // front bogie, forward to the tail), the model child "parent", and doors for a coach.
+    static GameObject Wagon(string name, Transform train, bool doors)
+    {
+        GameObject w = Go(name, train, typeof(Rigidbody), typeof(BoxCollider), typeof(TrainCollisionMain));
+        w.tag = "wagon";
+        BoxCollider box = w.GetComponent<BoxCollider>();
+        box.center = new Vector3(0, 2, 7);
+        box.size = new Vector3(3, 4, 19.6f);
+        Transform model = Go("parent", w.transform).transform;
+        Go("body", model, typeof(MeshRenderer)).GetComponent<Renderer>().sharedMaterial.name = "train";
+        if (doors)
+        {
+            Transform d = Go("doors", model).transform;
+            for (int i = 1; i <= 4; i++) Go("dver00" + i, d, typeof(MeshRenderer)).transform.localPosition = new Vector3(i % 2 == 0 ? 1.5f : -1.5f, 1, 4 + 3 * i);
+        }
+        return w;
+    }
+
+    static GameObject Train(string name, Type driver, string[] wagons, bool doors)
+    {
+        GameObject t = Go(name, null, driver);
+        t.tag = "train";
+        for (int i = 0; i < wagons.Length; i++) Wagon(wagons[i], t.transform, doors && i > 0);
+        return t;
+    }
+
+    // ======================= main menu =======================
+
+    public static void BuildMenu()
+    {
+        Go("Adv", null, typeof(Advertisment));
+        Go("LocalizeMain", null, typeof(LocalizeMain));
+        MenuPlayerPrefs prefs = Go("MenuPlayerPrefs", null, typeof(MenuPlayerPrefs)).GetComponent<MenuPlayerPrefs>();
+        Go("DataSettings", null, typeof(DataSettings));
+        Go("DataPersistenceManager", null, typeof(DataPersistenceManager));
+        Freeplay_link link = Go("Freeplay_link", null, typeof(Freeplay_link)).GetComponent<Freeplay_link>();
+        Go("AudioManager", null, typeof(AudioManagerMenu));
+        Go("LoadSceneWithProgress", null, typeof(LoadSceneWithProgress));
+        GameObject cam = Go("Main Camera", null, typeof(Camera));
+        cam.tag = "MainCamera";
+        cam.transform.position = new Vector3(230, 8, -40);
+        cam.transform.LookAt(new Vector3(230, 0, 0));
+
+        // the decorative train on a straight track
+        PathAnalizerForMenu menuPath = Go("path", null, typeof(PathAnalizerForMenu)).GetComponent<PathAnalizerForMenu>();
+        menuPath.points = new Vector3[150];
+        for (int i = 0; i < 150; i++) menuPath.points[i] = new Vector3(2 * i, 0, 0);
+        menuPath.Start_Point = 130;
+        Train("FreeTrainForMenu", typeof(FreeTrainForMenu), new[] { "menu_loco", "menu_coach_1", "menu_coach_2" }, true);
+
+        Transform canvas = Ui("Canvas", null, 0, 0, 1920, 1080, typeof(Canvas), typeof(CanvasScaler), typeof(Main_menu_scaler)).transform;
+        UiSlider("Slider_Progress", canvas, 0, -500);
+
+        GameObject menu = Ui("Panel_Menu", canvas, 0, 0, 1920, 1080, typeof(Panel_Menu));
+        GameObject missions = Ui("Panel_Mission_Menu", canvas, 0, 0, 1920, 1080, typeof(Mission_Menu));
+        GameObject freeplay = Ui("Panel_FreePlay_Menu", canvas, 0, 0, 1920, 1080, typeof(FreePlay_Menu));
+        GameObject settings = Ui("Panel_Settings_Menu", canvas, 0, 0, 1920, 1080);
+        GameObject load = Ui("Panel_Load", canvas, 0, 0, 1920, 1080, typeof(LoadPanel));
+
+        UiButton("Button_Missions", menu.transform, 0, 200, "Missions", () => Show(missions, menu));
+        UiButton("Button_FreePlay", menu.transform, 0, 100, "Free play", () => Show(freeplay, menu));
+        UiButton("Button_Settings", menu.transform, 0, 0, "Settings", () => Show(settings, menu));
+        UiButton("Button_Exit", menu.transform, 0, -100, "Exit", () => menu.GetComponent<Panel_Menu>().Escape());
+
+        // missions: the mission after the last one completed, up to the missions in the build
+        Text missionText = UiText("Text_Mission", missions.transform, 0, 200);
+        UnityAction pick = () =>
+        {
+            prefs.mission_value = Mathf.Clamp(prefs.mission_value, 1, Mathf.Max(1, Mathf.Min(prefs.mission_complete_value + 1, prefs.mission_number_value)));
+            missionText.text = "mission_" + prefs.mission_value;
+        };
+        UiButton("Button_Next_Mission", missions.transform, 200, 100, ">", () => { prefs.mission_value++; pick(); });
+        UiButton("Button_Prev_Mission", missions.transform, -200, 100, "<", () => { prefs.mission_value--; pick(); });
+        UiButton("Button_Start_Mission", missions.transform, 0, 0, "Start", () =>
+        {
+            pick();
+            prefs.SaveMissionPrefs();
+            SceneManager.LoadScene(missionText.text);
+        });
+        UiButton("Button_Back_from_Missions", missions.transform, 0, -100, "Back", () => missions.GetComponent<Mission_Menu>().Escape());
+
+        // free play: a task, then a new game of the free-play level with the stored settings
+        Transform dialog = Ui("Panel_Dialog", freeplay.transform, 0, 0, 800, 400).transform;
+        UiText("Text_Message", dialog, 0, 100);
+        UiButton("Button_1", dialog, -200, -100, "", null, "Text_btn1");
+        UiButton("Button_2", dialog, 200, -100, "", null, "Text_btn2");
+        Text taskText = UiText("Text_Task", freeplay.transform, 0, 200);
+        UnityAction task = () =>
+        {
+            prefs.task_value = ((prefs.task_value % FreePlayTasks.Length) + FreePlayTasks.Length) % FreePlayTasks.Length;
+            taskText.text = FreePlayTasks[prefs.task_value];
+        };
+        UiButton("Button_Next_Task", freeplay.transform, 200, 100, ">", () => { prefs.task_value++; task(); });
+        UiButton("Button_Start_FreePlay", freeplay.transform, 0, 0, "Start", () =>
+        {
+            task();
+            link.task = taskText.text;
+            link.train = "train";
+            link.train_color_version = prefs.train_color_value;
+            link.train_power_type = 0;
+            link.difficulty = prefs.difficulty_value;
+            link.season = prefs.season_value;
+            link.time_of_day = prefs.time_of_day_value;
+            link.sediment = prefs.sediment_value;
+            link.loadFromFile = "";
+            prefs.SaveFreeplayPrefs();
+            UnityEngine.Object.DontDestroyOnLoad(link.gameObject);
+            DataPersistenceManager.DPM.NewGame(FreePlay);
+            SceneManager.LoadScene(FreePlay);
+        });
+        UiButton("Button_Load", freeplay.transform, 0, -100, "Load", () => load.SetActive(true));
+        UiButton("Button_Back_from_FreePlay", freeplay.transform, 0, -200, "Back", () => freeplay.GetComponent<FreePlay_Menu>().Escape());
+
+        // saves: a slot's load button loads that save (LoadPanel wires the slots)
+        FileList(load.transform, "File");
+        UiButton("Button_Back_from_Load", load.transform, 0, -400, "Back", () => load.SetActive(false));
+
+        LocalizeMain localize = GameObject.Find("LocalizeMain").GetComponent<LocalizeMain>();
+        UiButton("Button_English", settings.transform, 0, 100, "English", () => localize.SetCurrentLanguage("English"));
+        UiButton("Button_Russian", settings.transform, 0, 0, "Russian", () => localize.SetCurrentLanguage("Russian"));
+        UiButton("Button_Back_from_Settings", settings.transform, 0, -100, "Back", () => { prefs.SavePrefs(); Show(menu, settings); });
+
+        // consent dialog (age, then consent), shown by the ad service on a first start
+        GameObject gdpr = Ui("Panel_Dialog_GDPR", canvas, 0, 0, 800, 400);
+        GameObject age = Ui("Panel_Age", gdpr.transform, 0, 0, 800, 400);
+        GameObject consent = Ui("Panel_GDPR", gdpr.transform, 0, 0, 800, 400);
+        UiButton("Button_1_Age", age.transform, 0, -100, "OK", () => Show(consent, age));
+        UiButton("Button_2_GDPR", consent.transform, 0, -100, "OK", () => gdpr.SetActive(false));
+
+        // regional start screens
+        Transform chinese = Ui("MenuChineseStart", canvas, 0, 0, 1920, 1080, typeof(MenuChineseStart)).transform;
+        Ui("Panel_Chinese", chinese, 0, 0, 1920, 1080, typeof(CanvasGroup)).SetActive(false);
+        Ui("Panel_Chinese_Health", chinese, 0, 0, 1920, 1080, typeof(CanvasGroup)).SetActive(false);
+        GameObject question = Ui("Panel_Chinese_Question", chinese, 0, 0, 1920, 1080);
+        Transform qd = Ui("Image_DIALOG_Chinese", question.transform, 0, 0, 800, 400, typeof(Image)).transform;
+        Ui("Toggle_User_Agree_CQ", qd, 0, 0, 60, 60, typeof(Toggle));
+        UiButton("CQ_Button_2", qd, 0, -100, "OK", () => { chinese.GetComponent<MenuChineseStart>().AcceptTerms(); question.SetActive(false); })
+            .interactable = false;
+        question.SetActive(false);
+
+        foreach (GameObject p in new[] { missions, freeplay, settings, load, consent, gdpr }) p.SetActive(false);
+        pick();
+        task();
+    }
+
+    // ======================= the level =======================
+    // Track, 1 unit = 1 m. A loop (points 0..LoopN-1, about 2 m apart): the bottom straight
+    // z = 0 from x = 0 to 800 (+1 runs towards +x), a half circle, the top straight z = 200 back,
+    // a half circle. Passenger stations 1 (x 100..260) and 2 (x 400..560) on the bottom
+    // straight, 3 on the top straight; at x = 620 a switch facing +1 leads to the siding
+    // (points LoopN..LoopN+79, z = -20, dead end at x = 780) with the cargo station 4.
+
+    const float StraightLength = 800f, Radius = 100f;
+    public const int LoopN = 1114, SidingN = 80;
+    public const int SwitchPoint = 310, PlayerStart = 120;
+    static readonly float Perimeter = 2 * StraightLength + 2 * Mathf.PI * Radius;
+    static float Spacing { get { return Perimeter / LoopN; } }
+
+    static Vector3 LoopPos(float s)
+    {
+        if (s < StraightLength) return new Vector3(s, 0, 0);
+        s -= StraightLength;
+        if (s < Mathf.PI * Radius) return new Vector3(StraightLength + Radius * Mathf.Sin(s / Radius), 0, Radius - Radius * Mathf.Cos(s / Radius));
+        s -= Mathf.PI * Radius;
+        if (s < StraightLength) return new Vector3(StraightLength - s, 0, 2 * Radius);
+        s -= StraightLength;
+        return new Vector3(-Radius * Mathf.Sin(s / Radius), 0, Radius + Radius * Mathf.Cos(s / Radius));
+    }
+
+    // Loop point at x on the bottom straight, or at x on the top straight.
+    static int Bottom(float x) { return Mathf.RoundToInt(x / Spacing); }
+    static int Top(float x) { return Mathf.RoundToInt((StraightLength + Mathf.PI * Radius + StraightLength - x) / Spacing); }
+
+    static void BuildTrack(PathAnalizer pa)
+    {
+        int n = LoopN + SidingN;
+        pa.points = new Vector3[n];
+        pa.next_point = new int[n];
+        pa.prev_point = new int[n];
+        pa.semaphore = new int[n];
+        pa.station_border = new int[n];
+        pa.station_type = new int[n][];
+        pa.station_side = new int[n][];
+        for (int i = 0; i < n; i++)
+        {
+            pa.next_point[i] = pa.prev_point[i] = pa.semaphore[i] = -1;
+            pa.station_type[i] = new[] { 0 };
+            pa.station_side[i] = new[] { 0 };
+        }
+        for (int i = 0; i < LoopN; i++) pa.points[i] = LoopPos(i * Spacing);
+        pa.next_point[LoopN - 1] = 0;
+        pa.prev_point[0] = LoopN - 1;
+        for (int j = 0; j < SidingN; j++)
+            pa.points[LoopN + j] = new Vector3(pa.points[SwitchPoint].x + 2 * (j + 1), 0, -Mathf.Min(j + 1, 20));
+        pa.next_point[SwitchPoint] = LoopN;                 // the branch of the switch, facing +1
+        pa.prev_point[LoopN] = SwitchPoint;
+        pa.next_point[n - 1] = n - 1;                       // buffer stop
+        pa.station_border[n - 1] = -10;
+        pa.switch_point_number = new[] { SwitchPoint };
+        pa.switch_increment = new int[n];
+        pa.switch_increment[SwitchPoint] = 1;
+
+        // stations: 1, 2 and 3 passenger (platform on the right going +1), 4 cargo
+        int[][] st = { new[] { Bottom(100), Bottom(260) }, new[] { Bottom(400), Bottom(560) }, new[] { Top(560), Top(400) }, new[] { LoopN + 25, LoopN + 75 } };
+        pa.stations = st;
+        for (int s = 0; s < st.Length; s++)
+        {
+            for (int e = 0; e < 2; e++)
+            {
+                int p = st[s][e];
+                pa.station_border[p] = e == 0 ? 1 : -1;
+                pa.station_type[p] = new[] { s == 3 ? 3 : 1 };
+                pa.station_side[p] = new[] { 1 };
+                pa.semaphore[p] = 0;
+            }
+        }
+        // block signals: before and after the switch, on the siding, on the curves, the top straight
+        foreach (int p in new[] { SwitchPoint - 10, SwitchPoint + 20, LoopN + 15, Bottom(780), Top(760), Top(200), Top(20), LoopN - 40 })
+            pa.semaphore[p] = 0;
+    }
+
+    public static void BuildLevel()
+    {
+        // resources the level loads: the minimap picture of the level and the depth camera
+        GameObject scheme = Go(LevelName + "_scheme", null);
+        Go("map", scheme.transform, typeof(MeshRenderer)).GetComponent<MeshRenderer>().localBounds = new Bounds(new Vector3(400, 0, 90), new Vector3(1100, 1, 420));
+        Resources.Register(LevelName + "_scheme", scheme);
+        Resources.Register("DepthCamera", Go("DepthCamera", null, typeof(Camera), typeof(DepthCamera)));
+
+        Go("Adv", null, typeof(Advertisment));
+        Go("LocalizeMain", null, typeof(LocalizeMain));
+        Go("DataSettings", null, typeof(DataSettings));
+        Go("AudioManager", null, typeof(AudioManager));
+        Go("Directional Light", null, typeof(Light)).GetComponent<Light>().type = LightType.Directional;
+        Go("return_in_menu_link", null, typeof(return_in_menu));
+
+        PathAnalizer pa = Go("path", null, typeof(PathAnalizer)).GetComponent<PathAnalizer>();
+        BuildTrack(pa);
+
+        ObjectsGenerator objgen = Go("objects", null, typeof(ObjectsGenerator), typeof(DisableFarObjects)).GetComponent<ObjectsGenerator>();
+        objgen.Level_name = LevelName;
+        for (int x = -1; x <= 1; x++)
+            for (int z = -1; z <= 0; z++)
+                Go(x + "x" + z, objgen.transform, typeof(TileEnable));
+        GameObject terrain = Go("terrain0", GameObject.Find("0x0").transform, typeof(MeshRenderer));
+        terrain.tag = "terrain";
+
+        // the player's electric train: locomotive and two coaches, at passenger station 1
+        GameObject train = Train("train", typeof(MainTrain), new[] { "train_loco", "train_coach_1", "train_coach_2" }, true);
+        FreeTrain mirror = (FreeTrain)Add(train, typeof(FreeTrain));
+        mirror.train_id = 11000;
+        MainTrain mt = train.GetComponent<MainTrain>();
+        mt.start_cur = PlayerStart;
+        mt.allow_door_open = true;
+
+        // free wagons at the cargo station, and an AI passenger train on the top straight
+        FreeTrain cut = Train("FreeTrain_1", typeof(FreeTrain), new[] { "FreeTrain_1_wagon_1", "FreeTrain_1_wagon_2" }, false).GetComponent<FreeTrain>();
+        cut.train_id = 11001;
+        cut.start_cur = LoopN + 70;
+        DummyTrain ai = Train("D_ai_1", typeof(DummyTrain), new[] { "D_ai_1_loco", "D_ai_1_coach_1", "D_ai_1_coach_2" }, true).GetComponent<DummyTrain>();
+        ai.train_id = 1;
+        ai.start_cur = Top(300);
+        ai.station_type_to_use = 1;
+        ai.allow_random_wagon_reverse = false;
+
+        Go("TrainChecker", null, typeof(TrainChecker));
+        GameObject fx = Go("Crash_FX", null, typeof(Crash_FX));
+        foreach (string kind in new[] { "Smoke", "Explosion", "Dust" })
+            for (int i = 0; i < 10; i++) Go(kind + " Particle System", fx.transform, typeof(ParticleSystem), typeof(Smoke_Crash));
+        Go("ElectricShockGenerator", null, typeof(ElectricShockGenerator));
+        Go("Messages", null, typeof(Messages));
+
+        // dead-end blocker at the end of the siding
+        Blocker tupik = Go("tupik", Go("tupiki", null).transform, typeof(Blocker)).GetComponent<Blocker>();
+        tupik.point = LoopN + SidingN - 3;
+        tupik.transform.position = pa.points[tupik.point];
+        Go("barrier", tupik.transform, typeof(MeshRenderer));
+
+        // markers in the world
+        Go("arrow", Go("display_target_arrow", null).transform, typeof(MeshRenderer), typeof(Signal_Arrow));
+        foreach (string marker in new[] { "disconnect_indicator", "locomotive_indicator", "target_wagons_indicator", "ukazatel", "cleaner", "semaphore_line" })
+            Go("model", Go(marker, null).transform, typeof(MeshRenderer));
+        Add(GameObject.Find("disconnect_indicator"), typeof(Disconnect_Indicator));
+        Add(GameObject.Find("locomotive_indicator"), typeof(Locomotive_Indicator));
+        Add(GameObject.Find("target_wagons_indicator"), typeof(Target_wagons_indicator));
+        Add(GameObject.Find("ukazatel"), typeof(Ukazatel_repair));
+
+        GameObject main = Go("Main Camera", null, typeof(Camera), typeof(CameraControl), typeof(CameraPostProcess));
+        main.tag = "MainCamera";
+        main.GetComponent<Camera>().cullingMask = ~(1 << UiLayer);
+        main.GetComponent<Camera>().farClipPlane = 3000;
+
+        BuildInterface();
+    }
+
+    // The interface: its camera (with controls) far below the world, looking at the canvas;
+    // the minimap camera and markers. Everything a click must find has a box on the UI layer.
+    static void BuildInterface()
+    {
+        Transform root = Go("interface(Clone)", null).transform;
+        root.position = new Vector3(0, -1000, 0);
+        Camera mc = Go("Camera_minimap", root, typeof(Camera), typeof(CameraMinimap)).GetComponent<Camera>();
+        mc.orthographic = true;
+        mc.cullingMask = ~(1 << UiLayer);
+        mc.depth = 0.5f;
+        mc.transform.rotation = Quaternion.Euler(90, 0, 0);
+        Go("minimap_target", root, typeof(SpriteRenderer));
+        Go("minimap_freetrain_disp_target", root, typeof(SpriteRenderer));
+        Go("minimapMainTrain", root, typeof(SpriteRenderer), typeof(MainTrainMinimap));
+
+        // the canvas fills the interface camera's view: 1920 x 1080 pixels, 0.01 m each
+        Transform c = Ui("Canvas", root, 0, 0, 1920, 1080, typeof(Canvas)).transform;
+        c.localPosition = new Vector3(0, 0, 5.4f / Mathf.Tan(30 * Mathf.Deg2Rad));
+        c.localScale = new Vector3(0.01f, 0.01f, 0.01f);
+        Transform hud = Ui("Panel_transparent_interface", c, 0, 0, 1920, 1080, typeof(CanvasGroup)).transform;
+        hud.localPosition = Vector3.zero;
+        hud.gameObject.AddComponent<BoxCollider>().size = new Vector3(1920, 1080, 1);
+        Transform top = Ui("Panel_top_interface", c, 0, 0, 1920, 1080, typeof(CanvasGroup)).transform;
+        top.localPosition = Vector3.zero;
+
+        // buttons in a grid, each with its lamp and highlight at the same place
+        // (the driving controls fade with the transparent panel, which the pause menu hides)
+        string[] hits = { "GO", "STOP", "REVERSE", "SWITCH", "SWITCH_ROTATION", "HORN", "OPEN_DOOR", "CONNECT", "DISCONNECT",
+            "MAP", "CAMERA_v2", "CAMERA_POINT", "CRANE", "SNOWBLADE",
+            "SIGNAL", "MESSAGES", "SETTINGS", "PAUSE", "RESTART", "MENU", "SAVE", "FXSOUND", "MUSIC", "CRANE_MODE" };
+        for (int i = 0; i < hits.Length; i++) Hit("Image_" + hits[i], i < 14 ? hud : top, -810 + 180 * (i % 10), 420 - 180 * (i / 10));
+        foreach (string hl in new[] { "OPEN_DOOR", "CONNECT", "DISCONNECT", "GO", "REVERSE", "STOP", "SWITCH", "SWITCH_ROTATION", "CAMERA", "HORN", "MAP", "CRANE", "SETTINGS", "SNOWBLADE" })
+            Ui("Image_" + hl + "_HL", hud, 0, 0, 120, 120, typeof(Image));
+        foreach (string lamp in new[] { "OPEN_DOOR", "CONNECT", "DISCONNECT", "CRANE", "SNOWBLADE", "SETTINGS", "MESSAGES" })
+            Ui("Image_" + lamp + "_lamp", hud, 0, 0, 120, 120, typeof(Image));
+        foreach (string img in new[] { "Image_TARGET_HL", "Image_OPEN_DOOR_door_1", "Image_OPEN_DOOR_door_2", "Image_OPEN_DOOR_PROGRESS", "Image_BUTTON_FOCUS", "Image_VINETKA" })
+            Ui(img, hud, 0, 0, 120, 120, typeof(Image));
+        Ui("Image_MISSION_PROGRESS", top, 0, 500, 600, 20, typeof(Image), typeof(MissionProgress));
+        Ui("Image_TARGET_ARROW", hud, 0, 300, 120, 120, typeof(Image), typeof(Signal_Arrow_on_screen));
+        Transform settings = Ui("SETTINGS_PARENT", hud, 0, 0, 600, 200).transform;
+        Hit("Image_HEADLIGHT", settings, -630, -300);
+        Hit("Image_INSIDELIGHT", settings, -450, -300);
+        Hit("Image_ALL_POWER", settings, -270, -300);
+        foreach (string lamp in new[] { "HEADLIGHT", "INSIDELIGHT", "ALL_POWER" }) Ui("Image_" + lamp + "_lamp", settings, 0, 0, 120, 120, typeof(Image));
+        Ui("Image_ALL_POWER_HL", settings, 0, 0, 120, 120, typeof(Image));
+        Transform typeSet = Ui("TYPE_SET", hud, 0, -300, 300, 120, typeof(CanvasGroup)).transform;
+        Hit("Image_TYPE_SWITCH", typeSet, 90, -300);
+        UiText("Text_PATH_NUMBER", typeSet, 0, 0);
+        Transform limit = Ui("Image_SPEED_LIMIT", top, 600, 300, 120, 120, typeof(Image), typeof(CanvasGroup)).transform;
+        UiText("Text_SPEED_LIMIT_TEXT", limit, 0, 0);
+
+        foreach (string t in new[] { "Text_SPEED", "Text_SCORES", "Text_BEST_SCORES", "Text_TIME", "Text_TIMELIMIT_NAME", "Text_TIMELIMIT" })
+            UiText(t, top, 700, 0);
+        Ui("Text_SCREEN_MESSAGE", top, 0, 200, 1200, 80, typeof(Text), typeof(ScreenMessages));
+        UiSlider("Slider_FUEL", Ui("FUEL_PARENT", top, 0, 0, 300, 30).transform, 0, 0);
+        UiSlider("Slider_RECOVER", Ui("RECOVER_PARENT", top, 0, 0, 300, 30).transform, 0, 0);
+        UiSlider("Slider_REPAIR", Ui("REPAIR_PARENT", top, 0, 0, 300, 30).transform, 0, 0);
+        UiSlider("Slider_Speed_Shock_Time", top, 0, -400);
+
+        // minimap panel with its own buttons
+        Transform map = Ui("Panel_Minimap", c, 0, 0, 1920, 1080, typeof(Image)).transform;
+        map.gameObject.AddComponent<BoxCollider>().size = new Vector3(1920, 1080, 1);
+        Hit("Image_MAP_ON", map, -810, -420);
+        Hit("Image_MAP_OFF", map, -630, -420);
+        Hit("Image_FOLLOW_TRAIN", map, -450, -420);
+        Ui("Image_MAP_OFF_lamp", map, -630, -420, 120, 120, typeof(Image));
+        Ui("Image_FOLLOW_TRAIN_lamp", map, -450, -420, 120, 120, typeof(Image));
+        UiText("Text_USE_ZOOM", map, 0, -300);
+        UiButton("Button_Minimap", c, 600, -420, "", null);
+
+        // dialogs, messages, save panel, banner
+        GameObject dialog = Ui("Panel_Dialog", c, 0, 0, 1000, 500, typeof(CanvasGroup));
+        dialog.transform.localPosition = new Vector3(0, 0, -5);
+        dialog.AddComponent<BoxCollider>().size = new Vector3(1000, 500, 1);
+        UiText("Text_Message", dialog.transform, 0, 100);
+        UiButton("Button_1", dialog.transform, -250, -100, "", null, "Text_btn1");
+        UiButton("Button_2", dialog.transform, 250, -100, "", null, "Text_btn2");
+        UiButton("Button_Close", dialog.transform, 450, 200, "X", null);
+        Transform dialog2 = Ui("Panel_Dialog_v2", c, 0, 0, 1000, 500).transform;
+        UiText("Text_Message_v2", dialog2, 0, 100);
+        for (int i = 1; i <= 3; i++) UiButton("Button_" + i + "_v2", dialog2, -350 + 350 * (i - 1), -100, "", null, "Text_btn" + i + "_v2");
+        UiButton("Button_Close_v2", dialog2, 450, 200, "X", null);
+        GameObject messages = Ui("Panel_Messages", c, 0, 0, 1000, 800);
+        FileList(messages.transform, "Message", null);
+        GameObject save = Ui("Panel_Save", c, 0, 0, 1000, 800, typeof(SavePanel));
+        Ui("InputField_File_Name", save.transform, 0, 300, 600, 60, typeof(InputField));
+        UiButton("Button_Save", save.transform, 350, 300, "Save", null);
+        FileList(save.transform, "File");
+        UiButton("Banner", c, 0, -500, "", null);
+
+        // the interface camera, with the level's controls; made last, so every object it looks
+        // up in its Awake is there and awake
+        Camera ic = Go("Interface Camera", root, typeof(Camera)).GetComponent<Camera>();
+        ic.cullingMask = 1 << UiLayer;
+        ic.depth = 1;
+        ic.farClipPlane = 100;
+        SetLayer(c, UiLayer);
+        ic.gameObject.layer = UiLayer;
+        controls ctrl = (controls)Add(ic.gameObject, typeof(controls));
+        ctrl.freetrainpool = new FreeTrain[100];
+        ctrl.simpleTrainMaterial = new Material();
+        ctrl.shadowCasterTrainMaterial = new Material();
+    }
+}
