@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -31,8 +31,9 @@ public static class Program
             string line;
             while ((line = Console.In.ReadLine()) != null) Parse(line, input);
         }
-        input.Sort((a, b) => a.time.CompareTo(b.time));
+        input = input.OrderBy(e => e.time).ToList();    // stable: a press stays before its release
 
+        Application.version = "0.824";    // the game's version, as DataPersistenceManager parses it
         Scenes.RegisterAll();
         SceneManager.LoadScene(args[0]);
         int frames = (int)Math.Round(float.Parse(args[1], Inv) / Dt);
@@ -77,7 +78,7 @@ public static class Program
         switch (w[1])
         {
             case "key":
-                KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
+                if (!Enum.TryParse(name, true, out KeyCode key)) goto default;
                 input.Add((at, () => Input.SetKey(key, true)));
                 input.Add((release, () => Input.SetKey(key, false)));
                 break;
@@ -145,7 +146,10 @@ public static class Program
 
     static void ShowTexts(string t, Dictionary<Text, string> shown)
     {
-        foreach (Text text in UnityEngine.Object.FindObjectsOfType<Text>())
+        Text[] all = UnityEngine.Object.FindObjectsOfType<Text>();
+        foreach (Text text in new List<Text>(shown.Keys))
+            if (!text || !text.enabled || !text.gameObject.activeInHierarchy) shown.Remove(text);   // shown again when back
+        foreach (Text text in all)
         {
             if (!text.enabled || text.text == null) continue;
             if (shown.TryGetValue(text, out string last) ? last == text.text : text.text == "") continue;

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.Events;
@@ -54,7 +53,7 @@ public static class Scenes
         if (mb.GetType().Assembly == typeof(Camera).Assembly) return;
         foreach (FieldInfo f in mb.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
         {
-            if (f.IsNotSerialized || f.IsInitOnly || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
+            if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
             if (f.GetValue(mb) != null) continue;
             Type t = f.FieldType;
             if (t.IsArray) f.SetValue(mb, Array.CreateInstance(t.GetElementType(), 0));
@@ -76,10 +75,9 @@ public static class Scenes
     }
 
     // A button whose click the interface camera's ray finds by name (a box on the UI layer).
-    static GameObject Hit(string name, Transform parent, float x, float y, params Type[] types)
+    static GameObject Hit(string name, Transform parent, float x, float y)
     {
-        GameObject go = Ui(name, parent, x, y, 120, 120, types);
-        if (go.GetComponent<Image>() == null) go.AddComponent<Image>();
+        GameObject go = Ui(name, parent, x, y, 120, 120, typeof(Image));
         go.AddComponent<BoxCollider>().size = new Vector3(120, 120, 1);
         return go;
     }
@@ -361,7 +359,10 @@ public static class Scenes
         GameObject scheme = Go(LevelName + "_scheme", null);
         Go("map", scheme.transform, typeof(MeshRenderer)).GetComponent<MeshRenderer>().localBounds = new Bounds(new Vector3(400, 0, 90), new Vector3(1100, 1, 420));
         Resources.Register(LevelName + "_scheme", scheme);
-        Resources.Register("DepthCamera", Go("DepthCamera", null, typeof(Camera), typeof(DepthCamera)));
+        GameObject depth = Go("DepthCamera", null, typeof(Camera), typeof(DepthCamera));
+        depth.GetComponent<Camera>().targetTexture = new RenderTexture(960, 540, 16);
+        depth.GetComponent<DepthCamera>().depthShader = new Shader();
+        Resources.Register("DepthCamera", depth);
 
         Go("Adv", null, typeof(Advertisment));
         Go("LocalizeMain", null, typeof(LocalizeMain));
@@ -425,6 +426,7 @@ public static class Scenes
         main.tag = "MainCamera";
         main.GetComponent<Camera>().cullingMask = ~(1 << UiLayer);
         main.GetComponent<Camera>().farClipPlane = 3000;
+        main.GetComponent<CameraPostProcess>().material = new Material { name = "postprocess" };
 
         BuildInterface();
     }

@@ -190,8 +190,14 @@ namespace UnityEngine
             return GetComponentInChildren<T>(false);
         }
 
+        // The object's own component is found even while the object is inactive, as the scripts
+        // rely on (CameraMinimap asks an inactive marker for its Transform).
         public T GetComponentInChildren<T>(bool includeInactive)
         {
+            foreach (Component c in m_components)
+            {
+                if (c is T own && !c.m_destroyed) return own;
+            }
             List<T> all = new List<T>();
             Collect(this, includeInactive, all, true);
             return all.Count > 0 ? all[0] : default(T);
