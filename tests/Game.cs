@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -14,6 +15,26 @@ static class Game
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
         PlayerLoop.Reset();
         return dir;
+    }
+
+    // The player's scenes, with the given one loaded and its objects alive.
+    public static void Load(string scene)
+    {
+        Fresh();
+        Scenes.RegisterAll();
+        SceneManager.LoadScene(scene);
+        PlayerLoop.Frame(0.02f);
+    }
+
+    // Runs frames until the condition holds, at most the given game seconds; says whether it held.
+    public static bool RunUntil(Func<bool> condition, float seconds)
+    {
+        for (float t = 0; t < seconds; t += 0.02f)
+        {
+            if (condition()) return true;
+            PlayerLoop.Frame(0.02f);
+        }
+        return condition();
     }
 
     public static GameObject Child(GameObject parent, string name, params Type[] components)
