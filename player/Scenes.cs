@@ -9,13 +9,14 @@ using UnityEngine.UI;
 /// The scenes, built in code with only the objects the scripts look up: "main_menu", and one
 /// small level (a loop line with three passenger stations, a switch to a cargo siding, signals,
 /// the player's train, a cut of free wagons and an AI train) under the names the menu loads:
-/// "mission_1" and the free-play level "free_play".
+/// "mission_1", "mission_13" (whose help is the generic one) and the free-play level "free_play".
 /// </summary>
 public static class Scenes
 {
     public const string Menu = "main_menu";
     public const string Mission = "mission_1";
     public const string FreePlay = "free_play";
+    public const string AutoHelpMission = "mission_13";         // its help is the generic mission_auto_help
     public const string LevelName = "yard";                    // ObjectsGenerator.Level_name
     public static readonly string[] FreePlayTasks = { "free_hunt", "passenger" };
 
@@ -24,6 +25,7 @@ public static class Scenes
         SceneManager.Register(Menu, BuildMenu);
         SceneManager.Register(Mission, BuildLevel);
         SceneManager.Register(FreePlay, BuildLevel);
+        SceneManager.Register(AutoHelpMission, BuildLevel);
     }
 
     // ======================= helpers =======================
@@ -334,8 +336,9 @@ public static class Scenes
         pa.switch_increment = new int[n];
         pa.switch_increment[SwitchPoint] = 1;
 
-        // stations: 1, 2 and 3 passenger (platform on the right going +1), 4 cargo
-        int[][] st = { new[] { Bottom(100), Bottom(260) }, new[] { Bottom(400), Bottom(560) }, new[] { Top(560), Top(400) }, new[] { LoopN + 25, LoopN + 75 } };
+        // stations: 1, 2 and 3 passenger (platform on the right going +1), 4 cargo, 5 a short
+        // cargo track at the head of the siding (random tasks draw from all stations but the last)
+        int[][] st = { new[] { Bottom(100), Bottom(260) }, new[] { Bottom(400), Bottom(560) }, new[] { Top(560), Top(400) }, new[] { LoopN + 25, LoopN + 75 }, new[] { LoopN + 2, LoopN + 12 } };
         pa.stations = st;
         for (int s = 0; s < st.Length; s++)
         {
@@ -343,7 +346,7 @@ public static class Scenes
             {
                 int p = st[s][e];
                 pa.station_border[p] = e == 0 ? 1 : -1;
-                pa.station_type[p] = new[] { s == 3 ? 3 : 1 };
+                pa.station_type[p] = new[] { s >= 3 ? 3 : 1 };
                 pa.station_side[p] = new[] { 1 };
                 pa.semaphore[p] = 0;
             }
@@ -389,6 +392,11 @@ public static class Scenes
         MainTrain mt = train.GetComponent<MainTrain>();
         mt.start_cur = PlayerStart;
         mt.allow_door_open = true;
+        // the next-signal lamp in the cab
+        HUD_next_semaphore lamp = Go("HUD_next_semaphore", GameObject.Find("train_loco").transform, typeof(MeshRenderer), typeof(HUD_next_semaphore)).GetComponent<HUD_next_semaphore>();
+        lamp.color_red_on = Color.red;
+        lamp.color_yellow_on = Color.yellow;
+        lamp.color_green_on = Color.green;
 
         // free wagons at the cargo station, and an AI passenger train on the top straight
         FreeTrain cut = Train("FreeTrain_1", typeof(FreeTrain), new[] { "FreeTrain_1_wagon_1", "FreeTrain_1_wagon_2" }, false).GetComponent<FreeTrain>();
@@ -399,6 +407,15 @@ public static class Scenes
         ai.start_cur = Top(300);
         ai.station_type_to_use = 1;
         ai.allow_random_wagon_reverse = false;
+
+        // a road car driving round a small block inside the loop (route: its corners in order)
+        Transform road = Go("road_1", null).transform;
+        foreach (Vector3 corner in new[] { new Vector3(300, 0, 60), new Vector3(400, 0, 60), new Vector3(400, 0, 120), new Vector3(300, 0, 120) })
+            Go("point", road).transform.position = corner;
+        Car car = Go("car_1", null, typeof(Rigidbody), typeof(Car)).GetComponent<Car>();
+        car.car_id = 1;
+        car.route = road;
+        Go("body", car.transform, typeof(MeshRenderer));
 
         Go("TrainChecker", null, typeof(TrainChecker));
         GameObject fx = Go("Crash_FX", null, typeof(Crash_FX));
@@ -427,6 +444,7 @@ public static class Scenes
         main.GetComponent<Camera>().cullingMask = ~(1 << UiLayer);
         main.GetComponent<Camera>().farClipPlane = 3000;
         main.GetComponent<CameraPostProcess>().material = new Material { name = "postprocess" };
+        Go("FPSDisplay", null, typeof(FPSDisplay));
 
         BuildInterface();
     }
@@ -468,6 +486,7 @@ public static class Scenes
             Ui("Image_" + lamp + "_lamp", hud, 0, 0, 120, 120, typeof(Image));
         foreach (string img in new[] { "Image_TARGET_HL", "Image_OPEN_DOOR_door_1", "Image_OPEN_DOOR_door_2", "Image_OPEN_DOOR_PROGRESS", "Image_BUTTON_FOCUS", "Image_VINETKA" })
             Ui(img, hud, 0, 0, 120, 120, typeof(Image));
+        Add(GameObject.Find("Image_BUTTON_FOCUS"), typeof(FocusImageSize));
         Ui("Image_MISSION_PROGRESS", top, 0, 500, 600, 20, typeof(Image), typeof(MissionProgress));
         Ui("Image_TARGET_ARROW", hud, 0, 300, 120, 120, typeof(Image), typeof(Signal_Arrow_on_screen));
         Transform settings = Ui("SETTINGS_PARENT", hud, 0, 0, 600, 200).transform;
@@ -533,5 +552,11 @@ public static class Scenes
         ctrl.freetrainpool = new FreeTrain[100];
         ctrl.simpleTrainMaterial = new Material();
         ctrl.shadowCasterTrainMaterial = new Material();
+        ctrl.red_sprite = new Sprite { name = "red" };
+        ctrl.yellow_sprite = new Sprite { name = "yellow" };
+        ctrl.green_sprite = new Sprite { name = "green" };
+        ctrl.red_color = Color.red;
+        ctrl.yellow_color = Color.yellow;
+        ctrl.green_color = Color.green;
     }
 }

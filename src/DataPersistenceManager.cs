@@ -212,6 +212,7 @@ public class DataPersistenceManager : MonoBehaviour
         }
         catch (Exception e)
         {
+            GameObject.Find("Button_Back_from_Load").GetComponent<Button>().interactable = true;
             GameObject.Find("Panel_FreePlay_Menu").GetComponent<FreePlay_Menu>().ErrorWindow(LocalDictionary.dictionary["loadError"] + "\n" + e.Message);
         }
 

@@ -20,6 +20,8 @@ public class MainTrain : MonoBehaviour, IDataPersistence
     public int engine;                          // engine sound id (AudioManager)
     public int tifon;                           // horn sound ids
     public int svistok;
+    public string tifon_sound = "tifon_er2";    // horn sound names (AudioManager)
+    public string svistok_sound = "svistok_er2";
     public float max_speed = 70f;
     public float engine_force = 30000f;         // traction force of a healthy engine
     public float brake_force = 40000f;
@@ -384,6 +386,11 @@ public class MainTrain : MonoBehaviour, IDataPersistence
         if (audiomanager == null && GameObject.Find("AudioManager") != null)
         {
             audiomanager = GameObject.Find("AudioManager").GetComponent<AudioManager>();
+            if (audiomanager != null)
+            {
+                tifon = audiomanager.Get_Sound_Index(tifon_sound);
+                svistok = audiomanager.Get_Sound_Index(svistok_sound);
+            }
         }
     }
 

@@ -31,6 +31,7 @@ public class Messages : MonoBehaviour, IDataPersistence
     private Message[] messages;
     private int cur_message;
     private int last_added_message = -1;
+    private bool ctrl_crane_mode_last;
 
     private GameObject panel;
     private Transform content;
@@ -57,6 +58,16 @@ public class Messages : MonoBehaviour, IDataPersistence
         audiomanager = GameObject.Find("AudioManager").GetComponent<AudioManager>();
     }
 
+    // Crane mode is also switched in the pause menu during the game; the list follows the switch.
+    void Update()
+    {
+        if (controls.CTRL != null && controls.CTRL.crane_mode != ctrl_crane_mode_last)
+        {
+            ctrl_crane_mode_last = controls.CTRL.crane_mode;
+            crane_mode = ctrl_crane_mode_last;
+        }
+    }
+
     /// <summary>
     /// Adds the standing free-hunt message whose action offers a new random task, or activates the
     /// one already generated. It cannot be deleted, and there is only ever one.
@@ -80,7 +91,7 @@ public class Messages : MonoBehaviour, IDataPersistence
 
     /// <summary>
     /// Reports an AI train that crashed (kind 0), stopped without power (kind 1) or broke down
-    /// (kind 2). With crane mode (kind 0) or with crane mode or AI breakdowns (kinds 1 and 2) the
+    /// (kind 2), as a screen message and in the list. With crane mode (kind 0) or with crane mode or AI breakdowns (kinds 1 and 2) the
     /// message gets an action that shows the wagon on the map; otherwise it is a plain log line.
     /// A newer report on the same train replaces the older one.
     /// </summary>
@@ -92,6 +103,7 @@ public class Messages : MonoBehaviour, IDataPersistence
         else if (kind == 1)
             key = "message_train_no_power";
         string text = string.Format(LocalDictionary.dictionary[key], train_id);
+        ScreenMessages.SM.AddScreenMessage(text);
 
         Messages_list.RemoveAll(m => m.type == type_show_train && m.train_id == train_id);
         bool with_action = kind == 0 ? crane_mode : (crane_mode || AI_trains_breakdown);

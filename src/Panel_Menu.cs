@@ -9,6 +9,9 @@ public class Panel_Menu : MonoBehaviour
 {
     void Start()
     {
+        // A level left through its pause menu leaves time stopped and sound paused.
+        Time.timeScale = 1.0F;
+        AudioListener.pause = false;
         // The finished mission's "return_in_menu_link" was kept alive into this scene.
         GameObject link = GameObject.Find("return_in_menu_link");
         if (link == null)

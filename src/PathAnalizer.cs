@@ -129,6 +129,7 @@ public class PathAnalizer : MonoBehaviour
     private GameObject repair_highlight;
     private GameObject stop_position;
     private GameObject direction_arrow;
+    private Transform minimap_target;
     private bool target_marker_shown;
     private bool path_highlight_shown;
     private bool repair_highlight_shown;
@@ -2120,8 +2121,26 @@ public class PathAnalizer : MonoBehaviour
             target_marker.transform.position = pos;
             target_pos_for_signal_arrow = pos;
             target_marker_shown = true;
+            place_minimap_target(pos);
         }
         apply_visibility();
+    }
+
+    /// <summary>
+    /// The map's target sprite (beside the minimap camera; controls shows and hides it) goes over
+    /// the target, lifted 10 units so the minimap camera draws it above the track.
+    /// </summary>
+    private void place_minimap_target(Vector3 pos)
+    {
+        if (minimap_target == null && GameObject.Find("interface(Clone)") != null)
+        {
+            minimap_target = GameObject.Find("interface(Clone)").transform.Find("minimap_target");
+        }
+        if (minimap_target != null)
+        {
+            pos.y += 10;
+            minimap_target.position = pos;
+        }
     }
 
     /// <summary>

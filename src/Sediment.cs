@@ -27,7 +27,7 @@ public class Sediment : MonoBehaviour
     private Color cur_color;
     private float max_rate;
     private float substractOpacity;
-    private int fast_move_id;
+    private float fast_move_hold_left;
     private Transform cam;
 
     private void Start()
@@ -82,28 +82,17 @@ public class Sediment : MonoBehaviour
     /// <summary>
     /// Started by controls when the camera jumps far or changes cab side: the precipitation left at
     /// the old place is cleared and hidden, then faded back in. A newer jump takes over from an
-    /// older one.
+    /// older one. The fade runs in LateUpdate, so it ends even when controls stops its coroutines
+    /// (a restart right after a jump).
     /// </summary>
     public IEnumerator SetMaximumSubstractOpacityDuringFastMove()
     {
         Init();
-        int id = ++fast_move_id;
         substractOpacity = 1f;
+        fast_move_hold_left = fast_move_hold_time;
         ps.Clear(true);
         Apply();
-        float t = 0f;
-        while (t < fast_move_hold_time)
-        {
-            t += Time.deltaTime;
-            yield return null;
-            if (id != fast_move_id) yield break;
-        }
-        while (substractOpacity > 0f)
-        {
-            substractOpacity = Mathf.Max(0f, substractOpacity - Time.deltaTime / fast_move_fade_time);
-            yield return null;
-            if (id != fast_move_id) yield break;
-        }
+        yield break;
     }
 
     private void Apply()
@@ -131,6 +120,8 @@ public class Sediment : MonoBehaviour
             }
         }
         if (cam != null) sediment_object.transform.position = cam.position + Vector3.up * height_above_camera;
+        if (fast_move_hold_left > 0f) fast_move_hold_left -= Time.deltaTime;
+        else if (substractOpacity > 0f) substractOpacity = Mathf.Max(0f, substractOpacity - Time.deltaTime / fast_move_fade_time);
         Apply();
     }
 

@@ -610,6 +610,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
             
             cur_fxsound_image.gameObject.SetActive(true);
             cur_music_image.gameObject.SetActive(true);
+            cur_crane_mode_image.gameObject.SetActive(true);
 
             Time.timeScale = 0;
             AudioListener.pause = true;

@@ -295,6 +295,9 @@ public partial class controls : MonoBehaviour, IDataPersistence
 		freetrain_temp = null;
 
 		targetNumSave = -1;
+		// The accident check is started by name, so it is stopped by name before the target setup
+		// below starts it again for a coupling target.
+		StopCoroutine("Check_Target_Pereodicaly_For_Accident");
 		// Target setup and control layout run after the counters are reset, because they read the
 		// cleared state.
 		Set_Target_Train_at_Start();
@@ -303,9 +306,6 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
 		StartCoroutine(train_power_check_coroutine());
 
-		// The accident check is started by name, so it is stopped by name here in case it was
-		// started again after StopAllCoroutines.
-		StopCoroutine("Check_Target_Pereodicaly_For_Accident");
 		locomotive_indicator.gameObject.SetActive(false);
 
 		if (missionProgress != null)

@@ -77,4 +77,119 @@ public class MenuTests
         PlayerLoop.Frame(0.02f);
         Assert.False(other.activeSelf);
     }
+
+    static void Press(string button)
+    {
+        GameObject.Find(button).GetComponent<Button>().onClick.Invoke();
+        PlayerLoop.Frame(0.02f);
+    }
+
+    static void Escape()
+    {
+        Input.SetKey(KeyCode.Escape, true);
+        PlayerLoop.Frame(0.02f);
+        Input.SetKey(KeyCode.Escape, false);
+        PlayerLoop.Frame(0.02f);
+    }
+
+    [Fact]
+    public void The_back_key_closes_the_topmost_menu_panel()
+    {
+        Game.Load(Scenes.Menu);
+        Press("Button_FreePlay");
+        Press("Button_Load");
+
+        Escape();
+        Assert.Null(GameObject.Find("Panel_Load"));
+        Assert.NotNull(GameObject.Find("Panel_FreePlay_Menu"));
+        Escape();
+        Assert.Null(GameObject.Find("Panel_FreePlay_Menu"));
+        Assert.NotNull(GameObject.Find("Panel_Menu"));
+
+        Press("Button_Settings");
+        Escape();
+        Assert.Null(GameObject.Find("Panel_Settings_Menu"));
+        Assert.NotNull(GameObject.Find("Panel_Menu"));
+        Assert.False(PlayerLoop.QuitRequested);
+        Escape();
+        Assert.True(PlayerLoop.QuitRequested);
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void Choosing_a_language_changes_the_texts_and_is_remembered()
+    {
+        Game.Load(Scenes.Menu);
+        Resources.Register("Russian/dictionary", new TextAsset("okay=Хорошо\rload=Загрузить"));
+        Press("Button_Settings");
+        Text label = Game.Child(GameObject.Find("Panel_Settings_Menu"), "Text_OK", typeof(Text)).GetComponent<Text>();
+        label.gameObject.AddComponent<LocalizeText>().key = "okay";
+        PlayerLoop.Frame(0.02f);
+        Assert.Equal("OK", label.text);
+
+        Press("Button_Russian");
+        Assert.Equal("Хорошо", label.text);
+        Assert.Equal("Загрузить", LocalDictionary.dictionary["load"]);
+        Assert.Equal("Russian", PlayerPrefs.GetString("Language"));
+
+        // A language without a dictionary shows English.
+        GameObject.Find("LocalizeMain").GetComponent<LocalizeMain>().SetCurrentLanguage("German");
+        Assert.Equal("OK", label.text);
+        Assert.Equal("Load", LocalDictionary.dictionary["load"]);
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void The_menu_canvas_matches_height_on_a_wide_screen()
+    {
+        Game.Load(Scenes.Menu);
+        CanvasScaler scaler = GameObject.Find("Canvas").GetComponent<CanvasScaler>();
+        Assert.Equal(0f, scaler.matchWidthOrHeight);
+        try
+        {
+            Screen.SetResolution(2400, 1080, true);
+            PlayerLoop.Frame(0.02f);
+            Assert.Equal(1f, scaler.matchWidthOrHeight);
+        }
+        finally
+        {
+            Screen.SetResolution(1920, 1080, true);
+        }
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void A_scene_loading_from_the_menu_moves_the_progress_bar()
+    {
+        Game.Load(Scenes.Menu);
+        Slider slider = GameObject.Find("Slider_Progress").GetComponent<Slider>();
+        // A level would clash with the menu's own objects ("path", "Canvas"): an empty scene.
+        SceneManager.Register("loading", () => new GameObject("Loaded"));
+        GameObject.Find("LoadSceneWithProgress").GetComponent<LoadSceneWithProgress>().LoadScene("loading");
+        var seen = new System.Collections.Generic.List<float>();
+        for (int i = 0; i < 6; i++)
+        {
+            PlayerLoop.Frame(0.02f);
+            seen.Add(slider.value);
+        }
+        Assert.Contains(seen, v => v > 0f && v < 1f);
+        Assert.Equal(1f, seen[seen.Count - 1], 3);
+        Assert.NotNull(GameObject.Find("Loaded"));
+        Assert.NotNull(GameObject.Find("Panel_Menu"));
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void The_menu_train_stands_on_its_path_wagon_behind_wagon()
+    {
+        Game.Load(Scenes.Menu);
+        float[] x = new[] { "menu_loco", "menu_coach_1", "menu_coach_2" }.Select(n => GameObject.Find(n).transform.position.x).ToArray();
+        // Start point 130 is at x 260: each wagon's front axle 3 m behind the one before's rear
+        // (14 m wheelbase, 3 m overhangs, 0.4 m coupling).
+        Assert.Equal(257f, x[0], 2);
+        Assert.Equal(236.6f, x[1], 2);
+        Assert.Equal(216.2f, x[2], 2);
+        Assert.Equal(0f, GameObject.Find("menu_coach_2").transform.position.z, 3);
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
 }

@@ -339,7 +339,15 @@ namespace UnityEngine
                 copy = nl;
                 return true;
             }
-            if (IsEvent(type) || IsUserSerializable(type))
+            // Listeners added at run time (AddListener) are not serialized: a clone's events start
+            // without them, as in Unity.
+            if (IsEvent(type))
+            {
+                copy = Activator.CreateInstance(type, true);
+                map[value] = copy;
+                return true;
+            }
+            if (IsUserSerializable(type))
             {
                 object n = RuntimeHelpers.GetUninitializedObject(type);
                 map[value] = n;

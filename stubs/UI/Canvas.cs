@@ -27,7 +27,8 @@ namespace UnityEngine
 
     public class CanvasGroup : Behaviour
     {
-        public float alpha = 1f;
+        float m_alpha = 1f;
+        public float alpha { get { return m_alpha; } set { m_alpha = Mathf.Clamp01(value); } }
         public bool interactable = true;
         public bool blocksRaycasts = true;
         public bool ignoreParentGroups;

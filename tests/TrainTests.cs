@@ -1,0 +1,255 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+public class TrainTests
+{
+    static MainTrain Train { get { return controls.CTRL.train; } }
+    static Transform Loco { get { return GameObject.Find("train_loco").transform; } }
+    static string SpeedText { get { return GameObject.Find("Text_SPEED").GetComponent<Text>().text; } }
+
+    // A short left click on the object where the main camera shows it.
+    static void Click(GameObject go)
+    {
+        Camera cam = GameObject.Find("Main Camera").GetComponent<Camera>();
+        Vector3 p = cam.WorldToScreenPoint(go.transform.TransformPoint(go.GetComponent<BoxCollider>().center));
+        Input.SetMousePosition(new Vector3(p.x, p.y, 0f));
+        Input.SetMouseButton(0, true);
+        PlayerLoop.Frame(0.02f);
+        Input.SetMouseButton(0, false);
+        PlayerLoop.Frame(0.02f);
+    }
+
+    static void Press(string button)
+    {
+        Input.SetButton(button, true);
+        PlayerLoop.Frame(0.02f);
+        Input.SetButton(button, false);
+        PlayerLoop.Frame(0.02f);
+    }
+
+    [Fact]
+    public void Throttle_moves_the_train_along_the_track_and_the_brake_stops_it()
+    {
+        Game.Load(Scenes.Mission);
+        PlayerLoop.Run(1f);
+        Vector3 start = Loco.position;
+
+        Input.SetAxis("Vertical", 1);
+        PlayerLoop.Run(5f);
+        Assert.True(Loco.position.x > start.x + 1);
+        Assert.NotEqual("000", SpeedText);
+
+        Input.SetAxis("Vertical", -1);
+        Assert.True(Game.RunUntil(() => Train.speed == 0, 60f));
+        PlayerLoop.Run(1f);
+        Vector3 stopped = Loco.position;
+        PlayerLoop.Run(2f);
+        Assert.Equal(stopped, Loco.position);
+        Assert.Equal("000", SpeedText);
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void Reverse_runs_the_train_the_other_way()
+    {
+        Game.Load(Scenes.Mission);
+        PlayerLoop.Run(1f);
+        Vector3 start = GameObject.Find("train_coach_2").transform.position;
+
+        Press("Reverse");
+        Assert.True(Train.reversed);
+        Input.SetAxis("Vertical", 1);
+        PlayerLoop.Run(5f);
+        Assert.True(GameObject.Find("train_coach_2").transform.position.x < start.x - 1);
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void Doors_open_only_at_standstill()
+    {
+        Game.Load(Scenes.Mission);
+        PlayerLoop.Run(1f);
+        Transform door = GameObject.Find("train_coach_1/parent/doors/dver001").transform;
+        Vector3 closed = door.localPosition;
+
+        Input.SetAxis("Vertical", 1);
+        PlayerLoop.Run(2f);
+        Press("Opendoors");
+        PlayerLoop.Run(1.5f);
+        Assert.False(Train.doors_status);
+        Assert.Equal(closed, door.localPosition);
+
+        Input.SetAxis("Vertical", -1);
+        Assert.True(Game.RunUntil(() => Train.speed == 0, 60f));
+        Input.SetAxis("Vertical", 0);
+        Press("Opendoors");
+        PlayerLoop.Run(1.5f);
+        Assert.True(Train.doors_status);
+        Assert.NotEqual(closed, door.localPosition);
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void The_horn_button_plays_the_horn_of_the_train()
+    {
+        Game.Load(Scenes.Mission);
+        PlayerLoop.Run(1f);
+
+        Input.SetButton("Horn", true);
+        PlayerLoop.Run(0.5f);
+        AudioSource horn = Loco.GetComponentInChildren<AudioSource>();
+        Assert.NotNull(horn);
+        Assert.True(horn.isPlaying);
+        Assert.StartsWith("tifon", GameObject.Find("AudioManager").GetComponent<AudioManager>().sounds[Train.tifon].name);
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    // Drives up to the end of the standing cut and stops there: fast while far, then creeping.
+    static void DriveUpTo(FreeTrain cut)
+    {
+        for (float t = 0; t < 200; t += 0.1f)
+        {
+            float gap = Vector3.Distance(Train.pos, cut.pos_for_reverse);
+            if (gap < 1.5f) break;
+            float target = gap > 40 ? 15 : 1.5f;
+            Input.SetAxis("Vertical", Train.speed < target ? 1 : -1);
+            PlayerLoop.Run(0.1f);
+        }
+        Input.SetAxis("Vertical", -1);
+        Game.RunUntil(() => Train.speed == 0, 20f);
+        Input.SetAxis("Vertical", 0);
+        PlayerLoop.Frame(0.02f);
+    }
+
+    [Fact]
+    public void Coupling_takes_the_standing_wagons_along_and_uncoupling_leaves_them_as_a_free_train()
+    {
+        Game.Load(Scenes.FreePlay);
+        PlayerLoop.Run(1f);
+        FreeTrain cut = GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>();
+        Press("SwitchTrack");
+        DriveUpTo(cut);
+        Press("Couple");
+        Assert.Equal(5, Train.Real_wagon_count);
+        Assert.False(cut.enabled);
+        Assert.NotNull(GameObject.Find("disconnect_indicator"));
+        Transform wagon = GameObject.Find("FreeTrain_1_wagon_1").transform;
+
+        // pulled out backwards, the wagons keep their place behind the locomotive
+        Press("Reverse");
+        float gap = Vector3.Distance(wagon.position, Loco.position);
+        Vector3 was = wagon.position;
+        Input.SetAxis("Vertical", 1);
+        PlayerLoop.Run(3f);
+        Input.SetAxis("Vertical", -1);
+        Assert.True(Game.RunUntil(() => Train.speed == 0, 20f));
+        Input.SetAxis("Vertical", 0);
+        Assert.True(Vector3.Distance(was, wagon.position) > 10);
+        Assert.True(Mathf.Abs(gap - Vector3.Distance(wagon.position, Loco.position)) < 1);
+
+        // the coupler behind the locomotive: a click on it, then uncouple
+        Click(GameObject.Find("train_loco"));
+        Press("Decouple");
+        PlayerLoop.Run(1f);
+        Assert.Equal(3, Train.Real_wagon_count);
+        Assert.True(cut.enabled);
+        Assert.Null(GameObject.Find("disconnect_indicator"));
+        Assert.Equal(cut, wagon.GetComponent<TrainCollisionMain>().ftcur);
+        Vector3 left = wagon.position;
+        Input.SetAxis("Vertical", 1);
+        PlayerLoop.Run(3f);
+        Assert.Equal(left, wagon.position);
+        Assert.True(Vector3.Distance(Loco.position, left) > gap + 10);
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void A_diesel_burns_fuel_while_driving_and_refuels_standing_at_the_cargo_station()
+    {
+        Game.Fresh();
+        Scenes.RegisterAll();
+        SceneManager.LoadScene(Scenes.FreePlay);
+        GameObject.Find("train").GetComponent<MainTrain>().is_electric = false;
+        PlayerLoop.Run(1f);
+        Slider fuel = GameObject.Find("Slider_FUEL").GetComponent<Slider>();
+        Assert.Equal(1f, fuel.value);
+
+        Press("SwitchTrack");
+        DriveUpTo(GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>());
+        PlayerLoop.Run(1f);
+        float burnt = fuel.value;
+        Assert.True(burnt < 1f);
+        Assert.Equal(3, Train.station_type_cur);
+        PlayerLoop.Run(6f);
+        Assert.True(fuel.value > burnt);
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void The_train_the_free_wagons_and_the_cars_come_back_from_a_save_as_they_were()
+    {
+        Game.Fresh();
+        Random.InitState(5);
+        Scenes.RegisterAll();
+        SceneManager.LoadScene(Scenes.Menu);
+        PlayerLoop.Frame(0.02f);
+        GameObject.Find("Button_FreePlay").GetComponent<Button>().onClick.Invoke();
+        GameObject.Find("Button_Start_FreePlay").GetComponent<Button>().onClick.Invoke();
+        PlayerLoop.Run(0.5f);
+
+        // couple the cut, leave its first wagon behind and back away
+        Press("SwitchTrack");
+        DriveUpTo(GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>());
+        Press("Couple");
+        Click(GameObject.Find("FreeTrain_1_wagon_2"));
+        Press("Decouple");
+        PlayerLoop.Run(0.5f);
+        Press("Reverse");
+        Input.SetAxis("Vertical", 1);
+        PlayerLoop.Run(3f);
+        Input.SetAxis("Vertical", -1);
+        Assert.True(Game.RunUntil(() => Train.speed == 0, 20f));
+        Input.SetAxis("Vertical", 0);
+        Press("Pause");
+
+        TrainCollisionMain left = GameObject.Find("FreeTrain_1_wagon_1").GetComponent<TrainCollisionMain>();
+        TrainCollisionMain taken = GameObject.Find("FreeTrain_1_wagon_2").GetComponent<TrainCollisionMain>();
+        Assert.Equal(1, left.collision_type);
+        Assert.Equal(0, taken.collision_type);
+        string[] names = { "train_loco", "train_coach_2", "FreeTrain_1_wagon_1", "FreeTrain_1_wagon_2", "car_1" };
+        Vector3[] was = new Vector3[names.Length];
+        for (int i = 0; i < names.Length; i++) was[i] = GameObject.Find(names[i]).transform.position;
+        string holder = left.ftcur.name;
+        DataPersistenceManager.DPM.CheckIfFileExistAndSave("yard");
+        Press("Pause");
+
+        SceneManager.LoadScene(Scenes.Menu);
+        PlayerLoop.Frame(0.02f);
+        GameObject.Find("Button_FreePlay").GetComponent<Button>().onClick.Invoke();
+        GameObject.Find("Button_Load").GetComponent<Button>().onClick.Invoke();
+        PlayerLoop.Frame(0.02f);
+        GameObject.Find("Panel_Load/Scroll Parent/Scroll View/Viewport/Content/File/Button_Action").GetComponent<Button>().onClick.Invoke();
+        PlayerLoop.Run(0.1f);
+
+        Assert.Equal(Scenes.FreePlay, SceneManager.GetActiveScene().name);
+        for (int i = 0; i < names.Length; i++)
+            Assert.True(Vector3.Distance(was[i], GameObject.Find(names[i]).transform.position) < 1f, names[i]);
+        left = GameObject.Find("FreeTrain_1_wagon_1").GetComponent<TrainCollisionMain>();
+        taken = GameObject.Find("FreeTrain_1_wagon_2").GetComponent<TrainCollisionMain>();
+        Assert.Equal(4, Train.Real_wagon_count);
+        Assert.Equal(Train, taken.mtcur);
+        Assert.Equal(0, taken.collision_type);
+        Assert.Equal(holder, left.ftcur.name);
+        Assert.True(left.ftcur.enabled);
+        Assert.Equal(1, left.collision_type);
+
+        // it drives on the way it went, away from the wagon left behind
+        Input.SetAxis("Vertical", 1);
+        PlayerLoop.Run(3f);
+        Assert.True(Vector3.Distance(Loco.position, was[2]) > Vector3.Distance(was[0], was[2]) + 1);
+        Assert.True(Vector3.Distance(was[2], left.transform.position) < 0.01f);
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+}
