@@ -402,6 +402,8 @@ public static class Scenes
         FreeTrain cut = Train("FreeTrain_1", typeof(FreeTrain), new[] { "FreeTrain_1_wagon_1", "FreeTrain_1_wagon_2" }, false).GetComponent<FreeTrain>();
         cut.train_id = 11001;
         cut.start_cur = LoopN + 70;
+        // its first wagon is a snowplow: the plough and its lower blade
+        foreach (string part in new[] { "Plug", "PlugNiz" }) Go(part, GameObject.Find("FreeTrain_1_wagon_1/parent").transform);
         DummyTrain ai = Train("D_ai_1", typeof(DummyTrain), new[] { "D_ai_1_loco", "D_ai_1_coach_1", "D_ai_1_coach_2" }, true).GetComponent<DummyTrain>();
         ai.train_id = 1;
         ai.start_cur = Top(300);
@@ -449,12 +451,12 @@ public static class Scenes
         BuildInterface();
     }
 
-    // The interface: its camera (with controls) far below the world, looking at the canvas;
-    // the minimap camera and markers. Everything a click must find has a box on the UI layer.
+    // The interface: its camera (with controls) at the world's origin, where CrashCollidersManager
+    // on it places its zones by world position, looking at the canvas; the minimap camera and
+    // markers. Everything a click must find has a box on the UI layer, which world rays skip.
     static void BuildInterface()
     {
         Transform root = Go("interface(Clone)", null).transform;
-        root.position = new Vector3(0, -1000, 0);
         Camera mc = Go("Camera_minimap", root, typeof(Camera), typeof(CameraMinimap)).GetComponent<Camera>();
         mc.orthographic = true;
         mc.cullingMask = ~(1 << UiLayer);

@@ -4,7 +4,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The in-game message list shown in "Canvas/Panel_Messages", reached as Messages.MES. It holds
-/// messages with an action (the free-hunt random task, crashed or stopped AI trains to go to) and
+/// messages with an action (the free-hunt random task, the snowdrifts to clear, crashed or stopped
+/// AI trains to go to) and
 /// a short log of plain lines (a ring of log_size). The panel lists the log first and the
 /// messages with actions below it, one row each, cloned from the template row
 /// "Scroll View/Viewport/Content/Message": time text, message text, action button, delete button
@@ -25,6 +26,7 @@ public class Messages : MonoBehaviour, IDataPersistence
     // Message_with_actions.type values.
     private const int type_random_task = 1;
     private const int type_show_train = 2;
+    private const int type_snow_task = 3;
 
     private List<Message_with_actions> Messages_list = new List<Message_with_actions>();
     // The log ring: cur_message lines are stored, the newest in slot last_added_message.
@@ -80,6 +82,20 @@ public class Messages : MonoBehaviour, IDataPersistence
                 return;
         }
         add_message(new Message_with_actions(LocalDictionary.dictionary["message_random_task"], type_random_task, false));
+    }
+
+    /// <summary>
+    /// Adds the standing free-hunt message whose action makes clearing the snowdrifts the task and
+    /// shows the first drift on the map; there is only ever one.
+    /// </summary>
+    public void add_snow_task()
+    {
+        for (int i = 0; i < Messages_list.Count; i++)
+        {
+            if (Messages_list[i].type == type_snow_task)
+                return;
+        }
+        add_message(new Message_with_actions(LocalDictionary.dictionary["message_gotosnow"], type_snow_task, false));
     }
 
     public void SetParamsAfterLoad(bool crane_mode, bool AI_trains_breakdown, bool train_breakdown)
@@ -320,6 +336,13 @@ public class Messages : MonoBehaviour, IDataPersistence
                 // The task-type question; the task generator closes this panel when it is done.
                 controls.CTRL.random_task_selection_window();
             }
+            return;
+        }
+        if (m.type == type_snow_task)
+        {
+            // Closes this panel and opens the map on the first drift.
+            controls.CTRL.generate_snow_clean_task();
+            controls.CTRL.set_target_to_snow_and_show();
             return;
         }
         if (m.tc == null)

@@ -87,6 +87,8 @@ public class Snowdrifts : MonoBehaviour, IDataPersistence
             {
                 d.enabled = false;
                 d.go.SetActive(false);
+                // controls checks whether the task is done, or moves the arrow to the next drift
+                controls.CTRL.Check_Snow_Pereodicaly_For_Clean_Run();
             }
         }
     }
@@ -162,6 +164,11 @@ public class Snowdrifts : MonoBehaviour, IDataPersistence
         }
         randomSnowdriftsGeneratorState = 2;
         generateSnowdrifts_running = false;
+        // in free hunt the message list offers the drifts as a task
+        if (controls.CTRL != null && controls.CTRL.free_hunt_mode && drifts.Count > 0 && Messages.MES != null)
+        {
+            Messages.MES.add_snow_task();
+        }
     }
 
     /// <summary>

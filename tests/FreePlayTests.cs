@@ -1,0 +1,262 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+public class FreePlayTests
+{
+    // Free play started from the menu with the stored settings: task 0 is free hunt, 1 passenger.
+    static controls StartFreePlay(int task = 0, int missionComplete = 0, int season = 0, int sediment = 0)
+    {
+        Game.Fresh();
+        Scenes.RegisterAll();
+        PlayerPrefs.SetFloat("Version", 1f);
+        PlayerPrefs.SetInt("Available_Points", 1000);
+        PlayerPrefs.SetInt("Freeplay_Task", task);
+        PlayerPrefs.SetInt("MissionComplete", missionComplete);
+        PlayerPrefs.SetInt("Season", season);
+        PlayerPrefs.SetInt("Freeplay_Sediment", sediment);
+        SceneManager.LoadScene(Scenes.Menu);
+        PlayerLoop.Frame(0.02f);
+        Press("Button_FreePlay");
+        Press("Button_Start_FreePlay");
+        PlayerLoop.Run(0.5f);
+        Assert.Equal(Scenes.FreePlay, SceneManager.GetActiveScene().name);
+        return controls.CTRL;
+    }
+
+    static void Press(string button)
+    {
+        GameObject.Find(button).GetComponent<Button>().onClick.Invoke();
+        PlayerLoop.Frame(0.02f);
+    }
+
+    // A left click on the object's screen point through the given camera.
+    static void Click(GameObject go, Camera cam)
+    {
+        Input.SetMousePosition(cam.WorldToScreenPoint(go.transform.TransformPoint(go.GetComponent<BoxCollider>().center)));
+        Input.SetMouseButton(0, true);
+        PlayerLoop.Frame(0.02f);
+        Input.SetMouseButton(0, false);
+        PlayerLoop.Frame(0.02f);
+    }
+
+    static void Click(string uiImage) { Click(GameObject.Find(uiImage), GameObject.Find("Interface Camera").GetComponent<Camera>()); }
+
+    static void Tap(string button)
+    {
+        Input.SetButton(button, true);
+        PlayerLoop.Frame(0.02f);
+        Input.SetButton(button, false);
+        PlayerLoop.Frame(0.02f);
+    }
+
+    // Drives slowly up to the standing cut until the couplers meet.
+    static void DriveUpTo(MainTrain train, FreeTrain cut)
+    {
+        Assert.True(Game.RunUntil(() =>
+        {
+            float gap = Vector3.Distance(train.pos, cut.pos_for_reverse);
+            Input.SetAxis("Vertical", train.speed < (gap > 40 ? 15 : 1.5f) ? 1 : -1);
+            return gap < 1.5f;
+        }, 200f));
+        Input.SetAxis("Vertical", -1);
+        Assert.True(Game.RunUntil(() => train.speed == 0, 10f));
+        Input.SetAxis("Vertical", 0);
+    }
+
+    static string Screen() { return GameObject.Find("Text_SCREEN_MESSAGE").GetComponent<Text>().text; }
+
+    [Fact]
+    public void Free_hunt_adds_its_targets_shows_its_hint_and_offers_a_random_task()
+    {
+        controls ctrl = StartFreePlay();
+        Assert.Equal(new[] { 0, -100, -100, 0, 11, 8 }, ctrl.targets.Select(t => t.type).ToArray());
+        Assert.True(Game.RunUntil(() => Screen() == LocalDictionary.dictionary["message_freehunt"], 3f));
+
+        Click("Image_MESSAGES");
+        Transform row = GameObject.Find("Panel_Messages/Scroll View/Viewport/Content/Message").transform;
+        Assert.Equal(LocalDictionary.dictionary["message_random_task"], row.GetChild(1).GetComponent<Text>().text);
+        Assert.Equal(LocalDictionary.dictionary["random_task_btn"], row.GetChild(2).GetChild(0).GetComponent<Text>().text);
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void A_random_passenger_task_from_the_messages_is_done_by_boarding_at_its_station()
+    {
+        controls ctrl = StartFreePlay();
+        Random.InitState(3);
+        Click("Image_MESSAGES");
+        Press("Button_Action");
+        Assert.Equal(LocalDictionary.dictionary["target_type_question"], GameObject.Find("Text_Message_v2").GetComponent<Text>().text);
+        Press("Button_1_v2");
+        GameObject panel = GameObject.Find("Panel_Messages");
+        Assert.True(Game.RunUntil(() => !panel.activeSelf, 5f));
+        Assert.Equal(LocalDictionary.dictionary["task_is_generated"], Screen());
+        Assert.Equal(new[] { 0, 0 }, new[] { ctrl.targets[1].type, ctrl.targets[2].type });
+        Assert.Equal(new[] { 2, 3 }, new[] { ctrl.targets[1].station, ctrl.targets[2].station });
+
+        // to passenger station 2 (points 200..280), stop there and open the doors
+        PlayerLoop.Run(60f);
+        Input.SetAxis("Vertical", 1);
+        Assert.True(Game.RunUntil(() => ctrl.train.cur >= 215, 60f));
+        Input.SetAxis("Vertical", -1);
+        Assert.True(Game.RunUntil(() => ctrl.train.speed == 0, 30f));
+        Input.SetAxis("Vertical", 0);
+        Tap("Opendoors");
+        Assert.True(Game.RunUntil(() => ctrl.currentTarget == 2, 10f));
+        PlayerLoop.Run(6f);
+        Assert.Equal("00200", GameObject.Find("Text_SCORES").GetComponent<Text>().text);
+        Assert.Equal(1200, PlayerPrefs.GetInt("Available_Points"));
+        // the done task is replaced by a new one at the station not in use
+        Assert.Equal(new[] { 0, 1 }, new[] { ctrl.targets[1].type, ctrl.targets[1].station });
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void A_random_freight_task_sends_the_player_for_the_free_wagons_and_to_a_cargo_station()
+    {
+        controls ctrl = StartFreePlay();
+        Random.InitState(1);
+        Click("Image_MESSAGES");
+        Press("Button_Action");
+        Press("Button_2_v2");
+        GameObject panel = GameObject.Find("Panel_Messages");
+        Assert.True(Game.RunUntil(() => !panel.activeSelf, 10f));
+        Assert.Equal(LocalDictionary.dictionary["task_is_generated"], Screen());
+        Assert.Equal(new[] { 2, 1 }, new[] { ctrl.targets[1].type, ctrl.targets[2].type });
+        Assert.Equal("FreeTrain_1", ctrl.targets[1].targetString);
+        Assert.Equal(4, ctrl.targets[2].station);
+        Assert.Equal(1, ctrl.currentTarget);
+
+        // couple the cut, then pull it back into the free stretch of the cargo track
+        Tap("SwitchTrack");
+        DriveUpTo(ctrl.train, GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>());
+        Tap("Couple");
+        Assert.Equal(2, ctrl.currentTarget);
+        Tap("Reverse");
+        Assert.True(Game.RunUntil(() =>
+        {
+            Input.SetAxis("Vertical", ctrl.train.speed < 2 ? 1 : 0);
+            return ctrl.currentTarget != 2;
+        }, 60f));
+        Input.SetAxis("Vertical", -1);
+        PlayerLoop.Run(6f);
+        Assert.True(ctrl.targets[2].completeTime > 0);
+        Assert.Equal("00200", GameObject.Find("Text_SCORES").GetComponent<Text>().text);
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void A_click_on_an_AI_train_asks_it_to_stop_or_to_back_off()
+    {
+        controls ctrl = StartFreePlay();
+        DummyTrain ai = GameObject.Find("D_ai_1").GetComponent<DummyTrain>();
+        GameObject coach = GameObject.Find("D_ai_1_coach_1");
+        Assert.True(Game.RunUntil(() => ai.speed > 5, 60f));
+        GameObject dialog = GameObject.Find("Canvas").transform.Find("Panel_Dialog").gameObject;
+
+        // stop
+        Tap("Map");
+        Click(coach, GameObject.Find("Camera_minimap").GetComponent<Camera>());
+        Assert.Equal(LocalDictionary.dictionary["ask_bot"], GameObject.Find("Text_Message").GetComponent<Text>().text);
+        Press("Button_1");
+        Assert.False(dialog.activeSelf);
+        Assert.True(Game.RunUntil(() => ai.speed == 0, 10f));
+        int stoppedAt = ai.cur;
+        PlayerLoop.Run(5f);
+        Assert.Equal(stoppedAt, ai.cur);
+
+        // back off: it reverses and drives away the way it came
+        Tap("Map");
+        Click(coach, GameObject.Find("Camera_minimap").GetComponent<Camera>());
+        Press("Button_2");
+        Assert.True(Game.RunUntil(() => ai.speed > 5, 10f));
+        Assert.True(ai.reversed);
+        Assert.Equal(-1, ai.increment);
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void A_worn_train_breaks_its_wheels_on_a_hard_brake_and_is_mended_at_the_depot()
+    {
+        controls ctrl = StartFreePlay(missionComplete: 17);
+        ctrl.train.resource = 0f;               // worn out (wear comes with thousands of metres)
+        Random.InitState(13);
+        float until = Time.time + 6.5f;
+        Game.RunUntil(() =>
+        {
+            Input.SetAxis("Vertical", ctrl.train.speed < 25 ? 1 : 0);
+            return Time.time > until;
+        }, 10f);
+        Input.SetAxis("Vertical", -1);
+        Assert.True(Game.RunUntil(() => Screen() == LocalDictionary.dictionary["message_breakdownwheelshelp"], 5f));
+        Assert.True(GameObject.Find("Image_SPEED_LIMIT").activeInHierarchy);
+        Assert.Equal("100", GameObject.Find("Text_SPEED_LIMIT_TEXT").GetComponent<Text>().text);
+
+        // stopped at the cargo station, the depot mends the wheels
+        Tap("SwitchTrack");
+        DriveUpTo(ctrl.train, GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>());
+        float score = ctrl.score;
+        Assert.True(Game.RunUntil(() => GameObject.Find("Image_SPEED_LIMIT") == null, 20f));
+        Assert.False(ctrl.train.contains_broken_wheels_wagon);
+        PlayerLoop.Run(3f);
+        Assert.Equal(50, Mathf.RoundToInt(ctrl.score - score));
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void A_sorting_task_is_refused_when_no_free_train_is_mixed_enough()
+    {
+        controls ctrl = StartFreePlay();
+        ctrl.level_with_sorting_hill = true;    // as a level with a sorting hill sets it
+        Random.InitState(2);
+        Click("Image_MESSAGES");
+        Press("Button_Action");
+        Assert.Equal(LocalDictionary.dictionary["target_sort"], GameObject.Find("Text_btn3_v2").GetComponent<Text>().text);
+        Press("Button_3_v2");
+        Assert.True(Game.RunUntil(() => Screen() == LocalDictionary.dictionary["task_is_not_generated"], 10f));
+        Assert.Equal(-100, ctrl.targets[1].type);
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void Snowdrifts_offered_in_the_messages_are_cleared_by_the_snowplow_one_after_another()
+    {
+        controls ctrl = StartFreePlay(missionComplete: 17, season: 2, sediment: 1);
+        Tap("SwitchTrack");
+        DriveUpTo(ctrl.train, GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>());
+        Tap("Couple");
+        Assert.True(ctrl.train.contains_snowplow_wagon);
+        Tap("Reverse");
+
+        // drifts laid anew from a seeded start: from the switch back along the main line
+        Random.InitState(32);
+        Snowdrifts.SD.RunRandomSnowdriftsGenerator();
+        Assert.True(Game.RunUntil(() => !Snowdrifts.SD.generateSnowdrifts_running, 5f));
+        Click("Image_MESSAGES");
+        Transform row = GameObject.Find("Panel_Messages/Scroll View/Viewport/Content").transform.GetChild(1);
+        Assert.Equal(LocalDictionary.dictionary["message_gotosnow"], row.GetChild(1).GetComponent<Text>().text);
+        row.GetChild(2).GetComponent<Button>().onClick.Invoke();
+        PlayerLoop.Frame(0.02f);
+        Assert.Equal(11, ctrl.targets[ctrl.currentTarget].type);
+        Assert.NotNull(GameObject.Find("Panel_Minimap"));
+        Assert.Equal(Snowdrifts.SD.GetSnowdriftPosition(0), PathAnalizer.PA.target_pos_for_signal_arrow);
+        Tap("Map");
+
+        Input.SetButton("Snowplow", true);
+        PlayerLoop.Run(0.5f);
+        Input.SetButton("Snowplow", false);
+        Assert.True(Game.RunUntil(() => ctrl.train.snowplow_mode == 1, 5f));
+        Assert.True(Game.RunUntil(() =>
+        {
+            Input.SetAxis("Vertical", ctrl.train.speed < 10 ? 1 : 0);
+            return Snowdrifts.SD.GetSnowdriftIsClear(0);
+        }, 120f));
+        Vector3 next = Snowdrifts.SD.GetSnowdriftPosition(1);
+        Assert.True(Game.RunUntil(() => PathAnalizer.PA.target_pos_for_signal_arrow == next, 5f));
+        Assert.Equal(1, Snowdrifts.SD.GetFirstSnowdriftNotClear());
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+}
