@@ -284,10 +284,12 @@ public static class Scenes
     // z = 0 from x = 0 to 800 (+1 runs towards +x), a half circle, the top straight z = 200 back,
     // a half circle. Passenger stations 1 (x 100..260) and 2 (x 400..560) on the bottom
     // straight, 3 on the top straight; at x = 620 a switch facing +1 leads to the siding
-    // (points LoopN..LoopN+79, z = -20, dead end at x = 780) with the cargo station 4.
+    // (points LoopN..LoopN+79, z = -20, dead end at x = 780) with the cargo station 4. Beside
+    // the siding, not joined to any track, a depot track (points Depot..Depot+49, z = -30, x = 700
+    // to 798, a dead end at both ends) where a second locomotive stands.
 
     const float StraightLength = 800f, Radius = 100f;
-    public const int LoopN = 1114, SidingN = 80;
+    public const int LoopN = 1114, SidingN = 80, Depot = LoopN + SidingN, DepotN = 50;
     public const int SwitchPoint = 310, PlayerStart = 120;
     static readonly float Perimeter = 2 * StraightLength + 2 * Mathf.PI * Radius;
     static float Spacing { get { return Perimeter / LoopN; } }
@@ -309,7 +311,7 @@ public static class Scenes
 
     static void BuildTrack(PathAnalizer pa)
     {
-        int n = LoopN + SidingN;
+        int n = Depot + DepotN;
         pa.points = new Vector3[n];
         pa.next_point = new int[n];
         pa.prev_point = new int[n];
@@ -330,7 +332,13 @@ public static class Scenes
             pa.points[LoopN + j] = new Vector3(pa.points[SwitchPoint].x + 2 * (j + 1), 0, -Mathf.Min(j + 1, 20));
         pa.next_point[SwitchPoint] = LoopN;                 // the branch of the switch, facing +1
         pa.prev_point[LoopN] = SwitchPoint;
-        pa.next_point[n - 1] = n - 1;                       // buffer stop
+        pa.next_point[Depot - 1] = Depot - 1;               // buffer stop
+        pa.station_border[Depot - 1] = -10;
+        for (int j = 0; j < DepotN; j++)
+            pa.points[Depot + j] = new Vector3(700 + 2 * j, 0, -30);
+        pa.prev_point[Depot] = Depot;                       // buffer stops at both ends
+        pa.station_border[Depot] = -10;
+        pa.next_point[n - 1] = n - 1;
         pa.station_border[n - 1] = -10;
         pa.switch_point_number = new[] { SwitchPoint };
         pa.switch_increment = new int[n];
@@ -404,6 +412,16 @@ public static class Scenes
         cut.start_cur = LoopN + 70;
         // its first wagon is a snowplow: the plough and its lower blade
         foreach (string part in new[] { "Plug", "PlugNiz" }) Go(part, GameObject.Find("FreeTrain_1_wagon_1/parent").transform);
+        // a second drivable locomotive on the depot track, facing its west end; undriven, its
+        // FreeTrain holds it until the player switches to it
+        GameObject loco2 = Train("M_loco_2", typeof(MainTrain), new[] { "M_loco_2_loco" }, false);
+        MainTrain mt2 = loco2.GetComponent<MainTrain>();
+        mt2.base_train = false;
+        mt2.train_id = 10001;
+        FreeTrain ft2 = (FreeTrain)Add(loco2, typeof(FreeTrain));
+        ft2.train_id = 11002;
+        ft2.start_cur = Depot + 20;
+        ft2.start_increment = -1;
         DummyTrain ai = Train("D_ai_1", typeof(DummyTrain), new[] { "D_ai_1_loco", "D_ai_1_coach_1", "D_ai_1_coach_2" }, true).GetComponent<DummyTrain>();
         ai.train_id = 1;
         ai.start_cur = Top(300);

@@ -1918,6 +1918,9 @@ public class MainTrain : MonoBehaviour, IDataPersistence
         System.Array.Copy(ring_inc, ft.points_passed_increment, ring.Length);
         ft.points_passed_cur = ring_cur;
         ft.setpos();
+        // The free train knows the station track it stands on, as a depot's repair needs.
+        if (pathanalizer != null)
+            pathanalizer.station_init(5, head_cur, head_inc, 1, out ft.station_number_cur, out ft.station_path_number_cur, out ft.station_type_cur, out ft.station_side_cur);
         ft.enabled = true;
         if (pathanalizer != null)
         {

@@ -35,6 +35,18 @@ public class braker : MonoBehaviour
     }
 
     /// <summary>
+    /// A wagon passing the hill (this object's trigger box) starts the check of the sorting
+    /// targets, which watches the yard for a while, as the wagons roll in and stop.
+    /// </summary>
+    private void OnTriggerEnter(Collider other)
+    {
+        if (controls.CTRL != null && other.GetComponent<TrainCollisionMain>() != null)
+        {
+            controls.CTRL.Start_Check_Not_Fully_Complete_Sorting_Targets();
+        }
+    }
+
+    /// <summary>
     /// The track (1-based) of the sorting yard a wagon of cargo type 'type' belongs on: by the
     /// type the player gave it (userType) when sortType is 1, else by its own type.
     /// </summary>

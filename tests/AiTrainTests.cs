@@ -371,4 +371,46 @@ public class AiTrainTests
         Assert.Equal(24f, ai.speed_max_cur);
         Assert.Empty(PlayerLoop.Exceptions);
     }
+
+    [Fact]
+    public void A_crane_recovered_ai_train_left_at_a_cargo_track_is_repaired_for_points()
+    {
+        LoadLevel(() => Scenes.Go("crane", GameObject.Find("train_coach_2/parent").transform));
+        DummyTrain ai = Ai();
+        Click(GameObject.Find("Image_PAUSE"));
+        Click(GameObject.Find("Image_CRANE_MODE"));
+        Click(GameObject.Find("Image_PAUSE"));
+        Assert.True(Game.RunUntil(() => ai.cur == 49 && ai.speed == 0, 40f));
+        Derail(GameObject.Find("D_ai_1_loco"));
+        Press("Reverse");
+        Click(GameObject.Find("Image_CRANE"));
+        Assert.True(Game.RunUntil(() => controls.CTRL.train.repair_mode > 0.999f, 10f));
+        Click(GameObject.Find("D_ai_1_loco"));
+        Assert.True(Game.RunUntil(() => !ai.enabled && !ai.wagon_tc[0].collided, 60f));
+        MainTrain train = controls.CTRL.train;
+
+        // crane stowed, coupled, hauled into the short cargo track at the head of the siding, left there
+        Click(GameObject.Find("Image_CRANE"));
+        Assert.True(Game.RunUntil(() => train.repair_mode < 0.001f, 10f));
+        Press("Couple");
+        Assert.True(train.connect_status);
+        Press("Reverse");
+        Assert.True(Game.RunUntil(() => PathAnalizer.PA.cur_switch == Scenes.SwitchPoint, 2f));
+        if (PathAnalizer.PA.switch_info[0] != 1) Press("SwitchTrack");      // to the siding
+        Transform coupler = GameObject.Find("D_ai_1_coach_2").transform;
+        Assert.True(Game.RunUntil(() =>
+        {
+            Input.SetAxis("Vertical", train.speed < 5 ? 1 : 0);
+            return coupler.position.z < -1 && coupler.position.x > 630;
+        }, 120f));
+        Input.SetAxis("Vertical", -1);
+        Assert.True(Game.RunUntil(() => train.speed == 0, 10f));
+        Input.SetAxis("Vertical", 0);
+        float score = controls.CTRL.score;
+        Press("Decouple");
+        Assert.True(Game.RunUntil(() => train.Real_wagon_count == 3, 10f));
+        Assert.True(Game.RunUntil(() => controls.CTRL.score - score > 99.5f, 20f));   // the depot repair
+        Assert.Equal(100, Mathf.RoundToInt(controls.CTRL.score - score));
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
 }

@@ -259,4 +259,123 @@ public class FreePlayTests
         Assert.Equal(1, Snowdrifts.SD.GetFirstSnowdriftNotClear());
         Assert.Empty(PlayerLoop.Exceptions);
     }
+
+    // Free play from the menu, as StartFreePlay, in the player's level with the test's own objects added.
+    static controls StartFreePlayWith(System.Action extra)
+    {
+        Game.Fresh();
+        SceneManager.Register(Scenes.Menu, Scenes.BuildMenu);
+        SceneManager.Register(Scenes.FreePlay, () => { Scenes.BuildLevel(); extra(); });
+        PlayerPrefs.SetFloat("Version", 1f);
+        PlayerPrefs.SetInt("Freeplay_Task", 0);
+        SceneManager.LoadScene(Scenes.Menu);
+        PlayerLoop.Frame(0.02f);
+        Press("Button_FreePlay");
+        Press("Button_Start_FreePlay");
+        PlayerLoop.Run(0.5f);
+        Assert.Equal(Scenes.FreePlay, SceneManager.GetActiveScene().name);
+        return controls.CTRL;
+    }
+
+    [Fact]
+    public void A_sorting_task_for_a_chosen_cut_is_done_by_leaving_each_wagon_type_on_its_yard_track()
+    {
+        // the sorting yard: track 1 the cargo siding, track 2 the main line past the switch; the
+        // hill with its braker before the switch; the cut: a wagon of type 0 and one of type 1
+        controls ctrl = StartFreePlayWith(() =>
+        {
+            PathAnalizer pa = GameObject.Find("path").GetComponent<PathAnalizer>();
+            pa.stations = pa.stations.Concat(new[] { new[] { Scenes.LoopN + 25, Scenes.LoopN + 75, 330, 390 } }).ToArray();
+            GameObject hill = new GameObject("braker", typeof(BoxCollider), typeof(braker));
+            hill.transform.position = pa.points[300];
+            hill.GetComponent<BoxCollider>().isTrigger = true;
+            hill.GetComponent<BoxCollider>().size = new Vector3(8, 8, 8);
+            braker br = hill.GetComponent<braker>();
+            br.station = pa.stations.Length;
+            br.path_by_type = new[] { 1, 2 };
+            br.point_for_target = 300;
+            GameObject.Find("FreeTrain_1_wagon_2").GetComponent<TrainCollisionMain>().type = 1;
+            UnityEngine.Object.DestroyImmediate(GameObject.Find("D_ai_1"));   // no AI train in the yard
+        });
+        ctrl.level_with_sorting_hill = true;
+        FreeTrain cut = GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>();
+
+        // up to the cut; a long press on it offers a task for it: sorting
+        Tap("SwitchTrack");
+        DriveUpTo(ctrl.train, cut);
+        GameObject wagon = GameObject.Find("FreeTrain_1_wagon_2");
+        Input.SetMousePosition(GameObject.Find("Main Camera").GetComponent<Camera>().WorldToScreenPoint(wagon.transform.TransformPoint(wagon.GetComponent<BoxCollider>().center)));
+        Input.SetMouseButton(0, true);
+        PlayerLoop.Run(0.7f);
+        Input.SetMouseButton(0, false);
+        PlayerLoop.Frame(0.02f);
+        Press("Button_Minimap");
+        Press("Button_3_v2");
+        Assert.True(Game.RunUntil(() => Screen() == LocalDictionary.dictionary["task_is_generated"], 10f));
+        Assert.Equal(new[] { 2, 10 }, new[] { ctrl.targets[1].type, ctrl.targets[2].type });
+
+        Tap("Couple");
+        Assert.Equal(2, ctrl.currentTarget);
+
+        // the far wagon (type 0) stays on the siding, track 1
+        Click(wagon, GameObject.Find("Main Camera").GetComponent<Camera>());
+        Tap("Decouple");
+        Assert.True(Game.RunUntil(() => ctrl.train.Real_wagon_count == 4, 5f));
+
+        // back past the switch, then the other wagon (type 1) pushed onto the main line, track 2
+        Tap("Reverse");
+        System.Func<float> tail = () => Mathf.Max(wagon.transform.position.x, wagon.transform.TransformPoint(0, 0, 14).x);
+        System.Func<float> head = () => Mathf.Min(wagon.transform.position.x, wagon.transform.TransformPoint(0, 0, 14).x);
+        Assert.True(Game.RunUntil(() => { Input.SetAxis("Vertical", ctrl.train.speed < 8 ? 1 : 0); return tail() < 590; }, 120f));
+        Input.SetAxis("Vertical", -1);
+        Assert.True(Game.RunUntil(() => ctrl.train.speed == 0, 10f));
+        Tap("Reverse");
+        Assert.True(Game.RunUntil(() => PathAnalizer.PA.cur_switch == Scenes.SwitchPoint, 2f));
+        if (PathAnalizer.PA.switch_info[0] != 0) Tap("SwitchTrack");   // straight on, as the switch ahead shows
+        Assert.True(Game.RunUntil(() => { Input.SetAxis("Vertical", ctrl.train.speed < 8 ? 1 : 0); return head() > 672; }, 120f));
+        Input.SetAxis("Vertical", -1);
+        Assert.True(Game.RunUntil(() => ctrl.train.speed == 0, 10f));
+        Tap("Decouple");
+        Assert.True(Game.RunUntil(() => ctrl.train.Real_wagon_count == 3, 10f));
+
+        // the train leaves over the hill: the yard is checked, the task done
+        float score = ctrl.score;
+        Tap("Reverse");
+        Assert.True(Game.RunUntil(() => { Input.SetAxis("Vertical", ctrl.train.speed < 8 ? 1 : 0); return ctrl.targets[2].completeTime > 0; }, 60f));
+        Input.SetAxis("Vertical", -1);
+        PlayerLoop.Run(5f);
+        Assert.Equal(200, Mathf.RoundToInt(ctrl.score - score));
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void A_cargo_track_booking_outliving_its_freight_task_is_released_a_minute_on()
+    {
+        controls ctrl = StartFreePlay();
+        Random.InitState(1);
+        Click("Image_MESSAGES");
+        Press("Button_Action");
+        Press("Button_2_v2");
+        Assert.True(Game.RunUntil(() => !GameObject.Find("Panel_Messages"), 10f));
+        Tap("SwitchTrack");
+        DriveUpTo(ctrl.train, GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>());
+        Tap("Couple");
+        int id = ctrl.train.train_id;
+        Assert.True(Game.RunUntil(() => PathAnalizer.PA.check_reserve_station_path(4, -1, id), 3f));
+
+        // the cut let go while rolling back: it rolls into the free stretch, the task is done
+        Tap("Reverse");
+        Assert.True(Game.RunUntil(() => { Input.SetAxis("Vertical", 1); return ctrl.train.speed > 3; }, 20f));
+        Input.SetAxis("Vertical", 0);
+        Tap("Decouple");
+        Assert.True(Game.RunUntil(() => ctrl.train.Real_wagon_count == 3, 5f));
+        Input.SetAxis("Vertical", -1);
+        Assert.True(Game.RunUntil(() => ctrl.targets[2].completeTime > 0, 40f));
+
+        // its booking stays, until the traffic supervisor drops it a minute after it was made
+        System.Func<bool> booked = () => PathAnalizer.PA.check_reserve_station_path(4, -1, id);
+        Assert.False(Game.RunUntil(() => !booked(), 20f));
+        Assert.True(Game.RunUntil(() => !booked(), 30f));
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
 }

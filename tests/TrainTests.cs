@@ -252,4 +252,48 @@ public class TrainTests
         Assert.True(Vector3.Distance(was[2], left.transform.position) < 0.01f);
         Assert.Empty(PlayerLoop.Exceptions);
     }
+
+    [Fact]
+    public void A_click_on_a_standing_locomotive_hands_the_keys_to_it_and_leaves_the_old_train_standing()
+    {
+        Game.Load(Scenes.Menu);
+        GameObject.Find("Button_FreePlay").GetComponent<Button>().onClick.Invoke();
+        GameObject.Find("Button_Start_FreePlay").GetComponent<Button>().onClick.Invoke();
+        PlayerLoop.Run(0.5f);
+        Press("SwitchTrack");
+        DriveUpTo(GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>());
+        PlayerLoop.Run(3f);
+        MainTrain old = Train;
+        Transform loco2 = GameObject.Find("M_loco_2_loco").transform;
+        Camera cam = Camera.main;
+        float Aim() { return Vector3.Dot(cam.transform.forward, (loco2.position - cam.transform.position).normalized); }
+
+        Click(loco2.gameObject);
+        Assert.Equal("M_loco_2", Train.name);
+        Assert.False(old.enabled);
+        Assert.True(old.freetrainMirror.enabled);
+        GameObject marker = GameObject.Find("locomotive_indicator");
+        Assert.NotNull(marker);
+        PlayerLoop.Frame(0.02f);
+        Assert.Equal(loco2.position, marker.transform.position);
+
+        // the camera glides over to the clicked locomotive
+        Vector3 from = cam.transform.position;
+        PlayerLoop.Run(0.2f);
+        float part = Vector3.Distance(from, cam.transform.position);
+        PlayerLoop.Run(4f);
+        Assert.True(Aim() > 0.999f);
+        Assert.InRange(part, 1f, 0.3f * Vector3.Distance(from, cam.transform.position));
+
+        Vector3 was = loco2.position, left = Loco.position;
+        Input.SetAxis("Vertical", 1);
+        PlayerLoop.Run(3f);
+        Assert.NotEqual("000", SpeedText);
+        Input.SetAxis("Vertical", -1);
+        Assert.True(Game.RunUntil(() => Train.speed == 0, 20f));
+        Input.SetAxis("Vertical", 0);
+        Assert.True(Vector3.Distance(was, loco2.position) > 1);
+        Assert.Equal(left, Loco.position);
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
 }
