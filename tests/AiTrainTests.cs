@@ -413,4 +413,66 @@ public class AiTrainTests
         Assert.Equal(100, Mathf.RoundToInt(controls.CTRL.score - score));
         Assert.Empty(PlayerLoop.Exceptions);
     }
+
+    // The player's level spread out (every track point's x and z doubled), with the player's train
+    // moved to the far end of the depot track, out of the AI train's way (its locomotive removed).
+    static void SpreadLevel(bool aiBreakdowns)
+    {
+        LoadLevel(() =>
+        {
+            PathAnalizer pa = GameObject.Find("path").GetComponent<PathAnalizer>();
+            for (int i = 0; i < pa.points.Length; i++) pa.points[i] = new Vector3(pa.points[i].x * 2, pa.points[i].y, pa.points[i].z * 2);
+            UnityEngine.Object.DestroyImmediate(GameObject.Find("M_loco_2"));
+            GameObject.Find("train").GetComponent<MainTrain>().start_cur = Scenes.Depot + 40;
+            GameObject.Find("Interface Camera").GetComponent<controls>().AI_trains_breakdown = aiBreakdowns;   // the level's setting
+        });
+        UnityEngine.Random.InitState(1);
+    }
+
+    // How many of the next frames moved the AI train's locomotive.
+    static int MovingFrames(DummyTrain ai, int frames)
+    {
+        int moves = 0;
+        for (int f = 0; f < frames; f++)
+        {
+            Vector3 before = ai.wagon[0].position;
+            PlayerLoop.Frame(0.02f);
+            if (ai.wagon[0].position != before) moves++;
+        }
+        return moves;
+    }
+
+    [Fact]
+    public void A_far_ai_train_moves_once_a_second_unseen_and_shows_again_when_it_comes_round()
+    {
+        SpreadLevel(false);
+        DummyTrain ai = Ai();
+        GameObject model = ai.wagon[1].transform.Find("parent").gameObject;
+        Assert.True(Game.RunUntil(() => !ai.near_main_status, 30f));
+        PlayerLoop.Run(2f);
+        Assert.True(Vector3.Distance(ai.wagon[0].position, controls.CTRL.train.wagon[0].position) > 1200);
+        Assert.False(model.activeSelf);
+        Assert.InRange(MovingFrames(ai, 150), 2, 3);       // one step a second
+
+        Assert.True(Game.RunUntil(() => ai.near_main_status, 60f));
+        Assert.True(model.activeSelf);
+        Assert.Equal(50, MovingFrames(ai, 50));
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void With_ai_breakdowns_on_a_far_ai_train_breaks_down_after_ten_minutes_and_is_reported()
+    {
+        SpreadLevel(true);
+        DummyTrain ai = Ai();
+        Assert.False(Game.RunUntil(() => !ai.enabled, 600f));
+        Assert.True(Game.RunUntil(() => !ai.enabled, 300f));   // stopped and left on the line as a free train
+        Assert.Equal(0, ai.speed);
+        Assert.True(Vector3.Distance(ai.wagon[0].position, controls.CTRL.train.wagon[0].position) > 1200);
+        Assert.Contains(controls.CTRL.freetrainpool, f => f.enabled && f.wagon[0] == ai.wagon[0]);
+        Ukazatel_repair marker = ai.wagon[0].GetComponentInChildren<Ukazatel_repair>();
+        Assert.True(marker && marker.gameObject.activeInHierarchy);
+        Assert.Contains("Train 1 has broken down", MessageRows());
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
 }
