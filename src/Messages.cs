@@ -34,6 +34,7 @@ public class Messages : MonoBehaviour, IDataPersistence
     private int cur_message;
     private int last_added_message = -1;
     private bool ctrl_crane_mode_last;
+    private bool ctrl_AI_trains_breakdown_last;
 
     private GameObject panel;
     private Transform content;
@@ -60,13 +61,19 @@ public class Messages : MonoBehaviour, IDataPersistence
         audiomanager = GameObject.Find("AudioManager").GetComponent<AudioManager>();
     }
 
-    // Crane mode is also switched in the pause menu during the game; the list follows the switch.
+    // Crane mode is also switched in the pause menu during the game, and AI breakdowns are set by
+    // the level; the list follows both.
     void Update()
     {
         if (controls.CTRL != null && controls.CTRL.crane_mode != ctrl_crane_mode_last)
         {
             ctrl_crane_mode_last = controls.CTRL.crane_mode;
             crane_mode = ctrl_crane_mode_last;
+        }
+        if (controls.CTRL != null && controls.CTRL.AI_trains_breakdown != ctrl_AI_trains_breakdown_last)
+        {
+            ctrl_AI_trains_breakdown_last = controls.CTRL.AI_trains_breakdown;
+            AI_trains_breakdown = ctrl_AI_trains_breakdown_last;
         }
     }
 

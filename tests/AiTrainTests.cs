@@ -472,7 +472,7 @@ public class AiTrainTests
         Assert.Contains(controls.CTRL.freetrainpool, f => f.enabled && f.wagon[0] == ai.wagon[0]);
         Ukazatel_repair marker = ai.wagon[0].GetComponentInChildren<Ukazatel_repair>();
         Assert.True(marker && marker.gameObject.activeInHierarchy);
-        Assert.Contains("Train 1 has broken down", MessageRows());
+        Assert.Contains("Train 1 has broken down [show]", MessageRows());
         Assert.Empty(PlayerLoop.Exceptions);
     }
 }
