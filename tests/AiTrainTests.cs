@@ -10,35 +10,6 @@ public class AiTrainTests
 {
     static DummyTrain Ai() { return GameObject.Find("D_ai_1").GetComponent<DummyTrain>(); }
 
-    static void Press(string button)
-    {
-        Input.SetButton(button, true);
-        PlayerLoop.Frame(0.02f);
-        Input.SetButton(button, false);
-        PlayerLoop.Frame(0.02f);
-    }
-
-    // The mouse on the object's screen point through the topmost camera that sees it, one click.
-    static void Click(GameObject go)
-    {
-        BoxCollider box = go.GetComponent<BoxCollider>();
-        Vector3 world = box != null ? go.transform.TransformPoint(box.center) : go.transform.position;
-        Camera best = null;
-        foreach (Camera cam in UnityEngine.Object.FindObjectsOfType<Camera>())
-        {
-            if (!cam.enabled || (cam.cullingMask & (1 << go.layer)) == 0) continue;
-            Vector3 v = cam.WorldToViewportPoint(world);
-            if (v.z <= cam.nearClipPlane || v.x < 0 || v.x > 1 || v.y < 0 || v.y > 1) continue;
-            if (best == null || cam.depth > best.depth) best = cam;
-        }
-        Assert.NotNull(best);
-        Input.SetMousePosition(best.WorldToScreenPoint(world));
-        Input.SetMouseButton(0, true);
-        PlayerLoop.Frame(0.02f);
-        Input.SetMouseButton(0, false);
-        PlayerLoop.Frame(0.02f);
-    }
-
     // An AI train prefab of a locomotive and two wagons, registered under prefab/<name>.
     static GameObject AiPrefab(string name, bool electric)
     {
@@ -136,9 +107,9 @@ public class AiTrainTests
         DummyTrain ai = Ai();
         Assert.True(Game.RunUntil(() => ai.cur == 49 && ai.speed == 0, 40f));
 
-        Press("Reverse");                       // the player's front now faces the AI train
+        Game.Press("Reverse");                       // the player's front now faces the AI train
         PlayerLoop.Run(1f);
-        Press("Horn");
+        Game.Press("Horn");
         PlayerLoop.Run(15f);
         Assert.True(ai.reversed && ai.cur != 49, "cur " + ai.cur);
         Assert.Empty(PlayerLoop.Exceptions);
@@ -180,10 +151,10 @@ public class AiTrainTests
     // Opens the messages panel, reads the rows (text, and whether the row offers its action), closes it.
     static string[] MessageRows()
     {
-        Click(GameObject.Find("Image_MESSAGES"));
+        Game.Click(GameObject.Find("Image_MESSAGES"));
         string[] rows = UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.name == "Text_Name" && t.transform.parent.name.StartsWith("Message"))
             .Select(t => t.text + (t.transform.parent.Find("Button_Action").gameObject.activeSelf ? " [show]" : "")).ToArray();
-        Click(GameObject.Find("Image_MESSAGES"));
+        Game.Click(GameObject.Find("Image_MESSAGES"));
         return rows;
     }
 
@@ -219,18 +190,18 @@ public class AiTrainTests
         // the player's last coach carries a crane
         LoadLevel(() => Scenes.Go("crane", GameObject.Find("train_coach_2/parent").transform));
         DummyTrain ai = Ai();
-        Click(GameObject.Find("Image_PAUSE"));
-        Click(GameObject.Find("Image_CRANE_MODE"));
-        Click(GameObject.Find("Image_PAUSE"));
+        Game.Click(GameObject.Find("Image_PAUSE"));
+        Game.Click(GameObject.Find("Image_CRANE_MODE"));
+        Game.Click(GameObject.Find("Image_PAUSE"));
         Assert.True(controls.CTRL.crane_mode);
         Assert.True(Game.RunUntil(() => ai.cur == 49 && ai.speed == 0, 40f));
         Derail(GameObject.Find("D_ai_1_loco"));
         Assert.Contains("Train 1 has crashed [show]", MessageRows());
 
-        Press("Reverse");                       // the player looks back at the wreck
-        Click(GameObject.Find("Image_CRANE"));
+        Game.Press("Reverse");                       // the player looks back at the wreck
+        Game.Click(GameObject.Find("Image_CRANE"));
         Assert.True(Game.RunUntil(() => controls.CTRL.train.repair_mode > 0.999f, 10f));
-        Click(GameObject.Find("D_ai_1_loco"));
+        Game.Click(GameObject.Find("D_ai_1_loco"));
         Assert.True(Game.RunUntil(() => !ai.enabled && !ai.wagon_tc[0].collided, 60f));
         PlayerLoop.Run(5f);
         Assert.DoesNotContain(1, PathAnalizer.PA.blocks);
@@ -343,9 +314,9 @@ public class AiTrainTests
         GameObject.Find("Button_Start_FreePlay").GetComponent<Button>().onClick.Invoke();
         PlayerLoop.Run(1f);
         Assert.True(controls.CTRL.free_hunt_mode);
-        Click(GameObject.Find("Image_PAUSE"));
-        Click(GameObject.Find("Image_CRANE_MODE"));
-        Click(GameObject.Find("Image_PAUSE"));
+        Game.Click(GameObject.Find("Image_PAUSE"));
+        Game.Click(GameObject.Find("Image_CRANE_MODE"));
+        Game.Click(GameObject.Find("Image_PAUSE"));
 
         DummyTrain ai = Ai();
         Assert.True(Game.RunUntil(() => !ai.enabled, 120f));
@@ -377,26 +348,26 @@ public class AiTrainTests
     {
         LoadLevel(() => Scenes.Go("crane", GameObject.Find("train_coach_2/parent").transform));
         DummyTrain ai = Ai();
-        Click(GameObject.Find("Image_PAUSE"));
-        Click(GameObject.Find("Image_CRANE_MODE"));
-        Click(GameObject.Find("Image_PAUSE"));
+        Game.Click(GameObject.Find("Image_PAUSE"));
+        Game.Click(GameObject.Find("Image_CRANE_MODE"));
+        Game.Click(GameObject.Find("Image_PAUSE"));
         Assert.True(Game.RunUntil(() => ai.cur == 49 && ai.speed == 0, 40f));
         Derail(GameObject.Find("D_ai_1_loco"));
-        Press("Reverse");
-        Click(GameObject.Find("Image_CRANE"));
+        Game.Press("Reverse");
+        Game.Click(GameObject.Find("Image_CRANE"));
         Assert.True(Game.RunUntil(() => controls.CTRL.train.repair_mode > 0.999f, 10f));
-        Click(GameObject.Find("D_ai_1_loco"));
+        Game.Click(GameObject.Find("D_ai_1_loco"));
         Assert.True(Game.RunUntil(() => !ai.enabled && !ai.wagon_tc[0].collided, 60f));
         MainTrain train = controls.CTRL.train;
 
         // crane stowed, coupled, hauled into the short cargo track at the head of the siding, left there
-        Click(GameObject.Find("Image_CRANE"));
+        Game.Click(GameObject.Find("Image_CRANE"));
         Assert.True(Game.RunUntil(() => train.repair_mode < 0.001f, 10f));
-        Press("Couple");
+        Game.Press("Couple");
         Assert.True(train.connect_status);
-        Press("Reverse");
+        Game.Press("Reverse");
         Assert.True(Game.RunUntil(() => PathAnalizer.PA.cur_switch == Scenes.SwitchPoint, 2f));
-        if (PathAnalizer.PA.switch_info[0] != 1) Press("SwitchTrack");      // to the siding
+        if (PathAnalizer.PA.switch_info[0] != 1) Game.Press("SwitchTrack");      // to the siding
         Transform coupler = GameObject.Find("D_ai_1_coach_2").transform;
         Assert.True(Game.RunUntil(() =>
         {
@@ -407,7 +378,7 @@ public class AiTrainTests
         Assert.True(Game.RunUntil(() => train.speed == 0, 10f));
         Input.SetAxis("Vertical", 0);
         float score = controls.CTRL.score;
-        Press("Decouple");
+        Game.Press("Decouple");
         Assert.True(Game.RunUntil(() => train.Real_wagon_count == 3, 10f));
         Assert.True(Game.RunUntil(() => controls.CTRL.score - score > 99.5f, 20f));   // the depot repair
         Assert.Equal(100, Mathf.RoundToInt(controls.CTRL.score - score));

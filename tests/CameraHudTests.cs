@@ -6,14 +6,6 @@ using Xunit;
 
 public class CameraHudTests
 {
-    static void Press(string button)
-    {
-        Input.SetButton(button, true);
-        PlayerLoop.Frame(0.02f);
-        Input.SetButton(button, false);
-        PlayerLoop.Frame(0.02f);
-    }
-
     // A mouse button pressed at one screen point, moved to another and let go.
     static void Drag(int button, Vector3 from, Vector3 to, float seconds)
     {
@@ -27,15 +19,6 @@ public class CameraHudTests
             PlayerLoop.Frame(0.02f);
         }
         Input.SetMouseButton(button, false);
-        PlayerLoop.Frame(0.02f);
-    }
-
-    static void Click(Vector3 at)
-    {
-        Input.SetMousePosition(at);
-        Input.SetMouseButton(0, true);
-        PlayerLoop.Frame(0.02f);
-        Input.SetMouseButton(0, false);
         PlayerLoop.Frame(0.02f);
     }
 
@@ -101,27 +84,27 @@ public class CameraHudTests
         Assert.InRange(Flat(cam.transform.position, train.averagePos), 100f, 250f);
 
         // the chase view behind the middle wagon, with a farther horizon
-        Press("CameraView");
+        Game.Press("CameraView");
         Assert.Equal(1000f, cam.farClipPlane);
         Assert.Equal(33f, cam.fieldOfView, 1);
         PlayerLoop.Run(1f);
         Assert.InRange(cam.transform.position.y, 30f, 50f);
 
         // the top-down view, 200 m over the middle wagon; then over the first and the last
-        Press("CameraView");
+        Game.Press("CameraView");
         PlayerLoop.Run(1f);
         Assert.Equal(600f, cam.farClipPlane);
         Assert.True(cam.transform.forward.y < -0.99f);
         Transform middle = train.wagon[train.Real_wagon_count >> 1];
         Assert.True(Flat(cam.transform.position, middle.position) < 2f);
-        Press("CameraPosition");
+        Game.Press("CameraPosition");
         PlayerLoop.Run(2f);
         Assert.True(Flat(cam.transform.position, train.wagon[0].position) < 2f);
-        Press("CameraPosition");
+        Game.Press("CameraPosition");
         PlayerLoop.Run(2f);
         Assert.True(Flat(cam.transform.position, train.wagon[train.Real_wagon_count - 1].position) < 2f);
 
-        Press("CameraView");
+        Game.Press("CameraView");
         Assert.Equal(600f, cam.farClipPlane);
         Assert.Empty(PlayerLoop.Exceptions);
     }
@@ -168,7 +151,7 @@ public class CameraHudTests
         Game.Load(Scenes.Mission);
         PlayerLoop.Run(1f);
         MainTrain train = controls.CTRL.train;
-        Press("Map");
+        Game.Press("Map");
         Camera map = GameObject.Find("Camera_minimap").GetComponent<Camera>();
         Transform marker = GameObject.Find("minimapMainTrain").transform;
         Transform middle = train.wagon[train.Real_wagon_count >> 1];
@@ -188,11 +171,11 @@ public class CameraHudTests
         Assert.Equal(0.2f * map.aspect * map.orthographicSize, Math.Abs(map.transform.position.x - before.x), 1);
         Assert.Equal(before.z, map.transform.position.z, 3);
 
-        Click(new Vector3(960 - 450, 540 - 420, 0));        // Image_FOLLOW_TRAIN
+        Game.ClickAt(new Vector3(960 - 450, 540 - 420, 0));        // Image_FOLLOW_TRAIN
         PlayerLoop.Run(1f);
         Assert.True(Flat(map.transform.position, middle.position) < 1f);
 
-        Press("Map");
+        Game.Press("Map");
         Assert.Equal(1f, Time.timeScale);
         Assert.Null(GameObject.Find("Camera_minimap"));
         Assert.Null(GameObject.Find("minimap_target"));
@@ -221,7 +204,7 @@ public class CameraHudTests
         Assert.Equal(new Vector3(260, 0, 0), line.position, new Vector3Close(1f));   // the end of the station
 
         // into the siding, where the free wagons stand: the signal before them shows red
-        Press("SwitchTrack");
+        Game.Press("SwitchTrack");
         DriveToTheCut(() => signal.sprite.name == "red");
         Assert.Equal("red", signal.sprite.name);
         Assert.Equal(Color.red, tint.GetColor("_TintColor"));
@@ -245,9 +228,9 @@ public class CameraHudTests
         PlayerLoop.Run(1f);
         MainTrain train = controls.CTRL.train;
         Assert.Null(GameObject.Find("disconnect_indicator"));
-        Press("SwitchTrack");
+        Game.Press("SwitchTrack");
         DriveToTheCut(() => false);
-        Press("Couple");
+        Game.Press("Couple");
         PlayerLoop.Frame(0.02f);
         GameObject marker = GameObject.Find("disconnect_indicator");
         Assert.NotNull(marker);
@@ -257,7 +240,7 @@ public class CameraHudTests
         // a click on the locomotive puts the marker and the camera on its coupler
         Transform loco = GameObject.Find("train_loco").transform;
         Camera cam = Camera.main;
-        Click(cam.WorldToScreenPoint(loco.TransformPoint(loco.GetComponent<BoxCollider>().center)));
+        Game.ClickAt(cam.WorldToScreenPoint(loco.TransformPoint(loco.GetComponent<BoxCollider>().center)));
         PlayerLoop.Run(2f);
         Assert.Same(loco, train.wagon[train.disconnect_index]);
         Assert.True(Vector3.Distance(marker.transform.position, loco.position) < 5f);
@@ -381,11 +364,11 @@ public class CameraHudTests
         Assert.False(far.activeSelf);
         Assert.NotNull(GameObject.Find("1x0"));
 
-        Press("CameraView");                 // the chase view sees four tiles away
+        Game.Press("CameraView");                 // the chase view sees four tiles away
         PlayerLoop.Run(1f);
         Assert.True(far.activeSelf);
         Assert.True(far.transform.GetChild(0).gameObject.activeSelf);
-        Press("CameraView");
+        Game.Press("CameraView");
         PlayerLoop.Run(1f);
         Assert.False(far.activeSelf);
         Assert.Empty(PlayerLoop.Exceptions);

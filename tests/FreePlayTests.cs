@@ -19,37 +19,11 @@ public class FreePlayTests
         PlayerPrefs.SetInt("Freeplay_Sediment", sediment);
         SceneManager.LoadScene(Scenes.Menu);
         PlayerLoop.Frame(0.02f);
-        Press("Button_FreePlay");
-        Press("Button_Start_FreePlay");
+        Game.PressUi("Button_FreePlay");
+        Game.PressUi("Button_Start_FreePlay");
         PlayerLoop.Run(0.5f);
         Assert.Equal(Scenes.FreePlay, SceneManager.GetActiveScene().name);
         return controls.CTRL;
-    }
-
-    static void Press(string button)
-    {
-        GameObject.Find(button).GetComponent<Button>().onClick.Invoke();
-        PlayerLoop.Frame(0.02f);
-    }
-
-    // A left click on the object's screen point through the given camera.
-    static void Click(GameObject go, Camera cam)
-    {
-        Input.SetMousePosition(cam.WorldToScreenPoint(go.transform.TransformPoint(go.GetComponent<BoxCollider>().center)));
-        Input.SetMouseButton(0, true);
-        PlayerLoop.Frame(0.02f);
-        Input.SetMouseButton(0, false);
-        PlayerLoop.Frame(0.02f);
-    }
-
-    static void Click(string uiImage) { Click(GameObject.Find(uiImage), GameObject.Find("Interface Camera").GetComponent<Camera>()); }
-
-    static void Tap(string button)
-    {
-        Input.SetButton(button, true);
-        PlayerLoop.Frame(0.02f);
-        Input.SetButton(button, false);
-        PlayerLoop.Frame(0.02f);
     }
 
     // Drives slowly up to the standing cut until the couplers meet.
@@ -75,7 +49,7 @@ public class FreePlayTests
         Assert.Equal(new[] { 0, -100, -100, 0, 11, 8 }, ctrl.targets.Select(t => t.type).ToArray());
         Assert.True(Game.RunUntil(() => Screen() == LocalDictionary.dictionary["message_freehunt"], 3f));
 
-        Click("Image_MESSAGES");
+        Game.Click(GameObject.Find("Image_MESSAGES"));
         Transform row = GameObject.Find("Panel_Messages/Scroll View/Viewport/Content/Message").transform;
         Assert.Equal(LocalDictionary.dictionary["message_random_task"], row.GetChild(1).GetComponent<Text>().text);
         Assert.Equal(LocalDictionary.dictionary["random_task_btn"], row.GetChild(2).GetChild(0).GetComponent<Text>().text);
@@ -87,10 +61,10 @@ public class FreePlayTests
     {
         controls ctrl = StartFreePlay();
         Random.InitState(3);
-        Click("Image_MESSAGES");
-        Press("Button_Action");
+        Game.Click(GameObject.Find("Image_MESSAGES"));
+        Game.PressUi("Button_Action");
         Assert.Equal(LocalDictionary.dictionary["target_type_question"], GameObject.Find("Text_Message_v2").GetComponent<Text>().text);
-        Press("Button_1_v2");
+        Game.PressUi("Button_1_v2");
         GameObject panel = GameObject.Find("Panel_Messages");
         Assert.True(Game.RunUntil(() => !panel.activeSelf, 5f));
         Assert.Equal(LocalDictionary.dictionary["task_is_generated"], Screen());
@@ -104,7 +78,7 @@ public class FreePlayTests
         Input.SetAxis("Vertical", -1);
         Assert.True(Game.RunUntil(() => ctrl.train.speed == 0, 30f));
         Input.SetAxis("Vertical", 0);
-        Tap("Opendoors");
+        Game.Press("Opendoors");
         Assert.True(Game.RunUntil(() => ctrl.currentTarget == 2, 10f));
         PlayerLoop.Run(6f);
         Assert.Equal("00200", GameObject.Find("Text_SCORES").GetComponent<Text>().text);
@@ -119,9 +93,9 @@ public class FreePlayTests
     {
         controls ctrl = StartFreePlay();
         Random.InitState(1);
-        Click("Image_MESSAGES");
-        Press("Button_Action");
-        Press("Button_2_v2");
+        Game.Click(GameObject.Find("Image_MESSAGES"));
+        Game.PressUi("Button_Action");
+        Game.PressUi("Button_2_v2");
         GameObject panel = GameObject.Find("Panel_Messages");
         Assert.True(Game.RunUntil(() => !panel.activeSelf, 10f));
         Assert.Equal(LocalDictionary.dictionary["task_is_generated"], Screen());
@@ -131,11 +105,11 @@ public class FreePlayTests
         Assert.Equal(1, ctrl.currentTarget);
 
         // couple the cut, then pull it back into the free stretch of the cargo track
-        Tap("SwitchTrack");
+        Game.Press("SwitchTrack");
         DriveUpTo(ctrl.train, GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>());
-        Tap("Couple");
+        Game.Press("Couple");
         Assert.Equal(2, ctrl.currentTarget);
-        Tap("Reverse");
+        Game.Press("Reverse");
         Assert.True(Game.RunUntil(() =>
         {
             Input.SetAxis("Vertical", ctrl.train.speed < 2 ? 1 : 0);
@@ -158,10 +132,10 @@ public class FreePlayTests
         GameObject dialog = GameObject.Find("Canvas").transform.Find("Panel_Dialog").gameObject;
 
         // stop
-        Tap("Map");
-        Click(coach, GameObject.Find("Camera_minimap").GetComponent<Camera>());
+        Game.Press("Map");
+        Game.Click(coach, GameObject.Find("Camera_minimap").GetComponent<Camera>());
         Assert.Equal(LocalDictionary.dictionary["ask_bot"], GameObject.Find("Text_Message").GetComponent<Text>().text);
-        Press("Button_1");
+        Game.PressUi("Button_1");
         Assert.False(dialog.activeSelf);
         Assert.True(Game.RunUntil(() => ai.speed == 0, 10f));
         int stoppedAt = ai.cur;
@@ -169,9 +143,9 @@ public class FreePlayTests
         Assert.Equal(stoppedAt, ai.cur);
 
         // back off: it reverses and drives away the way it came
-        Tap("Map");
-        Click(coach, GameObject.Find("Camera_minimap").GetComponent<Camera>());
-        Press("Button_2");
+        Game.Press("Map");
+        Game.Click(coach, GameObject.Find("Camera_minimap").GetComponent<Camera>());
+        Game.PressUi("Button_2");
         Assert.True(Game.RunUntil(() => ai.speed > 5, 10f));
         Assert.True(ai.reversed);
         Assert.Equal(-1, ai.increment);
@@ -196,7 +170,7 @@ public class FreePlayTests
         Assert.Equal("100", GameObject.Find("Text_SPEED_LIMIT_TEXT").GetComponent<Text>().text);
 
         // stopped at the cargo station, the depot mends the wheels
-        Tap("SwitchTrack");
+        Game.Press("SwitchTrack");
         DriveUpTo(ctrl.train, GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>());
         float score = ctrl.score;
         Assert.True(Game.RunUntil(() => GameObject.Find("Image_SPEED_LIMIT") == null, 20f));
@@ -212,10 +186,10 @@ public class FreePlayTests
         controls ctrl = StartFreePlay();
         ctrl.level_with_sorting_hill = true;    // as a level with a sorting hill sets it
         Random.InitState(2);
-        Click("Image_MESSAGES");
-        Press("Button_Action");
+        Game.Click(GameObject.Find("Image_MESSAGES"));
+        Game.PressUi("Button_Action");
         Assert.Equal(LocalDictionary.dictionary["target_sort"], GameObject.Find("Text_btn3_v2").GetComponent<Text>().text);
-        Press("Button_3_v2");
+        Game.PressUi("Button_3_v2");
         Assert.True(Game.RunUntil(() => Screen() == LocalDictionary.dictionary["task_is_not_generated"], 10f));
         Assert.Equal(-100, ctrl.targets[1].type);
         Assert.Empty(PlayerLoop.Exceptions);
@@ -225,17 +199,17 @@ public class FreePlayTests
     public void Snowdrifts_offered_in_the_messages_are_cleared_by_the_snowplow_one_after_another()
     {
         controls ctrl = StartFreePlay(missionComplete: 17, season: 2, sediment: 1);
-        Tap("SwitchTrack");
+        Game.Press("SwitchTrack");
         DriveUpTo(ctrl.train, GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>());
-        Tap("Couple");
+        Game.Press("Couple");
         Assert.True(ctrl.train.contains_snowplow_wagon);
-        Tap("Reverse");
+        Game.Press("Reverse");
 
         // drifts laid anew from a seeded start: from the switch back along the main line
         Random.InitState(32);
         Snowdrifts.SD.RunRandomSnowdriftsGenerator();
         Assert.True(Game.RunUntil(() => !Snowdrifts.SD.generateSnowdrifts_running, 5f));
-        Click("Image_MESSAGES");
+        Game.Click(GameObject.Find("Image_MESSAGES"));
         Transform row = GameObject.Find("Panel_Messages/Scroll View/Viewport/Content").transform.GetChild(1);
         Assert.Equal(LocalDictionary.dictionary["message_gotosnow"], row.GetChild(1).GetComponent<Text>().text);
         row.GetChild(2).GetComponent<Button>().onClick.Invoke();
@@ -243,7 +217,7 @@ public class FreePlayTests
         Assert.Equal(11, ctrl.targets[ctrl.currentTarget].type);
         Assert.NotNull(GameObject.Find("Panel_Minimap"));
         Assert.Equal(Snowdrifts.SD.GetSnowdriftPosition(0), PathAnalizer.PA.target_pos_for_signal_arrow);
-        Tap("Map");
+        Game.Press("Map");
 
         Input.SetButton("Snowplow", true);
         PlayerLoop.Run(0.5f);
@@ -270,8 +244,8 @@ public class FreePlayTests
         PlayerPrefs.SetInt("Freeplay_Task", 0);
         SceneManager.LoadScene(Scenes.Menu);
         PlayerLoop.Frame(0.02f);
-        Press("Button_FreePlay");
-        Press("Button_Start_FreePlay");
+        Game.PressUi("Button_FreePlay");
+        Game.PressUi("Button_Start_FreePlay");
         PlayerLoop.Run(0.5f);
         Assert.Equal(Scenes.FreePlay, SceneManager.GetActiveScene().name);
         return controls.CTRL;
@@ -301,7 +275,7 @@ public class FreePlayTests
         FreeTrain cut = GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>();
 
         // up to the cut; a long press on it offers a task for it: sorting
-        Tap("SwitchTrack");
+        Game.Press("SwitchTrack");
         DriveUpTo(ctrl.train, cut);
         GameObject wagon = GameObject.Find("FreeTrain_1_wagon_2");
         Input.SetMousePosition(GameObject.Find("Main Camera").GetComponent<Camera>().WorldToScreenPoint(wagon.transform.TransformPoint(wagon.GetComponent<BoxCollider>().center)));
@@ -309,38 +283,38 @@ public class FreePlayTests
         PlayerLoop.Run(0.7f);
         Input.SetMouseButton(0, false);
         PlayerLoop.Frame(0.02f);
-        Press("Button_Minimap");
-        Press("Button_3_v2");
+        Game.PressUi("Button_Minimap");
+        Game.PressUi("Button_3_v2");
         Assert.True(Game.RunUntil(() => Screen() == LocalDictionary.dictionary["task_is_generated"], 10f));
         Assert.Equal(new[] { 2, 10 }, new[] { ctrl.targets[1].type, ctrl.targets[2].type });
 
-        Tap("Couple");
+        Game.Press("Couple");
         Assert.Equal(2, ctrl.currentTarget);
 
         // the far wagon (type 0) stays on the siding, track 1
-        Click(wagon, GameObject.Find("Main Camera").GetComponent<Camera>());
-        Tap("Decouple");
+        Game.Click(wagon, GameObject.Find("Main Camera").GetComponent<Camera>());
+        Game.Press("Decouple");
         Assert.True(Game.RunUntil(() => ctrl.train.Real_wagon_count == 4, 5f));
 
         // back past the switch, then the other wagon (type 1) pushed onto the main line, track 2
-        Tap("Reverse");
+        Game.Press("Reverse");
         System.Func<float> tail = () => Mathf.Max(wagon.transform.position.x, wagon.transform.TransformPoint(0, 0, 14).x);
         System.Func<float> head = () => Mathf.Min(wagon.transform.position.x, wagon.transform.TransformPoint(0, 0, 14).x);
         Assert.True(Game.RunUntil(() => { Input.SetAxis("Vertical", ctrl.train.speed < 8 ? 1 : 0); return tail() < 590; }, 120f));
         Input.SetAxis("Vertical", -1);
         Assert.True(Game.RunUntil(() => ctrl.train.speed == 0, 10f));
-        Tap("Reverse");
+        Game.Press("Reverse");
         Assert.True(Game.RunUntil(() => PathAnalizer.PA.cur_switch == Scenes.SwitchPoint, 2f));
-        if (PathAnalizer.PA.switch_info[0] != 0) Tap("SwitchTrack");   // straight on, as the switch ahead shows
+        if (PathAnalizer.PA.switch_info[0] != 0) Game.Press("SwitchTrack");   // straight on, as the switch ahead shows
         Assert.True(Game.RunUntil(() => { Input.SetAxis("Vertical", ctrl.train.speed < 8 ? 1 : 0); return head() > 672; }, 120f));
         Input.SetAxis("Vertical", -1);
         Assert.True(Game.RunUntil(() => ctrl.train.speed == 0, 10f));
-        Tap("Decouple");
+        Game.Press("Decouple");
         Assert.True(Game.RunUntil(() => ctrl.train.Real_wagon_count == 3, 10f));
 
         // the train leaves over the hill: the yard is checked, the task done
         float score = ctrl.score;
-        Tap("Reverse");
+        Game.Press("Reverse");
         Assert.True(Game.RunUntil(() => { Input.SetAxis("Vertical", ctrl.train.speed < 8 ? 1 : 0); return ctrl.targets[2].completeTime > 0; }, 60f));
         Input.SetAxis("Vertical", -1);
         PlayerLoop.Run(5f);
@@ -353,21 +327,21 @@ public class FreePlayTests
     {
         controls ctrl = StartFreePlay();
         Random.InitState(1);
-        Click("Image_MESSAGES");
-        Press("Button_Action");
-        Press("Button_2_v2");
+        Game.Click(GameObject.Find("Image_MESSAGES"));
+        Game.PressUi("Button_Action");
+        Game.PressUi("Button_2_v2");
         Assert.True(Game.RunUntil(() => !GameObject.Find("Panel_Messages"), 10f));
-        Tap("SwitchTrack");
+        Game.Press("SwitchTrack");
         DriveUpTo(ctrl.train, GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>());
-        Tap("Couple");
+        Game.Press("Couple");
         int id = ctrl.train.train_id;
         Assert.True(Game.RunUntil(() => PathAnalizer.PA.check_reserve_station_path(4, -1, id), 3f));
 
         // the cut let go while rolling back: it rolls into the free stretch, the task is done
-        Tap("Reverse");
+        Game.Press("Reverse");
         Assert.True(Game.RunUntil(() => { Input.SetAxis("Vertical", 1); return ctrl.train.speed > 3; }, 20f));
         Input.SetAxis("Vertical", 0);
-        Tap("Decouple");
+        Game.Press("Decouple");
         Assert.True(Game.RunUntil(() => ctrl.train.Real_wagon_count == 3, 5f));
         Input.SetAxis("Vertical", -1);
         Assert.True(Game.RunUntil(() => ctrl.targets[2].completeTime > 0, 40f));

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -35,6 +36,60 @@ static class Game
             PlayerLoop.Frame(0.02f);
         }
         return condition();
+    }
+
+    // An input button (as the Input Manager names them) pressed for a frame and released.
+    public static void Press(string button)
+    {
+        Input.SetButton(button, true);
+        PlayerLoop.Frame(0.02f);
+        Input.SetButton(button, false);
+        PlayerLoop.Frame(0.02f);
+    }
+
+    // A UI button's onClick, as a tap on it.
+    public static void PressUi(string name)
+    {
+        GameObject.Find(name).GetComponent<Button>().onClick.Invoke();
+        PlayerLoop.Frame(0.02f);
+    }
+
+    // A short left click of the mouse at a screen point.
+    public static void ClickAt(Vector3 screen)
+    {
+        Input.SetMousePosition(new Vector3(screen.x, screen.y, 0f));
+        Input.SetMouseButton(0, true);
+        PlayerLoop.Frame(0.02f);
+        Input.SetMouseButton(0, false);
+        PlayerLoop.Frame(0.02f);
+    }
+
+    // A click on the object where the given camera shows it.
+    public static void Click(GameObject go, Camera cam)
+    {
+        ClickAt(cam.WorldToScreenPoint(ClickPoint(go)));
+    }
+
+    // A click on the object where the topmost camera that shows it (by culling mask and view) has it.
+    public static void Click(GameObject go)
+    {
+        Vector3 world = ClickPoint(go);
+        Camera best = null;
+        foreach (Camera cam in UnityEngine.Object.FindObjectsOfType<Camera>())
+        {
+            if (!cam.enabled || (cam.cullingMask & (1 << go.layer)) == 0) continue;
+            Vector3 v = cam.WorldToViewportPoint(world);
+            if (v.z <= cam.nearClipPlane || v.x < 0 || v.x > 1 || v.y < 0 || v.y > 1) continue;
+            if (best == null || cam.depth > best.depth) best = cam;
+        }
+        Assert.NotNull(best);
+        Click(go, best);
+    }
+
+    static Vector3 ClickPoint(GameObject go)
+    {
+        BoxCollider box = go.GetComponent<BoxCollider>();
+        return box != null ? go.transform.TransformPoint(box.center) : go.transform.position;
     }
 
     public static GameObject Child(GameObject parent, string name, params Type[] components)

@@ -78,12 +78,6 @@ public class MenuTests
         Assert.False(other.activeSelf);
     }
 
-    static void Press(string button)
-    {
-        GameObject.Find(button).GetComponent<Button>().onClick.Invoke();
-        PlayerLoop.Frame(0.02f);
-    }
-
     static void Escape()
     {
         Input.SetKey(KeyCode.Escape, true);
@@ -96,8 +90,8 @@ public class MenuTests
     public void The_back_key_closes_the_topmost_menu_panel()
     {
         Game.Load(Scenes.Menu);
-        Press("Button_FreePlay");
-        Press("Button_Load");
+        Game.PressUi("Button_FreePlay");
+        Game.PressUi("Button_Load");
 
         Escape();
         Assert.Null(GameObject.Find("Panel_Load"));
@@ -106,7 +100,7 @@ public class MenuTests
         Assert.Null(GameObject.Find("Panel_FreePlay_Menu"));
         Assert.NotNull(GameObject.Find("Panel_Menu"));
 
-        Press("Button_Settings");
+        Game.PressUi("Button_Settings");
         Escape();
         Assert.Null(GameObject.Find("Panel_Settings_Menu"));
         Assert.NotNull(GameObject.Find("Panel_Menu"));
@@ -121,13 +115,13 @@ public class MenuTests
     {
         Game.Load(Scenes.Menu);
         Resources.Register("Russian/dictionary", new TextAsset("okay=Хорошо\rload=Загрузить"));
-        Press("Button_Settings");
+        Game.PressUi("Button_Settings");
         Text label = Game.Child(GameObject.Find("Panel_Settings_Menu"), "Text_OK", typeof(Text)).GetComponent<Text>();
         label.gameObject.AddComponent<LocalizeText>().key = "okay";
         PlayerLoop.Frame(0.02f);
         Assert.Equal("OK", label.text);
 
-        Press("Button_Russian");
+        Game.PressUi("Button_Russian");
         Assert.Equal("Хорошо", label.text);
         Assert.Equal("Загрузить", LocalDictionary.dictionary["load"]);
         Assert.Equal("Russian", PlayerPrefs.GetString("Language"));

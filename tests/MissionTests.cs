@@ -22,26 +22,6 @@ public class MissionTests
         }, seconds);
     }
 
-    static void Press(string button)
-    {
-        Input.SetButton(button, true);
-        PlayerLoop.Frame(0.02f);
-        Input.SetButton(button, false);
-        PlayerLoop.Frame(0.02f);
-    }
-
-    // The mouse on the object's screen point, as the interface camera sees it, and a click.
-    static void Click(string name)
-    {
-        GameObject go = GameObject.Find(name);
-        Camera cam = GameObject.Find("Interface Camera").GetComponent<Camera>();
-        Input.SetMousePosition(cam.WorldToScreenPoint(go.transform.position));
-        Input.SetMouseButton(0, true);
-        PlayerLoop.Frame(0.02f);
-        Input.SetMouseButton(0, false);
-        PlayerLoop.Frame(0.02f);
-    }
-
     static bool DialogShows(string text)
     {
         GameObject dialog = GameObject.Find("Panel_Dialog");
@@ -64,9 +44,9 @@ public class MissionTests
     // Doors open at the station until the boarding is done, then closed.
     static void Board(int target)
     {
-        Press("Opendoors");
+        Game.Press("Opendoors");
         Until(() => controls.CTRL.currentTarget >= target, 10);
-        Press("Opendoors");
+        Game.Press("Opendoors");
         Until(() => false, 2);
     }
 
@@ -79,7 +59,7 @@ public class MissionTests
         DriveTo(new Vector3(480, 0, 0));
         Board(2);
         DriveTo(new Vector3(480, 0, 200));
-        Press("Opendoors");
+        Game.Press("Opendoors");
         Until(() => DialogShows("Mission complete!"), 10);
         Until(() => false, 1);
     }
@@ -128,16 +108,16 @@ public class MissionTests
         Assert.True(Until(() => Hints.Contains("Couple the target wagons"), 3));
 
         // onto the siding, up to the wagons, and couple
-        Press("SwitchTrack");
+        Game.Press("SwitchTrack");
         Until(() =>
         {
             Input.SetAxis("Vertical", controls.CTRL.train.speed < 8 ? 1 : 0);
             return controls.CTRL.train.speed == 0 && controls.CTRL.train.averagePos.x > 700;
         }, 200);
         Input.SetAxis("Vertical", 0);
-        Press("Couple");
+        Game.Press("Couple");
         Assert.True(Until(() => Hints.Contains("Arrive at the destination station!"), 5));
-        Press("Reverse");
+        Game.Press("Reverse");
         DriveTo(new Vector3(480, 0, 0));
 
         Assert.True(Until(() => DialogShows("Mission complete!"), 5));
@@ -174,7 +154,7 @@ public class MissionTests
         DriveTo(new Vector3(480, 0, 0));
         Assert.NotEqual("00000", T("Text_SCORES").text);
 
-        Press("Restart");
+        Game.Press("Restart");
         Assert.True(DialogShows("Restart the level?"));
         GameObject.Find("Button_1").GetComponent<Button>().onClick.Invoke();
         Hints.Clear();
@@ -194,8 +174,8 @@ public class MissionTests
     {
         Game.Load(Scenes.Mission);
         PlayerLoop.Run(2f);
-        Press("Pause");
-        Click("Image_MENU");
+        Game.Press("Pause");
+        Game.Click(GameObject.Find("Image_MENU"));
         Assert.True(DialogShows("Exit to the main menu?"));
         GameObject.Find("Button_1").GetComponent<Button>().onClick.Invoke();
         PlayerLoop.Run(1f);

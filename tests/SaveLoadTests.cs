@@ -7,25 +7,6 @@ using Xunit;
 
 public class SaveLoadTests
 {
-    static void Press(string button)
-    {
-        GameObject.Find(button).GetComponent<Button>().onClick.Invoke();
-        PlayerLoop.Frame(0.02f);
-    }
-
-    // The mouse on an interface image, as the interface camera shows it, pressed and released.
-    static void Click(string name)
-    {
-        GameObject go = GameObject.Find(name);
-        Camera cam = GameObject.Find("Interface Camera").GetComponent<Camera>();
-        Vector3 p = cam.WorldToScreenPoint(go.transform.TransformPoint(go.GetComponent<BoxCollider>().center));
-        Input.SetMousePosition(new Vector3(p.x, p.y, 0f));
-        Input.SetMouseButton(0, true);
-        PlayerLoop.Frame(0.02f);
-        Input.SetMouseButton(0, false);
-        PlayerLoop.Frame(0.02f);
-    }
-
     static string TextOf(string name) { return GameObject.Find(name).GetComponent<Text>().text; }
 
     // The menu with its free-play panel open; season 1, passenger task.
@@ -36,7 +17,7 @@ public class SaveLoadTests
         PlayerPrefs.SetInt("Season", 1);
         SceneManager.LoadScene(Scenes.Menu);
         PlayerLoop.Frame(0.02f);
-        Press("Button_FreePlay");
+        Game.PressUi("Button_FreePlay");
     }
 
     static void StartFreePlay()
@@ -44,17 +25,17 @@ public class SaveLoadTests
         Game.Fresh();
         Scenes.RegisterAll();
         Menu();
-        Press("Button_Start_FreePlay");
+        Game.PressUi("Button_Start_FreePlay");
         PlayerLoop.Run(0.5f);
         Assert.Equal(Scenes.FreePlay, SceneManager.GetActiveScene().name);
     }
 
     static string Save(string name)
     {
-        if (!GameObject.Find("Panel_Save")) Click("Image_SAVE");
+        if (!GameObject.Find("Panel_Save")) Game.Click(GameObject.Find("Image_SAVE"));
         PlayerLoop.Frame(0.02f);
         GameObject.Find("InputField_File_Name").GetComponent<InputField>().text = name;
-        Press("Button_Save");
+        Game.PressUi("Button_Save");
         return Path.Combine(Application.persistentDataPath, name + ".ets");
     }
 
@@ -68,8 +49,8 @@ public class SaveLoadTests
             File.WriteAllText(file, "{}");
             File.SetLastWriteTime(file, new DateTime(2026, 3, 5, name == "morning" ? 9 : 19, 30, 0));
         }
-        Press("Button_FreePlay");
-        Press("Button_Load");
+        Game.PressUi("Button_FreePlay");
+        Game.PressUi("Button_Load");
         Transform content = GameObject.Find("Panel_Load/Scroll Parent/Scroll View/Viewport/Content").transform;
         Assert.Equal(2, content.childCount);
         Transform row = null;
@@ -81,7 +62,7 @@ public class SaveLoadTests
         PlayerLoop.Frame(0.02f);
         Assert.Equal(LocalDictionary.dictionary["deleteFile"], TextOf("Panel_FreePlay_Menu/Panel_Dialog/Text_Message"));
         Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "morning.ets")));
-        Press("Button_1");
+        Game.PressUi("Button_1");
         Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, "morning.ets")));
         Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "evening.ets")));
         Assert.Null(GameObject.Find("Panel_FreePlay_Menu/Panel_Dialog"));
@@ -99,7 +80,7 @@ public class SaveLoadTests
         PlayerPrefs.SetInt("Season", 0);
         PlayerPrefs.SetInt("Freeplay_Task", 0);
         Menu();
-        Press("Button_Load");
+        Game.PressUi("Button_Load");
         Transform content = GameObject.Find("Panel_Load/Scroll Parent/Scroll View/Viewport/Content").transform;
         Transform broken = content.GetChild(0).GetChild(1).GetComponent<Text>().text == "broken" ? content.GetChild(0) : content.GetChild(1);
         Transform winter = content.GetChild(0) == broken ? content.GetChild(1) : content.GetChild(0);
@@ -108,7 +89,7 @@ public class SaveLoadTests
         PlayerLoop.Frame(0.02f);
         Assert.Equal(Scenes.Menu, SceneManager.GetActiveScene().name);
         Assert.StartsWith(LocalDictionary.dictionary["loadError"], TextOf("Panel_FreePlay_Menu/Panel_Dialog/Text_Message"));
-        Press("Button_1");
+        Game.PressUi("Button_1");
         Assert.True(GameObject.Find("Button_Back_from_Load").GetComponent<Button>().interactable);
 
         winter.GetChild(2).GetComponent<Button>().onClick.Invoke();
@@ -145,19 +126,19 @@ public class SaveLoadTests
         // The same name again asks before overwriting.
         Save("my yard");
         Assert.Equal(LocalDictionary.dictionary["saveOwerwrite"], TextOf("Panel_Dialog/Text_Message"));
-        Press("Button_1");
+        Game.PressUi("Button_1");
         Assert.Null(GameObject.Find("Panel_Save"));
 
-        Click("Image_MENU");
+        Game.Click(GameObject.Find("Image_MENU"));
         Assert.Equal(LocalDictionary.dictionary["to_menu_question"], TextOf("Panel_Dialog/Text_Message"));
-        Press("Button_1");
+        Game.PressUi("Button_1");
         PlayerLoop.Frame(0.02f);
         Assert.Equal(Scenes.Menu, SceneManager.GetActiveScene().name);
 
-        Press("Button_FreePlay");
-        Press("Button_Load");
+        Game.PressUi("Button_FreePlay");
+        Game.PressUi("Button_Load");
         Assert.Equal("my yard", TextOf("Panel_Load/Scroll Parent/Scroll View/Viewport/Content/File/Text_Name"));
-        Press("Panel_Load/Scroll Parent/Scroll View/Viewport/Content/File/Button_Action");
+        Game.PressUi("Panel_Load/Scroll Parent/Scroll View/Viewport/Content/File/Button_Action");
         PlayerLoop.Run(0.1f);
         Assert.Equal(Scenes.FreePlay, SceneManager.GetActiveScene().name);
         Assert.Equal(score, TextOf("Text_SCORES"));

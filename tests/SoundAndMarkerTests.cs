@@ -18,33 +18,6 @@ public class SoundAndMarkerTests
         PlayerLoop.Frame(0.02f);
     }
 
-    // The mouse on the object's screen point through the topmost camera that sees it, one press.
-    static void Click(string name)
-    {
-        GameObject go = GameObject.Find(name);
-        Vector3 world = go.transform.TransformPoint(go.GetComponent<BoxCollider>().center);
-        Camera best = null;
-        foreach (Camera cam in Object.FindObjectsOfType<Camera>())
-        {
-            Vector3 v = cam.WorldToViewportPoint(world);
-            if (!cam.enabled || (cam.cullingMask & (1 << go.layer)) == 0 || v.z <= 0 || v.x < 0 || v.x > 1 || v.y < 0 || v.y > 1) continue;
-            if (best == null || cam.depth > best.depth) best = cam;
-        }
-        Input.SetMousePosition(best.WorldToScreenPoint(world));
-        Input.SetMouseButton(0, true);
-        PlayerLoop.Frame(0.02f);
-        Input.SetMouseButton(0, false);
-        PlayerLoop.Frame(0.02f);
-    }
-
-    static void Press(string button)
-    {
-        Input.SetButton(button, true);
-        PlayerLoop.Frame(0.02f);
-        Input.SetButton(button, false);
-        PlayerLoop.Frame(0.02f);
-    }
-
     static AudioManager Audio() { return GameObject.Find("AudioManager").GetComponent<AudioManager>(); }
 
     [Fact]
@@ -55,7 +28,7 @@ public class SoundAndMarkerTests
         AudioManager am = Audio();
         AudioSource click = am.sounds[am.menu_click].source;
 
-        Press("Pause");
+        Game.Press("Pause");
         Assert.True(AudioListener.pause);
         Assert.Equal(0f, Time.timeScale);
         Assert.True(click.isPlaying && click.ignoreListenerPause);
@@ -64,7 +37,7 @@ public class SoundAndMarkerTests
         Assert.All(game, s => Assert.False(s.ignoreListenerPause));
         Assert.True(GameObject.Find("Image_FXSOUND").activeInHierarchy);
 
-        Click("Image_PAUSE");
+        Game.Click(GameObject.Find("Image_PAUSE"));
         Assert.False(AudioListener.pause);
         Assert.Equal(1f, Time.timeScale);
         Assert.True(am.sounds[am.music].source.isPlaying);
@@ -80,9 +53,9 @@ public class SoundAndMarkerTests
         PlayerLoop.Run(1f);
         Assert.True(arrow.target_dist < 0.05f);   // the first stop is where the train stands
 
-        Press("Opendoors");
+        Game.Press("Opendoors");
         Assert.True(Game.RunUntil(() => controls.CTRL.currentTarget == 1, 10f));
-        Press("Opendoors");
+        Game.Press("Opendoors");
         PlayerLoop.Run(1f);
         float before = arrow.target_dist;
         Assert.InRange(before, 0.1f, 1f);
@@ -133,9 +106,9 @@ public class SoundAndMarkerTests
         Random.InitState(3);
         PlayerLoop.Run(2f);
         ParticleSystem rain = GameObject.Find("Sediment_Rain").GetComponent<ParticleSystem>();
-        Press("Reverse");
+        Game.Press("Reverse");
         Assert.Equal(0f, rain.emission.rateOverTime.constant);
-        Press("Restart");
+        Game.Press("Restart");
         GameObject.Find("Button_1").GetComponent<Button>().onClick.Invoke();
         PlayerLoop.Run(3f);
         Assert.True(rain.emission.rateOverTime.constant > 100f);
@@ -173,26 +146,26 @@ public class SoundAndMarkerTests
         });
         PlayerLoop.Run(1f);
         AudioSource music = Audio().sounds[Audio().music].source;
-        Press("Pause");
+        Game.Press("Pause");
 
-        Click("Image_FXSOUND");
+        Game.Click(GameObject.Find("Image_FXSOUND"));
         Assert.Equal(0f, AudioListener.volume);
         Assert.Equal(0f, PlayerPrefs.GetFloat("FXVolume"));
-        Click("Image_FXSOUND");
+        Game.Click(GameObject.Find("Image_FXSOUND"));
         Assert.Equal(1f, AudioListener.volume);
         Assert.Equal(1f, PlayerPrefs.GetFloat("FXVolume"));
 
-        Click("Image_MUSIC");
+        Game.Click(GameObject.Find("Image_MUSIC"));
         Assert.False(music.isPlaying);
         Assert.Equal(0f, PlayerPrefs.GetFloat("MusicVolume"));
-        Click("Image_MUSIC");
+        Game.Click(GameObject.Find("Image_MUSIC"));
         Assert.True(music.isPlaying);
         Assert.Equal(1f, music.volume);
         Assert.Equal(1f, PlayerPrefs.GetFloat("MusicVolume"));
 
-        Click("Image_CRANE_MODE");
+        Game.Click(GameObject.Find("Image_CRANE_MODE"));
         Assert.True(controls.CTRL.crane_mode);
-        Click("Image_CRANE_MODE");
+        Game.Click(GameObject.Find("Image_CRANE_MODE"));
         Assert.False(controls.CTRL.crane_mode);
         Assert.Empty(PlayerLoop.Exceptions);
     }

@@ -6,20 +6,6 @@ using Xunit;
 
 public class TrackTests
 {
-    static void Press(string button)
-    {
-        Input.SetButton(button, true);
-        PlayerLoop.Frame(0.02f);
-        Input.SetButton(button, false);
-        PlayerLoop.Frame(0.02f);
-    }
-
-    static void Click(string button)
-    {
-        GameObject.Find(button).GetComponent<Button>().onClick.Invoke();
-        PlayerLoop.Frame(0.02f);
-    }
-
     [Fact]
     public void An_AI_train_stops_at_a_red_signal_goes_on_when_the_block_is_free_and_takes_the_switch_set_for_it()
     {
@@ -57,7 +43,7 @@ public class TrackTests
         Assert.Equal(Scenes.SwitchPoint, pa.cur_switch);
         Assert.Equal(Scenes.SwitchPoint + 1, pa.get_next_point(Scenes.SwitchPoint, 1));
 
-        Press("SwitchTrack");
+        Game.Press("SwitchTrack");
         Assert.Equal(1, pa.switch_info[0]);
         Assert.Equal(Scenes.LoopN, pa.get_next_point(Scenes.SwitchPoint, 1));
 
@@ -79,7 +65,7 @@ public class TrackTests
         Assert.Equal(ctrl.green_sprite, signal.sprite);
 
         // Turned round, the player looks into the block the AI train stands in.
-        Press("Reverse");
+        Game.Press("Reverse");
         PlayerLoop.Run(0.5f);
         Assert.Equal(-1, ctrl.train.increment);
         Assert.Equal(ctrl.red_sprite, signal.sprite);
@@ -144,10 +130,10 @@ public class TrackTests
         Scenes.RegisterAll();
         SceneManager.LoadScene(Scenes.Menu);
         PlayerLoop.Frame(0.02f);
-        Click("Button_FreePlay");
-        Click("Button_Start_FreePlay");
+        Game.PressUi("Button_FreePlay");
+        Game.PressUi("Button_Start_FreePlay");
         PlayerLoop.Run(10);
-        Press("SwitchTrack");
+        Game.Press("SwitchTrack");
         PathAnalizer pa = PathAnalizer.PA;
         int[] blocks = pa.blocks.ToArray(), reserve = pa.blocks_reserve.ToArray();
         int[] paths = pa.paths.ToArray(), pathsReserve = pa.paths_reserve.ToArray();
@@ -157,9 +143,9 @@ public class TrackTests
 
         SceneManager.LoadScene(Scenes.Menu);
         PlayerLoop.Frame(0.02f);
-        Click("Button_FreePlay");
-        Click("Button_Load");
-        Click("Panel_Load/Scroll Parent/Scroll View/Viewport/Content/File/Button_Action");
+        Game.PressUi("Button_FreePlay");
+        Game.PressUi("Button_Load");
+        Game.PressUi("Panel_Load/Scroll Parent/Scroll View/Viewport/Content/File/Button_Action");
         PlayerLoop.Run(0.06f);     // the level applies the save after its objects have started
         Assert.Equal(Scenes.FreePlay, SceneManager.GetActiveScene().name);
         pa = PathAnalizer.PA;

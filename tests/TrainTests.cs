@@ -10,24 +10,7 @@ public class TrainTests
     static string SpeedText { get { return GameObject.Find("Text_SPEED").GetComponent<Text>().text; } }
 
     // A short left click on the object where the main camera shows it.
-    static void Click(GameObject go)
-    {
-        Camera cam = GameObject.Find("Main Camera").GetComponent<Camera>();
-        Vector3 p = cam.WorldToScreenPoint(go.transform.TransformPoint(go.GetComponent<BoxCollider>().center));
-        Input.SetMousePosition(new Vector3(p.x, p.y, 0f));
-        Input.SetMouseButton(0, true);
-        PlayerLoop.Frame(0.02f);
-        Input.SetMouseButton(0, false);
-        PlayerLoop.Frame(0.02f);
-    }
-
-    static void Press(string button)
-    {
-        Input.SetButton(button, true);
-        PlayerLoop.Frame(0.02f);
-        Input.SetButton(button, false);
-        PlayerLoop.Frame(0.02f);
-    }
+    static void Click(GameObject go) { Game.Click(go, GameObject.Find("Main Camera").GetComponent<Camera>()); }
 
     [Fact]
     public void Throttle_moves_the_train_along_the_track_and_the_brake_stops_it()
@@ -58,7 +41,7 @@ public class TrainTests
         PlayerLoop.Run(1f);
         Vector3 start = GameObject.Find("train_coach_2").transform.position;
 
-        Press("Reverse");
+        Game.Press("Reverse");
         Assert.True(Train.reversed);
         Input.SetAxis("Vertical", 1);
         PlayerLoop.Run(5f);
@@ -76,7 +59,7 @@ public class TrainTests
 
         Input.SetAxis("Vertical", 1);
         PlayerLoop.Run(2f);
-        Press("Opendoors");
+        Game.Press("Opendoors");
         PlayerLoop.Run(1.5f);
         Assert.False(Train.doors_status);
         Assert.Equal(closed, door.localPosition);
@@ -84,7 +67,7 @@ public class TrainTests
         Input.SetAxis("Vertical", -1);
         Assert.True(Game.RunUntil(() => Train.speed == 0, 60f));
         Input.SetAxis("Vertical", 0);
-        Press("Opendoors");
+        Game.Press("Opendoors");
         PlayerLoop.Run(1.5f);
         Assert.True(Train.doors_status);
         Assert.NotEqual(closed, door.localPosition);
@@ -129,16 +112,16 @@ public class TrainTests
         Game.Load(Scenes.FreePlay);
         PlayerLoop.Run(1f);
         FreeTrain cut = GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>();
-        Press("SwitchTrack");
+        Game.Press("SwitchTrack");
         DriveUpTo(cut);
-        Press("Couple");
+        Game.Press("Couple");
         Assert.Equal(5, Train.Real_wagon_count);
         Assert.False(cut.enabled);
         Assert.NotNull(GameObject.Find("disconnect_indicator"));
         Transform wagon = GameObject.Find("FreeTrain_1_wagon_1").transform;
 
         // pulled out backwards, the wagons keep their place behind the locomotive
-        Press("Reverse");
+        Game.Press("Reverse");
         float gap = Vector3.Distance(wagon.position, Loco.position);
         Vector3 was = wagon.position;
         Input.SetAxis("Vertical", 1);
@@ -151,7 +134,7 @@ public class TrainTests
 
         // the coupler behind the locomotive: a click on it, then uncouple
         Click(GameObject.Find("train_loco"));
-        Press("Decouple");
+        Game.Press("Decouple");
         PlayerLoop.Run(1f);
         Assert.Equal(3, Train.Real_wagon_count);
         Assert.True(cut.enabled);
@@ -176,7 +159,7 @@ public class TrainTests
         Slider fuel = GameObject.Find("Slider_FUEL").GetComponent<Slider>();
         Assert.Equal(1f, fuel.value);
 
-        Press("SwitchTrack");
+        Game.Press("SwitchTrack");
         DriveUpTo(GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>());
         PlayerLoop.Run(1f);
         float burnt = fuel.value;
@@ -200,19 +183,19 @@ public class TrainTests
         PlayerLoop.Run(0.5f);
 
         // couple the cut, leave its first wagon behind and back away
-        Press("SwitchTrack");
+        Game.Press("SwitchTrack");
         DriveUpTo(GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>());
-        Press("Couple");
+        Game.Press("Couple");
         Click(GameObject.Find("FreeTrain_1_wagon_2"));
-        Press("Decouple");
+        Game.Press("Decouple");
         PlayerLoop.Run(0.5f);
-        Press("Reverse");
+        Game.Press("Reverse");
         Input.SetAxis("Vertical", 1);
         PlayerLoop.Run(3f);
         Input.SetAxis("Vertical", -1);
         Assert.True(Game.RunUntil(() => Train.speed == 0, 20f));
         Input.SetAxis("Vertical", 0);
-        Press("Pause");
+        Game.Press("Pause");
 
         TrainCollisionMain left = GameObject.Find("FreeTrain_1_wagon_1").GetComponent<TrainCollisionMain>();
         TrainCollisionMain taken = GameObject.Find("FreeTrain_1_wagon_2").GetComponent<TrainCollisionMain>();
@@ -223,7 +206,7 @@ public class TrainTests
         for (int i = 0; i < names.Length; i++) was[i] = GameObject.Find(names[i]).transform.position;
         string holder = left.ftcur.name;
         DataPersistenceManager.DPM.CheckIfFileExistAndSave("yard");
-        Press("Pause");
+        Game.Press("Pause");
 
         SceneManager.LoadScene(Scenes.Menu);
         PlayerLoop.Frame(0.02f);
@@ -260,7 +243,7 @@ public class TrainTests
         GameObject.Find("Button_FreePlay").GetComponent<Button>().onClick.Invoke();
         GameObject.Find("Button_Start_FreePlay").GetComponent<Button>().onClick.Invoke();
         PlayerLoop.Run(0.5f);
-        Press("SwitchTrack");
+        Game.Press("SwitchTrack");
         DriveUpTo(GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>());
         PlayerLoop.Run(3f);
         MainTrain old = Train;
