@@ -40,6 +40,19 @@ public class FreePlayTests
         Input.SetAxis("Vertical", 0);
     }
 
+    // Free play with a freight task picked from the messages (seeded), the messages closed again.
+    static controls StartFreightTask()
+    {
+        controls ctrl = StartFreePlay();
+        Random.InitState(1);
+        Game.Click(GameObject.Find("Image_MESSAGES"));
+        Game.PressUi("Button_Action");
+        Game.PressUi("Button_2_v2");
+        GameObject panel = GameObject.Find("Panel_Messages");
+        Assert.True(Game.RunUntil(() => !panel.activeSelf, 10f));
+        return ctrl;
+    }
+
     static string Screen() { return GameObject.Find("Text_SCREEN_MESSAGE").GetComponent<Text>().text; }
 
     [Fact]
@@ -91,13 +104,7 @@ public class FreePlayTests
     [Fact]
     public void A_random_freight_task_sends_the_player_for_the_free_wagons_and_to_a_cargo_station()
     {
-        controls ctrl = StartFreePlay();
-        Random.InitState(1);
-        Game.Click(GameObject.Find("Image_MESSAGES"));
-        Game.PressUi("Button_Action");
-        Game.PressUi("Button_2_v2");
-        GameObject panel = GameObject.Find("Panel_Messages");
-        Assert.True(Game.RunUntil(() => !panel.activeSelf, 10f));
+        controls ctrl = StartFreightTask();
         Assert.Equal(LocalDictionary.dictionary["task_is_generated"], Screen());
         Assert.Equal(new[] { 2, 1 }, new[] { ctrl.targets[1].type, ctrl.targets[2].type });
         Assert.Equal("FreeTrain_1", ctrl.targets[1].targetString);
@@ -325,12 +332,7 @@ public class FreePlayTests
     [Fact]
     public void A_cargo_track_booking_outliving_its_freight_task_is_released_a_minute_on()
     {
-        controls ctrl = StartFreePlay();
-        Random.InitState(1);
-        Game.Click(GameObject.Find("Image_MESSAGES"));
-        Game.PressUi("Button_Action");
-        Game.PressUi("Button_2_v2");
-        Assert.True(Game.RunUntil(() => !GameObject.Find("Panel_Messages"), 10f));
+        controls ctrl = StartFreightTask();
         Game.Press("SwitchTrack");
         DriveUpTo(ctrl.train, GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>());
         Game.Press("Couple");
