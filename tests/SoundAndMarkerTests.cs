@@ -11,8 +11,6 @@ public class SoundAndMarkerTests
     {
         Game.Fresh();
         Scenes.RegisterAll();
-        AudioListener.pause = false;
-        AudioListener.volume = 1f;
         prefs();
         SceneManager.LoadScene(scene);
         PlayerLoop.Frame(0.02f);

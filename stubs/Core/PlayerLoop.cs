@@ -23,7 +23,7 @@ namespace UnityEngine
         }
 
         // Destroys every object and clears scenes, resources, PlayerPrefs (in memory), Time,
-        // Input, invokes and coroutines.
+        // Input, the listener's pause and volume, invokes and coroutines.
         public static void Reset()
         {
             InFrame = false;
@@ -35,6 +35,8 @@ namespace UnityEngine
             PlayerPrefs.ResetMemory();
             Time.Reset();
             Input.Reset();
+            AudioListener.pause = false;
+            AudioListener.volume = 1f;
             Debug.unityLogger.logEnabled = true;
             QuitRequested = false;
             s_fixedAccumulator = 0;
