@@ -203,17 +203,6 @@ namespace UnityEngine
             return all.Count > 0 ? all[0] : default(T);
         }
 
-        public Component GetComponentInChildren(Type type)
-        {
-            List<Component> all = new List<Component>();
-            Collect(this, false, all, false);
-            foreach (Component c in all)
-            {
-                if (type.IsInstanceOfType(c)) return c;
-            }
-            return null;
-        }
-
         public T[] GetComponentsInChildren<T>()
         {
             return GetComponentsInChildren<T>(false);
