@@ -19,6 +19,9 @@ public static class Scenes
     public const string AutoHelpMission = "mission_13";         // its help is the generic mission_auto_help
     public const string LevelName = "yard";                    // ObjectsGenerator.Level_name
     public static readonly string[] FreePlayTasks = { "free_hunt", "passenger" };
+    // the player's trains a free-play game can start with (Freeplay_link.train), by
+    // MenuPlayerPrefs.train_value; the index is the power type (0 electric, 1 diesel)
+    public static readonly string[] FreePlayTrains = { "train", "train_diesel" };
 
     public static void RegisterAll()
     {
