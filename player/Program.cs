@@ -33,7 +33,6 @@ public static class Program
         }
         input = input.OrderBy(e => e.time).ToList();    // stable: a press stays before its release
 
-        Application.version = "0.824";    // the game's version, as DataPersistenceManager parses it
         Scenes.RegisterAll();
         SceneManager.LoadScene(args[0]);
         int frames = (int)Math.Round(float.Parse(args[1], Inv) / Dt);
@@ -59,6 +58,7 @@ public static class Program
             if ((f + 1) % 50 == 0) ShowTexts(t, shown);
         }
         if (PlayerLoop.QuitRequested) Console.WriteLine("quit");
+        PlayerPrefs.Save();    // as the engine does when the player ends
         Console.WriteLine("exceptions: " + PlayerLoop.Exceptions.Count);
         return PlayerLoop.Exceptions.Count == 0 ? 0 : 1;
     }

@@ -25,6 +25,7 @@ public static class Scenes
 
     public static void RegisterAll()
     {
+        Application.version = "0.824";     // the game's version, as DataPersistenceManager parses it
         SceneManager.Register(Menu, BuildMenu);
         SceneManager.Register(Mission, BuildLevel);
         SceneManager.Register(FreePlay, BuildLevel);
@@ -191,80 +192,88 @@ public static class Scenes
         UiSlider("Slider_Progress", canvas, 0, -500);
 
         GameObject menu = Ui("Panel_Menu", canvas, 0, 0, 1920, 1080, typeof(Panel_Menu));
-        GameObject missions = Ui("Panel_Mission_Menu", canvas, 0, 0, 1920, 1080, typeof(Mission_Menu));
-        GameObject freeplay = Ui("Panel_FreePlay_Menu", canvas, 0, 0, 1920, 1080, typeof(FreePlay_Menu));
-        GameObject settings = Ui("Panel_Settings_Menu", canvas, 0, 0, 1920, 1080);
+        Mission_Menu missions = Ui("Panel_Mission_Menu", canvas, 0, 0, 1920, 1080, typeof(Mission_Menu)).GetComponent<Mission_Menu>();
+        FreePlay_Menu freeplay = Ui("Panel_FreePlay_Menu", canvas, 0, 0, 1920, 1080, typeof(FreePlay_Menu)).GetComponent<FreePlay_Menu>();
+        Settings_Menu settings = Ui("Panel_Settings_Menu", canvas, 0, 0, 1920, 1080, typeof(Settings_Menu)).GetComponent<Settings_Menu>();
         GameObject load = Ui("Panel_Load", canvas, 0, 0, 1920, 1080, typeof(LoadPanel));
 
-        UiButton("Button_Missions", menu.transform, 0, 200, "Missions", () => Show(missions, menu));
-        UiButton("Button_FreePlay", menu.transform, 0, 100, "Free play", () => Show(freeplay, menu));
-        UiButton("Button_Settings", menu.transform, 0, 0, "Settings", () => Show(settings, menu));
-        UiButton("Button_Exit", menu.transform, 0, -100, "Exit", () => menu.GetComponent<Panel_Menu>().Escape());
+        // the title, moved for the longer Russian one
+        LocalizeTransform title = Label("Text_Title", menu.transform, 0, 400, "game_title").gameObject.AddComponent<LocalizeTransform>();
+        title.language = new[] { "Russian" };
+        title.move = new[] { new Vector3(0, 40, 0) };
+        Labelled("Button_Missions", menu.transform, 0, 200, "missions", () => Show(missions.gameObject, menu));
+        Labelled("Button_FreePlay", menu.transform, 0, 100, "free_play", () => Show(freeplay.gameObject, menu));
+        Labelled("Button_Settings", menu.transform, 0, 0, "settings", () => Show(settings.gameObject, menu));
+        Labelled("Button_Exit", menu.transform, 0, -100, "exit", menu.GetComponent<Panel_Menu>().Escape);
 
         // missions: the mission after the last one completed, up to the missions in the build
-        Text missionText = UiText("Text_Mission", missions.transform, 0, 200);
-        UnityAction pick = () =>
-        {
-            prefs.mission_value = Mathf.Clamp(prefs.mission_value, 1, Mathf.Max(1, Mathf.Min(prefs.mission_complete_value + 1, prefs.mission_number_value)));
-            missionText.text = "mission_" + prefs.mission_value;
-        };
-        UiButton("Button_Next_Mission", missions.transform, 200, 100, ">", () => { prefs.mission_value++; pick(); });
-        UiButton("Button_Prev_Mission", missions.transform, -200, 100, "<", () => { prefs.mission_value--; pick(); });
-        UiButton("Button_Start_Mission", missions.transform, 0, 0, "Start", () =>
-        {
-            pick();
-            prefs.SaveMissionPrefs();
-            SceneManager.LoadScene(missionText.text);
-        });
-        UiButton("Button_Back_from_Missions", missions.transform, 0, -100, "Back", () => missions.GetComponent<Mission_Menu>().Escape());
+        missions.prefs = prefs;
+        Label("Text_Mission_Label", missions.transform, 0, 300, "mission");
+        missions.mission_text = UiText("Text_Mission", missions.transform, 0, 200);
+        UiButton("Button_Next_Mission", missions.transform, 200, 200, ">", missions.next_mission);
+        UiButton("Button_Prev_Mission", missions.transform, -200, 200, "<", missions.previous_mission);
+        missions.time_of_day_text = Choice("Time_Of_Day", missions.transform, 100, "time_of_day", missions.next_time_of_day);
+        missions.sediment_text = Choice("Sediment", missions.transform, 0, "sediment", missions.next_sediment);
+        missions.difficulty_text = Choice("Difficulty", missions.transform, -100, "difficulty", missions.next_difficulty);
+        Labelled("Button_Skip_Mission", missions.transform, -400, -200, "skip_mission", missions.skip_mission);
+        Labelled("Button_Cheat", missions.transform, 400, -200, "open_all_missions", missions.cheat);
+        Labelled("Button_Start_Mission", missions.transform, 0, -300, "start", missions.start_mission);
+        Labelled("Button_Back_from_Missions", missions.transform, 0, -400, "back", missions.Escape);
 
-        // free play: a task, then a new game of the free-play level with the stored settings
+        // free play: a task and the game's settings, then a new game of the free-play level
+        freeplay.prefs = prefs;
+        freeplay.link = link;
+        freeplay.tasks = FreePlayTasks;
+        freeplay.levels = new[] { FreePlay };
+        freeplay.trains = FreePlayTrains;
         Transform dialog = Ui("Panel_Dialog", freeplay.transform, 0, 0, 800, 400).transform;
         UiText("Text_Message", dialog, 0, 100);
         UiButton("Button_1", dialog, -200, -100, "", null, "Text_btn1");
         UiButton("Button_2", dialog, 200, -100, "", null, "Text_btn2");
-        Text taskText = UiText("Text_Task", freeplay.transform, 0, 200);
-        UnityAction task = () =>
-        {
-            prefs.task_value = ((prefs.task_value % FreePlayTasks.Length) + FreePlayTasks.Length) % FreePlayTasks.Length;
-            taskText.text = FreePlayTasks[prefs.task_value];
-        };
-        UiButton("Button_Next_Task", freeplay.transform, 200, 100, ">", () => { prefs.task_value++; task(); });
-        UiButton("Button_Start_FreePlay", freeplay.transform, 0, 0, "Start", () =>
-        {
-            task();
-            link.task = taskText.text;
-            link.train = "train";
-            link.train_color_version = prefs.train_color_value;
-            link.train_power_type = 0;
-            link.difficulty = prefs.difficulty_value;
-            link.season = prefs.season_value;
-            link.time_of_day = prefs.time_of_day_value;
-            link.sediment = prefs.sediment_value;
-            link.loadFromFile = "";
-            prefs.SaveFreeplayPrefs();
-            UnityEngine.Object.DontDestroyOnLoad(link.gameObject);
-            DataPersistenceManager.DPM.NewGame(FreePlay);
-            SceneManager.LoadScene(FreePlay);
-        });
-        UiButton("Button_Load", freeplay.transform, 0, -100, "Load", () => load.SetActive(true));
-        UiButton("Button_Back_from_FreePlay", freeplay.transform, 0, -200, "Back", () => freeplay.GetComponent<FreePlay_Menu>().Escape());
+        Label("Text_Task_Label", freeplay.transform, 0, 400, "task");
+        freeplay.task_text = UiText("Text_Task", freeplay.transform, 0, 300);
+        UiButton("Button_Next_Task", freeplay.transform, 200, 300, ">", freeplay.next_task);
+        UiButton("Button_Prev_Task", freeplay.transform, -200, 300, "<", freeplay.previous_task);
+        freeplay.level_text = Choice("Level", freeplay.transform, 200, "level", freeplay.next_level);
+        freeplay.train_text = Choice("Train", freeplay.transform, 130, "train", freeplay.next_train);
+        freeplay.train_color_text = Choice("Train_Color", freeplay.transform, 60, "train_color", freeplay.next_train_color);
+        freeplay.difficulty_text = Choice("Difficulty_FreePlay", freeplay.transform, -10, "difficulty", freeplay.next_difficulty);
+        freeplay.season_text = Choice("Season", freeplay.transform, -80, "season", freeplay.next_season);
+        freeplay.time_of_day_text = Choice("Time_Of_Day_FreePlay", freeplay.transform, -150, "time_of_day", freeplay.next_time_of_day);
+        freeplay.sediment_text = Choice("Sediment_FreePlay", freeplay.transform, -220, "sediment", freeplay.next_sediment);
+        Labelled("Button_Start_FreePlay", freeplay.transform, 0, -300, "start", freeplay.start_free_play);
+        Labelled("Button_Load", freeplay.transform, -400, -400, "load", () => load.SetActive(true));
+        Labelled("Button_Back_from_FreePlay", freeplay.transform, 0, -400, "back", freeplay.Escape);
 
         // saves: a slot's load button loads that save (LoadPanel wires the slots)
         FileList(load.transform, "File");
-        UiButton("Button_Back_from_Load", load.transform, 0, -400, "Back", () => load.SetActive(false));
+        Labelled("Button_Back_from_Load", load.transform, 0, -400, "back", () => load.SetActive(false));
 
+        // settings: the language (its flag in the language's picture), the graphics and the sound
+        settings.prefs = prefs;
         LocalizeMain localize = GameObject.Find("LocalizeMain").GetComponent<LocalizeMain>();
-        UiButton("Button_English", settings.transform, 0, 100, "English", () => localize.SetCurrentLanguage("English"));
-        UiButton("Button_Russian", settings.transform, 0, 0, "Russian", () => localize.SetCurrentLanguage("Russian"));
-        UiButton("Button_Back_from_Settings", settings.transform, 0, -100, "Back", () => { prefs.SavePrefs(); Show(menu, settings); });
+        Ui("Image_Flag", settings.transform, 0, 420, 120, 80, typeof(Image), typeof(LocalizeImage)).GetComponent<LocalizeImage>().key = "flag";
+        UiButton("Button_English", settings.transform, -200, 320, "English", () => localize.SetCurrentLanguage("English"));
+        UiButton("Button_Russian", settings.transform, 200, 320, "Русский", () => localize.SetCurrentLanguage("Russian"));
+        settings.antialiasing_text = Choice("AntiAliasing", settings.transform, 240, "antialiasing", settings.next_antialiasing);
+        settings.shadowquality_text = Choice("Shadows", settings.transform, 170, "shadows", settings.next_shadowquality);
+        settings.fxvolume_text = Choice("FX_Volume", settings.transform, 100, "fx_volume", settings.next_fxvolume);
+        settings.musicvolume_text = Choice("Music_Volume", settings.transform, 30, "music_volume", settings.next_musicvolume);
+        settings.realistic_mode_text = Choice("Realistic_Mode", settings.transform, -40, "realistic_mode", settings.next_realistic_mode);
+        settings.simple_terrain_shader_text = Choice("Simple_Terrain", settings.transform, -110, "simple_terrain", settings.next_simple_terrain_shader);
+        settings.wagon_color_variation_text = Choice("Wagon_Color_Variation", settings.transform, -180, "wagon_color_variation", settings.next_wagon_color_variation);
+        settings.postprocess_text = Choice("Post_Process", settings.transform, -250, "post_process", settings.next_postprocess);
+        settings.z_depth_quality_text = Choice("Depth_Quality", settings.transform, -320, "depth_quality", settings.next_z_depth_quality);
+        Labelled("Button_Back_from_Settings", settings.transform, 0, -420, "back", settings.Escape);
 
         // consent dialog (age, then consent), shown by the ad service on a first start
         GameObject gdpr = Ui("Panel_Dialog_GDPR", canvas, 0, 0, 800, 400);
         GameObject age = Ui("Panel_Age", gdpr.transform, 0, 0, 800, 400);
         GameObject consent = Ui("Panel_GDPR", gdpr.transform, 0, 0, 800, 400);
-        UiButton("Button_1_Age", age.transform, 0, -100, "OK", () => Show(consent, age));
-        UiButton("Button_2_GDPR", consent.transform, 0, -100, "OK", () => gdpr.SetActive(false));
+        Label("Text_Age", age.transform, 0, 100, "age_question");
+        Labelled("Button_1_Age", age.transform, 0, -100, "okay", () => Show(consent, age));
+        Label("Text_GDPR", consent.transform, 0, 100, "gdpr_question");
+        Labelled("Button_2_GDPR", consent.transform, 0, -100, "okay", () => gdpr.SetActive(false));
 
         // regional start screens
         Transform chinese = Ui("MenuChineseStart", canvas, 0, 0, 1920, 1080, typeof(MenuChineseStart)).transform;
@@ -272,14 +281,35 @@ public static class Scenes
         Ui("Panel_Chinese_Health", chinese, 0, 0, 1920, 1080, typeof(CanvasGroup)).SetActive(false);
         GameObject question = Ui("Panel_Chinese_Question", chinese, 0, 0, 1920, 1080);
         Transform qd = Ui("Image_DIALOG_Chinese", question.transform, 0, 0, 800, 400, typeof(Image)).transform;
+        Label("Text_Terms", qd, 0, 100, "terms_question");
         Ui("Toggle_User_Agree_CQ", qd, 0, 0, 60, 60, typeof(Toggle));
-        UiButton("CQ_Button_2", qd, 0, -100, "OK", () => { chinese.GetComponent<MenuChineseStart>().AcceptTerms(); question.SetActive(false); })
+        Labelled("CQ_Button_2", qd, 0, -100, "okay", () => { chinese.GetComponent<MenuChineseStart>().AcceptTerms(); question.SetActive(false); })
             .interactable = false;
         question.SetActive(false);
 
-        foreach (GameObject p in new[] { missions, freeplay, settings, load, consent, gdpr }) p.SetActive(false);
-        pick();
-        task();
+        foreach (GameObject p in new[] { missions.gameObject, freeplay.gameObject, settings.gameObject, load, consent, gdpr }) p.SetActive(false);
+    }
+
+    // A text whose words are the dictionary's for the key, in the current language.
+    static Text Label(string name, Transform parent, float x, float y, string key)
+    {
+        Text text = UiText(name, parent, x, y);
+        ((LocalizeText)Add(text.gameObject, typeof(LocalizeText))).key = key;
+        return text;
+    }
+
+    static Button Labelled(string name, Transform parent, float x, float y, string key, UnityAction click)
+    {
+        Button b = UiButton(name, parent, x, y, "", click);
+        ((LocalizeText)Add(b.transform.Find("Text").gameObject, typeof(LocalizeText))).key = key;
+        return b;
+    }
+
+    // A setting's button "Button_<name>", which steps its value, and the value beside it ("Text_<name>").
+    static Text Choice(string name, Transform parent, float y, string key, UnityAction next)
+    {
+        Labelled("Button_" + name, parent, -150, y, key, next);
+        return UiText("Text_" + name, parent, 150, y);
     }
 
     // ======================= the level =======================

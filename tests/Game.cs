@@ -10,10 +10,15 @@ using Xunit;
 // A clean engine for each test: nothing loaded, no PlayerPrefs, a save folder of its own.
 static class Game
 {
+    // An English locale, no regional build.
     public static string Fresh()
     {
         string dir = Path.Combine(Path.GetTempPath(), "railway-yard-tests", Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
+        Environment.SetEnvironmentVariable("LC_ALL", null);
+        Environment.SetEnvironmentVariable("LC_MESSAGES", null);
+        Environment.SetEnvironmentVariable("LANG", "en_US.UTF-8");
+        Environment.SetEnvironmentVariable("GAME_REGION", null);
         PlayerLoop.Reset();
         return dir;
     }
@@ -22,6 +27,15 @@ static class Game
     public static void Load(string scene)
     {
         Fresh();
+        Scenes.RegisterAll();
+        SceneManager.LoadScene(scene);
+        PlayerLoop.Frame(0.02f);
+    }
+
+    // The game started again on the same stored settings and saves, as after a quit.
+    public static void Restart(string scene)
+    {
+        PlayerLoop.Reset();
         Scenes.RegisterAll();
         SceneManager.LoadScene(scene);
         PlayerLoop.Frame(0.02f);

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -41,41 +42,126 @@ public class MenuTests
         Assert.Equal("OK", LocalDictionary.dictionary["okay"]);
     }
 
-    [Fact]
-    public void Regional_start_screens_show_only_when_the_ad_service_says_so()
+    static string T(string name) { return GameObject.Find(name).GetComponent<Text>().text; }
+
+    static string Label(string button) { return GameObject.Find(button).transform.Find("Text").GetComponent<Text>().text; }
+
+    // The menu started on stored settings of this version.
+    static void MenuWith(params (string key, int value)[] stored)
     {
         Game.Fresh();
-        var adv = new GameObject("Adv").AddComponent<Advertisment>();
-        var start = new GameObject("Start");
-        var first = Game.Child(start, "Panel_Chinese", typeof(CanvasGroup));
-        var health = Game.Child(start, "Panel_Chinese_Health", typeof(CanvasGroup));
-        var question = Game.Child(start, "Panel_Chinese_Question");
-        var dialog = Game.Child(question, "Image_DIALOG_Chinese");
-        var toggle = Game.Child(dialog, "Toggle_User_Agree_CQ", typeof(Toggle)).GetComponent<Toggle>();
-        var confirm = Game.Child(dialog, "CQ_Button_2", typeof(Button)).GetComponent<Button>();
-        foreach (var panel in new[] { first, health, question }) panel.SetActive(false);
-        adv.Is_Chinese = true;
-        adv.first_start = true;
-        start.AddComponent<MenuChineseStart>();
-        PlayerLoop.Frame(0.02f);
-        Assert.True(first.activeSelf && health.activeSelf && question.activeSelf);
+        PlayerPrefs.SetFloat("Version", 0.824f);
+        foreach (var s in stored) PlayerPrefs.SetInt(s.key, s.value);
+        PlayerPrefs.Save();
+        Game.Restart(Scenes.Menu);
+    }
 
-        toggle.isOn = true;
-        Assert.True(confirm.interactable);
-        toggle.isOn = false;
+    [Fact]
+    public void The_mission_panel_shows_the_stored_choices_and_starts_the_mission_with_them()
+    {
+        MenuWith(("MissionComplete", 1), ("Mission", 2), ("Missions_Time_Of_Day", 2));
+        Game.PressUi("Button_Missions");
+        Assert.Equal("2", T("Text_Mission"));
+        Assert.Equal("2", T("Text_Time_Of_Day"));
+
+        Game.PressUi("Button_Sediment");
+        Game.PressUi("Button_Difficulty");
+        Game.PressUi("Button_Start_Mission");
+        PlayerLoop.Run(1f);
+        Assert.Equal(Scenes.AutoHelpMission, SceneManager.GetActiveScene().name);
+        Assert.Equal(2, controls.CTRL.time_of_day_missions_value);
+        Assert.Equal(1, controls.CTRL.sediment_mode_value);
+        Assert.Equal(0, PlayerPrefs.GetInt("Mission_Difficulty"));
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void Skip_and_cheat_raise_the_completed_missions()
+    {
+        Game.Load(Scenes.Menu);
+        Game.PressUi("Button_Missions");
+        Game.PressUi("Button_Next_Mission");
+        Assert.Equal("1", T("Text_Mission"));
+        Game.PressUi("Button_Skip_Mission");
+        Game.PressUi("Button_Next_Mission");
+        Assert.Equal("2", T("Text_Mission"));
+        Assert.Equal(1, PlayerPrefs.GetInt("MissionComplete"));
+        Game.PressUi("Button_Cheat");
+        Assert.Equal(20, PlayerPrefs.GetInt("MissionComplete"));
+    }
+
+    [Fact]
+    public void The_free_play_panel_shows_the_stored_choices_and_the_level_receives_them()
+    {
+        MenuWith(("Freeplay_Task", 0), ("Freeplay_Train", 1), ("Freeplay_Train_Color", 2), ("Difficulty_Train", 1),
+            ("Season", 1), ("Freeplay_Time_Of_Day", 1), ("Freeplay_Sediment", 1));
+        Game.PressUi("Button_FreePlay");
+        Assert.Equal("free_hunt", T("Text_Task"));
+        Assert.Equal("train_diesel", T("Text_Train"));
+        Assert.Equal("free_play", T("Text_Level"));
+        Assert.Equal("2", T("Text_Train_Color"));
+
+        Game.PressUi("Button_Prev_Task");
+        Game.PressUi("Button_Train");
+        Game.PressUi("Button_Season");
+        Game.PressUi("Button_Start_FreePlay");
+        PlayerLoop.Run(1f);
+        Assert.Equal(Scenes.FreePlay, SceneManager.GetActiveScene().name);
+        Freeplay_link link = GameObject.Find("Freeplay_link").GetComponent<Freeplay_link>();
+        Assert.Equal(("passenger", "train", 0, 2, 1, 2, 1, 1),
+            (link.task, link.train, link.train_power_type, link.train_color_version, link.difficulty, link.season, link.time_of_day, link.sediment));
+        Assert.Equal("_winter", GameObject.Find("objects").GetComponent<ObjectsGenerator>().Material_sufix);
+        Assert.Equal(2, PlayerPrefs.GetInt("Season"));
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void The_settings_panel_changes_each_stored_setting()
+    {
+        Game.Load(Scenes.Menu);
+        string[] keys = { "AntiAliasing", "ShadowQuality", "Realistic_Mode", "Simple_Terrain_Shader", "Wagon_Color_Variation", "Post_Process", "Z_Depth_Quality" };
+        int[] before = keys.Select(k => PlayerPrefs.GetInt(k)).ToArray();
+        Game.PressUi("Button_Settings");
+        foreach (string b in new[] { "AntiAliasing", "Shadows", "Realistic_Mode", "Simple_Terrain", "Wagon_Color_Variation", "Post_Process", "Depth_Quality", "FX_Volume", "Music_Volume" })
+            Game.PressUi("Button_" + b);
+        Assert.Equal("0.75", T("Text_Music_Volume"));
+
+        Game.PressUi("Button_Back_from_Settings");
+        Assert.All(keys.Select((k, i) => (k, i)), e => Assert.NotEqual(before[e.i], PlayerPrefs.GetInt(e.k)));
+        Assert.Equal(0f, PlayerPrefs.GetFloat("FXVolume"));
+        Assert.Equal(0.75f, PlayerPrefs.GetFloat("MusicVolume"));
+        Assert.NotNull(GameObject.Find("Panel_Menu"));
+    }
+
+    [Fact]
+    public void On_a_first_start_the_consent_dialog_shows_and_in_the_region_the_start_screens_and_the_terms_question()
+    {
+        Game.Fresh();
+        Environment.SetEnvironmentVariable("GAME_REGION", "CN");
+        Game.Restart(Scenes.Menu);
+        Assert.NotNull(GameObject.Find("Panel_Dialog_GDPR"));
+        Assert.NotNull(GameObject.Find("Panel_Chinese"));
+        Assert.NotNull(GameObject.Find("Panel_Chinese_Health"));
+        Button confirm = GameObject.Find("CQ_Button_2").GetComponent<Button>();
         Assert.False(confirm.interactable);
-        start.GetComponent<MenuChineseStart>().AcceptTerms();
-        Assert.Equal(1, PlayerPrefs.GetInt("terms_are_accepted"));
-
+        GameObject.Find("Toggle_User_Agree_CQ").GetComponent<Toggle>().isOn = true;
+        Assert.True(confirm.interactable);
+        Game.PressUi("CQ_Button_2");
+        Assert.Null(GameObject.Find("Panel_Chinese_Question"));
+        Game.PressUi("Button_1_Age");
+        Game.PressUi("Button_2_GDPR");
+        Assert.Null(GameObject.Find("Panel_Dialog_GDPR"));
         PlayerLoop.Run(12f);
-        Assert.False(first.activeSelf);
-        Assert.False(health.activeSelf);
+        Assert.Null(GameObject.Find("Panel_Chinese"));
+        Assert.Null(GameObject.Find("Panel_Chinese_Health"));
 
-        adv.Is_Chinese = false;
-        var other = new GameObject("Start");
-        other.AddComponent<MenuChineseStart>();
-        PlayerLoop.Frame(0.02f);
-        Assert.False(other.activeSelf);
+        // quit, and the next start shows none of them
+        Game.PressUi("Button_Exit");
+        Game.Restart(Scenes.Menu);
+        Assert.Equal(1, PlayerPrefs.GetInt("terms_are_accepted"));
+        Assert.Null(GameObject.Find("Panel_Dialog_GDPR"));
+        Assert.Null(GameObject.Find("MenuChineseStart"));
+        Assert.Empty(PlayerLoop.Exceptions);
     }
 
     static void Escape()
@@ -100,7 +186,11 @@ public class MenuTests
         Assert.Null(GameObject.Find("Panel_FreePlay_Menu"));
         Assert.NotNull(GameObject.Find("Panel_Menu"));
 
+        // the first start's consent dialog closes before the settings panel
         Game.PressUi("Button_Settings");
+        Escape();
+        Assert.Null(GameObject.Find("Panel_Dialog_GDPR"));
+        Assert.NotNull(GameObject.Find("Panel_Settings_Menu"));
         Escape();
         Assert.Null(GameObject.Find("Panel_Settings_Menu"));
         Assert.NotNull(GameObject.Find("Panel_Menu"));
@@ -111,26 +201,37 @@ public class MenuTests
     }
 
     [Fact]
-    public void Choosing_a_language_changes_the_texts_and_is_remembered()
+    public void The_Russian_button_turns_the_menu_labels_Russian_and_the_next_start_keeps_it()
     {
         Game.Load(Scenes.Menu);
-        Resources.Register("Russian/dictionary", new TextAsset("okay=Хорошо\rload=Загрузить"));
         Game.PressUi("Button_Settings");
-        Text label = Game.Child(GameObject.Find("Panel_Settings_Menu"), "Text_OK", typeof(Text)).GetComponent<Text>();
-        label.gameObject.AddComponent<LocalizeText>().key = "okay";
-        PlayerLoop.Frame(0.02f);
-        Assert.Equal("OK", label.text);
-
+        Assert.Equal("Back", Label("Button_Back_from_Settings"));
         Game.PressUi("Button_Russian");
-        Assert.Equal("Хорошо", label.text);
-        Assert.Equal("Загрузить", LocalDictionary.dictionary["load"]);
-        Assert.Equal("Russian", PlayerPrefs.GetString("Language"));
+        Assert.Equal("Назад", Label("Button_Back_from_Settings"));
+        Assert.Equal("flag_Russian", GameObject.Find("Image_Flag").GetComponent<Image>().sprite.name);
+        Game.PressUi("Button_Back_from_Settings");
+        Assert.Equal("Миссии", Label("Button_Missions"));
+        Assert.Equal(400f, GameObject.Find("Text_Title").transform.localPosition.y);
+
+        // the next start is Russian from the first frame, the longer title moved
+        Game.Restart(Scenes.Menu);
+        Assert.Equal("Миссии", Label("Button_Missions"));
+        Assert.Equal(440f, GameObject.Find("Text_Title").transform.localPosition.y);
 
         // A language without a dictionary shows English.
         GameObject.Find("LocalizeMain").GetComponent<LocalizeMain>().SetCurrentLanguage("German");
-        Assert.Equal("OK", label.text);
-        Assert.Equal("Load", LocalDictionary.dictionary["load"]);
+        Assert.Equal("Missions", Label("Button_Missions"));
         Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void The_menu_starts_in_the_language_of_the_system_locale()
+    {
+        Game.Fresh();
+        Environment.SetEnvironmentVariable("LANG", "be_BY.UTF-8");
+        Game.Restart(Scenes.Menu);
+        Assert.Equal("Russian", LocalDictionary.CurrentLanguage);
+        Assert.Equal("Миссии", Label("Button_Missions"));
     }
 
     [Fact]

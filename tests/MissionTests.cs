@@ -50,9 +50,12 @@ public class MissionTests
         Until(() => false, 2);
     }
 
+    // Mission one, started from the menu.
     static void PlayMissionOne()
     {
-        Game.Load(Scenes.Mission);
+        Game.Load(Scenes.Menu);
+        Game.PressUi("Button_Missions");
+        Game.PressUi("Button_Start_Mission");
         Hints.Clear();
         Until(() => Hints.Contains("Open the doors! (press «C»)"), 10);
         Board(1);
@@ -86,7 +89,7 @@ public class MissionTests
     }
 
     [Fact]
-    public void Next_mission_leads_to_the_menu_mission_panel_with_the_next_mission_selected()
+    public void Next_mission_leads_to_the_menu_mission_panel_with_the_next_mission_selected_which_is_the_second_mission_scene()
     {
         PlayMissionOne();
         GameObject.Find("Button_2").GetComponent<Button>().onClick.Invoke();
@@ -97,6 +100,17 @@ public class MissionTests
         Assert.Null(GameObject.Find("Panel_Menu"));
         Assert.Null(GameObject.Find("return_in_menu_link"));
         Assert.Equal(2, PlayerPrefs.GetInt("Mission"));
+        Assert.Equal("2", T("Text_Mission").text);
+
+        // the score and points are stored when the game quits; mission 2 is the build's second mission scene
+        Game.PressUi("Button_Back_from_Missions");
+        Game.PressUi("Button_Exit");
+        Game.Restart(Scenes.Menu);
+        Assert.True(PlayerPrefs.GetInt("mission_1") > 0 && PlayerPrefs.GetInt("Available_Points") > 0);
+        Game.PressUi("Button_Missions");
+        Game.PressUi("Button_Start_Mission");
+        PlayerLoop.Run(1f);
+        Assert.Equal(Scenes.AutoHelpMission, SceneManager.GetActiveScene().name);
         Assert.Empty(PlayerLoop.Exceptions);
     }
 

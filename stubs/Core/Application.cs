@@ -7,8 +7,8 @@ namespace UnityEngine
     public static class Application
     {
         // The game's version, in the form DataPersistenceManager parses (an invariant float); the
-        // player sets it.
-        public static string version { get; set; } = "0.824";
+        // game's scenes set it (Scenes.RegisterAll).
+        public static string version { get; set; }
 
         // GAME_DATA_DIR, else a folder in the temp dir.
         public static string persistentDataPath
@@ -42,9 +42,30 @@ namespace UnityEngine
             }
         }
 
+        // ISO 639-1 codes in the order of SystemLanguage's values 0 to 39.
+        static readonly string[] s_languageCodes = { "af", "ar", "eu", "be", "bg", "ca", "zh", "cs", "da", "nl", "en", "et", "fo", "fi", "fr",
+            "de", "el", "he", "hu", "is", "id", "it", "ja", "ko", "lv", "lt", "no", "pl", "pt", "ro", "ru", "sh", "sk", "sl", "es", "sv", "th", "tr", "uk", "vi" };
+
+        // The language of the environment's locale (LC_ALL, else LC_MESSAGES, else LANG, as
+        // "ru_RU.UTF-8"); Unknown when none is set or it names no language of the list.
         public static SystemLanguage systemLanguage
         {
-            get { return SystemLanguage.English; }
+            get
+            {
+                string locale = null;
+                foreach (string v in new[] { "LC_ALL", "LC_MESSAGES", "LANG" })
+                    if (string.IsNullOrEmpty(locale)) locale = Environment.GetEnvironmentVariable(v);
+                if (string.IsNullOrEmpty(locale)) return SystemLanguage.Unknown;
+                string[] parts = locale.Split('.', '@')[0].Split('_', '-');
+                string code = parts[0].ToLowerInvariant();
+                string region = parts.Length > 1 ? parts[1].ToUpperInvariant() : "";
+                if (code == "zh") return region == "TW" || region == "HK" || region == "MO" ? SystemLanguage.ChineseTraditional : SystemLanguage.ChineseSimplified;
+                if (code == "nb" || code == "nn") return SystemLanguage.Norwegian;
+                if (code == "hr" || code == "sr" || code == "bs") return SystemLanguage.SerboCroatian;
+                if (code == "hi") return SystemLanguage.Hindi;
+                int i = Array.IndexOf(s_languageCodes, code);
+                return i < 0 ? SystemLanguage.Unknown : (SystemLanguage)i;
+            }
         }
 
         public static int targetFrameRate { get; set; } = -1;
@@ -57,10 +78,12 @@ namespace UnityEngine
             openedURL = url;
         }
 
-        // Sends OnApplicationQuit and sets PlayerLoop.QuitRequested; the player stops.
+        // Sends OnApplicationQuit, writes PlayerPrefs and sets PlayerLoop.QuitRequested; the
+        // player stops.
         public static void Quit()
         {
             Lifecycle.SendToAll("OnApplicationQuit", null);
+            PlayerPrefs.Save();
             PlayerLoop.QuitRequested = true;
         }
     }
