@@ -139,8 +139,8 @@ public class FreePlay_Menu : MonoBehaviour
 
     /// <summary>
     /// Back goes one step: an open dialog closes first, then the load panel (through its own back
-    /// button, which is disabled while a save is loading), then this panel returns to the main
-    /// menu panel.
+    /// button, which is disabled while a save is loading), then this panel stores the choices and
+    /// returns to the main menu panel.
     /// </summary>
     public void Escape()
     {
@@ -164,6 +164,7 @@ public class FreePlay_Menu : MonoBehaviour
             }
             return;
         }
+        prefs.SaveFreeplayPrefs();
         gameObject.SetActive(false);
         GameObject.Find("Canvas").transform.Find("Panel_Menu").gameObject.SetActive(true);
     }

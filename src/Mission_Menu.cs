@@ -7,7 +7,8 @@ using UnityEngine.UI;
 /// <summary>
 /// The mission panel of the main menu ("Panel_Mission_Menu"): the mission to play (up to the one
 /// after the last completed), the missions' time of day, sediment and difficulty, skip and cheat,
-/// and Start. It shows the current choice each time it opens. Back returns to the main menu panel.
+/// and Start. It shows the current choice each time it opens. Back stores the choice and returns to
+/// the main menu panel.
 /// </summary>
 public class Mission_Menu : MonoBehaviour
 {
@@ -82,6 +83,7 @@ public class Mission_Menu : MonoBehaviour
 
     public void Escape()
     {
+        prefs.SaveMissionPrefs();
         gameObject.SetActive(false);
         GameObject.Find("Canvas").transform.Find("Panel_Menu").gameObject.SetActive(true);
     }
