@@ -170,8 +170,7 @@ public static class Scenes
         Go("Adv", null, typeof(Advertisment));
         Go("LocalizeMain", null, typeof(LocalizeMain));
         MenuPlayerPrefs prefs = Go("MenuPlayerPrefs", null, typeof(MenuPlayerPrefs)).GetComponent<MenuPlayerPrefs>();
-        Go("DataSettings", null, typeof(DataSettings));
-        Go("DataPersistenceManager", null, typeof(DataPersistenceManager));
+        Go("DataPersistenceManager", null, typeof(DataPersistenceManager), typeof(DataSettings));   // the settings go with the game's data
         Freeplay_link link = Go("Freeplay_link", null, typeof(Freeplay_link)).GetComponent<Freeplay_link>();
         Go("AudioManager", null, typeof(AudioManagerMenu));
         Go("LoadSceneWithProgress", null, typeof(LoadSceneWithProgress));
@@ -288,12 +287,12 @@ public static class Scenes
     // a half circle. Passenger stations 1 (x 100..260) and 2 (x 400..560) on the bottom
     // straight, 3 on the top straight; at x = 620 a switch facing +1 leads to the siding
     // (points LoopN..LoopN+79, z = -20, dead end at x = 780) with the cargo station 4. Beside
-    // the siding, not joined to any track, a depot track (points Depot..Depot+49, z = -30, x = 700
-    // to 798, a dead end at both ends) where a second locomotive stands.
+    // the siding a depot track (points Depot..Depot+49, z = -30, x = 700 to 798, a dead end at its
+    // east end), joined at its west end by a switch at DepotSwitch facing +1, where a second locomotive stands.
 
     const float StraightLength = 800f, Radius = 100f;
     public const int LoopN = 1114, SidingN = 80, Depot = LoopN + SidingN, DepotN = 50;
-    public const int SwitchPoint = 310, PlayerStart = 120;
+    public const int SwitchPoint = 310, PlayerStart = 120, DepotSwitch = LoopN + 20;
     static readonly float Perimeter = 2 * StraightLength + 2 * Mathf.PI * Radius;
     static float Spacing { get { return Perimeter / LoopN; } }
 
@@ -339,13 +338,13 @@ public static class Scenes
         pa.station_border[Depot - 1] = -10;
         for (int j = 0; j < DepotN; j++)
             pa.points[Depot + j] = new Vector3(700 + 2 * j, 0, -30);
-        pa.prev_point[Depot] = Depot;                       // buffer stops at both ends
-        pa.station_border[Depot] = -10;
+        pa.prev_point[Depot] = DepotSwitch;                 // its west end: the branch of a switch on the siding
+        pa.next_point[DepotSwitch] = Depot;
         pa.next_point[n - 1] = n - 1;
         pa.station_border[n - 1] = -10;
-        pa.switch_point_number = new[] { SwitchPoint };
+        pa.switch_point_number = new[] { SwitchPoint, DepotSwitch };
         pa.switch_increment = new int[n];
-        pa.switch_increment[SwitchPoint] = 1;
+        pa.switch_increment[SwitchPoint] = pa.switch_increment[DepotSwitch] = 1;
 
         // stations: 1, 2 and 3 passenger (platform on the right going +1), 4 cargo, 5 a short
         // cargo track at the head of the siding (random tasks draw from all stations but the last)
@@ -430,6 +429,7 @@ public static class Scenes
         ai.start_cur = Top(300);
         ai.station_type_to_use = 1;
         ai.allow_random_wagon_reverse = false;
+        BuildPlayerTrains();
 
         // a road car driving round a small block inside the loop (route: its corners in order)
         Transform road = Go("road_1", null).transform;
@@ -470,6 +470,27 @@ public static class Scenes
         Go("FPSDisplay", null, typeof(FPSDisplay));
 
         BuildInterface();
+    }
+
+    // The other train a free-play game can start with, standing where the electric train stands: a
+    // diesel locomotive with a crane wagon (ObjectsGenerator keeps the one the game starts with). The
+    // depot locomotive is a diesel too. The engine sound follows the driven train.
+    static void BuildPlayerTrains()
+    {
+        GameObject diesel = Train(FreePlayTrains[1], typeof(MainTrain), new[] { "train_diesel_loco", "train_diesel_wagon" }, false);
+        ((FreeTrain)Add(diesel, typeof(FreeTrain))).train_id = 11000;
+        diesel.GetComponent<MainTrain>().start_cur = PlayerStart;
+        diesel.GetComponent<MainTrain>().is_electric = false;
+        GameObject.Find("M_loco_2").GetComponent<MainTrain>().is_electric = false;
+        foreach (string loco in new[] { "train_diesel_loco", "M_loco_2_loco" })
+            Go("smoke", GameObject.Find(loco).transform, typeof(ParticleSystem), typeof(Smoke_Diesel));
+        Go("crane", GameObject.Find("train_diesel_wagon/parent").transform);
+        HUD_next_semaphore lamp = Go("HUD_next_semaphore", GameObject.Find("train_diesel_loco").transform, typeof(MeshRenderer), typeof(HUD_next_semaphore)).GetComponent<HUD_next_semaphore>();
+        lamp.color_red_on = Color.red;
+        lamp.color_yellow_on = Color.yellow;
+        lamp.color_green_on = Color.green;
+        GameObject.Find("objects").GetComponent<ObjectsGenerator>().Main_trains = new[] { GameObject.Find(FreePlayTrains[0]), diesel };
+        Go("main_train_sound", GameObject.Find("AudioManager").transform, typeof(Main_train_sound_position));
     }
 
     // The interface: its camera (with controls) at the world's origin, where CrashCollidersManager

@@ -61,7 +61,6 @@ public class AudioManager : MonoBehaviour
 
     // Engine loops of the main train.
     private Transform engine_transform;
-    private bool engine_transform_follows_itself;
     private AudioSource engine_main;
     private AudioSource engine_secondary;
     private int engine_main_id = -1;
@@ -102,21 +101,10 @@ public class AudioManager : MonoBehaviour
         voice_busy = new bool[voices_count];
         for (int i = 0; i < voices_count; i++) voices[i] = New_Voice(i);
 
-        // The engine loops sit on the object that carries Main_train_sound_position if the scene
-        // has one under this object; otherwise on an own child moved to the train in Update.
+        // The engine loops sit on the object under this one that Main_train_sound_position moves
+        // with the driven train (else on this object).
         Main_train_sound_position follower = GetComponentInChildren<Main_train_sound_position>();
-        if (follower != null)
-        {
-            engine_transform = follower.transform;
-        }
-        else
-        {
-            GameObject go = new GameObject();
-            go.name = "main_train_sound";
-            go.transform.parent = transform;
-            engine_transform = go.transform;
-            engine_transform_follows_itself = true;
-        }
+        engine_transform = follower != null ? follower.transform : transform;
         engine_main = New_Loop_Source(engine_transform.gameObject);
         engine_secondary = New_Loop_Source(engine_transform.gameObject);
     }
@@ -270,7 +258,6 @@ public class AudioManager : MonoBehaviour
             return;
         }
         engine_main_id = Start_Loop(engine_main, maintrain.engine);
-        if (engine_transform_follows_itself) engine_transform.position = maintrain.averagePos;
     }
 
     /// <summary>Adds the engine loop of a coupled locomotive that pushes with another engine.</summary>
@@ -364,7 +351,6 @@ public class AudioManager : MonoBehaviour
         if (maintrain == null) return;
 
         if (engine_main_id != maintrain.engine) Smitch_Main_Train_Sound();
-        if (engine_transform_follows_itself) engine_transform.position = maintrain.averagePos;
 
         // The loops rise in pitch with speed and get louder with the throttle.
         float speed_part = maintrain.max_speed > 0f ? Mathf.Clamp01(maintrain.speed / maintrain.max_speed) : 0f;

@@ -187,8 +187,8 @@ public class AiTrainTests
     [Fact]
     public void In_crane_mode_a_click_on_the_crashed_wagon_recovers_it()
     {
-        // the player's last coach carries a crane
-        LoadLevel(() => Scenes.Go("crane", GameObject.Find("train_coach_2/parent").transform));
+        // the level on the train of free play with a crane wagon
+        LoadLevel(() => GameObject.Find("objects").GetComponent<ObjectsGenerator>().Main_train_name = "train_diesel");
         DummyTrain ai = Ai();
         Game.Click(GameObject.Find("Image_PAUSE"));
         Game.Click(GameObject.Find("Image_CRANE_MODE"));
@@ -346,7 +346,7 @@ public class AiTrainTests
     [Fact]
     public void A_crane_recovered_ai_train_left_at_a_cargo_track_is_repaired_for_points()
     {
-        LoadLevel(() => Scenes.Go("crane", GameObject.Find("train_coach_2/parent").transform));
+        Game.FreePlay("train_diesel");
         DummyTrain ai = Ai();
         Game.Click(GameObject.Find("Image_PAUSE"));
         Game.Click(GameObject.Find("Image_CRANE_MODE"));
@@ -379,7 +379,7 @@ public class AiTrainTests
         Input.SetAxis("Vertical", 0);
         float score = controls.CTRL.score;
         Game.Press("Decouple");
-        Assert.True(Game.RunUntil(() => train.Real_wagon_count == 3, 10f));
+        Assert.True(Game.RunUntil(() => train.Real_wagon_count == 2, 10f));
         Assert.True(Game.RunUntil(() => controls.CTRL.score - score > 99.5f, 20f));   // the depot repair
         Assert.Equal(100, Mathf.RoundToInt(controls.CTRL.score - score));
         Assert.Empty(PlayerLoop.Exceptions);

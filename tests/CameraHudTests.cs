@@ -334,12 +334,9 @@ public class CameraHudTests
     [Fact]
     public void A_diesel_locomotive_smokes_harder_on_throttle_and_stops_when_its_engine_breaks()
     {
-        Game.Fresh();
-        Scenes.RegisterAll();
-        SceneManager.LoadScene(Scenes.Mission);
-        MainTrain train = GameObject.Find("train").GetComponent<MainTrain>();
-        train.is_electric = false;
-        var smoke = Scenes.Go("smoke", GameObject.Find("train_loco").transform, typeof(ParticleSystem), typeof(Smoke_Diesel)).GetComponent<ParticleSystem>();
+        Game.FreePlay("train_diesel");
+        MainTrain train = controls.CTRL.train;
+        var smoke = GameObject.Find("train_diesel_loco/smoke").GetComponent<ParticleSystem>();
         PlayerLoop.Run(1f);
         Assert.True(smoke.isPlaying);
         Assert.Equal(4f, smoke.emission.rateOverTime.constantMax);

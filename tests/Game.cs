@@ -27,6 +27,21 @@ static class Game
         PlayerLoop.Frame(0.02f);
     }
 
+    // A new free-play game of the task on the named train of Scenes.FreePlayTrains, as the menu
+    // starts one: the settings in Freeplay_link, a new game's data, the level.
+    public static void FreePlay(string train, string task = "free_hunt")
+    {
+        Load(Scenes.Menu);
+        Freeplay_link link = GameObject.Find("Freeplay_link").GetComponent<Freeplay_link>();
+        link.task = task;
+        link.train = train;
+        link.train_power_type = Array.IndexOf(Scenes.FreePlayTrains, train);
+        UnityEngine.Object.DontDestroyOnLoad(link.gameObject);
+        DataPersistenceManager.DPM.NewGame(Scenes.FreePlay);
+        SceneManager.LoadScene(Scenes.FreePlay);
+        PlayerLoop.Frame(0.02f);
+    }
+
     // Runs frames until the condition holds, at most the given game seconds; says whether it held.
     public static bool RunUntil(Func<bool> condition, float seconds)
     {

@@ -148,22 +148,38 @@ public class TrainTests
         Assert.Empty(PlayerLoop.Exceptions);
     }
 
-    [Fact]
-    public void A_diesel_burns_fuel_while_driving_and_refuels_standing_at_the_cargo_station()
+    [Theory]
+    [InlineData("train")]
+    [InlineData("train_diesel")]
+    public void Free_play_starts_on_the_chosen_train_and_the_other_leaves_the_level(string chosen)
     {
-        Game.Fresh();
-        Scenes.RegisterAll();
-        SceneManager.LoadScene(Scenes.FreePlay);
-        GameObject.Find("train").GetComponent<MainTrain>().is_electric = false;
+        Game.FreePlay(chosen);
+        PlayerLoop.Run(1f);
+        int power = System.Array.IndexOf(Scenes.FreePlayTrains, chosen);
+        Assert.Equal("train", Train.name);
+        Assert.NotNull(GameObject.Find(chosen + "_loco"));
+        Assert.Null(GameObject.Find(Scenes.FreePlayTrains[1 - power] + "_loco"));
+        Assert.Equal(power == 0, Train.is_electric);
+        Assert.Equal(power == 1, GameObject.Find("FUEL_PARENT") != null);
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void The_diesel_burns_fuel_warns_when_low_and_refuels_standing_at_the_cargo_station()
+    {
+        Game.FreePlay("train_diesel");
         PlayerLoop.Run(1f);
         Slider fuel = GameObject.Find("Slider_FUEL").GetComponent<Slider>();
         Assert.Equal(1f, fuel.value);
+        Train.fuel = 0.15f * Train.fuel_start;
+        Text screen = GameObject.Find("Text_SCREEN_MESSAGE").GetComponent<Text>();
+        Assert.True(Game.RunUntil(() => screen.text == LocalDictionary.dictionary["message_lowfuel"], 30f));
 
         Game.Press("SwitchTrack");
         DriveUpTo(GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>());
         PlayerLoop.Run(1f);
         float burnt = fuel.value;
-        Assert.True(burnt < 1f);
+        Assert.True(burnt < 0.15f);
         Assert.Equal(3, Train.station_type_cur);
         PlayerLoop.Run(6f);
         Assert.True(fuel.value > burnt);
