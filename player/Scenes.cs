@@ -340,6 +340,7 @@ public static class Scenes
             pa.points[Depot + j] = new Vector3(700 + 2 * j, 0, -30);
         pa.prev_point[Depot] = DepotSwitch;                 // its west end: the branch of a switch on the siding
         pa.next_point[DepotSwitch] = Depot;
+        pa.semaphore[Depot] = 0;                            // the depot is a block of its own
         pa.next_point[n - 1] = n - 1;
         pa.station_border[n - 1] = -10;
         pa.switch_point_number = new[] { SwitchPoint, DepotSwitch };

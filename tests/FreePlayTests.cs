@@ -354,4 +354,35 @@ public class FreePlayTests
         Assert.True(Game.RunUntil(() => !booked(), 30f));
         Assert.Empty(PlayerLoop.Exceptions);
     }
+
+    [Fact]
+    public void The_depot_locomotive_is_reached_through_its_switch_coupled_and_all_power_sums_both_engines()
+    {
+        MainTrain train = StartFreePlay(missionComplete: 16).train;
+        FreeTrain depot = GameObject.Find("M_loco_2").GetComponent<FreeTrain>();
+        Game.Press("SwitchTrack");                                      // to the siding
+        Assert.True(Game.RunUntil(() =>
+        {
+            Input.SetAxis("Vertical", train.speed < 15 ? 1 : 0);
+            return PathAnalizer.PA.cur_switch == Scenes.DepotSwitch;
+        }, 100f));
+        Game.Press("SwitchTrack");                                      // into the depot
+        Assert.Equal(1, PathAnalizer.PA.switch_info[0]);
+        Assert.True(Game.RunUntil(() =>
+        {
+            float gap = Vector3.Distance(train.pos, depot.pos);
+            Input.SetAxis("Vertical", train.speed < (gap > 40 ? 15 : 1.5f) ? 1 : -1);
+            return gap < 1.5f;
+        }, 200f));
+        Input.SetAxis("Vertical", -1);
+        Assert.True(Game.RunUntil(() => train.speed == 0, 10f));
+        Game.Press("Couple");
+        Assert.Equal(4, train.Real_wagon_count);
+
+        Game.Press("AllPower");
+        Input.SetAxis("Vertical", 1);
+        Assert.True(Game.RunUntil(() => train.engine_force_ext > 0, 2f));
+        Assert.True(GameObject.Find("M_loco_2_loco/smoke").GetComponent<ParticleSystem>().isPlaying);
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
 }

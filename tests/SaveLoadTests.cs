@@ -200,4 +200,22 @@ public class SaveLoadTests
         Assert.False(content.GetChild(1).gameObject.activeSelf);
         Assert.Empty(PlayerLoop.Exceptions);
     }
+
+    [Fact]
+    public void A_saves_wagon_count_reaches_the_level_it_loads()
+    {
+        StartFreePlay();
+        DataPersistenceManager.DPM.CheckIfFileExistAndSave("long trains");
+        string file = Path.Combine(Application.persistentDataPath, "long trains.ets");
+        File.WriteAllText(file, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(file), "\"Max_wagon_count\": \\d+", "\"Max_wagon_count\": 120"));
+        Menu();
+        Game.PressUi("Button_Load");
+        Game.PressUi("Panel_Load/Scroll Parent/Scroll View/Viewport/Content/File/Button_Action");
+        PlayerLoop.Run(0.1f);
+        Assert.Equal(Scenes.FreePlay, SceneManager.GetActiveScene().name);
+        Assert.Equal(120, controls.CTRL.train.GetMaxWagonCount());
+        DataPersistenceManager.DPM.CheckIfFileExistAndSave("again");
+        Assert.Equal(120, DataPersistenceManager.DPM.GetData().Max_wagon_count);
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
 }

@@ -179,4 +179,16 @@ public class SoundAndMarkerTests
         Assert.Equal(0.6f, hud.alpha, 2);
         Assert.Empty(PlayerLoop.Exceptions);
     }
+
+    [Fact]
+    public void The_engine_sound_follows_the_driven_train_on_its_anchor()
+    {
+        Game.Load(Scenes.Mission);
+        Input.SetAxis("Vertical", 1);
+        PlayerLoop.Run(3f);
+        Transform anchor = GameObject.Find("AudioManager").GetComponentInChildren<Main_train_sound_position>().transform;
+        Assert.True(Vector3.Distance(controls.CTRL.train.averagePos, anchor.position) < 0.01f);
+        Assert.Contains(anchor.GetComponents<AudioSource>(), s => s.isPlaying);
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
 }
