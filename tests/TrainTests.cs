@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -148,13 +149,15 @@ public class TrainTests
         Assert.Empty(PlayerLoop.Exceptions);
     }
 
+    // The doorless diesel gets the passenger task's diesel targets: the cut to couple and take to station 2.
     [Theory]
-    [InlineData("train")]
-    [InlineData("train_diesel")]
-    public void Free_play_starts_on_the_chosen_train_and_the_other_leaves_the_level(string chosen)
+    [InlineData("train", new[] { 0, 0, 0 })]
+    [InlineData("train_diesel", new[] { 2, 1 })]
+    public void Free_play_starts_on_the_chosen_train_with_its_targets_and_the_other_leaves_the_level(string chosen, int[] targets)
     {
-        Game.FreePlay(chosen);
+        Game.FreePlay(chosen, "passenger");
         PlayerLoop.Run(1f);
+        Assert.Equal(targets, controls.CTRL.targets.Select(t => t.type).ToArray());
         int power = System.Array.IndexOf(Scenes.FreePlayTrains, chosen);
         Assert.Equal("train", Train.name);
         Assert.NotNull(GameObject.Find(chosen + "_loco"));
