@@ -41,6 +41,19 @@ static class Game
         PlayerLoop.Frame(0.02f);
     }
 
+    // A new free-play game of the task on the named train of Scenes.FreePlayTrains, started from
+    // the menu's free-play panel.
+    public static void FreePlay(string train, string task = "free_hunt")
+    {
+        Load(Scenes.Menu);
+        MenuPlayerPrefs prefs = GameObject.Find("MenuPlayerPrefs").GetComponent<MenuPlayerPrefs>();
+        prefs.train_value = Array.IndexOf(Scenes.FreePlayTrains, train);
+        prefs.task_value = Array.IndexOf(Scenes.FreePlayTasks, task);
+        PressUi("Button_FreePlay");
+        PressUi("Button_Start_FreePlay");
+        PlayerLoop.Frame(0.02f);
+    }
+
     // Runs frames until the condition holds, at most the given game seconds; says whether it held.
     public static bool RunUntil(Func<bool> condition, float seconds)
     {
