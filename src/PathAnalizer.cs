@@ -1828,7 +1828,7 @@ public class PathAnalizer : MonoBehaviour
     }
 
     /// <summary>
-    /// True when every wagon of target n stands within its span (the whole track for a
+    /// True when every wagon of target n stands still within its span (the whole track for a
     /// check_free_part target); the span they cover goes to start_checked/end_checked.
     /// </summary>
     public bool check_wagons_is_on_station(int targetNum)
@@ -1836,7 +1836,19 @@ public class PathAnalizer : MonoBehaviour
         init();
         Targets t = get_target(targetNum);
         if (t == null || t.wagons_tc == null) return false;
+        for (int i = 0; i < t.wagons_tc.Length; i++)
+            if (t.wagons_tc[i] != null && wagon_speed(t.wagons_tc[i]) > 0.1f) return false;
         return wagons_in_target(t, t.wagons_tc, t.wagons_tc.Length);
+    }
+
+    /// <summary>
+    /// Speed of the train that moves the wagon now (collision_type 0 main, 1 free, 2 dummy).
+    /// </summary>
+    private static float wagon_speed(TrainCollisionMain tc)
+    {
+        if (tc.collision_type == 0 && tc.mtcur != null) return tc.mtcur.speed;
+        if (tc.collision_type == 2 && tc.dt != null) return tc.dt.speed;
+        return tc.ftcur != null ? tc.ftcur.speed : 0f;
     }
 
     /// <summary>

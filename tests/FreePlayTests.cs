@@ -111,16 +111,17 @@ public class FreePlayTests
         Assert.Equal(4, ctrl.targets[2].station);
         Assert.Equal(1, ctrl.currentTarget);
 
-        // couple the cut, then pull it back into the free stretch of the cargo track
+        // couple the cut, then pull it back into the free stretch of the cargo track and stop
         Game.Press("SwitchTrack");
         DriveUpTo(ctrl.train, GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>());
         Game.Press("Couple");
         Assert.Equal(2, ctrl.currentTarget);
         Game.Press("Reverse");
+        Transform wagon = ctrl.targets[2].wagons_tc[0].transform;
         Assert.True(Game.RunUntil(() =>
         {
             Input.SetAxis("Vertical", ctrl.train.speed < 2 ? 1 : 0);
-            return ctrl.currentTarget != 2;
+            return wagon.position.x < 697;
         }, 60f));
         Input.SetAxis("Vertical", -1);
         PlayerLoop.Run(6f);
@@ -339,18 +340,18 @@ public class FreePlayTests
         int id = ctrl.train.train_id;
         Assert.True(Game.RunUntil(() => PathAnalizer.PA.check_reserve_station_path(4, -1, id), 3f));
 
-        // the cut let go while rolling back: it rolls into the free stretch, the task is done
+        // the cut let go while rolling back: it rolls into the free stretch and stops, the task is done
         Game.Press("Reverse");
-        Assert.True(Game.RunUntil(() => { Input.SetAxis("Vertical", 1); return ctrl.train.speed > 3; }, 20f));
+        Assert.True(Game.RunUntil(() => { Input.SetAxis("Vertical", 1); return ctrl.train.speed > 2.7f; }, 20f));
         Input.SetAxis("Vertical", 0);
         Game.Press("Decouple");
         Assert.True(Game.RunUntil(() => ctrl.train.Real_wagon_count == 3, 5f));
         Input.SetAxis("Vertical", -1);
-        Assert.True(Game.RunUntil(() => ctrl.targets[2].completeTime > 0, 40f));
+        Assert.True(Game.RunUntil(() => ctrl.targets[2].completeTime > 0, 45f));
 
         // its booking stays, until the traffic supervisor drops it a minute after it was made
         System.Func<bool> booked = () => PathAnalizer.PA.check_reserve_station_path(4, -1, id);
-        Assert.False(Game.RunUntil(() => !booked(), 20f));
+        Assert.False(Game.RunUntil(() => !booked(), 15f));
         Assert.True(Game.RunUntil(() => !booked(), 30f));
         Assert.Empty(PlayerLoop.Exceptions);
     }

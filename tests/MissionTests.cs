@@ -101,7 +101,7 @@ public class MissionTests
     }
 
     [Fact]
-    public void A_mission_with_the_generic_help_guides_the_player_to_couple_the_wagons_and_bring_them_to_the_station()
+    public void A_mission_with_the_generic_help_guides_the_player_to_couple_the_wagons_and_stop_with_them_at_the_station()
     {
         Game.Load(Scenes.AutoHelpMission);
         Hints.Clear();
@@ -118,6 +118,13 @@ public class MissionTests
         Game.Press("Couple");
         Assert.True(Until(() => Hints.Contains("Arrive at the destination station!"), 5));
         Game.Press("Reverse");
+        // rolling into the station does not deliver the wagons; standing there does
+        Until(() =>
+        {
+            Input.SetAxis("Vertical", controls.CTRL.train.speed < 8 ? 1 : 0);
+            return controls.CTRL.train.averagePos.x < 520;
+        }, 300);
+        Assert.False(DialogShows("Mission complete!"));
         DriveTo(new Vector3(480, 0, 0));
 
         Assert.True(Until(() => DialogShows("Mission complete!"), 5));
