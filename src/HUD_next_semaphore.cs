@@ -66,9 +66,9 @@ public class HUD_next_semaphore : MonoBehaviour {
 
         block = points_block[point1];
         path = points_path[point1];
-        // A sum of occupancy counts. Any value above 0 means red, and only exactly 0 allows green
-        // or yellow.
-        status = blocks[block] + paths[path];//0 - зелёный, больше 0 - красный
+        // The track holds -1 for a free block or path, hence the +2: only exactly 0 (both free)
+        // allows green or yellow, and any value above 0 means red.
+        status = blocks[block] + paths[path] + 2;//0 - зелёный, больше 0 - красный
         // The property block is written only when the state changes, not every frame.
         if (laststatus != status) //смена красного/зелёного
         {

@@ -203,9 +203,12 @@ public class CameraHudTests
         Assert.Equal(Color.green, LampColor(lamp));
         Assert.Equal(new Vector3(260, 0, 0), line.position, new Vector3Close(1f));   // the end of the station
 
-        // into the siding, where the free wagons stand: the signal before them shows red
+        // into the siding, where the free wagons stand: the lamp warns yellow a signal ahead,
+        // and the signal before them shows red
         Game.Press("SwitchTrack");
-        DriveToTheCut(() => signal.sprite.name == "red");
+        bool yellow = false;
+        DriveToTheCut(() => (yellow |= LampColor(lamp) == Color.yellow) && signal.sprite.name == "red");
+        Assert.True(yellow);
         Assert.Equal("red", signal.sprite.name);
         Assert.Equal(Color.red, tint.GetColor("_TintColor"));
         Assert.Equal(Color.red, LampColor(lamp));
