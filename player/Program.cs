@@ -11,7 +11,8 @@ using UnityEngine.UI;
 /// Loads the scene, runs 0.02 s frames for the game time given, applies the input lines of stdin
 /// (`&lt;seconds&gt; key|button &lt;name&gt; [hold &lt;s&gt;]`, `&lt;seconds&gt; axis &lt;name&gt; &lt;value&gt;`,
 /// `&lt;seconds&gt; click &lt;object&gt;`, `&lt;seconds&gt; ui &lt;object&gt;`) and shows the screen as text: every
-/// second the active Text components whose text changed, and the scene name when it changes.
+/// second the active Text components and the GUI labels whose text changed, and the scene name
+/// when it changes.
 /// </summary>
 public static class Program
 {
@@ -144,6 +145,8 @@ public static class Program
         else b.onClick.Invoke();
     }
 
+    static List<string> shownLabels = new List<string>();
+
     static void ShowTexts(string t, Dictionary<Text, string> shown)
     {
         Text[] all = UnityEngine.Object.FindObjectsOfType<Text>();
@@ -157,6 +160,9 @@ public static class Program
             string name = text.name.StartsWith("Text_") || text.transform.parent == null ? text.name : text.transform.parent.name + "/" + text.name;
             Console.WriteLine(t + name + ": " + text.text.Replace("\r", "").Replace("\n", " / "));
         }
+        foreach (string label in GUI.Labels)
+            if (!shownLabels.Contains(label)) Console.WriteLine(t + "label: " + label);
+        shownLabels = new List<string>(GUI.Labels);
     }
 
     static string FirstFrame(Exception e)

@@ -295,11 +295,12 @@ public class CameraHudTests
     }
 
     [Fact]
-    public void The_focus_overlay_covers_the_screen_and_the_fps_overlay_is_off_in_a_distribution_build()
+    public void The_focus_overlay_covers_the_screen_and_the_fps_overlay_shows_but_not_in_a_distribution_build()
     {
         Game.Load(Scenes.Mission);
         Assert.Equal(new Vector2(3840, 3840), GameObject.Find("Image_BUTTON_FOCUS").GetComponent<RectTransform>().sizeDelta);
-        Assert.True(GameObject.Find("FPSDisplay").GetComponent<FPSDisplay>().enabled);
+        PlayerLoop.Run(2f);
+        Assert.Equal(PlayerPrefs.GetFloat("Version").ToString("0.000") + "   50", Assert.Single(GUI.Labels));
         Advertisment.AD.For_Distribution = true;
         Assert.False(new GameObject("FPS", typeof(FPSDisplay)).GetComponent<FPSDisplay>().enabled);
         PlayerLoop.Run(1f);

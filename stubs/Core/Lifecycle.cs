@@ -180,6 +180,16 @@ namespace UnityEngine
             }
         }
 
+        // The GUI pass after LateUpdate: this frame's labels start empty.
+        internal static void OnGUIAll()
+        {
+            GUI.Labels.Clear();
+            foreach (MonoBehaviour mb in s_behaviours.ToArray())
+            {
+                if (!mb.m_destroyed && mb.m_started && mb.m_enabledState) Call(mb, "OnGUI");
+            }
+        }
+
         internal static void SendToAll(string method, object arg)
         {
             foreach (MonoBehaviour mb in s_behaviours.ToArray())

@@ -77,6 +77,7 @@ namespace UnityEngine
                 Coroutines.ResumeFrame();
                 Invokes.Process();
                 Lifecycle.LateUpdateAll();
+                Lifecycle.OnGUIAll();
                 Coroutines.ResumeWaiting(Coroutines.Wait.EndOfFrame);
                 Lifecycle.ProcessDestroys();
                 SceneManager.ProcessPendingLoads();

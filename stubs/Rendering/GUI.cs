@@ -1,4 +1,6 @@
-// Stand-in for the Unity engine: immediate-mode GUI types (plain data; OnGUI is never called, nothing is drawn).
+// Stand-in for the Unity engine: immediate-mode GUI types (plain data; a label drawn in OnGUI is only recorded).
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public enum TextAnchor
@@ -62,7 +64,10 @@ namespace UnityEngine
     {
         public static Color color = Color.white;
 
+        // The texts of the labels drawn in this frame's OnGUI calls, for the player's screen text.
+        public static readonly List<string> Labels = new List<string>();
+
         public static void Label(Rect position, string text) { }
-        public static void Label(Rect position, string text, GUIStyle style) { }
+        public static void Label(Rect position, string text, GUIStyle style) { Labels.Add(text); }
     }
 }
