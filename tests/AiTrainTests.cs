@@ -165,9 +165,12 @@ public class AiTrainTests
         DummyTrain ai = Ai();
         PlayerLoop.Run(4f);
         Derail(GameObject.Find("D_ai_1_loco"));
-        PlayerLoop.Run(1f);
+        Assert.True(Game.RunUntil(() => GameObject.Find("Text_SCREEN_MESSAGE").GetComponent<Text>().text == "Train 1 has crashed", 10f));
         Assert.True(ai.train_collided);
+        Image lamp = GameObject.Find("Image_MESSAGES_lamp").GetComponent<Image>();
+        Assert.Equal(1f, lamp.color.a);                // lit until the list is opened
         Assert.Contains("Train 1 has crashed", MessageRows());
+        Assert.Equal(0f, lamp.color.a);
 
         Assert.True(Game.RunUntil(() => ai.train_hidden, 40f));
         Assert.False(GameObject.Find("D_ai_1_loco"));
@@ -197,6 +200,12 @@ public class AiTrainTests
         Assert.True(Game.RunUntil(() => ai.cur == 49 && ai.speed == 0, 40f));
         Derail(GameObject.Find("D_ai_1_loco"));
         Assert.Contains("Train 1 has crashed [show]", MessageRows());
+        // its row can be deleted
+        Game.Click(GameObject.Find("Image_MESSAGES"));
+        Transform row = UnityEngine.Object.FindObjectsOfType<Text>().First(t => t.name == "Text_Name" && t.text == "Train 1 has crashed").transform.parent;
+        row.Find("Button_Delete").GetComponent<Button>().onClick.Invoke();
+        Assert.False(row.gameObject.activeSelf);
+        Game.Click(GameObject.Find("Image_MESSAGES"));
 
         Game.Press("Reverse");                       // the player looks back at the wreck
         Game.Click(GameObject.Find("Image_CRANE"));

@@ -33,15 +33,6 @@ public class MenuTests
     }
 
     [Fact]
-    public void The_dictionary_falls_back_to_English()
-    {
-        Game.Fresh();
-        LocalDictionary.CurrentLanguage = "NoSuchLanguage";
-        Assert.Equal("English", LocalDictionary.CurrentLanguage);
-        Assert.Equal("OK", LocalDictionary.dictionary["okay"]);
-    }
-
-    [Fact]
     public void Regional_start_screens_show_only_when_the_ad_service_says_so()
     {
         Game.Fresh();
@@ -128,6 +119,7 @@ public class MenuTests
 
         // A language without a dictionary shows English.
         GameObject.Find("LocalizeMain").GetComponent<LocalizeMain>().SetCurrentLanguage("German");
+        Assert.Equal("English", LocalDictionary.CurrentLanguage);
         Assert.Equal("OK", label.text);
         Assert.Equal("Load", LocalDictionary.dictionary["load"]);
         Assert.Empty(PlayerLoop.Exceptions);

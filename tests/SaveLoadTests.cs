@@ -155,49 +155,4 @@ public class SaveLoadTests
             Assert.True(Quaternion.Angle(saved.camera_transform_save_rotation[i], loaded.camera_transform_save_rotation[i]) < 0.01f);
         Assert.Empty(PlayerLoop.Exceptions);
     }
-
-    [Fact]
-    public void A_crashed_train_is_reported_in_the_message_list()
-    {
-        Game.Load(Scenes.Mission);
-        DummyTrain ai = GameObject.Find("D_ai_1").GetComponent<DummyTrain>();
-        Messages.MES.crash_info(ai.train_id, ai.wagon_tc[0], 0);
-        Assert.Equal(1f, GameObject.Find("Image_MESSAGES_lamp").GetComponent<Image>().color.a);
-        Assert.True(Game.RunUntil(() => TextOf("Text_SCREEN_MESSAGE") == string.Format(LocalDictionary.dictionary["message_train_crashed"], ai.train_id), 10f));
-
-        Input.SetButton("Messages", true);
-        PlayerLoop.Frame(0.02f);
-        Input.SetButton("Messages", false);
-        PlayerLoop.Frame(0.02f);
-        Assert.Equal(string.Format(LocalDictionary.dictionary["message_train_crashed"], ai.train_id),
-            TextOf("Panel_Messages/Scroll View/Viewport/Content/Message/Text_Name"));
-        Assert.Equal(0f, GameObject.Find("Image_MESSAGES_lamp").GetComponent<Image>().color.a);
-        Assert.Empty(PlayerLoop.Exceptions);
-    }
-
-    [Fact]
-    public void With_crane_mode_a_crash_report_gets_its_own_row_and_replaces_the_older_one()
-    {
-        Game.Load(Scenes.Mission);
-        DummyTrain ai = GameObject.Find("D_ai_1").GetComponent<DummyTrain>();
-        FreeTrain cut = GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>();
-        Messages.MES.SetParamsAfterLoad(true, false, false);
-        Messages.MES.crash_info(ai.train_id, ai.wagon_tc[0], 1);
-        Messages.MES.crash_info(ai.train_id, ai.wagon_tc[0], 2);
-        Messages.MES.crash_info(cut.train_id, cut.wagon_tc[0], 0);
-        Input.SetButton("Messages", true);
-        PlayerLoop.Frame(0.02f);
-        Input.SetButton("Messages", false);
-        PlayerLoop.Frame(0.02f);
-
-        Transform content = GameObject.Find("Panel_Messages/Scroll View/Viewport/Content").transform;
-        Assert.Equal(string.Format(LocalDictionary.dictionary["message_train_broken"], ai.train_id), content.GetChild(0).GetChild(1).GetComponent<Text>().text);
-        Assert.Equal(string.Format(LocalDictionary.dictionary["message_train_crashed"], cut.train_id), content.GetChild(1).GetChild(1).GetComponent<Text>().text);
-        Assert.Equal(LocalDictionary.dictionary["message_show"], content.GetChild(1).GetChild(2).GetChild(0).GetComponent<Text>().text);
-
-        content.GetChild(1).GetChild(3).GetComponent<Button>().onClick.Invoke();
-        Assert.Equal(string.Format(LocalDictionary.dictionary["message_train_broken"], ai.train_id), content.GetChild(0).GetChild(1).GetComponent<Text>().text);
-        Assert.False(content.GetChild(1).gameObject.activeSelf);
-        Assert.Empty(PlayerLoop.Exceptions);
-    }
 }
