@@ -3599,7 +3599,8 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
 
         audiomanager = GameObject.Find("AudioManager").GetComponent<AudioManager>();
         max_sound_distance = audiomanager.max_dummy_sound_distance;
-        tifon = audiomanager.Get_Sound_Index(tifon_sound); svistok = audiomanager.Get_Sound_Index(svistok_sound);
+        tifon = audiomanager.Get_Sound_Index(tifon_sound);
+        svistok = audiomanager.Get_Sound_Index(svistok_sound);
         // This reseeds the shared Unity generator, so every call to Random after it is affected.
         seed = System.DateTime.Now.Millisecond;
         Random.InitState(seed);

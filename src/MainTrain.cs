@@ -131,8 +131,6 @@ public class MainTrain : MonoBehaviour, IDataPersistence
 
     //////////BLOCKS//////////
     public int next_block_point;
-    private int next_block_semaphore;
-    private int next_next_block_point;
     public int block_point_to_check;
     public int block_point_to_check_increment = 1;
     private bool reserved;
@@ -891,7 +889,7 @@ public class MainTrain : MonoBehaviour, IDataPersistence
         }
         block_point_to_check = cur;
         block_point_to_check_increment = increment;
-        next_block_point = pathanalizer.init_block_point_dummy(cur, increment, out next_block_semaphore, out next_next_block_point);
+        next_block_point = pathanalizer.init_block_point_dummy(cur, increment, out _, out _);
         reserve_next_block();
     }
 
@@ -1182,7 +1180,7 @@ public class MainTrain : MonoBehaviour, IDataPersistence
         }
         block_point_to_check = cur;
         block_point_to_check_increment = increment;
-        next_block_point = pathanalizer.init_block_point_dummy(cur, increment, out next_block_semaphore, out next_next_block_point);
+        next_block_point = pathanalizer.init_block_point_dummy(cur, increment, out _, out _);
         reserve_next_block();
         lastpoint = points_passed[sec_point];
         lastblock = points_block[lastpoint];

@@ -21,7 +21,6 @@ public class Messages : MonoBehaviour, IDataPersistence
     // Set from the game's settings (after a load, or when breakdowns are switched on).
     public bool crane_mode;
     public bool AI_trains_breakdown;
-    public bool train_breakdown;
 
     // Message_with_actions.type values.
     private const int type_random_task = 1;
@@ -109,7 +108,6 @@ public class Messages : MonoBehaviour, IDataPersistence
     {
         this.crane_mode = crane_mode;
         this.AI_trains_breakdown = AI_trains_breakdown;
-        this.train_breakdown = train_breakdown;
     }
 
     /// <summary>

@@ -11,10 +11,6 @@ public class Targets_Queue
     public int num;
     public float delay;
 
-    public Targets_Queue()
-    {
-    }
-
     public Targets_Queue(int type, int num, float delay)
     {
         this.type = type;

@@ -153,10 +153,6 @@ public class TrainCollisionMain : MonoBehaviour
         collision_func = new delegate_collision(collision_dummy);
     }
 
-    void OnTriggerEnter(Collider other)
-    {
-    }
-
     void OnCollisionEnter(Collision col)
     {
         if (collision_func != null)
