@@ -203,9 +203,12 @@ public class CameraHudTests
         Assert.Equal(Color.green, LampColor(lamp));
         Assert.Equal(new Vector3(260, 0, 0), line.position, new Vector3Close(1f));   // the end of the station
 
-        // into the siding, where the free wagons stand: the signal before them shows red
+        // into the siding, where the free wagons stand: the lamp warns yellow a signal ahead,
+        // and the signal before them shows red
         Game.Press("SwitchTrack");
-        DriveToTheCut(() => signal.sprite.name == "red");
+        bool yellow = false;
+        DriveToTheCut(() => (yellow |= LampColor(lamp) == Color.yellow) && signal.sprite.name == "red");
+        Assert.True(yellow);
         Assert.Equal("red", signal.sprite.name);
         Assert.Equal(Color.red, tint.GetColor("_TintColor"));
         Assert.Equal(Color.red, LampColor(lamp));
@@ -292,11 +295,12 @@ public class CameraHudTests
     }
 
     [Fact]
-    public void The_focus_overlay_covers_the_screen_and_the_fps_overlay_is_off_in_a_distribution_build()
+    public void The_focus_overlay_covers_the_screen_and_the_fps_overlay_shows_but_not_in_a_distribution_build()
     {
         Game.Load(Scenes.Mission);
         Assert.Equal(new Vector2(3840, 3840), GameObject.Find("Image_BUTTON_FOCUS").GetComponent<RectTransform>().sizeDelta);
-        Assert.True(GameObject.Find("FPSDisplay").GetComponent<FPSDisplay>().enabled);
+        PlayerLoop.Run(2f);
+        Assert.Equal(PlayerPrefs.GetFloat("Version").ToString("0.000") + "   50", Assert.Single(GUI.Labels));
         Advertisment.AD.For_Distribution = true;
         Assert.False(new GameObject("FPS", typeof(FPSDisplay)).GetComponent<FPSDisplay>().enabled);
         PlayerLoop.Run(1f);

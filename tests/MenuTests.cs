@@ -10,12 +10,8 @@ public class MenuTests
     [Fact]
     public void Settings_on_a_fresh_install_get_defaults_and_an_upgrade_keeps_progress()
     {
-        Game.Fresh();
-        SceneManager.Register("main_menu", () => { });
-        SceneManager.Register("mission_1", () => { });
-        SceneManager.Register("mission_2", () => { });
-        SceneManager.Register("freeplay_1", () => { });
-        var prefs = new GameObject("MenuPlayerPrefs").AddComponent<MenuPlayerPrefs>();
+        Game.Load(Scenes.Menu);
+        var prefs = GameObject.Find("MenuPlayerPrefs").GetComponent<MenuPlayerPrefs>();
         Assert.Equal(0, PlayerPrefs.GetInt("Available_Points"));
         Assert.Equal(2, prefs.shadowquality_value);
         Assert.Equal(1, prefs.mission_value);
@@ -23,23 +19,15 @@ public class MenuTests
         Assert.False(Debug.unityLogger.logEnabled);
 
         // An older install: an old version, progress and no points key.
-        PlayerLoop.Reset();
         PlayerPrefs.DeleteAll();
         PlayerPrefs.SetFloat("Version", 0.5f);
         PlayerPrefs.SetInt("MissionComplete", 3);
-        var upgraded = new GameObject("MenuPlayerPrefs").AddComponent<MenuPlayerPrefs>();
+        PlayerPrefs.Save();
+        Game.Restart(Scenes.Menu);
+        var upgraded = GameObject.Find("MenuPlayerPrefs").GetComponent<MenuPlayerPrefs>();
         Assert.Equal(0.824f, PlayerPrefs.GetFloat("Version"));
         Assert.Equal(5000, upgraded.available_points_value);
         Assert.Equal(3, upgraded.mission_complete_value);
-    }
-
-    [Fact]
-    public void The_dictionary_falls_back_to_English()
-    {
-        Game.Fresh();
-        LocalDictionary.CurrentLanguage = "NoSuchLanguage";
-        Assert.Equal("English", LocalDictionary.CurrentLanguage);
-        Assert.Equal("OK", LocalDictionary.dictionary["okay"]);
     }
 
     static string T(string name) { return GameObject.Find(name).GetComponent<Text>().text; }
@@ -221,6 +209,7 @@ public class MenuTests
         // A language without a dictionary shows English.
         GameObject.Find("LocalizeMain").GetComponent<LocalizeMain>().SetCurrentLanguage("German");
         Assert.Equal("Missions", Label("Button_Missions"));
+        Assert.Equal("English", LocalDictionary.CurrentLanguage);
         Assert.Empty(PlayerLoop.Exceptions);
     }
 
