@@ -27,78 +27,6 @@ namespace UnityEngine
     {
     }
 
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-
-        public object Current
-        {
-            get { return null; }
-        }
-
-        public bool MoveNext()
-        {
-            return keepWaiting;
-        }
-
-        public virtual void Reset()
-        {
-        }
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        double m_until = -1;
-
-        public float waitTime { get; set; }
-
-        public WaitForSecondsRealtime(float time)
-        {
-            waitTime = time;
-        }
-
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_until < 0) m_until = Time.s_realtime + waitTime;
-                if (Time.s_realtime + 1e-6 < m_until) return true;
-                m_until = -1;
-                return false;
-            }
-        }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            m_predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return !m_predicate(); }
-        }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            m_predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return m_predicate(); }
-        }
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour m_owner;
@@ -118,7 +46,7 @@ namespace UnityEngine
 
     static class Coroutines
     {
-        internal enum Wait { Frame, Seconds, Custom, FixedUpdate, EndOfFrame, Routine, Async }
+        internal enum Wait { Frame, Seconds, FixedUpdate, EndOfFrame, Routine, Async }
 
         static readonly List<Coroutine> s_all = new List<Coroutine>();
 
@@ -197,12 +125,6 @@ namespace UnityEngine
                 {
                     c.m_wait = Wait.EndOfFrame;
                 }
-                else if (y is CustomYieldInstruction cy)
-                {
-                    if (!cy.keepWaiting) continue;
-                    c.m_wait = Wait.Custom;
-                    c.m_waitOn = cy;
-                }
                 else if (y is Coroutine other)
                 {
                     if (other.m_done) continue;
@@ -237,8 +159,6 @@ namespace UnityEngine
                     return later;
                 case Wait.Seconds:
                     return later && Time.s_time + 1e-6 >= c.m_waitUntil;
-                case Wait.Custom:
-                    return later && !((CustomYieldInstruction)c.m_waitOn).keepWaiting;
                 case Wait.Routine:
                     return ((Coroutine)c.m_waitOn).m_done;
                 case Wait.Async:
@@ -308,15 +228,6 @@ namespace UnityEngine
             {
                 if (e.owner == (object)owner && (name == null || e.name == name)) e.cancelled = true;
             }
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string name)
-        {
-            foreach (Entry e in s_all)
-            {
-                if (!e.cancelled && e.owner == (object)owner && (name == null || e.name == name)) return true;
-            }
-            return false;
         }
 
         internal static void Process()

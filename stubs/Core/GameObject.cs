@@ -60,11 +60,6 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
-        public Scene scene
-        {
-            get { return new Scene(transform.root.gameObject.m_scene); }
-        }
-
         public bool activeSelf
         {
             get { return m_activeSelf; }
@@ -169,12 +164,6 @@ namespace UnityEngine
             return null;
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
         public T[] GetComponents<T>()
         {
             List<T> result = new List<T>();
@@ -235,11 +224,6 @@ namespace UnityEngine
             return false;
         }
 
-        public T GetComponentInParent<T>()
-        {
-            return GetComponentInParent<T>(false);
-        }
-
         public T GetComponentInParent<T>(bool includeInactive)
         {
             for (Transform t = m_transform; t != null; t = t.m_parent)
@@ -250,16 +234,6 @@ namespace UnityEngine
                 if (found != null) return found;
             }
             return default(T);
-        }
-
-        public T[] GetComponentsInParent<T>()
-        {
-            List<T> result = new List<T>();
-            for (Transform t = m_transform; t != null; t = t.m_parent)
-            {
-                if (t.m_gameObject.activeInHierarchy) result.AddRange(t.m_gameObject.GetComponents<T>());
-            }
-            return result.ToArray();
         }
 
         // Calls `method` with one argument on each enabled MonoBehaviour of this object that has it.
@@ -313,17 +287,6 @@ namespace UnityEngine
                 if (go.m_tag == tag && go.activeInHierarchy) result.Add(go);
             }
             return result.ToArray();
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            GameObject[] all = FindGameObjectsWithTag(tag);
-            return all.Length > 0 ? all[0] : null;
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            return FindWithTag(tag);
         }
 
         public static GameObject CreatePrimitive(PrimitiveType type)

@@ -57,16 +57,6 @@ namespace UnityEngine
 
         // ---- read by the scripts ----
 
-        public static bool GetKey(KeyCode key)
-        {
-            return s_keys.Contains(key);
-        }
-
-        public static bool GetKeyDown(KeyCode key)
-        {
-            return s_keysDown.Contains(key);
-        }
-
         public static bool GetKeyUp(KeyCode key)
         {
             return s_keysUp.Contains(key);
@@ -92,11 +82,6 @@ namespace UnityEngine
             return s_axes.TryGetValue(axisName, out float v) ? v : 0f;
         }
 
-        public static float GetAxisRaw(string axisName)
-        {
-            return GetAxis(axisName);
-        }
-
         public static Vector3 mousePosition
         {
             get { return s_mousePosition; }
@@ -120,11 +105,6 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button)
         {
             return s_mouseUp[button];
-        }
-
-        public static bool anyKey
-        {
-            get { return s_keys.Count > 0 || s_buttons.Count > 0 || s_mouse[0] || s_mouse[1] || s_mouse[2]; }
         }
 
         internal static void EndFrame()

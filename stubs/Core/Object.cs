@@ -86,21 +86,6 @@ namespace UnityEngine
             return (T)Cloner.Clone(original, null, true, position, rotation, true);
         }
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, true, position, rotation, true);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, false, default(Vector3), default(Quaternion), false);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, false, default(Vector3), default(Quaternion), worldPositionStays);
-        }
-
         // ---- Destroy ----
 
         public static void Destroy(Object obj)
@@ -138,12 +123,6 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
         {
             return FindAll<T>(includeInactive).ToArray();
-        }
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            List<T> all = FindAll<T>(false);
-            return all.Count > 0 ? all[0] : null;
         }
 
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object

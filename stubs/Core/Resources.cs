@@ -24,11 +24,6 @@ namespace UnityEngine
         {
             get { return m_text; }
         }
-
-        public override string ToString()
-        {
-            return m_text;
-        }
     }
 
     public static class Resources

@@ -23,8 +23,6 @@ namespace UnityEngine
 
         public bool allowSceneActivation { get; set; } = true;
 
-        public int priority { get; set; }
-
         public event Action<AsyncOperation> completed;
 
         // One frame of loading: progress rises to 0.9, then the scene is activated when allowed.
@@ -55,9 +53,6 @@ namespace UnityEngine.SceneManagement
 
     sealed class SceneData
     {
-        static int s_nextHandle = 1;
-
-        internal readonly int handle = s_nextHandle++;
         internal string name;
         internal int buildIndex;
         internal bool loaded;
@@ -79,64 +74,9 @@ namespace UnityEngine.SceneManagement
             m_data = data;
         }
 
-        public int handle
-        {
-            get { return m_data == null ? 0 : m_data.handle; }
-        }
-
         public string name
         {
             get { return m_data == null ? null : m_data.name; }
-        }
-
-        public string path
-        {
-            get { return m_data == null || m_data.buildIndex < 0 ? "" : SceneManager.PathOf(m_data.name); }
-        }
-
-        public int buildIndex
-        {
-            get { return m_data == null ? -1 : m_data.buildIndex; }
-        }
-
-        public bool isLoaded
-        {
-            get { return m_data != null && m_data.loaded; }
-        }
-
-        public bool IsValid()
-        {
-            return m_data != null;
-        }
-
-        public GameObject[] GetRootGameObjects()
-        {
-            List<GameObject> roots = new List<GameObject>();
-            foreach (GameObject go in Lifecycle.AllObjects())
-            {
-                if (go.transform.m_parent == null && go.m_scene == m_data) roots.Add(go);
-            }
-            return roots.ToArray();
-        }
-
-        public static bool operator ==(Scene lhs, Scene rhs)
-        {
-            return lhs.m_data == rhs.m_data;
-        }
-
-        public static bool operator !=(Scene lhs, Scene rhs)
-        {
-            return lhs.m_data != rhs.m_data;
-        }
-
-        public override bool Equals(object other)
-        {
-            return other is Scene s && s == this;
-        }
-
-        public override int GetHashCode()
-        {
-            return handle;
         }
     }
 
@@ -177,21 +117,9 @@ namespace UnityEngine.SceneManagement
             get { return s_build.Count; }
         }
 
-        public static int sceneCount
-        {
-            get { return s_loaded.Count; }
-        }
-
         public static Scene GetActiveScene()
         {
             return new Scene(Active());
-        }
-
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (scene.m_data == null || !scene.m_data.loaded || scene.m_data == DontDestroyScene) return false;
-            s_active = scene.m_data;
-            return true;
         }
 
         static SceneData Active()
@@ -229,11 +157,6 @@ namespace UnityEngine.SceneManagement
             LoadScene(sceneName, LoadSceneMode.Single);
         }
 
-        public static void LoadScene(int sceneBuildIndex)
-        {
-            LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-        }
-
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
             int index = IndexOf(sceneName);
@@ -256,11 +179,6 @@ namespace UnityEngine.SceneManagement
             else DoLoad(sceneBuildIndex, mode);
         }
 
-        public static AsyncOperation LoadSceneAsync(string sceneName)
-        {
-            return LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        }
-
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             int index = IndexOf(sceneName);
@@ -270,11 +188,6 @@ namespace UnityEngine.SceneManagement
                 return null;
             }
             return LoadSceneAsync(index, mode);
-        }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
-        {
-            return LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
         }
 
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)

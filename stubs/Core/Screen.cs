@@ -9,8 +9,6 @@ namespace UnityEngine
 
         public static bool fullScreen { get; set; } = true;
 
-        public static float dpi { get; set; } = 96f;
-
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 
         public static void SetResolution(int width, int height, bool fullscreen)

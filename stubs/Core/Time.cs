@@ -36,21 +36,6 @@ namespace UnityEngine
             get { return (float)s_unscaledTime; }
         }
 
-        public static float fixedTime
-        {
-            get { return (float)s_fixedTime; }
-        }
-
-        public static float realtimeSinceStartup
-        {
-            get { return (float)s_realtime; }
-        }
-
-        public static int frameCount
-        {
-            get { return s_frameCount; }
-        }
-
         internal static void Reset()
         {
             s_time = s_unscaledTime = s_realtime = s_fixedTime = 0;

@@ -51,17 +51,5 @@ namespace UnityEngine
             color = new Color(((v >> 24) & 0xFF) / 255f, ((v >> 16) & 0xFF) / 255f, ((v >> 8) & 0xFF) / 255f, (v & 0xFF) / 255f);
             return true;
         }
-
-        public static string ToHtmlStringRGB(Color color)
-        {
-            return string.Format("{0:X2}{1:X2}{2:X2}", ToByte(color.r), ToByte(color.g), ToByte(color.b));
-        }
-
-        public static string ToHtmlStringRGBA(Color color)
-        {
-            return string.Format("{0:X2}{1:X2}{2:X2}{3:X2}", ToByte(color.r), ToByte(color.g), ToByte(color.b), ToByte(color.a));
-        }
-
-        static int ToByte(float f) { return Mathf.RoundToInt(Mathf.Clamp01(f) * 255f); }
     }
 }

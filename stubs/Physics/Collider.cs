@@ -12,8 +12,6 @@ namespace UnityEngine
 
         // The Rigidbody on this object or the nearest parent.
         public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
-
-        public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
     }
 
     public class BoxCollider : Collider
@@ -29,22 +27,6 @@ namespace UnityEngine
             rotation = t.rotation;
             Vector3 s = Vector3.Scale(size, t.lossyScale) * 0.5f;
             halfSize = new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z));
-        }
-
-        public override Bounds bounds
-        {
-            get
-            {
-                GetWorldBox(out Vector3 c, out Quaternion r, out Vector3 h);
-                Vector3 ax = r * new Vector3(h.x, 0f, 0f);
-                Vector3 ay = r * new Vector3(0f, h.y, 0f);
-                Vector3 az = r * new Vector3(0f, 0f, h.z);
-                Vector3 ext = new Vector3(
-                    Math.Abs(ax.x) + Math.Abs(ay.x) + Math.Abs(az.x),
-                    Math.Abs(ax.y) + Math.Abs(ay.y) + Math.Abs(az.y),
-                    Math.Abs(ax.z) + Math.Abs(ay.z) + Math.Abs(az.z));
-                return new Bounds(c, ext * 2f);
-            }
         }
     }
 }

@@ -23,63 +23,11 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public const int IgnoreRaycastLayer = 1 << 2;
-        public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
-
         public static bool queriesHitTriggers = true;
 
-        public static bool Raycast(Vector3 origin, Vector3 direction)
-        {
-            return Cast(new Ray(origin, direction), Mathf.Infinity, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal, out RaycastHit _);
-        }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance)
-        {
-            return Cast(new Ray(origin, direction), maxDistance, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal, out RaycastHit _);
-        }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
-        {
-            return Cast(new Ray(origin, direction), maxDistance, layerMask, QueryTriggerInteraction.UseGlobal, out RaycastHit _);
-        }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo)
-        {
-            return Cast(new Ray(origin, direction), Mathf.Infinity, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal, out hitInfo);
-        }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance)
-        {
-            return Cast(new Ray(origin, direction), maxDistance, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal, out hitInfo);
-        }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
-        {
-            return Cast(new Ray(origin, direction), maxDistance, layerMask, QueryTriggerInteraction.UseGlobal, out hitInfo);
-        }
-        public static bool Raycast(Ray ray)
-        {
-            return Cast(ray, Mathf.Infinity, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal, out RaycastHit _);
-        }
-        public static bool Raycast(Ray ray, float maxDistance)
-        {
-            return Cast(ray, maxDistance, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal, out RaycastHit _);
-        }
-        public static bool Raycast(Ray ray, float maxDistance, int layerMask)
-        {
-            return Cast(ray, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal, out RaycastHit _);
-        }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo)
-        {
-            return Cast(ray, Mathf.Infinity, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal, out hitInfo);
-        }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-        {
-            return Cast(ray, maxDistance, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal, out hitInfo);
-        }
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
             return Cast(ray, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal, out hitInfo);
-        }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
-        {
-            return Cast(ray, maxDistance, layerMask, queryTriggerInteraction, out hitInfo);
         }
 
         static List<BoxCollider> LiveBoxes()

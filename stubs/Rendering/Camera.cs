@@ -12,14 +12,10 @@ namespace UnityEngine
         public float orthographicSize = 5f;
         public float depth;
         public int cullingMask = -1;
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-        public Color backgroundColor = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
         public RenderTexture targetTexture;
         public RenderingPath renderingPath = RenderingPath.UsePlayerSettings;
         public DepthTextureMode depthTextureMode = DepthTextureMode.None;
         public bool allowMSAA = true;
-        public bool allowHDR = true;
-        public bool useOcclusionCulling = true;
 
         float m_Aspect;
         bool m_AspectSet;
@@ -50,8 +46,6 @@ namespace UnityEngine
             set { m_Aspect = value; m_AspectSet = true; }
         }
 
-        public void ResetAspect() { m_AspectSet = false; }
-
         public Shader replacementShader { get; private set; }
         public string replacementTag { get; private set; }
 
@@ -60,14 +54,6 @@ namespace UnityEngine
             replacementShader = shader;
             this.replacementTag = replacementTag;
         }
-
-        public void ResetReplacementShader()
-        {
-            replacementShader = null;
-            replacementTag = null;
-        }
-
-        public void Render() { }
 
         // Point in the camera's own frame (x right, y up, z forward), without scale.
         Vector3 ToCameraSpace(Vector3 world)
@@ -105,30 +91,6 @@ namespace UnityEngine
         {
             Vector3 v = WorldToViewportPoint(position);
             return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
-        }
-
-        public Vector3 ViewportToWorldPoint(Vector3 position)
-        {
-            float nx = position.x * 2f - 1f, ny = position.y * 2f - 1f;
-            if (orthographic)
-                return FromCameraSpace(new Vector3(nx * orthographicSize * aspect, ny * orthographicSize, position.z));
-            float t = TanHalfFov;
-            return FromCameraSpace(new Vector3(nx * t * aspect * position.z, ny * t * position.z, position.z));
-        }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            return ViewportToWorldPoint(new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z));
-        }
-
-        public Vector3 ScreenToViewportPoint(Vector3 position)
-        {
-            return new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
-        }
-
-        public Vector3 ViewportToScreenPoint(Vector3 position)
-        {
-            return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
         }
 
         // The ray starts on the near plane and goes through the viewport point.

@@ -15,9 +15,6 @@ namespace UnityEngine
         Bounds m_Bounds;
 
         public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
-        public bool receiveShadows = true;
-        public int sortingOrder;
-        public string sortingLayerName = "Default";
 
         // The mesh's own box; a unit cube unless the scene sets another.
         public Bounds localBounds = new Bounds(Vector3.zero, Vector3.one);
@@ -48,8 +45,6 @@ namespace UnityEngine
             }
             set { m_Bounds = value; m_BoundsSet = true; }
         }
-
-        public void ResetBounds() { m_BoundsSet = false; }
 
         public Material sharedMaterial
         {
@@ -109,8 +104,6 @@ namespace UnityEngine
             return copy;
         }
 
-        public bool HasPropertyBlock() { return block != null && !block.isEmpty; }
-
         public void GetPropertyBlock(MaterialPropertyBlock properties)
         {
             properties.Clear();
@@ -134,15 +127,7 @@ namespace UnityEngine
     {
     }
 
-    public class SkinnedMeshRenderer : Renderer
-    {
-    }
-
     public class SpriteRenderer : Renderer
     {
-        public Sprite sprite;
-        public Color color = Color.white;
-        public bool flipX;
-        public bool flipY;
     }
 }

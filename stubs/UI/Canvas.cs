@@ -13,13 +13,7 @@ namespace UnityEngine
 
     public class Canvas : Behaviour
     {
-        public RenderMode renderMode = RenderMode.ScreenSpaceOverlay;
         public float scaleFactor = 1f;
-        public Camera worldCamera;
-        public float planeDistance = 100f;
-        public int sortingOrder;
-        public bool overrideSorting;
-        public bool pixelPerfect;
 
         // The whole screen, in pixels.
         public Rect pixelRect { get { return new Rect(0f, 0f, Screen.width, Screen.height); } }
@@ -31,7 +25,6 @@ namespace UnityEngine
         public float alpha { get { return m_alpha; } set { m_alpha = Mathf.Clamp01(value); } }
         public bool interactable = true;
         public bool blocksRaycasts = true;
-        public bool ignoreParentGroups;
     }
 }
 
@@ -58,7 +51,6 @@ namespace UnityEngine.UI
         public Vector2 referenceResolution = new Vector2(800f, 600f);
         public ScreenMatchMode screenMatchMode = ScreenMatchMode.MatchWidthOrHeight;
         public float matchWidthOrHeight;
-        public float referencePixelsPerUnit = 100f;
 
         // As in Unity, the scaler puts its scale on the canvas every frame.
         protected virtual void Update()

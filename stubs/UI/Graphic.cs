@@ -6,7 +6,6 @@ namespace UnityEngine.UI
     public class Graphic : UIBehaviour
     {
         public Color color = Color.white;
-        public bool raycastTarget = true;
         Material m_Material;
 
         static Material s_DefaultMaterial;
@@ -27,12 +26,10 @@ namespace UnityEngine.UI
         }
 
         public RectTransform rectTransform { get { return GetComponent<RectTransform>(); } }
-        public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
     }
 
     public class MaskableGraphic : Graphic
     {
-        public bool maskable = true;
     }
 
     public class Image : MaskableGraphic
@@ -55,20 +52,7 @@ namespace UnityEngine.UI
         }
 
         public Sprite sprite;
-        Sprite m_OverrideSprite;
         float m_FillAmount = 1f;
-        public Type type = Type.Simple;
-        public FillMethod fillMethod = FillMethod.Radial360;
-        public int fillOrigin;
-        public bool fillClockwise = true;
-        public bool preserveAspect;
-
-        // The sprite shown: the override when set, else sprite.
-        public Sprite overrideSprite
-        {
-            get { return m_OverrideSprite != null ? m_OverrideSprite : sprite; }
-            set { m_OverrideSprite = value; }
-        }
 
         public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
     }
@@ -76,14 +60,6 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         public string text = "";
-        public Font font;
-        public int fontSize = 14;
-        public FontStyle fontStyle = FontStyle.Normal;
         public float lineSpacing = 1f;
-        public TextAnchor alignment = TextAnchor.UpperLeft;
-        public bool supportRichText = true;
-        public bool resizeTextForBestFit;
-        public int resizeTextMinSize = 10;
-        public int resizeTextMaxSize = 40;
     }
 }

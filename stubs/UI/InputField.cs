@@ -9,9 +9,7 @@ namespace UnityEngine.UI
         public class SubmitEvent : UnityEvent<string> { }
 
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public SubmitEvent onEndEdit = new SubmitEvent();
         public Text textComponent;
-        public Graphic placeholder;
         public int characterLimit;
 
         string m_Text = "";
@@ -29,12 +27,6 @@ namespace UnityEngine.UI
                 if (textComponent != null) textComponent.text = v;
                 onValueChanged.Invoke(v);
             }
-        }
-
-        public void SetTextWithoutNotify(string input)
-        {
-            m_Text = input ?? "";
-            if (textComponent != null) textComponent.text = m_Text;
         }
     }
 }
