@@ -1,12 +1,6 @@
 // Stand-in for the Unity engine: AudioSource, AudioClip, AudioListener (play state and settings as plain data; no sound).
 namespace UnityEngine
 {
-    public enum AudioRolloffMode
-    {
-        Logarithmic = 0,
-        Linear = 1,
-        Custom = 2
-    }
 
     public class AudioClip : Object
     {

@@ -9,8 +9,7 @@ namespace UnityEngine
 {
     public enum FindObjectsSortMode
     {
-        None = 0,
-        InstanceID = 1
+        None
     }
 
     public class Object

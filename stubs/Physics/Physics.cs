@@ -6,9 +6,8 @@ namespace UnityEngine
 {
     public enum QueryTriggerInteraction
     {
-        UseGlobal = 0,
-        Ignore = 1,
-        Collide = 2
+        UseGlobal,
+        Collide
     }
 
     public struct RaycastHit

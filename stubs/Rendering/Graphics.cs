@@ -6,13 +6,6 @@ namespace UnityEngine
         public static void Blit(Texture source, RenderTexture dest, Material mat) { }
     }
 
-    public enum FogMode
-    {
-        Linear = 1,
-        Exponential = 2,
-        ExponentialSquared = 3
-    }
-
     public static class RenderSettings
     {
         public static Color fogColor = new Color(0.5f, 0.5f, 0.5f, 1f);

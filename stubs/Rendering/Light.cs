@@ -3,10 +3,8 @@ namespace UnityEngine
 {
     public enum LightType
     {
-        Spot = 0,
-        Directional = 1,
-        Point = 2,
-        Area = 3
+        Directional,
+        Point
     }
 
     public class Light : Behaviour

@@ -3,19 +3,12 @@ namespace UnityEngine
 {
     public enum ParticleSystemCurveMode
     {
-        Constant = 0,
-        Curve = 1,
-        TwoCurves = 2,
-        TwoConstants = 3
+        Constant
     }
 
     public enum ParticleSystemGradientMode
     {
-        Color = 0,
-        Gradient = 1,
-        TwoColors = 2,
-        TwoGradients = 3,
-        RandomColor = 4
+        Color
     }
 
     public enum ParticleSystemStopBehavior

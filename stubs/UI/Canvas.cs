@@ -4,12 +4,6 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    public enum RenderMode
-    {
-        ScreenSpaceOverlay = 0,
-        ScreenSpaceCamera = 1,
-        WorldSpace = 2
-    }
 
     public class Canvas : Behaviour
     {
@@ -34,9 +28,8 @@ namespace UnityEngine.UI
     {
         public enum ScaleMode
         {
-            ConstantPixelSize = 0,
-            ScaleWithScreenSize = 1,
-            ConstantPhysicalSize = 2
+            ConstantPixelSize,
+            ScaleWithScreenSize
         }
 
         public enum ScreenMatchMode
