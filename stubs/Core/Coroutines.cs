@@ -211,22 +211,21 @@ namespace UnityEngine
             internal MonoBehaviour owner;
             internal string name;
             internal double due;
-            internal float rate;
             internal bool cancelled;
         }
 
         static readonly List<Entry> s_all = new List<Entry>();
 
-        internal static void Add(MonoBehaviour owner, string name, float time, float rate)
+        internal static void Add(MonoBehaviour owner, string name, float time)
         {
-            s_all.Add(new Entry { owner = owner, name = name, due = Time.s_time + time, rate = rate });
+            s_all.Add(new Entry { owner = owner, name = name, due = Time.s_time + time });
         }
 
-        internal static void Cancel(MonoBehaviour owner, string name)
+        internal static void Cancel(MonoBehaviour owner)
         {
             foreach (Entry e in s_all)
             {
-                if (e.owner == (object)owner && (name == null || e.name == name)) e.cancelled = true;
+                if (e.owner == (object)owner) e.cancelled = true;
             }
         }
 
@@ -241,10 +240,9 @@ namespace UnityEngine
                     continue;
                 }
                 if (Time.s_time + 1e-6 < e.due) continue;
-                if (e.rate > 0f) e.due += e.rate;
-                else e.cancelled = true;
+                e.cancelled = true;
                 if (!Lifecycle.CallByName(e.owner, e.name))
-                    Debug.LogError("Trying to Invoke method: " + e.owner.GetType().Name + "." + e.name + " couldn't be called.");
+                    Debug.LogError("Invoke(\"" + e.name + "\"): " + e.owner.GetType().Name + " has no such method.");
             }
             s_all.RemoveAll(e => e.cancelled);
         }

@@ -386,7 +386,7 @@ namespace UnityEngine
             {
                 mb.m_enabledState = false;
                 Coroutines.Stop(mb, x => true);
-                Invokes.Cancel(mb, null);
+                Invokes.Cancel(mb);
             }
         }
 

@@ -156,7 +156,7 @@ namespace UnityEngine
     {
         internal static Object Clone(Object original, Transform parent, bool placed, Vector3 position, Quaternion rotation, bool worldPositionStays)
         {
-            if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
+            if (original == null) throw new ArgumentException("Instantiate was given no object to copy.");
             GameObject srcRoot = original as GameObject;
             if (srcRoot == null && original is Component comp) srcRoot = comp.gameObject;
             if (srcRoot == null)

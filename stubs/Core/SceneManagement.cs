@@ -172,7 +172,7 @@ namespace UnityEngine.SceneManagement
         {
             if (sceneBuildIndex < 0 || sceneBuildIndex >= s_build.Count)
             {
-                Debug.LogError("Cannot load scene: Invalid scene build index " + sceneBuildIndex + ".");
+                Debug.LogError("LoadScene: no scene has build index " + sceneBuildIndex + ".");
                 return;
             }
             if (PlayerLoop.InFrame) s_pendingLoads.Add(new KeyValuePair<int, LoadSceneMode>(sceneBuildIndex, mode));
@@ -194,7 +194,7 @@ namespace UnityEngine.SceneManagement
         {
             if (sceneBuildIndex < 0 || sceneBuildIndex >= s_build.Count)
             {
-                Debug.LogError("Cannot load scene: Invalid scene build index " + sceneBuildIndex + ".");
+                Debug.LogError("LoadScene: no scene has build index " + sceneBuildIndex + ".");
                 return null;
             }
             AsyncOperation op = new AsyncOperation();

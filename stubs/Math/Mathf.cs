@@ -63,9 +63,11 @@ namespace UnityEngine
             if (Abs(target - current) <= maxDelta) return target;
             return current + Sign(target - current) * maxDelta;
         }
+        // Equal up to float rounding: a few units in the last place of the larger value, or a tiny absolute gap near zero.
         public static bool Approximately(float a, float b)
         {
-            return Abs(b - a) < Max(0.000001f * Max(Abs(a), Abs(b)), Epsilon * 8f);
+            float scale = Math.Max(Math.Abs(a), Math.Abs(b));
+            return Math.Abs(a - b) <= Math.Max(scale * 4e-7f, 1e-30f);
         }
         public static float Repeat(float t, float length) { return Clamp(t - Floor(t / length) * length, 0f, length); }
         public static float DeltaAngle(float current, float target)

@@ -24,7 +24,7 @@ namespace UnityEngine
                     case 0: return x;
                     case 1: return y;
                     case 2: return z;
-                    default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+                    default: throw new IndexOutOfRangeException("Vector3 has components 0 to 2, not " + index + ".");
                 }
             }
             set
@@ -34,7 +34,7 @@ namespace UnityEngine
                     case 0: x = value; break;
                     case 1: y = value; break;
                     case 2: z = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+                    default: throw new IndexOutOfRangeException("Vector3 has components 0 to 2, not " + index + ".");
                 }
             }
         }
@@ -70,30 +70,26 @@ namespace UnityEngine
         {
             return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
         }
+        // Follows target over this frame's time like a spring with just enough damping not to swing:
+        // from rest, all but about 4 % of the gap is gone after smoothTime. The spring's state is
+        // the gap and currentVelocity; its motion over the frame is solved exactly, not stepped.
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
         {
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, Mathf.Infinity, Time.deltaTime);
-        }
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-        {
-            // Critically damped spring on the whole vector, like the float version.
-            smoothTime = Mathf.Max(0.0001f, smoothTime);
-            float omega = 2f / smoothTime;
-            float x = omega * deltaTime;
-            float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
-            Vector3 change = current - target;
-            Vector3 originalTo = target;
-            change = ClampMagnitude(change, maxSpeed * smoothTime);
-            target = current - change;
-            Vector3 temp = (currentVelocity + change * omega) * deltaTime;
-            currentVelocity = (currentVelocity - temp * omega) * exp;
-            Vector3 output = target + (change + temp) * exp;
-            if (Dot(originalTo - current, output - originalTo) > 0f)
+            float dt = Time.deltaTime;
+            if (dt <= 0f) return current;
+            float rate = 5f / Mathf.Max(smoothTime, 1e-4f);
+            float fade = (float)Math.Exp(-rate * dt);
+            Vector3 gap = current - target;
+            Vector3 pull = currentVelocity + gap * rate;
+            Vector3 next = target + (gap + pull * dt) * fade;
+            currentVelocity = (currentVelocity - pull * (rate * dt)) * fade;
+            if (Dot(target - current, target - next) < 0f)
             {
-                output = originalTo;
-                currentVelocity = deltaTime > 0f ? (output - originalTo) / deltaTime : zero;
+                // Passed the target within the frame: stop there.
+                currentVelocity = zero;
+                return target;
             }
-            return output;
+            return next;
         }
         public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
         {

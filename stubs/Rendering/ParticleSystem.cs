@@ -1,16 +1,6 @@
 // Stand-in for the Unity engine: ParticleSystem (play state and module settings as plain data; no particles are simulated).
 namespace UnityEngine
 {
-    public enum ParticleSystemCurveMode
-    {
-        Constant
-    }
-
-    public enum ParticleSystemGradientMode
-    {
-        Color
-    }
-
     public enum ParticleSystemStopBehavior
     {
         StopEmittingAndClear = 0,
@@ -29,17 +19,14 @@ namespace UnityEngine
         MinMaxCurve m_RateOverTime = 10f;
 
         bool playing;
-        bool paused;
         float playStart;
-        float pausedAt;
-        int emitted;
 
         // Playing lasts while looping, or for duration plus the longest start lifetime.
         public bool isPlaying
         {
             get
             {
-                if (!playing || paused) return false;
+                if (!playing) return false;
                 if (m_Loop) return true;
                 if (Time.time - playStart < m_Duration + m_StartLifetime.constantMax) return true;
                 playing = false;
@@ -57,28 +44,19 @@ namespace UnityEngine
         {
             foreach (ParticleSystem ps in Targets(withChildren))
             {
-                if (ps.playing && ps.paused) ps.playStart = Time.time - (ps.pausedAt - ps.playStart);
-                else if (!ps.isPlaying) ps.playStart = Time.time;
+                if (!ps.isPlaying) ps.playStart = Time.time;
                 ps.playing = true;
-                ps.paused = false;
             }
         }
 
         public void Stop(bool withChildren) { Stop(withChildren, ParticleSystemStopBehavior.StopEmitting); }
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
         {
-            foreach (ParticleSystem ps in Targets(withChildren))
-            {
-                ps.playing = false;
-                ps.paused = false;
-                if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) ps.emitted = 0;
-            }
+            foreach (ParticleSystem ps in Targets(withChildren)) ps.playing = false;
         }
 
-        public void Clear(bool withChildren)
-        {
-            foreach (ParticleSystem ps in Targets(withChildren)) ps.emitted = 0;
-        }
+        // No particles are simulated, so there are none to clear.
+        public void Clear(bool withChildren) { }
 
         public MainModule main { get { return new MainModule(this); } }
         public EmissionModule emission { get { return new EmissionModule(this); } }
@@ -103,23 +81,13 @@ namespace UnityEngine
             public MinMaxCurve rateOverTime { get { return ps.m_RateOverTime; } set { ps.m_RateOverTime = value; } }
         }
 
-        public struct ShapeModule
-        {
-        }
-
         public struct MinMaxCurve
         {
-            public ParticleSystemCurveMode mode;
-            public float constantMin;
             public float constantMax;
-            public float curveMultiplier;
 
             public MinMaxCurve(float constant)
             {
-                mode = ParticleSystemCurveMode.Constant;
-                constantMin = 0f;
                 constantMax = constant;
-                curveMultiplier = 0f;
             }
 
             // Constant mode keeps its value in constantMax.
@@ -130,14 +98,10 @@ namespace UnityEngine
 
         public struct MinMaxGradient
         {
-            public ParticleSystemGradientMode mode;
-            public Color colorMin;
             public Color colorMax;
 
             public MinMaxGradient(Color color)
             {
-                mode = ParticleSystemGradientMode.Color;
-                colorMin = default(Color);
                 colorMax = color;
             }
 

@@ -14,13 +14,10 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        public Texture2D() { }
     }
 
     public class RenderTexture : Texture
     {
-        bool created;
-
         public int depth;
         public int antiAliasing = 1;
         public GraphicsFormat depthStencilFormat = GraphicsFormat.D24_UNorm_S8_UInt;
@@ -34,8 +31,8 @@ namespace UnityEngine
             this.depth = depth;
         }
 
-        public bool Create() { created = true; return true; }
-        public void Release() { created = false; }
+        public bool Create() { return true; }
+        public void Release() { }
     }
 
     public class Sprite : Object
