@@ -4,17 +4,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction
-    {
-        UseGlobal,
-        Collide
-    }
-
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
-        public float distance { get; set; }
         public Collider collider { get; internal set; }
         public Transform transform { get { return collider != null ? collider.transform : null; } }
         public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
@@ -22,11 +14,9 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public static bool queriesHitTriggers = true;
-
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
-            return Cast(ray, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal, out hitInfo);
+            return Cast(ray, maxDistance, layerMask, out hitInfo);
         }
 
         static List<BoxCollider> LiveBoxes()
@@ -37,38 +27,33 @@ namespace UnityEngine
             return list;
         }
 
-        // The nearest box the ray enters in front of its origin (a ray that starts inside a box does not hit it).
-        static bool Cast(Ray ray, float maxDistance, int layerMask, QueryTriggerInteraction query, out RaycastHit hitInfo)
+        // The nearest box, trigger or not, the ray enters in front of its origin (a ray that starts inside a box does not hit it).
+        static bool Cast(Ray ray, float maxDistance, int layerMask, out RaycastHit hitInfo)
         {
             hitInfo = default(RaycastHit);
-            bool hitTriggers = query == QueryTriggerInteraction.Collide || (query == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
             bool found = false;
             float best = maxDistance;
             foreach (BoxCollider box in LiveBoxes())
             {
                 if ((layerMask & (1 << box.gameObject.layer)) == 0) continue;
-                if (box.isTrigger && !hitTriggers) continue;
                 box.GetWorldBox(out Vector3 c, out Quaternion r, out Vector3 h);
                 Quaternion inv = Quaternion.Inverse(r);
                 Vector3 o = inv * (ray.origin - c);
                 Vector3 d = inv * ray.direction;
-                if (!EnterBox(o, d, h, out float t, out int axis)) continue;
+                if (!EnterBox(o, d, h, out float t)) continue;
                 if (t > best) continue;
                 best = t;
                 found = true;
-                Vector3 n = Vector3.zero;
-                n[axis] = d[axis] > 0f ? -1f : 1f;
-                hitInfo = new RaycastHit { point = ray.GetPoint(t), normal = r * n, distance = t, collider = box };
+                hitInfo = new RaycastHit { point = ray.GetPoint(t), collider = box };
             }
             return found;
         }
 
-        // Slab test against the box -h..h; t is where the ray enters, through the face across 'axis'.
-        static bool EnterBox(Vector3 o, Vector3 d, Vector3 h, out float t, out int axis)
+        // Slab test against the box -h..h; t is where the ray enters.
+        static bool EnterBox(Vector3 o, Vector3 d, Vector3 h, out float t)
         {
             float tMin = float.NegativeInfinity, tMax = float.PositiveInfinity;
             t = 0f;
-            axis = 0;
             for (int i = 0; i < 3; i++)
             {
                 if (Math.Abs(d[i]) < 1e-12f)
@@ -79,7 +64,7 @@ namespace UnityEngine
                 float t1 = (-h[i] - o[i]) / d[i];
                 float t2 = (h[i] - o[i]) / d[i];
                 if (t1 > t2) { float tmp = t1; t1 = t2; t2 = tmp; }
-                if (t1 > tMin) { tMin = t1; axis = i; }
+                if (t1 > tMin) tMin = t1;
                 if (t2 < tMax) tMax = t2;
                 if (tMin > tMax) return false;
             }

@@ -3,8 +3,7 @@ namespace UnityEngine
 {
     public enum ParticleSystemStopBehavior
     {
-        StopEmittingAndClear = 0,
-        StopEmitting = 1
+        StopEmitting
     }
 
     public class ParticleSystem : Component
