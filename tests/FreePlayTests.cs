@@ -305,8 +305,8 @@ public class FreePlayTests
 
         // back past the switch, then the other wagon (type 1) pushed onto the main line, track 2
         Game.Press("Reverse");
-        System.Func<float> tail = () => Mathf.Max(wagon.transform.position.x, wagon.transform.TransformPoint(0, 0, 14).x);
-        System.Func<float> head = () => Mathf.Min(wagon.transform.position.x, wagon.transform.TransformPoint(0, 0, 14).x);
+        System.Func<float> tail = () => Mathf.Max(wagon.transform.position.x, wagon.transform.TransformPoint(new Vector3(0, 0, 14)).x);
+        System.Func<float> head = () => Mathf.Min(wagon.transform.position.x, wagon.transform.TransformPoint(new Vector3(0, 0, 14)).x);
         Assert.True(Game.RunUntil(() => { Input.SetAxis("Vertical", ctrl.train.speed < 8 ? 1 : 0); return tail() < 590; }, 120f));
         Input.SetAxis("Vertical", -1);
         Assert.True(Game.RunUntil(() => ctrl.train.speed == 0, 10f));

@@ -141,13 +141,13 @@ public class MenuTests
         Assert.Equal(0f, scaler.matchWidthOrHeight);
         try
         {
-            Screen.SetResolution(2400, 1080, true);
+            Screen.width = 2400;
             PlayerLoop.Frame(0.02f);
             Assert.Equal(1f, scaler.matchWidthOrHeight);
         }
         finally
         {
-            Screen.SetResolution(1920, 1080, true);
+            Screen.width = 1920;
         }
         Assert.Empty(PlayerLoop.Exceptions);
     }

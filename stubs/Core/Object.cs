@@ -210,9 +210,6 @@ namespace UnityEngine
             if (st is RectTransform srt)
             {
                 RectTransform drt = dst.AddComponent<RectTransform>();
-                drt.anchorMin = srt.anchorMin;
-                drt.anchorMax = srt.anchorMax;
-                drt.pivot = srt.pivot;
                 drt.sizeDelta = srt.sizeDelta;
             }
             Transform dt = dst.transform;

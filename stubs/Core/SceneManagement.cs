@@ -21,10 +21,6 @@ namespace UnityEngine
             get { return m_progress; }
         }
 
-        public bool allowSceneActivation { get; set; } = true;
-
-        public event Action<AsyncOperation> completed;
-
         // One frame of loading: progress rises to 0.9, then the scene is activated when allowed.
         internal void Step()
         {
@@ -34,11 +30,9 @@ namespace UnityEngine
                 m_progress = Math.Min(0.9f, m_progress + 0.3f);
                 return;
             }
-            if (!allowSceneActivation) return;
             m_activate();
             m_progress = 1f;
             m_done = true;
-            completed?.Invoke(this);
         }
     }
 }
@@ -93,7 +87,6 @@ namespace UnityEngine.SceneManagement
         // Objects registered as assets (Resources.Register) belong to no loaded scene.
         internal static readonly SceneData AssetScene = new SceneData("", -1, false);
 
-        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
         // Registers a scene in build order ("Assets/Scenes/<name>.unity") with the code that
         // creates its objects.
@@ -232,7 +225,6 @@ namespace UnityEngine.SceneManagement
                 s_building = previous;
                 Lifecycle.EndDefer();
             }
-            sceneLoaded?.Invoke(new Scene(scene), mode);
         }
 
         internal static void StepAsync()
@@ -259,7 +251,6 @@ namespace UnityEngine.SceneManagement
             s_async.Clear();
             s_active = null;
             s_building = null;
-            sceneLoaded = null;
         }
     }
 

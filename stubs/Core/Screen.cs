@@ -7,16 +7,7 @@ namespace UnityEngine
 
         public static int height { get; set; } = 1080;
 
-        public static bool fullScreen { get; set; } = true;
-
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-
-        public static void SetResolution(int width, int height, bool fullscreen)
-        {
-            Screen.width = width;
-            Screen.height = height;
-            fullScreen = fullscreen;
-        }
     }
 
     public static class SleepTimeout

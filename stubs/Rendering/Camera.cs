@@ -46,13 +46,9 @@ namespace UnityEngine
             set { m_Aspect = value; m_AspectSet = true; }
         }
 
-        public Shader replacementShader { get; private set; }
-        public string replacementTag { get; private set; }
-
+        // Nothing is rendered, so the replacement is not kept.
         public void SetReplacementShader(Shader shader, string replacementTag)
         {
-            replacementShader = shader;
-            this.replacementTag = replacementTag;
         }
 
         // Point in the camera's own frame (x right, y up, z forward), without scale.

@@ -9,17 +9,12 @@ namespace UnityEngine
         readonly HashSet<string> keywords = new HashSet<string>();
         readonly HashSet<string> disabledPasses = new HashSet<string>();
 
-        public Shader shader;
-        public int renderQueue = -1;
-
         // A blank material (what a missing asset becomes).
         public Material() { }
 
         public Material(Material source)
         {
             CopyPropertiesFromMaterial(source);
-            shader = source.shader;
-            renderQueue = source.renderQueue;
             name = source.name;
         }
 

@@ -9,22 +9,18 @@ namespace UnityEngine.UI
         public class SubmitEvent : UnityEvent<string> { }
 
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public Text textComponent;
-        public int characterLimit;
 
         string m_Text = "";
 
-        // Cut to characterLimit when there is one; onValueChanged runs when it changes.
+        // onValueChanged runs when it changes.
         public string text
         {
             get { return m_Text; }
             set
             {
                 string v = value ?? "";
-                if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
                 if (v == m_Text) return;
                 m_Text = v;
-                if (textComponent != null) textComponent.text = v;
                 onValueChanged.Invoke(v);
             }
         }
