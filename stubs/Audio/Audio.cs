@@ -1,15 +1,9 @@
 // Stand-in for the Unity engine: AudioSource, AudioClip, AudioListener (play state and settings as plain data; no sound).
 namespace UnityEngine
 {
-
+    // A blank clip (what a missing asset becomes): no sound, no length.
     public class AudioClip : Object
     {
-        public int samples { get; private set; }
-        public int frequency { get; private set; } = 44100;
-        public float length { get { return frequency > 0 ? (float)samples / frequency : 0f; } }
-
-        // A blank clip (what a missing asset becomes).
-        public AudioClip() { }
     }
 
     public class AudioListener : Behaviour
@@ -18,9 +12,8 @@ namespace UnityEngine
         public static float volume = 1f;
     }
 
-    // Playing lasts from Play or PlayOneShot until Stop; a clip with a length (not looping) also
-    // ends after that length, in unscaled time. A missing or blank clip (length 0) plays until Stop.
-    // Switching the source off or its object inactive stops it.
+    // Playing lasts from Play until Stop (the clips have no length to end it); switching the source
+    // off or its object inactive stops it.
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
@@ -33,8 +26,6 @@ namespace UnityEngine
         public float maxDistance = 500f;
 
         bool playing;
-        bool paused;
-        float endsAt;
 
         public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
 
@@ -42,34 +33,23 @@ namespace UnityEngine
         {
             get
             {
-                if (!playing || paused) return false;
-                if (Time.unscaledTime < endsAt && CanPlay) return true;
-                playing = false;
-                return false;
+                if (playing && !CanPlay) playing = false;
+                return playing;
             }
         }
 
         bool CanPlay { get { return enabled && gameObject.activeInHierarchy; } }
 
-        float EndOf(AudioClip c, bool looping)
-        {
-            if (looping || c == null || c.length <= 0f || pitch == 0f) return float.PositiveInfinity;
-            return Time.unscaledTime + c.length / System.Math.Abs(pitch);
-        }
-
         public void Play()
         {
             if (!CanPlay) return;
             playing = true;
-            paused = false;
             time = 0f;
-            endsAt = EndOf(clip, loop);
         }
 
         public void Stop()
         {
             playing = false;
-            paused = false;
         }
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine: UnityEngine.SceneManagement (scenes registered by the player) and AsyncOperation.
 using System;
 using System.Collections.Generic;
-using UnityEngine.Events;
 
 namespace UnityEngine
 {
@@ -48,14 +47,10 @@ namespace UnityEngine.SceneManagement
     sealed class SceneData
     {
         internal string name;
-        internal int buildIndex;
-        internal bool loaded;
 
-        internal SceneData(string name, int buildIndex, bool loaded)
+        internal SceneData(string name)
         {
             this.name = name;
-            this.buildIndex = buildIndex;
-            this.loaded = loaded;
         }
     }
 
@@ -77,16 +72,14 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         static readonly List<KeyValuePair<string, Action>> s_build = new List<KeyValuePair<string, Action>>();
-        static readonly List<SceneData> s_loaded = new List<SceneData>();
         static readonly List<KeyValuePair<int, LoadSceneMode>> s_pendingLoads = new List<KeyValuePair<int, LoadSceneMode>>();
         static readonly List<AsyncOperation> s_async = new List<AsyncOperation>();
         static SceneData s_active;
         static SceneData s_building;
 
-        internal static readonly SceneData DontDestroyScene = new SceneData("DontDestroyOnLoad", -1, true);
+        internal static readonly SceneData DontDestroyScene = new SceneData("DontDestroyOnLoad");
         // Objects registered as assets (Resources.Register) belong to no loaded scene.
-        internal static readonly SceneData AssetScene = new SceneData("", -1, false);
-
+        internal static readonly SceneData AssetScene = new SceneData("");
 
         // Registers a scene in build order ("Assets/Scenes/<name>.unity") with the code that
         // creates its objects.
@@ -117,11 +110,7 @@ namespace UnityEngine.SceneManagement
 
         static SceneData Active()
         {
-            if (s_active == null)
-            {
-                s_active = new SceneData("", -1, true);
-                s_loaded.Add(s_active);
-            }
+            if (s_active == null) s_active = new SceneData("");
             return s_active;
         }
 
@@ -206,12 +195,9 @@ namespace UnityEngine.SceneManagement
                     if (go.m_scene == DontDestroyScene || go.m_scene == AssetScene) continue;
                     Lifecycle.DestroyNow(go);
                 }
-                foreach (SceneData sd in s_loaded) sd.loaded = false;
-                s_loaded.Clear();
                 s_active = null;
             }
-            SceneData scene = new SceneData(s_build[index].Key, index, true);
-            s_loaded.Add(scene);
+            SceneData scene = new SceneData(s_build[index].Key);
             if (s_active == null || mode == LoadSceneMode.Single) s_active = scene;
             SceneData previous = s_building;
             s_building = scene;
@@ -246,7 +232,6 @@ namespace UnityEngine.SceneManagement
         internal static void ResetAll()
         {
             s_build.Clear();
-            s_loaded.Clear();
             s_pendingLoads.Clear();
             s_async.Clear();
             s_active = null;

@@ -71,13 +71,13 @@ namespace UnityEngine
             return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
         }
         // Follows target over this frame's time like a spring with just enough damping not to swing:
-        // from rest, all but about 4 % of the gap is gone after smoothTime. The spring's state is
+        // from rest, about nine tenths of the gap is gone after smoothTime. The spring's state is
         // the gap and currentVelocity; its motion over the frame is solved exactly, not stepped.
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
         {
             float dt = Time.deltaTime;
             if (dt <= 0f) return current;
-            float rate = 5f / Mathf.Max(smoothTime, 1e-4f);
+            float rate = 4f / Mathf.Max(smoothTime, 1e-4f);
             float fade = (float)Math.Exp(-rate * dt);
             Vector3 gap = current - target;
             Vector3 pull = currentVelocity + gap * rate;

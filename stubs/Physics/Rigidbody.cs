@@ -3,7 +3,6 @@ using System;
 
 namespace UnityEngine
 {
-
     public class Rigidbody : Component
     {
         public Vector3 velocity;

@@ -35,7 +35,7 @@ namespace UnityEngine
         public int pixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
         public int pixelHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
 
-        // pixelWidth / pixelHeight until a script sets it; ResetAspect returns to that.
+        // pixelWidth / pixelHeight until a script sets it.
         public float aspect
         {
             get

@@ -39,18 +39,8 @@ namespace UnityEngine
         public float GetFloat(string name) { return Get(Shader.PropertyToID(name), 0f); }
         public float GetFloat(int nameID) { return Get(nameID, 0f); }
 
-        // Offset and scale live under "<name>_ST" as (scale.x, scale.y, offset.x, offset.y).
-        Vector4 GetST(string name) { return Get(Shader.PropertyToID(name + "_ST"), new Vector4(1f, 1f, 0f, 0f)); }
-        public void SetTextureOffset(string name, Vector2 value)
-        {
-            Vector4 st = GetST(name);
-            values[Shader.PropertyToID(name + "_ST")] = new Vector4(st.x, st.y, value.x, value.y);
-        }
-        public void SetTextureScale(string name, Vector2 value)
-        {
-            Vector4 st = GetST(name);
-            values[Shader.PropertyToID(name + "_ST")] = new Vector4(value.x, value.y, st.z, st.w);
-        }
+        public void SetTextureOffset(string name, Vector2 value) { values[Shader.PropertyToID(name + "_Offset")] = value; }
+        public void SetTextureScale(string name, Vector2 value) { values[Shader.PropertyToID(name + "_Scale")] = value; }
 
         public void EnableKeyword(string keyword) { keywords.Add(keyword); }
         public void DisableKeyword(string keyword) { keywords.Remove(keyword); }

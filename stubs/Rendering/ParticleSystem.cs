@@ -9,8 +9,6 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         // Settings behind the modules.
-        float m_Duration = 5f;
-        bool m_Loop = true;
         MinMaxCurve m_StartLifetime = 5f;
         MinMaxCurve m_StartSpeed = 5f;
         MinMaxCurve m_StartSize = 1f;
@@ -18,20 +16,9 @@ namespace UnityEngine
         MinMaxCurve m_RateOverTime = 10f;
 
         bool playing;
-        float playStart;
 
-        // Playing lasts while looping, or for duration plus the longest start lifetime.
-        public bool isPlaying
-        {
-            get
-            {
-                if (!playing) return false;
-                if (m_Loop) return true;
-                if (Time.time - playStart < m_Duration + m_StartLifetime.constantMax) return true;
-                playing = false;
-                return false;
-            }
-        }
+        // Every system loops: playing lasts from Play until Stop.
+        public bool isPlaying { get { return playing; } }
 
         ParticleSystem[] Targets(bool withChildren)
         {
@@ -41,11 +28,7 @@ namespace UnityEngine
         public void Play() { Play(true); }
         public void Play(bool withChildren)
         {
-            foreach (ParticleSystem ps in Targets(withChildren))
-            {
-                if (!ps.isPlaying) ps.playStart = Time.time;
-                ps.playing = true;
-            }
+            foreach (ParticleSystem ps in Targets(withChildren)) ps.playing = true;
         }
 
         public void Stop(bool withChildren) { Stop(withChildren, ParticleSystemStopBehavior.StopEmitting); }

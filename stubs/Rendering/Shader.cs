@@ -6,7 +6,6 @@ namespace UnityEngine
     public class Shader : Object
     {
         static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
-        static readonly List<string> idNames = new List<string>();
         static readonly Dictionary<int, object> globals = new Dictionary<int, object>();
 
         public Shader() { }
@@ -15,8 +14,7 @@ namespace UnityEngine
         {
             if (!ids.TryGetValue(name, out int id))
             {
-                id = idNames.Count;
-                idNames.Add(name);
+                id = ids.Count;
                 ids[name] = id;
             }
             return id;

@@ -34,7 +34,6 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-
         public Sprite sprite;
         float m_FillAmount = 1f;
 
