@@ -1,13 +1,11 @@
 // Stand-in for the Unity engine: Transform, RectTransform and Space.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public enum Space
     {
-        World = 0,
-        Self = 1
+        World
     }
 
     public class Transform : Component
@@ -214,16 +212,10 @@ namespace UnityEngine
             rotation = Quaternion.LookRotation(dir, worldUp);
         }
 
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) m_localRotation = m_localRotation * q;
-            else rotation = q * rotation;
-        }
-
+        // Turns about the world axes, the one way the scripts ask for.
         public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo)
         {
-            Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
+            rotation = Quaternion.Euler(xAngle, yAngle, zAngle) * rotation;
         }
     }
 
