@@ -21,7 +21,6 @@ namespace UnityEngine
         public float pitch = 1f;
         public bool loop;
         public float spatialBlend;
-        public float time;
         public bool ignoreListenerPause;
         public float maxDistance = 500f;
 
@@ -44,7 +43,6 @@ namespace UnityEngine
         {
             if (!CanPlay) return;
             playing = true;
-            time = 0f;
         }
 
         public void Stop()

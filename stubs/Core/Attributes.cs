@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: the attributes the scripts use (RequireComponent is honoured by AddComponent).
+// Stand-in for the Unity engine: the attributes the scripts use.
 using System;
 
 namespace UnityEngine
@@ -24,13 +24,5 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ExecuteInEditMode : Attribute
     {
-    }
-
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class RequireComponent : Attribute
-    {
-        public Type m_Type0;
-        public Type m_Type1;
-        public Type m_Type2;
     }
 }

@@ -33,7 +33,7 @@ namespace UnityEngine
 
         public bool CompareTag(string tag)
         {
-            return m_gameObject.CompareTag(tag);
+            return m_gameObject.m_tag == tag;
         }
 
         public T GetComponent<T>()

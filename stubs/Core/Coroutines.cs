@@ -23,10 +23,6 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour m_owner;
@@ -46,7 +42,7 @@ namespace UnityEngine
 
     static class Coroutines
     {
-        internal enum Wait { Frame, Seconds, FixedUpdate, EndOfFrame, Routine, Async }
+        internal enum Wait { Frame, Seconds, FixedUpdate, Routine, Async }
 
         static readonly List<Coroutine> s_all = new List<Coroutine>();
 
@@ -120,10 +116,6 @@ namespace UnityEngine
                 else if (y is WaitForFixedUpdate)
                 {
                     c.m_wait = Wait.FixedUpdate;
-                }
-                else if (y is WaitForEndOfFrame)
-                {
-                    c.m_wait = Wait.EndOfFrame;
                 }
                 else if (y is Coroutine other)
                 {

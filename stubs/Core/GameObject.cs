@@ -85,11 +85,6 @@ namespace UnityEngine
             Lifecycle.Refresh(this);
         }
 
-        public bool CompareTag(string tag)
-        {
-            return m_tag == tag;
-        }
-
         internal void SetSceneOfTree(SceneData scene)
         {
             m_scene = scene;
@@ -110,19 +105,9 @@ namespace UnityEngine
             return c;
         }
 
-        // Adds the component (and the ones it requires) without sending any message.
-        internal Component AddComponentRaw(Type componentType, bool addRequired = true)
+        // Adds the component without sending any message.
+        internal Component AddComponentRaw(Type componentType)
         {
-            if (addRequired)
-            {
-                foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                {
-                    foreach (Type r in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    {
-                        if (r != null && GetComponent(r) == null) AddComponentRaw(r);
-                    }
-                }
-            }
             if (componentType == typeof(Transform)) return m_transform;
             if (componentType == typeof(RectTransform))
             {
@@ -148,15 +133,6 @@ namespace UnityEngine
                 if (c is T t && !c.m_destroyed) return t;
             }
             return default(T);
-        }
-
-        public Component GetComponent(Type type)
-        {
-            foreach (Component c in m_components)
-            {
-                if (type.IsInstanceOfType(c) && !c.m_destroyed) return c;
-            }
-            return null;
         }
 
         public T[] GetComponents<T>()

@@ -12,7 +12,7 @@ namespace UnityEngine
         static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
         static readonly List<MonoBehaviour> s_needStart = new List<MonoBehaviour>();
         static readonly List<GameObject> s_pending = new List<GameObject>();
-        static readonly List<KeyValuePair<Object, double>> s_destroyQueue = new List<KeyValuePair<Object, double>>();
+        static readonly List<Object> s_destroyQueue = new List<Object>();
         static readonly Dictionary<(Type, string, int), MethodInfo> s_methods = new Dictionary<(Type, string, int), MethodInfo>();
         static int s_deferDepth;
         static bool s_dirty;
@@ -296,26 +296,18 @@ namespace UnityEngine
 
         // ---- destroying ----
 
-        internal static void ScheduleDestroy(Object obj, float t)
+        internal static void ScheduleDestroy(Object obj)
         {
-            s_destroyQueue.Add(new KeyValuePair<Object, double>(obj, Time.s_time + t));
+            s_destroyQueue.Add(obj);
         }
 
         internal static void ProcessDestroys()
         {
             for (int guard = 0; guard < 100; guard++)
             {
-                List<Object> due = new List<Object>();
-                for (int i = 0; i < s_destroyQueue.Count; i++)
-                {
-                    if (s_destroyQueue[i].Value <= Time.s_time + 1e-6)
-                    {
-                        due.Add(s_destroyQueue[i].Key);
-                        s_destroyQueue.RemoveAt(i);
-                        i--;
-                    }
-                }
-                if (due.Count == 0) return;
+                if (s_destroyQueue.Count == 0) return;
+                List<Object> due = new List<Object>(s_destroyQueue);
+                s_destroyQueue.Clear();
                 foreach (Object o in due) DestroyNow(o);
             }
         }

@@ -89,13 +89,8 @@ namespace UnityEngine
 
         public static void Destroy(Object obj)
         {
-            Destroy(obj, 0f);
-        }
-
-        public static void Destroy(Object obj, float t)
-        {
             if (IsNull(obj)) return;
-            Lifecycle.ScheduleDestroy(obj, t);
+            Lifecycle.ScheduleDestroy(obj);
         }
 
         public static void DestroyImmediate(Object obj)
@@ -220,7 +215,7 @@ namespace UnityEngine
             foreach (Component c in src.m_components)
             {
                 if (c is Transform || c.m_destroyed) continue;
-                Component n = dst.AddComponentRaw(c.GetType(), false);
+                Component n = dst.AddComponentRaw(c.GetType());
                 if (c is Behaviour sb) ((Behaviour)n).m_enabled = sb.m_enabled;
                 map[c] = n;
             }

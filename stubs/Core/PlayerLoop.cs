@@ -77,7 +77,6 @@ namespace UnityEngine
                 Coroutines.ResumeFrame();
                 Invokes.Process();
                 Lifecycle.LateUpdateAll();
-                Coroutines.ResumeWaiting(Coroutines.Wait.EndOfFrame);
                 Lifecycle.ProcessDestroys();
                 SceneManager.ProcessPendingLoads();
                 Input.EndFrame();
@@ -85,8 +84,6 @@ namespace UnityEngine
             finally
             {
                 Time.s_time += Time.s_deltaTime;
-                Time.s_unscaledTime += dt;
-                Time.s_realtime += dt;
                 Time.s_frameCount++;
                 InFrame = false;
             }

@@ -134,55 +134,30 @@ namespace UnityEngine.SceneManagement
             return -1;
         }
 
+        // A load asked for during a frame happens at the end of that frame.
         public static void LoadScene(string sceneName)
         {
-            LoadScene(sceneName, LoadSceneMode.Single);
-        }
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
-        {
-            int index = IndexOf(sceneName);
-            if (index < 0)
-            {
-                Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings.");
-                return;
-            }
-            LoadScene(index, mode);
-        }
-
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            if (sceneBuildIndex < 0 || sceneBuildIndex >= s_build.Count)
-            {
-                Debug.LogError("LoadScene: no scene has build index " + sceneBuildIndex + ".");
-                return;
-            }
-            if (PlayerLoop.InFrame) s_pendingLoads.Add(new KeyValuePair<int, LoadSceneMode>(sceneBuildIndex, mode));
-            else DoLoad(sceneBuildIndex, mode);
+            int index = Registered(sceneName);
+            if (index < 0) return;
+            if (PlayerLoop.InFrame) s_pendingLoads.Add(new KeyValuePair<int, LoadSceneMode>(index, LoadSceneMode.Single));
+            else DoLoad(index, LoadSceneMode.Single);
         }
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
-            int index = IndexOf(sceneName);
-            if (index < 0)
-            {
-                Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings.");
-                return null;
-            }
-            return LoadSceneAsync(index, mode);
-        }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            if (sceneBuildIndex < 0 || sceneBuildIndex >= s_build.Count)
-            {
-                Debug.LogError("LoadScene: no scene has build index " + sceneBuildIndex + ".");
-                return null;
-            }
+            int index = Registered(sceneName);
+            if (index < 0) return null;
             AsyncOperation op = new AsyncOperation();
-            op.m_activate = () => DoLoad(sceneBuildIndex, mode);
+            op.m_activate = () => DoLoad(index, mode);
             s_async.Add(op);
             return op;
+        }
+
+        static int Registered(string sceneName)
+        {
+            int index = IndexOf(sceneName);
+            if (index < 0) Debug.LogError("LoadScene: no scene named '" + sceneName + "' is registered.");
+            return index;
         }
 
         static void DoLoad(int index, LoadSceneMode mode)

@@ -4,8 +4,6 @@ namespace UnityEngine
     public static class Time
     {
         internal static double s_time;
-        internal static double s_unscaledTime;
-        internal static double s_realtime;
         internal static double s_fixedTime;
         internal static int s_frameCount;
         internal static float s_deltaTime;
@@ -31,14 +29,9 @@ namespace UnityEngine
             get { return (float)(s_inFixedStep ? s_fixedTime : s_time); }
         }
 
-        public static float unscaledTime
-        {
-            get { return (float)s_unscaledTime; }
-        }
-
         internal static void Reset()
         {
-            s_time = s_unscaledTime = s_realtime = s_fixedTime = 0;
+            s_time = s_fixedTime = 0;
             s_frameCount = 0;
             s_deltaTime = s_unscaledDeltaTime = 0f;
             s_inFixedStep = false;

@@ -1,11 +1,6 @@
 // Stand-in for the Unity engine: ParticleSystem (play state and module settings as plain data; no particles are simulated).
 namespace UnityEngine
 {
-    public enum ParticleSystemStopBehavior
-    {
-        StopEmitting
-    }
-
     public class ParticleSystem : Component
     {
         // Settings behind the modules.
@@ -25,14 +20,13 @@ namespace UnityEngine
             return withChildren ? GetComponentsInChildren<ParticleSystem>() : new ParticleSystem[] { this };
         }
 
-        public void Play() { Play(true); }
-        public void Play(bool withChildren)
+        // With the children, as in Unity.
+        public void Play()
         {
-            foreach (ParticleSystem ps in Targets(withChildren)) ps.playing = true;
+            foreach (ParticleSystem ps in Targets(true)) ps.playing = true;
         }
 
-        public void Stop(bool withChildren) { Stop(withChildren, ParticleSystemStopBehavior.StopEmitting); }
-        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
+        public void Stop(bool withChildren)
         {
             foreach (ParticleSystem ps in Targets(withChildren)) ps.playing = false;
         }

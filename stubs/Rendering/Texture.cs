@@ -18,7 +18,6 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        public int depth;
         public int antiAliasing = 1;
         public GraphicsFormat depthStencilFormat = GraphicsFormat.D24_UNorm_S8_UInt;
 
@@ -28,7 +27,6 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            this.depth = depth;
         }
 
         public bool Create() { return true; }

@@ -20,23 +20,13 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        public class SliderEvent : UnityEvent<float> { }
-
-        public SliderEvent onValueChanged = new SliderEvent();
-
         float m_Value;
 
-        // Kept within 0..1, the range every slider of the game has; onValueChanged runs when it changes.
+        // Kept within 0..1, the range every slider of the game has.
         public float value
         {
             get { return m_Value; }
-            set
-            {
-                float v = Mathf.Clamp01(value);
-                if (m_Value == v) return;
-                m_Value = v;
-                onValueChanged.Invoke(v);
-            }
+            set { m_Value = Mathf.Clamp01(value); }
         }
     }
 
