@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Renderer, MeshRenderer, SkinnedMeshRenderer, SpriteRenderer (materials and settings as plain data; draws nothing).
+// Stand-in for the Unity engine: Renderer, MeshRenderer, SpriteRenderer (materials and settings as plain data; draws nothing).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: UnityEngine.EventSystems (UIBehaviour and the EventSystem's selection; no pointer handling).
+// Stand-in for the Unity engine: UnityEngine.EventSystems (UIBehaviour, the base of the interface components).
 namespace UnityEngine.EventSystems
 {
     public class UIBehaviour : MonoBehaviour

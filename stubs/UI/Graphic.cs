@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: UI.Graphic, MaskableGraphic, Image, Text (plain data; nothing is drawn).
+// Stand-in for the Unity engine: UI.Graphic, Image, Text (plain data; nothing is drawn).
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -28,11 +28,7 @@ namespace UnityEngine.UI
         public RectTransform rectTransform { get { return GetComponent<RectTransform>(); } }
     }
 
-    public class MaskableGraphic : Graphic
-    {
-    }
-
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
         public Sprite sprite;
         float m_FillAmount = 1f;
@@ -40,7 +36,7 @@ namespace UnityEngine.UI
         public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
     }
 
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         public string text = "";
         public float lineSpacing = 1f;
