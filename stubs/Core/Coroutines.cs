@@ -51,7 +51,7 @@ namespace UnityEngine
             if (routine == null) return null;
             if (!owner.m_gameObject.activeInHierarchy)
             {
-                Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
+                Debug.LogError("StartCoroutine on " + owner.name + ": its object is inactive, so nothing runs.");
                 return null;
             }
             Coroutine c = new Coroutine();

@@ -287,7 +287,7 @@ namespace UnityEngine
             if (m == null && value == null) m = FindMethod(mb.GetType(), name, 1);
             if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
             {
-                Debug.LogError("Coroutine '" + name + "' couldn't be started!");
+                Debug.LogError("StartCoroutine(\"" + name + "\"): " + mb.GetType().Name + " has no such coroutine.");
                 return null;
             }
             object[] args = m.GetParameters().Length == 1 ? new[] { value } : null;
@@ -348,7 +348,7 @@ namespace UnityEngine
             }
             else if (obj is Transform)
             {
-                Debug.LogError("Destroying the transform component is not allowed.");
+                Debug.LogError("Destroy: a Transform goes only with its object.");
             }
             else if (obj is Component comp)
             {

@@ -36,11 +36,6 @@ namespace UnityEngine
             return m_id;
         }
 
-        public override string ToString()
-        {
-            return name + " (" + GetType().FullName + ")";
-        }
-
         public override bool Equals(object other)
         {
             return other is Object o && this == o;

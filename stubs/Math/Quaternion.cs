@@ -6,7 +6,8 @@ namespace UnityEngine
     [Serializable]
     public struct Quaternion
     {
-        public const float kEpsilon = 0.000001f;
+        // Unit quaternions whose dot product is this close to 1 are the same rotation.
+        const float DotSlack = 1e-6f;
 
         public float x;
         public float y;
@@ -40,8 +41,8 @@ namespace UnityEngine
         {
             Vector3 f = fromDirection.normalized, t = toDirection.normalized;
             float d = Vector3.Dot(f, t);
-            if (d >= 1f - kEpsilon) return identity;
-            if (d <= -1f + kEpsilon)
+            if (d >= 1f - DotSlack) return identity;
+            if (d <= -1f + DotSlack)
             {
                 Vector3 axis = Vector3.Cross(Vector3.right, f);
                 if (axis.sqrMagnitude < 1e-6f) axis = Vector3.Cross(Vector3.up, f);
@@ -111,7 +112,7 @@ namespace UnityEngine
         public static float Angle(Quaternion a, Quaternion b)
         {
             float dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-            return dot > 1f - kEpsilon ? 0f : (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
+            return dot > 1f - DotSlack ? 0f : (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
         }
 
         public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
@@ -154,11 +155,10 @@ namespace UnityEngine
             return point + t * rotation.w + Vector3.Cross(q, t);
         }
 
-        public static bool operator ==(Quaternion lhs, Quaternion rhs) { return Dot(lhs, rhs) > 1f - kEpsilon; }
+        public static bool operator ==(Quaternion lhs, Quaternion rhs) { return Dot(lhs, rhs) > 1f - DotSlack; }
         public static bool operator !=(Quaternion lhs, Quaternion rhs) { return !(lhs == rhs); }
 
         public override bool Equals(object other) { return other is Quaternion q && x == q.x && y == q.y && z == q.z && w == q.w; }
         public override int GetHashCode() { return HashCode.Combine(x, y, z, w); }
-        public override string ToString() { return string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w); }
     }
 }
