@@ -1,6 +1,4 @@
 // Stand-in for the Unity engine: Bounds.
-using System;
-
 namespace UnityEngine
 {
     public struct Bounds

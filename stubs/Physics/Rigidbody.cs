@@ -1,6 +1,4 @@
 // Stand-in for the Unity engine: Rigidbody, Collision, ContactPoint (plain data; no dynamics).
-using System;
-
 namespace UnityEngine
 {
     public class Rigidbody : Component

@@ -1,6 +1,4 @@
 // Stand-in for the Unity engine: UI.Selectable, Button, Slider, Toggle (values and events; no pointer input).
-using System;
-using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
