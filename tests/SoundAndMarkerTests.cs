@@ -188,7 +188,7 @@ public class SoundAndMarkerTests
         PlayerLoop.Run(3f);
         Transform anchor = GameObject.Find("AudioManager").GetComponentInChildren<Main_train_sound_position>().transform;
         Assert.True(Vector3.Distance(controls.CTRL.train.averagePos, anchor.position) < 0.01f);
-        Assert.Contains(anchor.GetComponents<AudioSource>(), s => s.isPlaying);
+        Assert.Contains(anchor.gameObject.GetComponents<AudioSource>(), s => s.isPlaying);
         Assert.Empty(PlayerLoop.Exceptions);
     }
 }

@@ -23,82 +23,6 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-
-        public object Current
-        {
-            get { return null; }
-        }
-
-        public bool MoveNext()
-        {
-            return keepWaiting;
-        }
-
-        public virtual void Reset()
-        {
-        }
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        double m_until = -1;
-
-        public float waitTime { get; set; }
-
-        public WaitForSecondsRealtime(float time)
-        {
-            waitTime = time;
-        }
-
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_until < 0) m_until = Time.s_realtime + waitTime;
-                if (Time.s_realtime + 1e-6 < m_until) return true;
-                m_until = -1;
-                return false;
-            }
-        }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            m_predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return !m_predicate(); }
-        }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            m_predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return m_predicate(); }
-        }
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour m_owner;
@@ -118,7 +42,7 @@ namespace UnityEngine
 
     static class Coroutines
     {
-        internal enum Wait { Frame, Seconds, Custom, FixedUpdate, EndOfFrame, Routine, Async }
+        internal enum Wait { Frame, Seconds, FixedUpdate, Routine, Async }
 
         static readonly List<Coroutine> s_all = new List<Coroutine>();
 
@@ -127,7 +51,7 @@ namespace UnityEngine
             if (routine == null) return null;
             if (!owner.m_gameObject.activeInHierarchy)
             {
-                Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
+                Debug.LogError("StartCoroutine on " + owner.name + ": its object is inactive, so nothing runs.");
                 return null;
             }
             Coroutine c = new Coroutine();
@@ -193,16 +117,6 @@ namespace UnityEngine
                 {
                     c.m_wait = Wait.FixedUpdate;
                 }
-                else if (y is WaitForEndOfFrame)
-                {
-                    c.m_wait = Wait.EndOfFrame;
-                }
-                else if (y is CustomYieldInstruction cy)
-                {
-                    if (!cy.keepWaiting) continue;
-                    c.m_wait = Wait.Custom;
-                    c.m_waitOn = cy;
-                }
                 else if (y is Coroutine other)
                 {
                     if (other.m_done) continue;
@@ -237,8 +151,6 @@ namespace UnityEngine
                     return later;
                 case Wait.Seconds:
                     return later && Time.s_time + 1e-6 >= c.m_waitUntil;
-                case Wait.Custom:
-                    return later && !((CustomYieldInstruction)c.m_waitOn).keepWaiting;
                 case Wait.Routine:
                     return ((Coroutine)c.m_waitOn).m_done;
                 case Wait.Async:
@@ -291,32 +203,22 @@ namespace UnityEngine
             internal MonoBehaviour owner;
             internal string name;
             internal double due;
-            internal float rate;
             internal bool cancelled;
         }
 
         static readonly List<Entry> s_all = new List<Entry>();
 
-        internal static void Add(MonoBehaviour owner, string name, float time, float rate)
+        internal static void Add(MonoBehaviour owner, string name, float time)
         {
-            s_all.Add(new Entry { owner = owner, name = name, due = Time.s_time + time, rate = rate });
+            s_all.Add(new Entry { owner = owner, name = name, due = Time.s_time + time });
         }
 
-        internal static void Cancel(MonoBehaviour owner, string name)
+        internal static void Cancel(MonoBehaviour owner)
         {
             foreach (Entry e in s_all)
             {
-                if (e.owner == (object)owner && (name == null || e.name == name)) e.cancelled = true;
+                if (e.owner == (object)owner) e.cancelled = true;
             }
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string name)
-        {
-            foreach (Entry e in s_all)
-            {
-                if (!e.cancelled && e.owner == (object)owner && (name == null || e.name == name)) return true;
-            }
-            return false;
         }
 
         internal static void Process()
@@ -330,10 +232,9 @@ namespace UnityEngine
                     continue;
                 }
                 if (Time.s_time + 1e-6 < e.due) continue;
-                if (e.rate > 0f) e.due += e.rate;
-                else e.cancelled = true;
+                e.cancelled = true;
                 if (!Lifecycle.CallByName(e.owner, e.name))
-                    Debug.LogError("Trying to Invoke method: " + e.owner.GetType().Name + "." + e.name + " couldn't be called.");
+                    Debug.LogError("Invoke(\"" + e.name + "\"): " + e.owner.GetType().Name + " has no such method.");
             }
             s_all.RemoveAll(e => e.cancelled);
         }

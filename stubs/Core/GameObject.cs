@@ -7,12 +7,7 @@ namespace UnityEngine
 {
     public enum PrimitiveType
     {
-        Sphere = 0,
-        Capsule = 1,
-        Cylinder = 2,
-        Cube = 3,
-        Plane = 4,
-        Quad = 5
+        Cube
     }
 
     public sealed class GameObject : Object
@@ -60,11 +55,6 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
-        public Scene scene
-        {
-            get { return new Scene(transform.root.gameObject.m_scene); }
-        }
-
         public bool activeSelf
         {
             get { return m_activeSelf; }
@@ -95,11 +85,6 @@ namespace UnityEngine
             Lifecycle.Refresh(this);
         }
 
-        public bool CompareTag(string tag)
-        {
-            return m_tag == tag;
-        }
-
         internal void SetSceneOfTree(SceneData scene)
         {
             m_scene = scene;
@@ -120,19 +105,9 @@ namespace UnityEngine
             return c;
         }
 
-        // Adds the component (and the ones it requires) without sending any message.
-        internal Component AddComponentRaw(Type componentType, bool addRequired = true)
+        // Adds the component without sending any message.
+        internal Component AddComponentRaw(Type componentType)
         {
-            if (addRequired)
-            {
-                foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                {
-                    foreach (Type r in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    {
-                        if (r != null && GetComponent(r) == null) AddComponentRaw(r);
-                    }
-                }
-            }
             if (componentType == typeof(Transform)) return m_transform;
             if (componentType == typeof(RectTransform))
             {
@@ -158,21 +133,6 @@ namespace UnityEngine
                 if (c is T t && !c.m_destroyed) return t;
             }
             return default(T);
-        }
-
-        public Component GetComponent(Type type)
-        {
-            foreach (Component c in m_components)
-            {
-                if (type.IsInstanceOfType(c) && !c.m_destroyed) return c;
-            }
-            return null;
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
         }
 
         public T[] GetComponents<T>()
@@ -235,11 +195,6 @@ namespace UnityEngine
             return false;
         }
 
-        public T GetComponentInParent<T>()
-        {
-            return GetComponentInParent<T>(false);
-        }
-
         public T GetComponentInParent<T>(bool includeInactive)
         {
             for (Transform t = m_transform; t != null; t = t.m_parent)
@@ -250,16 +205,6 @@ namespace UnityEngine
                 if (found != null) return found;
             }
             return default(T);
-        }
-
-        public T[] GetComponentsInParent<T>()
-        {
-            List<T> result = new List<T>();
-            for (Transform t = m_transform; t != null; t = t.m_parent)
-            {
-                if (t.m_gameObject.activeInHierarchy) result.AddRange(t.m_gameObject.GetComponents<T>());
-            }
-            return result.ToArray();
         }
 
         // Calls `method` with one argument on each enabled MonoBehaviour of this object that has it.
@@ -313,17 +258,6 @@ namespace UnityEngine
                 if (go.m_tag == tag && go.activeInHierarchy) result.Add(go);
             }
             return result.ToArray();
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            GameObject[] all = FindGameObjectsWithTag(tag);
-            return all.Length > 0 ? all[0] : null;
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            return FindWithTag(tag);
         }
 
         public static GameObject CreatePrimitive(PrimitiveType type)

@@ -12,7 +12,7 @@ namespace UnityEngine
         static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
         static readonly List<MonoBehaviour> s_needStart = new List<MonoBehaviour>();
         static readonly List<GameObject> s_pending = new List<GameObject>();
-        static readonly List<KeyValuePair<Object, double>> s_destroyQueue = new List<KeyValuePair<Object, double>>();
+        static readonly List<Object> s_destroyQueue = new List<Object>();
         static readonly Dictionary<(Type, string, int), MethodInfo> s_methods = new Dictionary<(Type, string, int), MethodInfo>();
         static int s_deferDepth;
         static bool s_dirty;
@@ -297,7 +297,7 @@ namespace UnityEngine
             if (m == null && value == null) m = FindMethod(mb.GetType(), name, 1);
             if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
             {
-                Debug.LogError("Coroutine '" + name + "' couldn't be started!");
+                Debug.LogError("StartCoroutine(\"" + name + "\"): " + mb.GetType().Name + " has no such coroutine.");
                 return null;
             }
             object[] args = m.GetParameters().Length == 1 ? new[] { value } : null;
@@ -306,26 +306,18 @@ namespace UnityEngine
 
         // ---- destroying ----
 
-        internal static void ScheduleDestroy(Object obj, float t)
+        internal static void ScheduleDestroy(Object obj)
         {
-            s_destroyQueue.Add(new KeyValuePair<Object, double>(obj, Time.s_time + t));
+            s_destroyQueue.Add(obj);
         }
 
         internal static void ProcessDestroys()
         {
             for (int guard = 0; guard < 100; guard++)
             {
-                List<Object> due = new List<Object>();
-                for (int i = 0; i < s_destroyQueue.Count; i++)
-                {
-                    if (s_destroyQueue[i].Value <= Time.s_time + 1e-6)
-                    {
-                        due.Add(s_destroyQueue[i].Key);
-                        s_destroyQueue.RemoveAt(i);
-                        i--;
-                    }
-                }
-                if (due.Count == 0) return;
+                if (s_destroyQueue.Count == 0) return;
+                List<Object> due = new List<Object>(s_destroyQueue);
+                s_destroyQueue.Clear();
                 foreach (Object o in due) DestroyNow(o);
             }
         }
@@ -366,7 +358,7 @@ namespace UnityEngine
             }
             else if (obj is Transform)
             {
-                Debug.LogError("Destroying the transform component is not allowed.");
+                Debug.LogError("Destroy: a Transform goes only with its object.");
             }
             else if (obj is Component comp)
             {
@@ -396,7 +388,7 @@ namespace UnityEngine
             {
                 mb.m_enabledState = false;
                 Coroutines.Stop(mb, x => true);
-                Invokes.Cancel(mb, null);
+                Invokes.Cancel(mb);
             }
         }
 

@@ -9,8 +9,7 @@ namespace UnityEngine
 {
     public enum FindObjectsSortMode
     {
-        None = 0,
-        InstanceID = 1
+        None
     }
 
     public class Object
@@ -35,11 +34,6 @@ namespace UnityEngine
         public int GetInstanceID()
         {
             return m_id;
-        }
-
-        public override string ToString()
-        {
-            return name + " (" + GetType().FullName + ")";
         }
 
         public override bool Equals(object other)
@@ -86,32 +80,12 @@ namespace UnityEngine
             return (T)Cloner.Clone(original, null, true, position, rotation, true);
         }
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, true, position, rotation, true);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, false, default(Vector3), default(Quaternion), false);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, false, default(Vector3), default(Quaternion), worldPositionStays);
-        }
-
         // ---- Destroy ----
 
         public static void Destroy(Object obj)
         {
-            Destroy(obj, 0f);
-        }
-
-        public static void Destroy(Object obj, float t)
-        {
             if (IsNull(obj)) return;
-            Lifecycle.ScheduleDestroy(obj, t);
+            Lifecycle.ScheduleDestroy(obj);
         }
 
         public static void DestroyImmediate(Object obj)
@@ -138,12 +112,6 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
         {
             return FindAll<T>(includeInactive).ToArray();
-        }
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            List<T> all = FindAll<T>(false);
-            return all.Count > 0 ? all[0] : null;
         }
 
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
@@ -178,7 +146,7 @@ namespace UnityEngine
     {
         internal static Object Clone(Object original, Transform parent, bool placed, Vector3 position, Quaternion rotation, bool worldPositionStays)
         {
-            if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
+            if (original == null) throw new ArgumentException("Instantiate was given no object to copy.");
             GameObject srcRoot = original as GameObject;
             if (srcRoot == null && original is Component comp) srcRoot = comp.gameObject;
             if (srcRoot == null)
@@ -232,9 +200,6 @@ namespace UnityEngine
             if (st is RectTransform srt)
             {
                 RectTransform drt = dst.AddComponent<RectTransform>();
-                drt.anchorMin = srt.anchorMin;
-                drt.anchorMax = srt.anchorMax;
-                drt.pivot = srt.pivot;
                 drt.sizeDelta = srt.sizeDelta;
             }
             Transform dt = dst.transform;
@@ -245,7 +210,7 @@ namespace UnityEngine
             foreach (Component c in src.m_components)
             {
                 if (c is Transform || c.m_destroyed) continue;
-                Component n = dst.AddComponentRaw(c.GetType(), false);
+                Component n = dst.AddComponentRaw(c.GetType());
                 if (c is Behaviour sb) ((Behaviour)n).m_enabled = sb.m_enabled;
                 map[c] = n;
             }

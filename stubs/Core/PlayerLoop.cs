@@ -78,7 +78,6 @@ namespace UnityEngine
                 Invokes.Process();
                 Lifecycle.LateUpdateAll();
                 Lifecycle.OnGUIAll();
-                Coroutines.ResumeWaiting(Coroutines.Wait.EndOfFrame);
                 Lifecycle.ProcessDestroys();
                 SceneManager.ProcessPendingLoads();
                 Input.EndFrame();
@@ -86,8 +85,6 @@ namespace UnityEngine
             finally
             {
                 Time.s_time += Time.s_deltaTime;
-                Time.s_unscaledTime += dt;
-                Time.s_realtime += dt;
                 Time.s_frameCount++;
                 InFrame = false;
             }

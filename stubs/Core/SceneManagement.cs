@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine: UnityEngine.SceneManagement (scenes registered by the player) and AsyncOperation.
 using System;
 using System.Collections.Generic;
-using UnityEngine.Events;
 
 namespace UnityEngine
 {
@@ -21,12 +20,6 @@ namespace UnityEngine
             get { return m_progress; }
         }
 
-        public bool allowSceneActivation { get; set; } = true;
-
-        public int priority { get; set; }
-
-        public event Action<AsyncOperation> completed;
-
         // One frame of loading: progress rises to 0.9, then the scene is activated when allowed.
         internal void Step()
         {
@@ -36,11 +29,9 @@ namespace UnityEngine
                 m_progress = Math.Min(0.9f, m_progress + 0.3f);
                 return;
             }
-            if (!allowSceneActivation) return;
             m_activate();
             m_progress = 1f;
             m_done = true;
-            completed?.Invoke(this);
         }
     }
 }
@@ -55,18 +46,11 @@ namespace UnityEngine.SceneManagement
 
     sealed class SceneData
     {
-        static int s_nextHandle = 1;
-
-        internal readonly int handle = s_nextHandle++;
         internal string name;
-        internal int buildIndex;
-        internal bool loaded;
 
-        internal SceneData(string name, int buildIndex, bool loaded)
+        internal SceneData(string name)
         {
             this.name = name;
-            this.buildIndex = buildIndex;
-            this.loaded = loaded;
         }
     }
 
@@ -79,81 +63,23 @@ namespace UnityEngine.SceneManagement
             m_data = data;
         }
 
-        public int handle
-        {
-            get { return m_data == null ? 0 : m_data.handle; }
-        }
-
         public string name
         {
             get { return m_data == null ? null : m_data.name; }
-        }
-
-        public string path
-        {
-            get { return m_data == null || m_data.buildIndex < 0 ? "" : SceneManager.PathOf(m_data.name); }
-        }
-
-        public int buildIndex
-        {
-            get { return m_data == null ? -1 : m_data.buildIndex; }
-        }
-
-        public bool isLoaded
-        {
-            get { return m_data != null && m_data.loaded; }
-        }
-
-        public bool IsValid()
-        {
-            return m_data != null;
-        }
-
-        public GameObject[] GetRootGameObjects()
-        {
-            List<GameObject> roots = new List<GameObject>();
-            foreach (GameObject go in Lifecycle.AllObjects())
-            {
-                if (go.transform.m_parent == null && go.m_scene == m_data) roots.Add(go);
-            }
-            return roots.ToArray();
-        }
-
-        public static bool operator ==(Scene lhs, Scene rhs)
-        {
-            return lhs.m_data == rhs.m_data;
-        }
-
-        public static bool operator !=(Scene lhs, Scene rhs)
-        {
-            return lhs.m_data != rhs.m_data;
-        }
-
-        public override bool Equals(object other)
-        {
-            return other is Scene s && s == this;
-        }
-
-        public override int GetHashCode()
-        {
-            return handle;
         }
     }
 
     public static class SceneManager
     {
         static readonly List<KeyValuePair<string, Action>> s_build = new List<KeyValuePair<string, Action>>();
-        static readonly List<SceneData> s_loaded = new List<SceneData>();
         static readonly List<KeyValuePair<int, LoadSceneMode>> s_pendingLoads = new List<KeyValuePair<int, LoadSceneMode>>();
         static readonly List<AsyncOperation> s_async = new List<AsyncOperation>();
         static SceneData s_active;
         static SceneData s_building;
 
-        internal static readonly SceneData DontDestroyScene = new SceneData("DontDestroyOnLoad", -1, true);
+        internal static readonly SceneData DontDestroyScene = new SceneData("DontDestroyOnLoad");
         // Objects registered as assets (Resources.Register) belong to no loaded scene.
-        internal static readonly SceneData AssetScene = new SceneData("", -1, false);
-
-        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+        internal static readonly SceneData AssetScene = new SceneData("");
 
         // Registers a scene in build order ("Assets/Scenes/<name>.unity") with the code that
         // creates its objects.
@@ -177,30 +103,14 @@ namespace UnityEngine.SceneManagement
             get { return s_build.Count; }
         }
 
-        public static int sceneCount
-        {
-            get { return s_loaded.Count; }
-        }
-
         public static Scene GetActiveScene()
         {
             return new Scene(Active());
         }
 
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (scene.m_data == null || !scene.m_data.loaded || scene.m_data == DontDestroyScene) return false;
-            s_active = scene.m_data;
-            return true;
-        }
-
         static SceneData Active()
         {
-            if (s_active == null)
-            {
-                s_active = new SceneData("", -1, true);
-                s_loaded.Add(s_active);
-            }
+            if (s_active == null) s_active = new SceneData("");
             return s_active;
         }
 
@@ -224,70 +134,30 @@ namespace UnityEngine.SceneManagement
             return -1;
         }
 
+        // A load asked for during a frame happens at the end of that frame.
         public static void LoadScene(string sceneName)
         {
-            LoadScene(sceneName, LoadSceneMode.Single);
-        }
-
-        public static void LoadScene(int sceneBuildIndex)
-        {
-            LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-        }
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
-        {
-            int index = IndexOf(sceneName);
-            if (index < 0)
-            {
-                Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings.");
-                return;
-            }
-            LoadScene(index, mode);
-        }
-
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            if (sceneBuildIndex < 0 || sceneBuildIndex >= s_build.Count)
-            {
-                Debug.LogError("Cannot load scene: Invalid scene build index " + sceneBuildIndex + ".");
-                return;
-            }
-            if (PlayerLoop.InFrame) s_pendingLoads.Add(new KeyValuePair<int, LoadSceneMode>(sceneBuildIndex, mode));
-            else DoLoad(sceneBuildIndex, mode);
-        }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName)
-        {
-            return LoadSceneAsync(sceneName, LoadSceneMode.Single);
+            int index = Registered(sceneName);
+            if (index < 0) return;
+            if (PlayerLoop.InFrame) s_pendingLoads.Add(new KeyValuePair<int, LoadSceneMode>(index, LoadSceneMode.Single));
+            else DoLoad(index, LoadSceneMode.Single);
         }
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
-            int index = IndexOf(sceneName);
-            if (index < 0)
-            {
-                Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings.");
-                return null;
-            }
-            return LoadSceneAsync(index, mode);
-        }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
-        {
-            return LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
-        }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            if (sceneBuildIndex < 0 || sceneBuildIndex >= s_build.Count)
-            {
-                Debug.LogError("Cannot load scene: Invalid scene build index " + sceneBuildIndex + ".");
-                return null;
-            }
+            int index = Registered(sceneName);
+            if (index < 0) return null;
             AsyncOperation op = new AsyncOperation();
-            op.m_activate = () => DoLoad(sceneBuildIndex, mode);
+            op.m_activate = () => DoLoad(index, mode);
             s_async.Add(op);
             return op;
+        }
+
+        static int Registered(string sceneName)
+        {
+            int index = IndexOf(sceneName);
+            if (index < 0) Debug.LogError("LoadScene: no scene named '" + sceneName + "' is registered.");
+            return index;
         }
 
         static void DoLoad(int index, LoadSceneMode mode)
@@ -300,12 +170,9 @@ namespace UnityEngine.SceneManagement
                     if (go.m_scene == DontDestroyScene || go.m_scene == AssetScene) continue;
                     Lifecycle.DestroyNow(go);
                 }
-                foreach (SceneData sd in s_loaded) sd.loaded = false;
-                s_loaded.Clear();
                 s_active = null;
             }
-            SceneData scene = new SceneData(s_build[index].Key, index, true);
-            s_loaded.Add(scene);
+            SceneData scene = new SceneData(s_build[index].Key);
             if (s_active == null || mode == LoadSceneMode.Single) s_active = scene;
             SceneData previous = s_building;
             s_building = scene;
@@ -319,7 +186,6 @@ namespace UnityEngine.SceneManagement
                 s_building = previous;
                 Lifecycle.EndDefer();
             }
-            sceneLoaded?.Invoke(new Scene(scene), mode);
         }
 
         internal static void StepAsync()
@@ -341,12 +207,10 @@ namespace UnityEngine.SceneManagement
         internal static void ResetAll()
         {
             s_build.Clear();
-            s_loaded.Clear();
             s_pendingLoads.Clear();
             s_async.Clear();
             s_active = null;
             s_building = null;
-            sceneLoaded = null;
         }
     }
 

@@ -3,10 +3,8 @@ namespace UnityEngine
 {
     public enum LightType
     {
-        Spot = 0,
-        Directional = 1,
-        Point = 2,
-        Area = 3
+        Directional,
+        Point
     }
 
     public class Light : Behaviour
@@ -14,10 +12,5 @@ namespace UnityEngine
         public LightType type = LightType.Point;
         public Color color = Color.white;
         public float intensity = 1f;
-        public float range = 10f;
-        public float spotAngle = 30f;
-        public LightShadows shadows = LightShadows.None;
-        public float shadowStrength = 1f;
-        public int cullingMask = -1;
     }
 }
