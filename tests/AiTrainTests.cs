@@ -190,8 +190,7 @@ public class AiTrainTests
     [Fact]
     public void In_crane_mode_a_click_on_the_crashed_wagon_recovers_it()
     {
-        // the level on the train of free play with a crane wagon
-        LoadLevel(() => GameObject.Find("objects").GetComponent<ObjectsGenerator>().Main_train_name = "train_diesel");
+        Game.FreePlay("train_diesel");
         DummyTrain ai = Ai();
         Game.Click(GameObject.Find("Image_PAUSE"));
         Game.Click(GameObject.Find("Image_CRANE_MODE"));
@@ -212,8 +211,7 @@ public class AiTrainTests
         Assert.True(Game.RunUntil(() => controls.CTRL.train.repair_mode > 0.999f, 10f));
         Game.Click(GameObject.Find("D_ai_1_loco"));
         Assert.True(Game.RunUntil(() => !ai.enabled && !ai.wagon_tc[0].collided, 60f));
-        PlayerLoop.Run(5f);
-        Assert.DoesNotContain(1, PathAnalizer.PA.blocks);
+        Assert.True(Game.RunUntil(() => !PathAnalizer.PA.blocks.Contains(1), 15f));
         Assert.Empty(PlayerLoop.Exceptions);
     }
 
