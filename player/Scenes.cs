@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.Events;
@@ -27,7 +28,7 @@ public static class Scenes
     {
         SceneManager.Register(Menu, BuildMenu);
         SceneManager.Register(Mission, BuildLevel);
-        SceneManager.Register(FreePlay, BuildLevel);
+        SceneManager.Register(FreePlay, BuildFreePlayLevel);
         SceneManager.Register(AutoHelpMission, BuildLevel);
     }
 
@@ -367,7 +368,13 @@ public static class Scenes
             pa.semaphore[p] = 0;
     }
 
-    public static void BuildLevel()
+    public static void BuildLevel() { BuildLevel(false); }
+
+    // The free-play level: its AI trains all come from a generator (its save loader brings back
+    // every AI train of a save by its prefab), with the sorting yard and the level's settings.
+    public static void BuildFreePlayLevel() { BuildLevel(true); }
+
+    static void BuildLevel(bool freePlay)
     {
         // resources the level loads: the minimap picture of the level and the depth camera
         GameObject scheme = Go(LevelName + "_scheme", null);
@@ -387,6 +394,7 @@ public static class Scenes
 
         PathAnalizer pa = Go("path", null, typeof(PathAnalizer)).GetComponent<PathAnalizer>();
         BuildTrack(pa);
+        BuildLongLine(pa);
 
         ObjectsGenerator objgen = Go("objects", null, typeof(ObjectsGenerator), typeof(DisableFarObjects)).GetComponent<ObjectsGenerator>();
         objgen.Level_name = LevelName;
@@ -395,6 +403,7 @@ public static class Scenes
                 Go(x + "x" + z, objgen.transform, typeof(TileEnable));
         GameObject terrain = Go("terrain0", GameObject.Find("0x0").transform, typeof(MeshRenderer));
         terrain.tag = "terrain";
+        BuildFarTiles(objgen.transform);
 
         // the player's electric train: locomotive and two coaches, at passenger station 1
         GameObject train = Train("train", typeof(MainTrain), new[] { "train_loco", "train_coach_1", "train_coach_2" }, true);
@@ -425,11 +434,14 @@ public static class Scenes
         ft2.train_id = 11002;
         ft2.start_cur = Depot + 20;
         ft2.start_increment = -1;
+        if (!freePlay)
+        {
         DummyTrain ai = Train("D_ai_1", typeof(DummyTrain), new[] { "D_ai_1_loco", "D_ai_1_coach_1", "D_ai_1_coach_2" }, true).GetComponent<DummyTrain>();
         ai.train_id = 1;
         ai.start_cur = Top(300);
         ai.station_type_to_use = 1;
         ai.allow_random_wagon_reverse = false;
+        }
 
         // a road car driving round a small block inside the loop (route: its corners in order)
         Transform road = Go("road_1", null).transform;
@@ -445,6 +457,8 @@ public static class Scenes
         foreach (string kind in new[] { "Smoke", "Explosion", "Dust" })
             for (int i = 0; i < 10; i++) Go(kind + " Particle System", fx.transform, typeof(ParticleSystem), typeof(Smoke_Crash));
         Go("ElectricShockGenerator", null, typeof(ElectricShockGenerator));
+        BuildHazards();
+        BuildAiTrains(freePlay);
         Go("Messages", null, typeof(Messages));
 
         // dead-end blocker at the end of the siding
@@ -470,6 +484,197 @@ public static class Scenes
         Go("FPSDisplay", null, typeof(FPSDisplay));
 
         BuildInterface();
+        if (freePlay) BuildSortingYard();
+    }
+
+    // ======================= the long line, the yard fan and the far ring =======================
+    // Appended after the depot track. At Junction (x = 40 on the bottom straight) a switch facing
+    // -1 leads onto the long line (points Line..Line+LineN-1, +1 going west, z = -20, to x = -560).
+    // Along it a ladder of YardTracks switches facing +1, each to a short dead-end yard track
+    // south-west of the line (points Yard.., YardTrackN each); the last ten of them, and the line
+    // under them, have no catenary. At the line's end (point Ring-1) a switch facing -1 closes a
+    // ring of radius 500 m south of it (points Ring..Ring+RingN-1, +1 leaving the line westwards
+    // and coming back from the east), with a cargo station; the AI-train generators place their
+    // trains on it, and its far side is more than 1200 m from the loop.
+
+    public const int Line = Depot + DepotN, LineN = 300, Ring = Line + LineN, RingN = 1570, Yard = Ring + RingN;
+    public const int YardTracks = 30, YardTrackN = 8, Junction = 20;
+    public const int RingCargo = Ring + 1200;                      // the ring's cargo station, 60 points
+    public static int LadderSwitch(int m) { return Line + 25 + 8 * m; }
+
+    static void BuildLongLine(PathAnalizer pa)
+    {
+        int old = pa.points.Length, n = Yard + YardTracks * YardTrackN;
+        Array.Resize(ref pa.points, n);
+        Array.Resize(ref pa.next_point, n);
+        Array.Resize(ref pa.prev_point, n);
+        Array.Resize(ref pa.semaphore, n);
+        Array.Resize(ref pa.station_border, n);
+        Array.Resize(ref pa.station_type, n);
+        Array.Resize(ref pa.station_side, n);
+        Array.Resize(ref pa.switch_increment, n);
+        pa.electricity = new float[n];
+        for (int i = 0; i < n; i++)
+        {
+            pa.electricity[i] = 1f;
+            if (i < old) continue;
+            pa.next_point[i] = pa.prev_point[i] = pa.semaphore[i] = -1;
+            pa.station_type[i] = new[] { 0 };
+            pa.station_side[i] = new[] { 0 };
+        }
+
+        // the line, joined head to head with the loop at the junction
+        for (int k = 0; k < LineN; k++)
+            pa.points[Line + k] = new Vector3(40 - 2 * (k + 1), 0, -Mathf.Min(k + 1, 20));
+        pa.prev_point[Junction] = Line;
+        pa.prev_point[Line] = Junction;
+        pa.switch_increment[Junction] = -1;
+
+        // the ring: a circle through the line's end, leaving it westwards
+        int end = Ring - 1;
+        float r = (RingN + 1) * 2f / (2 * Mathf.PI);
+        Vector3 centre = pa.points[end] + new Vector3(0, 0, -r);
+        for (int k = 0; k < RingN; k++)
+        {
+            float a = 2 * Mathf.PI * (k + 1) / (RingN + 1);
+            pa.points[Ring + k] = centre + new Vector3(-r * Mathf.Sin(a), 0, r * Mathf.Cos(a));
+        }
+        pa.next_point[Ring + RingN - 1] = end;
+        pa.prev_point[end] = Ring + RingN - 1;
+        pa.switch_increment[end] = -1;
+
+        // the yard fan
+        int[] switches = new int[YardTracks + 3];
+        for (int m = 0; m < YardTracks; m++)
+        {
+            int sw = LadderSwitch(m), first = Yard + m * YardTrackN, last = first + YardTrackN - 1;
+            for (int s = 0; s < YardTrackN; s++)
+            {
+                pa.points[first + s] = pa.points[sw] + new Vector3(-2 * (s + 1), 0, -2 * (s + 1));
+                if (m >= 20) pa.electricity[first + s] = 0f;
+            }
+            pa.next_point[sw] = first;
+            pa.prev_point[first] = sw;
+            pa.switch_increment[sw] = 1;
+            pa.next_point[last] = last;
+            pa.station_border[last] = -10;
+            switches[m] = sw;
+        }
+        for (int p = LadderSwitch(20) - 4; p <= LadderSwitch(YardTracks - 1) + 4; p++) pa.electricity[p] = 0f;
+        // the yard's switches first: the hazards are placed on the first of the list
+        switches[YardTracks] = SwitchPoint;
+        switches[YardTracks + 1] = Junction;
+        switches[YardTracks + 2] = end;
+        pa.switch_point_number = switches;
+
+        // block signals along the line and round the ring, and the ring's cargo station
+        foreach (int p in new[] { Line + 10, Line + 270, Line + 290 }) pa.semaphore[p] = 0;
+        for (int k = 0; k < 8; k++) pa.semaphore[Ring + 100 + 196 * k] = 0;
+        int[] cargo = { RingCargo, RingCargo + 60 };
+        for (int e = 0; e < 2; e++)
+        {
+            pa.station_border[cargo[e]] = e == 0 ? 1 : -1;
+            pa.station_type[cargo[e]] = new[] { 3 };
+            pa.station_side[cargo[e]] = new[] { 1 };
+            pa.semaphore[cargo[e]] = 0;
+        }
+        pa.stations = pa.stations.Concat(new[] { cargo }).ToArray();
+    }
+
+    // World tiles along the line and round the ring, each with something on it.
+    static void BuildFarTiles(Transform objects)
+    {
+        for (int x = -3; x <= -1; x++)
+            for (int z = -3; z <= -1; z++)
+                if (x != -1 || z != -1)
+                    Go("trees", Go(x + "x" + z, objects, typeof(TileEnable)).transform, typeof(MeshRenderer));
+    }
+
+    // The electric-shock hazard (sprite, model and its trigger) that the generator places on a
+    // switch of the yard ladder.
+    static void BuildHazards()
+    {
+        GameObject hazard = Go("ElectricShock", null);
+        Go("sprite", hazard.transform, typeof(MeshRenderer));
+        Go("model", hazard.transform, typeof(MeshRenderer));
+        BoxCollider box = hazard.AddComponent<BoxCollider>();
+        box.isTrigger = true;
+        box.size = new Vector3(4, 6, 4);
+        Add(hazard, typeof(ElectricShock));
+        Resources.Register("prefab/ElectricShock", hazard);
+        ElectricShockGenerator esg = GameObject.Find("ElectricShockGenerator").GetComponent<ElectricShockGenerator>();
+        esg.obj = hazard;
+        esg.quantity = 1;
+    }
+
+    // An AI train prefab of a locomotive and two wagons, registered under prefab/<name>, as the
+    // generators' save loader loads it.
+    static GameObject AiPrefab(string name, bool electric, int stationType, bool doors)
+    {
+        GameObject t = Train(name, typeof(DummyTrain), new[] { name + "_loco", name + "_wagon_1", name + "_wagon_2" }, doors);
+        DummyTrain dt = t.GetComponent<DummyTrain>();
+        dt.is_electric = electric;
+        dt.station_type_to_use = stationType;
+        dt.allow_random_wagon_reverse = false;
+        if (!electric) Go("smoke", t.transform.GetChild(0), typeof(ParticleSystem), typeof(Smoke_Diesel_Dummy));
+        Resources.Register("prefab/" + name, t);
+        return t;
+    }
+
+    // The AI-train generators, placing their trains on the ring: in a mission the first, by slots
+    // along all the points before the yard fan (those off the ring, and D_ai_1's id, black-listed);
+    // in free play the second, by its born range round the ring.
+    static void BuildAiTrains(bool freePlay)
+    {
+        GameObject passenger = AiPrefab("D_passenger", true, 1, true);
+        GameObject cargo = AiPrefab("D_cargo", true, 3, false);
+        GameObject diesel = AiPrefab("D_diesel", false, 3, false);
+        if (!freePlay)
+        {
+            DummyTrainGenerator gen = Go("DummyTrainGenerator", null, typeof(DummyTrainGenerator)).GetComponent<DummyTrainGenerator>();
+            gen.objs = new[] { passenger, cargo };
+            gen.quantitys = new[] { 4, 4 };
+            gen.points_in_main_line = Yard;             // slots 389 points apart: 4 and 6 on the ring
+            gen.ids_black_list = new[] { 1, 2, 3, 4, 6, 8 };
+            gen.seed = 2;                               // a passenger train in slot 4, a cargo one in 6
+            return;
+        }
+        DummyTrainGenerator_v2 gen2 = Go("DummyTrainGenerator_v2", null, typeof(DummyTrainGenerator_v2)).GetComponent<DummyTrainGenerator_v2>();
+        gen2.trains = new[]
+        {
+            new DummyTrainGenerator_v2.TrainToGen { obj = passenger, quantity = 1 },
+            new DummyTrainGenerator_v2.TrainToGen { obj = cargo, quantity = 1 },
+            new DummyTrainGenerator_v2.TrainToGen { obj = diesel, quantity = 1 },
+        };
+        gen2.not_electric_on_electric_path = 1f;        // the diesel may run under the wire
+        gen2.points_in_main_line = LoopN;
+        gen2.bornRangeString = Ring + ":" + (Ring + RingN - 1) + ":";
+    }
+
+    // The free-play settings (the sorting hill, AI breakdowns) and the sorting yard: track 1 the
+    // cargo siding, track 2 the main line past the switch; the hill with its braker before the
+    // switch, the post beside it (a click asks for the sort type); the cut on the siding is mixed
+    // (its second wagon of type 1).
+    static void BuildSortingYard()
+    {
+        controls ctrl = GameObject.Find("Interface Camera").GetComponent<controls>();
+        ctrl.level_with_sorting_hill = true;
+        ctrl.AI_trains_breakdown = true;
+        PathAnalizer pa = GameObject.Find("path").GetComponent<PathAnalizer>();
+        pa.stations = pa.stations.Concat(new[] { new[] { LoopN + 25, LoopN + 75, 330, 390 } }).ToArray();
+        GameObject hill = Go("braker", null, typeof(BoxCollider), typeof(braker));
+        hill.transform.position = pa.points[300];
+        hill.GetComponent<BoxCollider>().isTrigger = true;
+        hill.GetComponent<BoxCollider>().size = new Vector3(8, 8, 8);
+        braker br = hill.GetComponent<braker>();
+        br.station = pa.stations.Length;
+        br.path_by_type = new[] { 1, 2 };
+        br.point_for_target = 300;
+        GameObject post = Go("post", null, typeof(BoxCollider), typeof(MeshRenderer));
+        post.transform.position = pa.points[300] + new Vector3(0, 0, 8);
+        post.GetComponent<BoxCollider>().center = new Vector3(0, 2, 0);
+        post.GetComponent<BoxCollider>().size = new Vector3(1, 4, 1);
+        GameObject.Find("FreeTrain_1_wagon_2").GetComponent<TrainCollisionMain>().type = 1;
     }
 
     // The interface: its camera (with controls) at the world's origin, where CrashCollidersManager

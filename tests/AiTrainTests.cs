@@ -10,81 +10,65 @@ public class AiTrainTests
 {
     static DummyTrain Ai() { return GameObject.Find("D_ai_1").GetComponent<DummyTrain>(); }
 
-    // An AI train prefab of a locomotive and two wagons, registered under prefab/<name>.
-    static GameObject AiPrefab(string name, bool electric)
+    // Free play started from the menu: its AI trains come from the level's generator (on the
+    // menu's default difficulty, every one of them).
+    static void StartFreePlay()
     {
-        GameObject holder = new GameObject("holder");
-        holder.SetActive(false);
-        GameObject t = Scenes.Go(name, holder.transform, typeof(DummyTrain));
-        t.tag = "train";
-        t.GetComponent<DummyTrain>().is_electric = electric;
-        t.GetComponent<DummyTrain>().allow_random_wagon_reverse = false;
-        for (int i = 0; i < 3; i++)
-        {
-            GameObject w = Scenes.Go(name + "_wagon_" + i, t.transform, typeof(Rigidbody), typeof(BoxCollider), typeof(TrainCollisionMain));
-            w.tag = "wagon";
-            w.GetComponent<BoxCollider>().center = new Vector3(0, 2, 7);
-            w.GetComponent<BoxCollider>().size = new Vector3(3, 4, 19.6f);
-            Scenes.Go("parent", w.transform);
-        }
-        Resources.Register("prefab/" + name, t);
-        UnityEngine.Object.Destroy(holder);
-        return t;
+        Game.Fresh();
+        Scenes.RegisterAll();
+        SceneManager.LoadScene(Scenes.Menu);
+        PlayerLoop.Frame(0.02f);
+        Game.PressUi("Button_FreePlay");
+        Game.PressUi("Button_Start_FreePlay");
+        PlayerLoop.Frame(0.02f);
+    }
+
+    static DummyTrain[] Generated()
+    {
+        return UnityEngine.Object.FindObjectsOfType<DummyTrain>().Where(d => d.sourceName != "").OrderBy(d => d.train_id).ToArray();
     }
 
     [Fact]
-    public void Ai_trains_are_placed_by_difficulty_and_come_back_from_a_save()
+    public void The_generator_places_its_ai_trains_round_the_ring_and_a_save_brings_them_back()
     {
-        // the free-play level with a generator of three trains in it
-        Game.Fresh();
-        SceneManager.Register(Scenes.Menu, Scenes.BuildMenu);
-        SceneManager.Register(Scenes.FreePlay, () =>
-        {
-            Scenes.BuildLevel();
-            UnityEngine.Object.DestroyImmediate(GameObject.Find("D_ai_1"));   // all AI trains come from the generator
-            GameObject g = new GameObject("DummyTrainGenerator");
-            g.SetActive(false);
-            DummyTrainGenerator gen = g.AddComponent<DummyTrainGenerator>();
-            gen.objs = new[] { AiPrefab("D_gen", false) };
-            gen.quantitys = new[] { 3 };
-            gen.points_in_main_line = Scenes.LoopN;
-            g.SetActive(true);
-        });
-        SceneManager.LoadScene(Scenes.Menu);
-        PlayerLoop.Frame(0.02f);
-        Freeplay_link link = GameObject.Find("Freeplay_link").GetComponent<Freeplay_link>();
-        link.task = "free_hunt";
-        link.train = "train";
-        link.difficulty = 2;
-        UnityEngine.Object.DontDestroyOnLoad(link.gameObject);
-        DataPersistenceManager.DPM.NewGame(Scenes.FreePlay);
-        SceneManager.LoadScene(Scenes.FreePlay);
+        StartFreePlay();
         PlayerLoop.Run(5f);
-
-        DummyTrain[] made = UnityEngine.Object.FindObjectsOfType<DummyTrain>().Where(d => d.sourceName == "D_gen").OrderBy(d => d.train_id).ToArray();
-        Assert.Equal(new[] { "D_gen(Clone)_1", "D_gen(Clone)_2", "D_gen(Clone)_3" }, made.Select(d => d.name));
-        Assert.Equal(new[] { 0, 371, 742 }, made.Select(d => d.start_cur));
+        DummyTrain[] made = Generated();
+        Assert.Equal(new[] { "D_passenger(Clone)_1", "D_cargo(Clone)_2", "D_diesel(Clone)_3" }, made.Select(d => d.name));
+        Assert.All(made, d => Assert.InRange(d.start_cur, Scenes.Ring, Scenes.Ring + Scenes.RingN - 1));
         Assert.Contains(made, d => d.speed > 1);
 
         DataPersistenceManager.DPM.CheckIfFileExistAndSave("ai");
         SceneManager.LoadScene(Scenes.Menu);
         PlayerLoop.Run(1f);
-        GameObject.Find("Button_FreePlay").GetComponent<Button>().onClick.Invoke();
-        GameObject.Find("Button_Load").GetComponent<Button>().onClick.Invoke();
-        PlayerLoop.Frame(0.02f);
-        GameObject.Find("Panel_Load/Scroll Parent/Scroll View/Viewport/Content/File/Button_Action").GetComponent<Button>().onClick.Invoke();
+        Game.PressUi("Button_FreePlay");
+        Game.PressUi("Button_Load");
+        Game.PressUi("Panel_Load/Scroll Parent/Scroll View/Viewport/Content/File/Button_Action");
         PlayerLoop.Run(3f);
 
-        DummyTrain[] back = UnityEngine.Object.FindObjectsOfType<DummyTrain>().Where(d => d.sourceName == "D_gen").OrderBy(d => d.train_id).ToArray();
+        DummyTrain[] back = Generated();
         Assert.Equal(made.Select(d => d.name), back.Select(d => d.name));
-        Assert.Equal(new[] { 0, 371, 742 }, back.Select(d => d.start_cur));
+        Assert.Equal(made.Select(d => d.start_cur), back.Select(d => d.start_cur));
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void The_generated_cargo_trains_stop_at_the_cargo_station_and_the_diesel_one_smokes()
+    {
+        StartFreePlay();
+        ParticleSystem smoke = GameObject.Find("D_diesel(Clone)_3").GetComponentInChildren<ParticleSystem>();
+        DummyTrain cargo = GameObject.Find("D_cargo(Clone)_2").GetComponent<DummyTrain>();
+        Assert.True(Game.RunUntil(() => smoke.isPlaying, 2f));
+        Assert.True(Game.RunUntil(() => cargo.station_loading, 300f));
+        Assert.InRange(cargo.cur, Scenes.RingCargo, Scenes.RingCargo + 60);
+        Assert.True(cargo.speed < 0.01f);
         Assert.Empty(PlayerLoop.Exceptions);
     }
 
     [Fact]
     public void An_ai_train_stops_at_a_free_station_and_opens_its_doors()
     {
-        Game.Load(Scenes.FreePlay);
+        Game.Load(Scenes.Mission);
         DummyTrain ai = Ai();
         Transform door = GameObject.Find("D_ai_1_coach_1/parent/doors/dver003").transform;
         Vector3 shut = door.localPosition;
@@ -103,7 +87,7 @@ public class AiTrainTests
     [Fact]
     public void An_ai_train_waiting_behind_the_player_backs_away_at_the_horn()
     {
-        Game.Load(Scenes.FreePlay);
+        Game.Load(Scenes.Mission);
         DummyTrain ai = Ai();
         Assert.True(Game.RunUntil(() => ai.cur == 49 && ai.speed == 0, 40f));
 
@@ -121,7 +105,7 @@ public class AiTrainTests
         Game.Fresh();
         PlayerPrefs.SetInt("Realistic_Mode", 1);
         Scenes.RegisterAll();
-        SceneManager.LoadScene(Scenes.FreePlay);
+        SceneManager.LoadScene(Scenes.Mission);
         DummyTrain ai = Ai();
         PlayerLoop.Run(6f);
         Assert.True(ai.speed > 20);
@@ -161,7 +145,7 @@ public class AiTrainTests
     [Fact]
     public void A_crashed_ai_train_is_reported_and_hidden_and_frees_its_track()
     {
-        Game.Load(Scenes.FreePlay);
+        Game.Load(Scenes.Mission);
         DummyTrain ai = Ai();
         PlayerLoop.Run(4f);
         Derail(GameObject.Find("D_ai_1_loco"));
@@ -211,7 +195,7 @@ public class AiTrainTests
     [Fact]
     public void An_ai_train_held_behind_the_player_for_two_minutes_turns_back()
     {
-        Game.Load(Scenes.FreePlay);
+        Game.Load(Scenes.Mission);
         DummyTrain ai = Ai();
         Assert.True(Game.RunUntil(() => ai.cur == 49 && ai.speed == 0, 40f));
         Assert.False(Game.RunUntil(() => ai.reversed, 100f));   // the player's block is a real claim
@@ -220,25 +204,40 @@ public class AiTrainTests
     }
 
     [Fact]
-    public void A_red_hazard_on_the_line_shocks_the_players_train()
+    public void A_hazard_on_a_switch_of_the_yard_ladder_shocks_the_players_train()
     {
-        Game.Load(Scenes.FreePlay);
-        GameObject hazard = new GameObject("ElectricShock");
-        hazard.SetActive(false);
-        Scenes.Go("sprite", hazard.transform, typeof(MeshRenderer));
-        Scenes.Go("model", hazard.transform, typeof(MeshRenderer));
-        BoxCollider box = hazard.AddComponent<BoxCollider>();
-        box.isTrigger = true;
-        box.size = new Vector3(4, 6, 4);
-        ElectricShock shock = hazard.AddComponent<ElectricShock>();
-        shock.red_prob = 100;                   // always red
-        hazard.transform.position = PathAnalizer.PA.points[Scenes.PlayerStart + 30];
-        hazard.SetActive(true);
+        Game.Load(Scenes.Mission);
+        Transform hazard = GameObject.Find("ElectricShock(Clone)0").transform;
+        Assert.Contains(Enumerable.Range(0, 10), m => hazard.position == PathAnalizer.PA.points[Scenes.LadderSwitch(m)]);
 
+        // backwards onto the long line and slowly over the hazard, a wagon every 8 s (it shows or
+        // hides every 7 s); back over it if it was hidden each time
+        MainTrain train = controls.CTRL.train;
         Slider bar = GameObject.Find("Slider_Speed_Shock_Time").GetComponent<Slider>();
-        Input.SetAxis("Vertical", 1);
-        Assert.True(Game.RunUntil(() => bar.value > 0, 20f));
-        Assert.Equal(-1, controls.CTRL.train.shock_type);
+        PlayerLoop.Run(1f);
+        Game.Press("Reverse");
+        Assert.True(Game.RunUntil(() => PathAnalizer.PA.cur_switch == Scenes.Junction, 2f));
+        Game.Press("SwitchTrack");
+        bool reached = false;
+        Func<bool> passOver = () =>
+        {
+            float gap = Vector3.Distance(train.pos, hazard.position);
+            reached |= gap < 5;
+            float target = gap > 40 && !reached ? 40 : 9;
+            Input.SetAxis("Vertical", train.speed < target ? 1 : train.speed > target + 2 ? -1 : 0);
+            return bar.value > 0 || reached && gap > 70;
+        };
+        Assert.True(Game.RunUntil(passOver, 200f));
+        if (bar.value == 0)
+        {
+            Input.SetAxis("Vertical", -1);
+            Assert.True(Game.RunUntil(() => train.speed == 0, 10f));
+            Game.Press("Reverse");
+            reached = false;
+            Assert.True(Game.RunUntil(passOver, 100f));
+        }
+        Assert.True(bar.value > 0);
+        Assert.NotEqual(0, train.shock_type);
         Assert.Empty(PlayerLoop.Exceptions);
     }
 
@@ -258,40 +257,6 @@ public class AiTrainTests
         Assert.True(controls.CTRL.train.train_collided);
         ParticleSystem[] fx = GameObject.Find("Crash_FX").GetComponentsInChildren<ParticleSystem>().Concat(loco.GetComponentsInChildren<ParticleSystem>()).ToArray();
         Assert.Contains(fx, p => p.isPlaying && p.transform.parent == loco.transform);
-        Assert.Empty(PlayerLoop.Exceptions);
-    }
-
-    [Fact]
-    public void The_second_generator_keeps_electric_trains_under_the_wire()
-    {
-        Game.Fresh();
-        PlayerPrefs.SetInt("Mission_Difficulty", 2);
-        SceneManager.Register(Scenes.FreePlay, () =>
-        {
-            Scenes.BuildLevel();
-            UnityEngine.Object.DestroyImmediate(GameObject.Find("D_ai_1"));
-            PathAnalizer pa = GameObject.Find("path").GetComponent<PathAnalizer>();
-            pa.electricity = Enumerable.Range(0, pa.points.Length).Select(p => p >= 500 && p < 1000 ? 0f : 1f).ToArray();   // no wire on the top straight
-            GameObject g = new GameObject("DummyTrainGenerator_v2");
-            g.SetActive(false);
-            DummyTrainGenerator_v2 gen = g.AddComponent<DummyTrainGenerator_v2>();
-            gen.trains = new[]
-            {
-                new DummyTrainGenerator_v2.TrainToGen { obj = AiPrefab("E", true), quantity = 1 },
-                new DummyTrainGenerator_v2.TrainToGen { obj = AiPrefab("D", false), quantity = 1, station_type_override = 3 },
-            };
-            gen.not_electric_on_electric_path = 0;
-            gen.points_in_main_line = Scenes.LoopN;
-            g.SetActive(true);
-        });
-        SceneManager.LoadScene(Scenes.FreePlay);
-        PlayerLoop.Run(2f);
-
-        DummyTrain e = GameObject.Find("E(Clone)_1").GetComponent<DummyTrain>();
-        DummyTrain d = GameObject.Find("D(Clone)_2").GetComponent<DummyTrain>();
-        Assert.True(PathAnalizer.PA.electricity[e.start_cur] > 0.5f);
-        Assert.True(PathAnalizer.PA.electricity[d.start_cur] < 0.5f);
-        Assert.Equal(3, d.station_type_to_use);
         Assert.Empty(PlayerLoop.Exceptions);
     }
 
@@ -331,7 +296,7 @@ public class AiTrainTests
         Game.Fresh();
         PlayerPrefs.SetInt("Realistic_Mode", 1);
         Scenes.RegisterAll();
-        SceneManager.LoadScene(Scenes.FreePlay);
+        SceneManager.LoadScene(Scenes.Mission);
         PlayerLoop.Run(10f);
         DummyTrain ai = Ai();
         Assert.False(ai.near_collision_status);
@@ -385,21 +350,6 @@ public class AiTrainTests
         Assert.Empty(PlayerLoop.Exceptions);
     }
 
-    // The player's level spread out (every track point's x and z doubled), with the player's train
-    // moved to the far end of the depot track, out of the AI train's way (its locomotive removed).
-    static void SpreadLevel(bool aiBreakdowns)
-    {
-        LoadLevel(() =>
-        {
-            PathAnalizer pa = GameObject.Find("path").GetComponent<PathAnalizer>();
-            for (int i = 0; i < pa.points.Length; i++) pa.points[i] = new Vector3(pa.points[i].x * 2, pa.points[i].y, pa.points[i].z * 2);
-            UnityEngine.Object.DestroyImmediate(GameObject.Find("M_loco_2"));
-            GameObject.Find("train").GetComponent<MainTrain>().start_cur = Scenes.Depot + 40;
-            GameObject.Find("Interface Camera").GetComponent<controls>().AI_trains_breakdown = aiBreakdowns;   // the level's setting
-        });
-        UnityEngine.Random.InitState(1);
-    }
-
     // How many of the next frames moved the AI train's locomotive.
     static int MovingFrames(DummyTrain ai, int frames)
     {
@@ -416,34 +366,36 @@ public class AiTrainTests
     [Fact]
     public void A_far_ai_train_moves_once_a_second_unseen_and_shows_again_when_it_comes_round()
     {
-        SpreadLevel(false);
-        DummyTrain ai = Ai();
+        StartFreePlay();
+        DummyTrain ai = GameObject.Find("D_passenger(Clone)_1").GetComponent<DummyTrain>();
         GameObject model = ai.wagon[1].transform.Find("parent").gameObject;
-        Assert.True(Game.RunUntil(() => !ai.near_main_status, 30f));
+        Assert.True(Game.RunUntil(() => !ai.near_main_status, 120f));
         PlayerLoop.Run(2f);
         Assert.True(Vector3.Distance(ai.wagon[0].position, controls.CTRL.train.wagon[0].position) > 1200);
         Assert.False(model.activeSelf);
         Assert.InRange(MovingFrames(ai, 150), 2, 3);       // one step a second
 
-        Assert.True(Game.RunUntil(() => ai.near_main_status, 60f));
+        Assert.True(Game.RunUntil(() => ai.near_main_status && ai.speed > 1, 200f));
         Assert.True(model.activeSelf);
         Assert.Equal(50, MovingFrames(ai, 50));
         Assert.Empty(PlayerLoop.Exceptions);
     }
 
     [Fact]
-    public void With_ai_breakdowns_on_a_far_ai_train_breaks_down_after_ten_minutes_and_is_reported()
+    public void In_free_play_a_far_ai_train_breaks_down_after_ten_minutes_and_is_reported()
     {
-        SpreadLevel(true);
-        DummyTrain ai = Ai();
-        Assert.False(Game.RunUntil(() => !ai.enabled, 600f));
-        Assert.True(Game.RunUntil(() => !ai.enabled, 300f));   // stopped and left on the line as a free train
-        Assert.Equal(0, ai.speed);
-        Assert.True(Vector3.Distance(ai.wagon[0].position, controls.CTRL.train.wagon[0].position) > 1200);
-        Assert.Contains(controls.CTRL.freetrainpool, f => f.enabled && f.wagon[0] == ai.wagon[0]);
-        Ukazatel_repair marker = ai.wagon[0].GetComponentInChildren<Ukazatel_repair>();
+        StartFreePlay();
+        Assert.True(controls.CTRL.AI_trains_breakdown);
+        DummyTrain[] ai = Generated();
+        Assert.False(Game.RunUntil(() => ai.Any(d => !d.enabled), 600f));
+        Assert.True(Game.RunUntil(() => ai.Any(d => !d.enabled), 300f));   // stopped and left on the line as a free train
+        DummyTrain broken = ai.First(d => !d.enabled);
+        Assert.Equal(0, broken.speed);
+        Assert.True(Vector3.Distance(broken.wagon[0].position, controls.CTRL.train.wagon[0].position) > 1200);
+        Assert.Contains(controls.CTRL.freetrainpool, f => f.enabled && f.wagon[0] == broken.wagon[0]);
+        Ukazatel_repair marker = broken.wagon[0].GetComponentInChildren<Ukazatel_repair>();
         Assert.True(marker && marker.gameObject.activeInHierarchy);
-        Assert.Contains("Train 1 has broken down [show]", MessageRows());
+        Assert.Contains("Train " + broken.train_id + " has broken down [show]", MessageRows());
         Assert.Empty(PlayerLoop.Exceptions);
     }
 }

@@ -358,8 +358,7 @@ public class CameraHudTests
         Game.Fresh();
         Scenes.RegisterAll();
         SceneManager.LoadScene(Scenes.Mission);
-        GameObject far = Scenes.Go("4x0", GameObject.Find("objects").transform, typeof(TileEnable));
-        Scenes.Go("house", far.transform, typeof(MeshRenderer));
+        GameObject far = GameObject.Find("objects").transform.Find("-3x-1").gameObject;   // by the long line
         PlayerLoop.Run(1f);
         Assert.False(far.activeSelf);
         Assert.NotNull(GameObject.Find("1x0"));

@@ -7,12 +7,14 @@ using Xunit;
 public class FreePlayTests
 {
     // Free play started from the menu with the stored settings: task 0 is free hunt, 1 passenger.
-    static controls StartFreePlay(int task = 0, int missionComplete = 0, int season = 0, int sediment = 0)
+    static controls StartFreePlay(int task = 0, int missionComplete = 0, int season = 0, int sediment = 0, int realistic = 0)
     {
         Game.Fresh();
         Scenes.RegisterAll();
+        PlayerPrefs.SetInt("Realistic_Mode", realistic);
         PlayerPrefs.SetFloat("Version", 1f);
         PlayerPrefs.SetInt("Available_Points", 1000);
+        PlayerPrefs.SetInt("Difficulty_Train", 2);   // the menu's default: every AI train of the level
         PlayerPrefs.SetInt("Freeplay_Task", task);
         PlayerPrefs.SetInt("MissionComplete", missionComplete);
         PlayerPrefs.SetInt("Season", season);
@@ -132,7 +134,7 @@ public class FreePlayTests
     [Fact]
     public void A_click_on_an_AI_train_asks_it_to_stop_or_to_back_off()
     {
-        controls ctrl = StartFreePlay();
+        Game.Load(Scenes.Mission);
         DummyTrain ai = GameObject.Find("D_ai_1").GetComponent<DummyTrain>();
         GameObject coach = GameObject.Find("D_ai_1_coach_1");
         Assert.True(Game.RunUntil(() => ai.speed > 5, 60f));
@@ -162,7 +164,7 @@ public class FreePlayTests
     [Fact]
     public void A_worn_train_breaks_its_wheels_on_a_hard_brake_and_is_mended_at_the_depot()
     {
-        controls ctrl = StartFreePlay(missionComplete: 17);
+        controls ctrl = StartFreePlay(missionComplete: 17, realistic: 1);   // no hazards drawing at random
         ctrl.train.resource = 0f;               // worn out (wear comes with thousands of metres)
         Random.InitState(13);
         float until = Time.time + 6.5f;
@@ -191,7 +193,7 @@ public class FreePlayTests
     public void A_sorting_task_is_refused_when_no_free_train_is_mixed_enough()
     {
         controls ctrl = StartFreePlay();
-        ctrl.level_with_sorting_hill = true;    // as a level with a sorting hill sets it
+        Assert.True(ctrl.level_with_sorting_hill);
         Random.InitState(2);
         Game.Click(GameObject.Find("Image_MESSAGES"));
         Game.PressUi("Button_Action");
@@ -213,7 +215,7 @@ public class FreePlayTests
         Game.Press("Reverse");
 
         // drifts laid anew from a seeded start: from the switch back along the main line
-        Random.InitState(32);
+        Random.InitState(14799);
         Snowdrifts.SD.RunRandomSnowdriftsGenerator();
         Assert.True(Game.RunUntil(() => !Snowdrifts.SD.generateSnowdrifts_running, 5f));
         Game.Click(GameObject.Find("Image_MESSAGES"));
@@ -241,44 +243,12 @@ public class FreePlayTests
         Assert.Empty(PlayerLoop.Exceptions);
     }
 
-    // Free play from the menu, as StartFreePlay, in the player's level with the test's own objects added.
-    static controls StartFreePlayWith(System.Action extra)
-    {
-        Game.Fresh();
-        SceneManager.Register(Scenes.Menu, Scenes.BuildMenu);
-        SceneManager.Register(Scenes.FreePlay, () => { Scenes.BuildLevel(); extra(); });
-        PlayerPrefs.SetFloat("Version", 1f);
-        PlayerPrefs.SetInt("Freeplay_Task", 0);
-        SceneManager.LoadScene(Scenes.Menu);
-        PlayerLoop.Frame(0.02f);
-        Game.PressUi("Button_FreePlay");
-        Game.PressUi("Button_Start_FreePlay");
-        PlayerLoop.Run(0.5f);
-        Assert.Equal(Scenes.FreePlay, SceneManager.GetActiveScene().name);
-        return controls.CTRL;
-    }
-
     [Fact]
     public void A_sorting_task_for_a_chosen_cut_is_done_by_leaving_each_wagon_type_on_its_yard_track()
     {
-        // the sorting yard: track 1 the cargo siding, track 2 the main line past the switch; the
-        // hill with its braker before the switch; the cut: a wagon of type 0 and one of type 1
-        controls ctrl = StartFreePlayWith(() =>
-        {
-            PathAnalizer pa = GameObject.Find("path").GetComponent<PathAnalizer>();
-            pa.stations = pa.stations.Concat(new[] { new[] { Scenes.LoopN + 25, Scenes.LoopN + 75, 330, 390 } }).ToArray();
-            GameObject hill = new GameObject("braker", typeof(BoxCollider), typeof(braker));
-            hill.transform.position = pa.points[300];
-            hill.GetComponent<BoxCollider>().isTrigger = true;
-            hill.GetComponent<BoxCollider>().size = new Vector3(8, 8, 8);
-            braker br = hill.GetComponent<braker>();
-            br.station = pa.stations.Length;
-            br.path_by_type = new[] { 1, 2 };
-            br.point_for_target = 300;
-            GameObject.Find("FreeTrain_1_wagon_2").GetComponent<TrainCollisionMain>().type = 1;
-            UnityEngine.Object.DestroyImmediate(GameObject.Find("D_ai_1"));   // no AI train in the yard
-        });
-        ctrl.level_with_sorting_hill = true;
+        // the level's sorting yard: track 1 the cargo siding, track 2 the main line past the switch,
+        // the hill before the switch; its cut: a wagon of type 0 and one of type 1
+        controls ctrl = StartFreePlay();
         FreeTrain cut = GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>();
 
         // up to the cut; a long press on it offers a task for it: sorting

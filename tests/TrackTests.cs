@@ -10,7 +10,7 @@ public class TrackTests
     public void An_AI_train_stops_at_a_red_signal_goes_on_when_the_block_is_free_and_takes_the_switch_set_for_it()
     {
         Random.InitState(4);
-        Game.Load(Scenes.FreePlay);
+        Game.Load(Scenes.Mission);
         PathAnalizer pa = PathAnalizer.PA;
         DummyTrain ai = GameObject.Find("D_ai_1").GetComponent<DummyTrain>();
         MainTrain player = controls.CTRL.train;
@@ -55,7 +55,7 @@ public class TrackTests
     [Fact]
     public void The_signal_shown_to_the_player_turns_red_when_another_train_holds_the_block_ahead()
     {
-        Game.Load(Scenes.FreePlay);
+        Game.Load(Scenes.Mission);
         controls ctrl = controls.CTRL;
         Image signal = GameObject.Find("Image_SIGNAL").GetComponent<Image>();
         DummyTrain ai = GameObject.Find("D_ai_1").GetComponent<DummyTrain>();
