@@ -206,7 +206,7 @@ public class AiTrainTests
     [Fact]
     public void A_hazard_on_a_switch_of_the_yard_ladder_shocks_the_players_train()
     {
-        Game.Load(Scenes.Mission);
+        StartFreePlay();
         Transform hazard = GameObject.Find("ElectricShock(Clone)0").transform;
         Assert.Contains(Enumerable.Range(0, 10), m => hazard.position == PathAnalizer.PA.points[Scenes.LadderSwitch(m)]);
 

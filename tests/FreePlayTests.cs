@@ -280,6 +280,10 @@ public class FreePlayTests
         Assert.True(Game.RunUntil(() => { Input.SetAxis("Vertical", ctrl.train.speed < 8 ? 1 : 0); return tail() < 590; }, 120f));
         Input.SetAxis("Vertical", -1);
         Assert.True(Game.RunUntil(() => ctrl.train.speed == 0, 10f));
+        // the post by the hill asks how to sort: by the wagons' own types
+        Game.Click(GameObject.Find("post"), GameObject.Find("Main Camera").GetComponent<Camera>());
+        Assert.Equal(LocalDictionary.dictionary["sorttypesel"], GameObject.Find("Text_Message").GetComponent<Text>().text);
+        Game.PressUi("Button_1");
         Game.Press("Reverse");
         Assert.True(Game.RunUntil(() => PathAnalizer.PA.cur_switch == Scenes.SwitchPoint, 2f));
         if (PathAnalizer.PA.switch_info[0] != 0) Game.Press("SwitchTrack");   // straight on, as the switch ahead shows
