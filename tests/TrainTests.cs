@@ -35,6 +35,25 @@ public class TrainTests
     }
 
     [Fact]
+    public void Under_the_stretch_without_catenary_the_electric_train_has_no_power_and_says_so()
+    {
+        Game.Load(Scenes.Mission);
+        PlayerLoop.Run(1f);
+        Game.Press("Reverse");                       // backwards onto the long line, to its yard ladder
+        Assert.True(Game.RunUntil(() => PathAnalizer.PA.cur_switch == Scenes.Junction, 2f));
+        Game.Press("SwitchTrack");
+        Text screen = GameObject.Find("Text_SCREEN_MESSAGE").GetComponent<Text>();
+        Assert.True(Game.RunUntil(() =>
+        {
+            Input.SetAxis("Vertical", Train.speed < 30 ? 1 : 0);
+            return screen.text == LocalDictionary.dictionary["message_noelectricity"];
+        }, 120f));
+        Assert.True(PathAnalizer.PA.electricity[Train.cur] < 0.5f);
+        Assert.True(Train.power_mult < 0.5f);
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
     public void Reverse_runs_the_train_the_other_way()
     {
         Game.Load(Scenes.Mission);
