@@ -434,13 +434,13 @@ public static class Scenes
         ft2.train_id = 11002;
         ft2.start_cur = Depot + 20;
         ft2.start_increment = -1;
-        if (!freePlay)
+        if (!freePlay)          // free play's AI trains all come from its generator
         {
-        DummyTrain ai = Train("D_ai_1", typeof(DummyTrain), new[] { "D_ai_1_loco", "D_ai_1_coach_1", "D_ai_1_coach_2" }, true).GetComponent<DummyTrain>();
-        ai.train_id = 1;
-        ai.start_cur = Top(300);
-        ai.station_type_to_use = 1;
-        ai.allow_random_wagon_reverse = false;
+            DummyTrain ai = Train("D_ai_1", typeof(DummyTrain), new[] { "D_ai_1_loco", "D_ai_1_coach_1", "D_ai_1_coach_2" }, true).GetComponent<DummyTrain>();
+            ai.train_id = 1;
+            ai.start_cur = Top(300);
+            ai.station_type_to_use = 1;
+            ai.allow_random_wagon_reverse = false;
         }
 
         // a road car driving round a small block inside the loop (route: its corners in order)
