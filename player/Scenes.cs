@@ -520,15 +520,16 @@ public static class Scenes
 
     // ======================= the long line, the yard fan and the far ring =======================
     // Appended after the depot track. At Junction (x = 40 on the bottom straight) a switch facing
-    // -1 leads onto the long line (points Line..Line+LineN-1, +1 going west, z = -20, to x = -560).
+    // -1 leads onto the long line (points Line..Line+LineN-1, +1 going west, z = -20, to x = -1460).
     // Along it a ladder of YardTracks switches facing +1, each to a short dead-end yard track
     // south-west of the line (points Yard.., YardTrackN each); the last ten of them, and the line
     // under them, have no catenary. At the line's end (point Ring-1) a switch facing -1 closes a
     // ring of radius 500 m south of it (points Ring..Ring+RingN-1, +1 leaving the line westwards
     // and coming back from the east), with a cargo station; the AI-train generators place their
-    // trains on it, and its far side is more than 1200 m from the loop.
+    // trains on it. Its far side is more than 2000 m from the start: an AI train that far counts as
+    // far (DataSettings' distance, on the 100 wagons a game starts with).
 
-    public const int Line = Depot + DepotN, LineN = 300, Ring = Line + LineN, RingN = 1570, Yard = Ring + RingN;
+    public const int Line = Depot + DepotN, LineN = 750, Ring = Line + LineN, RingN = 1570, Yard = Ring + RingN;
     public const int YardTracks = 30, YardTrackN = 8, Junction = 20;
     public const int RingCargo = Ring + 1200;                      // the ring's cargo station, 60 points
     public static int LadderSwitch(int m) { return Line + 25 + 8 * m; }
@@ -598,7 +599,7 @@ public static class Scenes
         pa.switch_point_number = switches.Concat(pa.switch_point_number).ToArray();
 
         // block signals along the line and round the ring, and the ring's cargo station
-        foreach (int p in new[] { Line + 10, Line + 270, Line + 290 }) pa.semaphore[p] = 0;
+        foreach (int p in new[] { Line + 10, Ring - 30, Ring - 10 }) pa.semaphore[p] = 0;
         for (int k = 0; k < 8; k++) pa.semaphore[Ring + 100 + 196 * k] = 0;
         int[] cargo = { RingCargo, RingCargo + 60 };
         for (int e = 0; e < 2; e++)
@@ -614,7 +615,7 @@ public static class Scenes
     // World tiles along the line and round the ring, each with something on it.
     static void BuildFarTiles(Transform objects)
     {
-        for (int x = -3; x <= -1; x++)
+        for (int x = -4; x <= -1; x++)
             for (int z = -3; z <= -1; z++)
                 if (x != -1 || z != -1)
                     Go("trees", Go(x + "x" + z, objects, typeof(TileEnable)).transform, typeof(MeshRenderer));
@@ -651,9 +652,10 @@ public static class Scenes
         return t;
     }
 
-    // The AI-train generators, placing their trains on the ring: in a mission the first, by slots
+    // The AI-train generators: in a mission the first, placing its trains on the ring by slots
     // along all the points before the yard fan (those off the ring, and D_ai_1's id, black-listed);
-    // in free play the second, by its born range round the ring.
+    // in free play the second, by its born ranges: the first train on the long line, 100 m from the
+    // junction, whence it runs out to the ring; the others round the ring.
     static void BuildAiTrains(bool freePlay)
     {
         GameObject passenger = AiPrefab("D_passenger", true, 1, true);
@@ -664,9 +666,9 @@ public static class Scenes
             DummyTrainGenerator gen = Go("DummyTrainGenerator", null, typeof(DummyTrainGenerator)).GetComponent<DummyTrainGenerator>();
             gen.objs = new[] { passenger, cargo };
             gen.quantitys = new[] { 4, 4 };
-            gen.points_in_main_line = Yard;             // slots 389 points apart: 4 and 6 on the ring
-            gen.ids_black_list = new[] { 1, 2, 3, 4, 6, 8 };
-            gen.seed = 2;                               // a passenger train in slot 4, a cargo one in 6
+            gen.points_in_main_line = Yard;             // slots 445 points apart: 5 and 6 on the ring
+            gen.ids_black_list = new[] { 1, 2, 3, 4, 5, 8 };
+            gen.seed = 2;                               // a passenger train in slot 5, a cargo one in 6
             return;
         }
         DummyTrainGenerator_v2 gen2 = Go("DummyTrainGenerator_v2", null, typeof(DummyTrainGenerator_v2)).GetComponent<DummyTrainGenerator_v2>();
@@ -678,7 +680,7 @@ public static class Scenes
         };
         gen2.not_electric_on_electric_path = 1f;        // the diesel may run under the wire
         gen2.points_in_main_line = LoopN;
-        gen2.bornRangeString = Ring + ":" + (Ring + RingN - 1) + ":";
+        gen2.bornRangeString = (Line + 50) + ":" + (Line + 70) + ":" + Ring + ":" + (Ring + RingN - 1) + ":";
     }
 
     // The free-play settings (the sorting hill, AI breakdowns) and the sorting yard: track 1 the

@@ -10,6 +10,36 @@ public class AiTrainTests
 {
     static DummyTrain Ai() { return GameObject.Find("D_ai_1").GetComponent<DummyTrain>(); }
 
+    // Free play on the diesel in crane mode, with its first generated AI train (the passenger one,
+    // born on the long line 100 m from the junction) crashed there at once, some 250 m behind the
+    // player's train.
+    static DummyTrain CraneGameWithWreck()
+    {
+        Game.FreePlay("train_diesel");
+        DummyTrain ai = GameObject.Find("D_passenger(Clone)_1").GetComponent<DummyTrain>();
+        Game.Click(GameObject.Find("Image_PAUSE"));
+        Game.Click(GameObject.Find("Image_CRANE_MODE"));
+        Game.Click(GameObject.Find("Image_PAUSE"));
+        Assert.True(controls.CTRL.crane_mode);
+        Derail(ai.wagon[0].gameObject);
+        return ai;
+    }
+
+    // The player looks back at the wreck and backs up to within 130 m of it.
+    static void BackUpTo(DummyTrain ai)
+    {
+        MainTrain train = controls.CTRL.train;
+        Game.Press("Reverse");
+        Assert.True(Game.RunUntil(() =>
+        {
+            Input.SetAxis("Vertical", train.speed < 10 ? 1 : 0);
+            return Vector3.Distance(ai.wagon[2].position, train.wagon[1].position) < 130;
+        }, 60f));
+        Input.SetAxis("Vertical", -1);
+        Assert.True(Game.RunUntil(() => train.speed == 0, 10f));
+        Input.SetAxis("Vertical", 0);
+    }
+
     // Free play started from the menu: its AI trains come from the level's generator (on the
     // menu's default difficulty, every one of them).
     static void StartFreePlay()
@@ -29,13 +59,14 @@ public class AiTrainTests
     }
 
     [Fact]
-    public void The_generator_places_its_ai_trains_round_the_ring_and_a_save_brings_them_back()
+    public void The_generator_places_its_ai_trains_on_the_line_and_round_the_ring_and_a_save_brings_them_back()
     {
         StartFreePlay();
         PlayerLoop.Run(5f);
         DummyTrain[] made = Generated();
         Assert.Equal(new[] { "D_passenger(Clone)_1", "D_cargo(Clone)_2", "D_diesel(Clone)_3" }, made.Select(d => d.name));
-        Assert.All(made, d => Assert.InRange(d.start_cur, Scenes.Ring, Scenes.Ring + Scenes.RingN - 1));
+        Assert.InRange(made[0].start_cur, Scenes.Line, Scenes.Ring - 1);     // the first on the long line
+        Assert.All(made.Skip(1), d => Assert.InRange(d.start_cur, Scenes.Ring, Scenes.Ring + Scenes.RingN - 1));
         Assert.Contains(made, d => d.speed > 1);
 
         DataPersistenceManager.DPM.CheckIfFileExistAndSave("ai");
@@ -162,26 +193,10 @@ public class AiTrainTests
         Assert.Empty(PlayerLoop.Exceptions);
     }
 
-    // The player's level with something of the test's own added to it.
-    static void LoadLevel(Action extra)
-    {
-        Game.Fresh();
-        SceneManager.Register(Scenes.FreePlay, () => { Scenes.BuildLevel(); extra(); });
-        SceneManager.LoadScene(Scenes.FreePlay);
-        PlayerLoop.Frame(0.02f);
-    }
-
     [Fact]
     public void In_crane_mode_a_click_on_the_crashed_wagon_recovers_it()
     {
-        Game.FreePlay("train_diesel");
-        DummyTrain ai = Ai();
-        Game.Click(GameObject.Find("Image_PAUSE"));
-        Game.Click(GameObject.Find("Image_CRANE_MODE"));
-        Game.Click(GameObject.Find("Image_PAUSE"));
-        Assert.True(controls.CTRL.crane_mode);
-        Assert.True(Game.RunUntil(() => ai.cur == 49 && ai.speed == 0, 40f));
-        Derail(GameObject.Find("D_ai_1_loco"));
+        DummyTrain ai = CraneGameWithWreck();
         Assert.Contains("Train 1 has crashed [show]", MessageRows());
         // its row can be deleted
         Game.Click(GameObject.Find("Image_MESSAGES"));
@@ -190,10 +205,10 @@ public class AiTrainTests
         Assert.False(row.gameObject.activeSelf);
         Game.Click(GameObject.Find("Image_MESSAGES"));
 
-        Game.Press("Reverse");                       // the player looks back at the wreck
+        BackUpTo(ai);
         Game.Click(GameObject.Find("Image_CRANE"));
         Assert.True(Game.RunUntil(() => controls.CTRL.train.repair_mode > 0.999f, 10f));
-        Game.Click(GameObject.Find("D_ai_1_loco"));
+        Game.Click(ai.wagon[0].gameObject);
         Assert.True(Game.RunUntil(() => !ai.enabled && !ai.wagon_tc[0].collided, 60f));
         Assert.True(Game.RunUntil(() => !PathAnalizer.PA.blocks.Contains(1), 15f));
         Assert.Empty(PlayerLoop.Exceptions);
@@ -218,7 +233,7 @@ public class AiTrainTests
         Assert.Contains(Enumerable.Range(0, 10), m => hazard.position == PathAnalizer.PA.points[Scenes.LadderSwitch(m)]);
 
         // backwards onto the long line and slowly over the hazard, a wagon every 8 s (it shows or
-        // hides every 7 s); back over it if it was hidden each time
+        // hides every 7 s, hidden about one time in five); back over it while it was hidden each time
         MainTrain train = controls.CTRL.train;
         Slider bar = GameObject.Find("Slider_Speed_Shock_Time").GetComponent<Slider>();
         PlayerLoop.Run(1f);
@@ -235,7 +250,7 @@ public class AiTrainTests
             return bar.value > 0 || reached && gap > 70;
         };
         Assert.True(Game.RunUntil(passOver, 200f));
-        if (bar.value == 0)
+        for (int back = 0; back < 3 && bar.value == 0; back++)
         {
             Input.SetAxis("Vertical", -1);
             Assert.True(Game.RunUntil(() => train.speed == 0, 10f));
@@ -318,17 +333,11 @@ public class AiTrainTests
     [Fact]
     public void A_crane_recovered_ai_train_left_at_a_cargo_track_is_repaired_for_points()
     {
-        Game.FreePlay("train_diesel");
-        DummyTrain ai = Ai();
-        Game.Click(GameObject.Find("Image_PAUSE"));
-        Game.Click(GameObject.Find("Image_CRANE_MODE"));
-        Game.Click(GameObject.Find("Image_PAUSE"));
-        Assert.True(Game.RunUntil(() => ai.cur == 49 && ai.speed == 0, 40f));
-        Derail(GameObject.Find("D_ai_1_loco"));
-        Game.Press("Reverse");
+        DummyTrain ai = CraneGameWithWreck();
+        BackUpTo(ai);
         Game.Click(GameObject.Find("Image_CRANE"));
         Assert.True(Game.RunUntil(() => controls.CTRL.train.repair_mode > 0.999f, 10f));
-        Game.Click(GameObject.Find("D_ai_1_loco"));
+        Game.Click(ai.wagon[0].gameObject);
         Assert.True(Game.RunUntil(() => !ai.enabled && !ai.wagon_tc[0].collided, 60f));
         MainTrain train = controls.CTRL.train;
 
@@ -340,7 +349,7 @@ public class AiTrainTests
         Game.Press("Reverse");
         Assert.True(Game.RunUntil(() => PathAnalizer.PA.cur_switch == Scenes.SwitchPoint, 2f));
         if (PathAnalizer.PA.switch_info[0] != 1) Game.Press("SwitchTrack");      // to the siding
-        Transform coupler = GameObject.Find("D_ai_1_coach_2").transform;
+        Transform coupler = ai.wagon[2].transform;
         Assert.True(Game.RunUntil(() =>
         {
             Input.SetAxis("Vertical", train.speed < 5 ? 1 : 0);
@@ -374,11 +383,11 @@ public class AiTrainTests
     public void A_far_ai_train_moves_once_a_second_unseen_and_shows_again_when_it_comes_round()
     {
         StartFreePlay();
-        DummyTrain ai = GameObject.Find("D_passenger(Clone)_1").GetComponent<DummyTrain>();
+        DummyTrain ai = GameObject.Find("D_diesel(Clone)_3").GetComponent<DummyTrain>();
         GameObject model = ai.wagon[1].transform.Find("parent").gameObject;
         Assert.True(Game.RunUntil(() => !ai.near_main_status, 120f));
         PlayerLoop.Run(2f);
-        Assert.True(Vector3.Distance(ai.wagon[0].position, controls.CTRL.train.wagon[0].position) > 1200);
+        Assert.True(Vector3.Distance(ai.wagon[0].position, controls.CTRL.train.wagon[0].position) > 2000);
         Assert.False(model.activeSelf);
         Assert.InRange(MovingFrames(ai, 150), 2, 3);       // one step a second
 
@@ -398,7 +407,7 @@ public class AiTrainTests
         Assert.True(Game.RunUntil(() => ai.Any(d => !d.enabled), 300f));   // stopped and left on the line as a free train
         DummyTrain broken = ai.First(d => !d.enabled);
         Assert.Equal(0, broken.speed);
-        Assert.True(Vector3.Distance(broken.wagon[0].position, controls.CTRL.train.wagon[0].position) > 1200);
+        Assert.True(Vector3.Distance(broken.wagon[0].position, controls.CTRL.train.wagon[0].position) > 2000);
         Assert.Contains(controls.CTRL.freetrainpool, f => f.enabled && f.wagon[0] == broken.wagon[0]);
         Ukazatel_repair marker = broken.wagon[0].GetComponentInChildren<Ukazatel_repair>();
         Assert.True(marker && marker.gameObject.activeInHierarchy);
