@@ -318,8 +318,8 @@ public static class Scenes
     // a half circle. Passenger stations 1 (x 100..260) and 2 (x 400..560) on the bottom
     // straight, 3 on the top straight; at x = 620 a switch facing +1 leads to the siding
     // (points LoopN..LoopN+79, z = -20, dead end at x = 780) with the cargo station 4. Beside
-    // the siding a depot track (points Depot..Depot+49, z = -30, x = 700 to 798, a dead end at its
-    // east end), joined at its west end by a switch at DepotSwitch facing +1, where a second locomotive stands.
+    // the siding a depot track (points Depot..Depot+49, z = -30, x = 700 to 798, its east end at
+    // the turntable below), joined at its west end by a switch at DepotSwitch facing +1, where a second locomotive stands.
 
     const float StraightLength = 800f, Radius = 100f;
     public const int LoopN = 1114, SidingN = 80, Depot = LoopN + SidingN, DepotN = 50;
@@ -474,9 +474,11 @@ public static class Scenes
         }
         BuildPlayerTrains();
 
-        // a road car driving round a small block inside the loop (route: its corners in order)
+        // a road car driving round a small block inside the loop and, on the way, down a road over
+        // the level crossing on the bottom straight and back (route: its corners in order)
         Transform road = Go("road_1", null).transform;
-        foreach (Vector3 corner in new[] { new Vector3(300, 0, 60), new Vector3(400, 0, 60), new Vector3(400, 0, 120), new Vector3(300, 0, 120) })
+        foreach (Vector3 corner in new[] { new Vector3(300, 0, 60), new Vector3(CrossingX - 2, 0, 60), new Vector3(CrossingX - 2, 0, -40), new Vector3(CrossingX + 2, 0, -40),
+            new Vector3(CrossingX + 2, 0, 64), new Vector3(400, 0, 64), new Vector3(400, 0, 120), new Vector3(300, 0, 120) })
             Go("point", road).transform.position = corner;
         Car car = Go("car_1", null, typeof(Rigidbody), typeof(Car)).GetComponent<Car>();
         car.car_id = 1;
@@ -516,6 +518,8 @@ public static class Scenes
 
         BuildInterface();
         if (freePlay) BuildSortingYard();
+        BuildTurntable(pa);
+        BuildCrossing(pa);
     }
 
     // ======================= the long line, the yard fan and the far ring =======================
@@ -837,5 +841,79 @@ public static class Scenes
         ctrl.red_color = Color.red;
         ctrl.yellow_color = Color.yellow;
         ctrl.green_color = Color.green;
+    }
+
+    // ======================= the turntable and the level crossing =======================
+    // Appended after the yard tracks. East of the depot's end a turntable (centre TurntableCentre):
+    // its bridge (points Turntable..Turntable+BridgeN-1, +1 going east, 2 m apart) meets the
+    // depot track (connection 0) at its west end and the east track (connection 1) at its east end
+    // at the start; it turns to a south track (connection 2). The radial tracks (TurntableTrackN
+    // points each, +1 leaving the pit) end in buffer stops. The level turns it with the keys
+    // (level_with_rotation_switch).
+
+    public const int Turntable = Yard + YardTracks * YardTrackN, BridgeN = 15, TurntableTrackN = 12;
+    public const int TurntableEast = Turntable + BridgeN, TurntableSouth = TurntableEast + TurntableTrackN;
+    public static readonly Vector3 TurntableCentre = new Vector3(814, 0, -30);
+
+    static void BuildTurntable(PathAnalizer pa)
+    {
+        int old = pa.points.Length, n = TurntableSouth + TurntableTrackN;
+        Array.Resize(ref pa.points, n);
+        Array.Resize(ref pa.next_point, n);
+        Array.Resize(ref pa.prev_point, n);
+        Array.Resize(ref pa.semaphore, n);
+        Array.Resize(ref pa.station_border, n);
+        Array.Resize(ref pa.station_type, n);
+        Array.Resize(ref pa.station_side, n);
+        Array.Resize(ref pa.switch_increment, n);
+        Array.Resize(ref pa.electricity, n);
+        for (int i = old; i < n; i++)
+        {
+            pa.next_point[i] = pa.prev_point[i] = pa.semaphore[i] = -1;
+            pa.station_type[i] = new[] { 0 };
+            pa.station_side[i] = new[] { 0 };
+            pa.electricity[i] = 1f;
+        }
+        int half = BridgeN / 2;
+        for (int k = 0; k < BridgeN; k++) pa.points[Turntable + k] = TurntableCentre + new Vector3(2 * (k - half), 0, 0);
+        for (int k = 0; k < TurntableTrackN; k++)
+        {
+            pa.points[TurntableEast + k] = TurntableCentre + new Vector3(2 * (half + 1 + k), 0, 0);
+            pa.points[TurntableSouth + k] = TurntableCentre + new Vector3(0, 0, -2 * (half + 1 + k));
+        }
+        // every run ends dead; the turntable links the bridge's ends to the pit ends of the tracks
+        int depotEnd = Depot + DepotN - 1;
+        pa.station_border[depotEnd] = 0;
+        foreach (int first in new[] { Turntable, TurntableEast, TurntableSouth }) pa.prev_point[first] = first;
+        pa.next_point[Turntable + BridgeN - 1] = Turntable + BridgeN - 1;
+        foreach (int last in new[] { TurntableEast + TurntableTrackN - 1, TurntableSouth + TurntableTrackN - 1 })
+        {
+            pa.next_point[last] = last;
+            pa.station_border[last] = -10;
+        }
+
+        GameObject table = Go("rotation_switch", null, typeof(rotation_switch));
+        table.transform.position = TurntableCentre;
+        Go("bridge", table.transform, typeof(MeshRenderer));
+        rotation_switch rs = table.GetComponent<rotation_switch>();
+        rs.rotation_switch_points = Enumerable.Range(Turntable, BridgeN).Reverse().ToArray();     // its last point the west end
+        rs.target_points = new[] { depotEnd, TurntableEast, TurntableSouth };
+        rs.rotation_increment = 30;
+        GameObject.Find("Interface Camera").GetComponent<controls>().level_with_rotation_switch = true;
+    }
+
+    // A level crossing where the road leaves the loop's inside southwards over the bottom
+    // straight (at CrossingX) and comes back: its barrier shows while a train holds or books the
+    // crossing's block.
+    public const float CrossingX = 580;
+
+    static void BuildCrossing(PathAnalizer pa)
+    {
+        RoadPaths rp = Go("RoadPaths", null, typeof(RoadPaths)).GetComponent<RoadPaths>();
+        rp.stop_block_points = new[] { Bottom(CrossingX) };
+        GameObject barrier = Go("crossing_barrier", rp.transform, typeof(MeshRenderer));
+        barrier.transform.position = pa.points[Bottom(CrossingX)] + new Vector3(0, 1, -5);
+        barrier.SetActive(false);
+        rp.stop_block_objects = new[] { barrier };
     }
 }

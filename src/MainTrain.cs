@@ -749,6 +749,12 @@ public class MainTrain : MonoBehaviour, IDataPersistence
         }
         else
         {
+            // standing on the turntable, the wagons turn with its points
+            if (rotation_switch.RS != null && rotation_switch.RS.check_point_on_switch(cur))
+            {
+                place_wagons(false);
+                update_average();
+            }
             for (int i = 0; i < Real_wagon_count; i++)
             {
                 if (!wagon_collided[i] && wagon_rb[i] != null)

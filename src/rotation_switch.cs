@@ -237,6 +237,20 @@ public class rotation_switch : MonoBehaviour
     }
 
     /// <summary>
+    /// The main train standing on the bridge goes round with it by 'turned' degrees: its head
+    /// position turns about the centre (it places its wagons from there while it stands on the
+    /// bridge).
+    /// </summary>
+    private void carry_main_train(float turned)
+    {
+        MainTrain t = controls.CTRL != null ? controls.CTRL.train : null;
+        if (t != null && check_point_on_switch(t.cur))
+        {
+            t.pos = centre + Quaternion.Euler(0, turned, 0) * (t.pos - centre);
+        }
+    }
+
+    /// <summary>
     /// Whether the bridge may turn: no other train on it, and the main train either off it or
     /// standing wholly on it.
     /// </summary>
@@ -307,12 +321,16 @@ public class rotation_switch : MonoBehaviour
         float speed = Mathf.Max(0.1f, Mathf.Abs(rotation_increment));
         while (!Mathf.Approximately(curAngle, angle))
         {
+            float before = curAngle;
             curAngle = Mathf.MoveTowards(curAngle, angle, speed * Time.deltaTime);
             apply_angle();
+            carry_main_train(curAngle - before);
             yield return null;
         }
+        float last = curAngle;
         curAngle = angle;
         apply_angle();
+        carry_main_train(curAngle - last);
         cur_connection = curAngleIndex;
         connect(cur_connection);
         Rotate_To_Next_Line_running = false;

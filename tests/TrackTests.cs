@@ -72,54 +72,70 @@ public class TrackTests
         Assert.Empty(PlayerLoop.Exceptions);
     }
 
-    // A turntable of its own: a bridge of 5 points about the centre and three radial tracks, at
-    // 90 (x), 0 (z) and -90 (-x) degrees.
-    static void BuildTurntable()
+    [Fact]
+    public void The_depot_locomotive_backs_onto_the_turntable_and_the_right_key_turns_it_to_the_east_track()
     {
-        GameObject go = new GameObject("path");
-        PathAnalizer pa = go.AddComponent<PathAnalizer>();
-        pa.points = new Vector3[20];
-        pa.next_point = Enumerable.Repeat(-1, 20).ToArray();
-        pa.prev_point = Enumerable.Repeat(-1, 20).ToArray();
-        for (int i = 0; i < 5; i++) pa.points[i] = new Vector3(-8 + 4 * i, 0, 0);
-        for (int i = 0; i < 5; i++)
+        Game.FreePlay("train");
+        PlayerLoop.Run(0.5f);
+        Game.Press("SwitchTrack");
+        TrainTests.DriveUpTo(GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>());
+        PlayerLoop.Run(3f);
+        Game.Click(GameObject.Find("M_loco_2_loco"), GameObject.Find("Main Camera").GetComponent<Camera>());
+        MainTrain loco = controls.CTRL.train;
+        Assert.Equal("M_loco_2", loco.name);
+        rotation_switch rs = rotation_switch.RS;
+        PathAnalizer pa = PathAnalizer.PA;
+        int westEnd = Scenes.Turntable, eastEnd = Scenes.Turntable + Scenes.BridgeN - 1, depotEnd = Scenes.Depot + Scenes.DepotN - 1;
+        Assert.Equal(0, rs.cur_connection);                             // the bridge meets the depot track
+        Assert.Equal(westEnd, pa.get_next_point(depotEnd, 1));
+
+        // backwards off the depot's end, wholly onto the bridge
+        Game.Press("Reverse");
+        System.Func<bool> on = () => rs.check_point_on_switch(loco.cur) && rs.check_point_on_switch(loco.points_passed[loco.points_passed_wagon_cur]);
+        Assert.True(Game.RunUntil(() =>
         {
-            pa.points[5 + i] = new Vector3(10 + 2 * i, 0, 0);
-            pa.points[10 + i] = new Vector3(0, 0, 10 + 2 * i);
-            pa.points[15 + i] = new Vector3(-10 - 2 * i, 0, 0);
-        }
-        foreach (int end in new[] { 4, 9, 14, 19 }) pa.next_point[end] = end;
-        foreach (int end in new[] { 5, 10, 15 }) pa.prev_point[end] = end;
-        rotation_switch rs = new GameObject("rotation_switch").AddComponent<rotation_switch>();
-        rs.rotation_switch_points = new[] { 0, 1, 2, 3, 4 };
-        rs.target_points = new[] { 5, 10, 15 };
-        rs.rotation_increment = 30;
+            Input.SetAxis("Vertical", on() ? -1 : loco.speed < 4 ? 1 : 0);
+            return on() && loco.speed == 0;
+        }, 60f));
+        Input.SetAxis("Vertical", 0);
+
+        // the right arrow turns the bridge half round, the locomotive with it, to the east track
+        Input.SetAxis("Horizontal", 1);
+        Game.Press("Horizontal");
+        Input.SetAxis("Horizontal", 0);
+        Assert.Equal(-1, rs.cur_connection);
+        Assert.Equal(depotEnd - 1, pa.get_next_point(depotEnd, 1));     // the depot track ends dead while it turns
+        Assert.True(Game.RunUntil(() => rs.cur_connection == 1, 20f));
+        Assert.True(Vector3.Distance(pa.points[Scenes.TurntableEast], pa.points[westEnd]) < 2.1f);
+        Assert.Equal(westEnd, pa.get_next_point(Scenes.TurntableEast, -1));
+        Assert.Equal(eastEnd, pa.get_next_point(depotEnd, 1));
+
+        // turned round, it drives on forwards onto the east track
+        Game.Press("Reverse");
+        Input.SetAxis("Vertical", 1);
+        Assert.True(Game.RunUntil(() => loco.cur >= Scenes.TurntableEast && loco.cur < Scenes.TurntableSouth, 20f));
+        Assert.Empty(PlayerLoop.Exceptions);
     }
 
     [Fact]
-    public void The_turntable_turns_to_the_next_line_and_joins_the_bridge_to_it()
+    public void The_level_crossing_closes_for_a_train_and_opens_once_it_has_gone()
     {
-        Game.Fresh();
-        SceneManager.Register("turntable", BuildTurntable);
-        SceneManager.LoadScene("turntable");
-        PlayerLoop.Frame(0.02f);
-        PathAnalizer pa = PathAnalizer.PA;
-        rotation_switch rs = rotation_switch.RS;
-        Assert.Equal(0, rs.cur_connection);
-        Assert.Equal(5, pa.get_next_point(4, 1));
-        pa.get_next_point(0, -1, out int next, out int inc);     // the bridge's first end meets line 2 head to head
-        Assert.Equal((15, 1), (next, inc));
+        Game.FreePlay("train");
+        MainTrain train = controls.CTRL.train;
+        GameObject barrier = GameObject.Find("RoadPaths").transform.Find("crossing_barrier").gameObject;
+        PlayerLoop.Run(1f);
+        Assert.False(barrier.activeSelf);
 
-        rs.Rotate_To_Next_Line_Start(1);
-        PlayerLoop.Run(1);
-        Assert.Equal(-1, rs.cur_connection);
-        Assert.Equal(3, pa.get_next_point(4, 1));
-
-        Assert.True(Game.RunUntil(() => rs.cur_connection == 1, 5));
-        Assert.True(Vector3.Distance(new Vector3(0, 0, 8), pa.points[4]) < 0.01f);
-        Assert.Equal(10, pa.get_next_point(4, 1));
-        Assert.Equal(4, pa.get_next_point(10, -1));
-        Assert.Equal(6, pa.get_next_point(5, -1));
+        // it closes when the train books the crossing's block, before the train gets there
+        Input.SetAxis("Vertical", 1);
+        Assert.True(Game.RunUntil(() => barrier.activeSelf, 30f));
+        Assert.True(train.pos.x < Scenes.CrossingX - 100);
+        Assert.True(Game.RunUntil(() =>
+        {
+            Input.SetAxis("Vertical", train.speed < 15 ? 1 : 0);
+            return !barrier.activeSelf;
+        }, 60f));
+        Assert.True(train.pos.x > Scenes.CrossingX + 100);
         Assert.Empty(PlayerLoop.Exceptions);
     }
 

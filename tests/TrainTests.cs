@@ -110,7 +110,7 @@ public class TrainTests
     }
 
     // Drives up to the end of the standing cut and stops there: fast while far, then creeping.
-    static void DriveUpTo(FreeTrain cut)
+    internal static void DriveUpTo(FreeTrain cut)
     {
         for (float t = 0; t < 200; t += 0.1f)
         {
