@@ -216,7 +216,7 @@ public class FreePlayTests
         Game.Press("Reverse");
 
         // drifts laid anew from a seeded start: from the switch back along the main line
-        Random.InitState(14799);
+        Random.InitState(2577);
         Snowdrifts.SD.RunRandomSnowdriftsGenerator();
         Assert.True(Game.RunUntil(() => !Snowdrifts.SD.generateSnowdrifts_running, 5f));
         Game.Click(GameObject.Find("Image_MESSAGES"));
