@@ -40,19 +40,6 @@ public class AiTrainTests
         Input.SetAxis("Vertical", 0);
     }
 
-    // Free play started from the menu: its AI trains come from the level's generator (on the
-    // menu's default difficulty, every one of them).
-    static void StartFreePlay()
-    {
-        Game.Fresh();
-        Scenes.RegisterAll();
-        SceneManager.LoadScene(Scenes.Menu);
-        PlayerLoop.Frame(0.02f);
-        Game.PressUi("Button_FreePlay");
-        Game.PressUi("Button_Start_FreePlay");
-        PlayerLoop.Frame(0.02f);
-    }
-
     static DummyTrain[] Generated()
     {
         return UnityEngine.Object.FindObjectsOfType<DummyTrain>().Where(d => d.sourceName != "").OrderBy(d => d.train_id).ToArray();
@@ -61,7 +48,7 @@ public class AiTrainTests
     [Fact]
     public void The_generator_places_its_ai_trains_on_the_line_and_round_the_ring_and_a_save_brings_them_back()
     {
-        StartFreePlay();
+        Game.FreePlay("train", "passenger");      // every AI train of the level, on the menu's default difficulty
         PlayerLoop.Run(5f);
         DummyTrain[] made = Generated();
         Assert.Equal(new[] { "D_passenger(Clone)_1", "D_cargo(Clone)_2", "D_diesel(Clone)_3" }, made.Select(d => d.name));
@@ -86,7 +73,7 @@ public class AiTrainTests
     [Fact]
     public void The_generated_cargo_trains_stop_at_the_cargo_station_and_the_diesel_one_smokes()
     {
-        StartFreePlay();
+        Game.FreePlay("train", "passenger");
         ParticleSystem smoke = GameObject.Find("D_diesel(Clone)_3").GetComponentInChildren<ParticleSystem>();
         DummyTrain cargo = GameObject.Find("D_cargo(Clone)_2").GetComponent<DummyTrain>();
         Assert.True(Game.RunUntil(() => smoke.isPlaying, 2f));
@@ -228,7 +215,7 @@ public class AiTrainTests
     [Fact]
     public void A_hazard_on_a_switch_of_the_yard_ladder_shocks_the_players_train()
     {
-        StartFreePlay();
+        Game.FreePlay("train", "passenger");
         Transform hazard = GameObject.Find("ElectricShock(Clone)0").transform;
         Assert.Contains(Enumerable.Range(0, 10), m => hazard.position == PathAnalizer.PA.points[Scenes.LadderSwitch(m)]);
 
@@ -382,7 +369,7 @@ public class AiTrainTests
     [Fact]
     public void A_far_ai_train_moves_once_a_second_unseen_and_shows_again_when_it_comes_round()
     {
-        StartFreePlay();
+        Game.FreePlay("train", "passenger");
         DummyTrain ai = GameObject.Find("D_diesel(Clone)_3").GetComponent<DummyTrain>();
         GameObject model = ai.wagon[1].transform.Find("parent").gameObject;
         Assert.True(Game.RunUntil(() => !ai.near_main_status, 120f));
@@ -400,7 +387,7 @@ public class AiTrainTests
     [Fact]
     public void In_free_play_a_far_ai_train_breaks_down_after_ten_minutes_and_is_reported()
     {
-        StartFreePlay();
+        Game.FreePlay("train", "passenger");
         Assert.True(controls.CTRL.AI_trains_breakdown);
         DummyTrain[] ai = Generated();
         Assert.False(Game.RunUntil(() => ai.Any(d => !d.enabled), 600f));

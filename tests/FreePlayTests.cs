@@ -31,9 +31,15 @@ public class FreePlayTests
     // Drives slowly up to the standing cut until the couplers meet.
     static void DriveUpTo(MainTrain train, FreeTrain cut)
     {
+        DriveUpTo(train, () => cut.pos_for_reverse);
+    }
+
+    // Drives slowly up to a point of a standing train until the train's head meets it, and stops.
+    static void DriveUpTo(MainTrain train, System.Func<Vector3> target)
+    {
         Assert.True(Game.RunUntil(() =>
         {
-            float gap = Vector3.Distance(train.pos, cut.pos_for_reverse);
+            float gap = Vector3.Distance(train.pos, target());
             Input.SetAxis("Vertical", train.speed < (gap > 40 ? 15 : 1.5f) ? 1 : -1);
             return gap < 1.5f;
         }, 200f));
@@ -343,14 +349,7 @@ public class FreePlayTests
         }, 100f));
         Game.Press("SwitchTrack");                                      // into the depot
         Assert.Equal(1, PathAnalizer.PA.switch_info[0]);
-        Assert.True(Game.RunUntil(() =>
-        {
-            float gap = Vector3.Distance(train.pos, depot.pos);
-            Input.SetAxis("Vertical", train.speed < (gap > 40 ? 15 : 1.5f) ? 1 : -1);
-            return gap < 1.5f;
-        }, 200f));
-        Input.SetAxis("Vertical", -1);
-        Assert.True(Game.RunUntil(() => train.speed == 0, 10f));
+        DriveUpTo(train, () => depot.pos);
         Game.Press("Couple");
         Assert.Equal(4, train.Real_wagon_count);
 
