@@ -139,6 +139,12 @@ public static class Program
     static void PressUi(string name)
     {
         GameObject go = GameObject.Find(name);
+        Toggle toggle = go != null ? go.GetComponent<Toggle>() : null;
+        if (toggle != null && toggle.enabled && toggle.interactable)
+        {
+            toggle.isOn = !toggle.isOn;   // a tap flips a toggle
+            return;
+        }
         Button b = go != null ? go.GetComponent<Button>() : null;
         if (b == null || !b.enabled) Console.WriteLine("ui: no active button " + name);
         else if (!b.interactable) Console.WriteLine("ui: " + name + " is not interactable");

@@ -538,9 +538,11 @@ public static class Scenes
     public const int RingCargo = Ring + 1200;                      // the ring's cargo station, 60 points
     public static int LadderSwitch(int m) { return Line + 25 + 8 * m; }
 
-    static void BuildLongLine(PathAnalizer pa)
+    // Grows the track's arrays to n points; the new ones join nothing, are in no station and have
+    // catenary. Returns the old count.
+    static int GrowTrack(PathAnalizer pa, int n)
     {
-        int old = pa.points.Length, n = Yard + YardTracks * YardTrackN;
+        int old = pa.points.Length;
         Array.Resize(ref pa.points, n);
         Array.Resize(ref pa.next_point, n);
         Array.Resize(ref pa.prev_point, n);
@@ -549,15 +551,22 @@ public static class Scenes
         Array.Resize(ref pa.station_type, n);
         Array.Resize(ref pa.station_side, n);
         Array.Resize(ref pa.switch_increment, n);
-        pa.electricity = new float[n];
-        for (int i = 0; i < n; i++)
+        Array.Resize(ref pa.electricity, n);
+        for (int i = old; i < n; i++)
         {
-            pa.electricity[i] = 1f;
-            if (i < old) continue;
             pa.next_point[i] = pa.prev_point[i] = pa.semaphore[i] = -1;
             pa.station_type[i] = new[] { 0 };
             pa.station_side[i] = new[] { 0 };
+            pa.electricity[i] = 1f;
         }
+        return old;
+    }
+
+    static void BuildLongLine(PathAnalizer pa)
+    {
+        pa.electricity = new float[pa.points.Length];
+        for (int i = 0; i < pa.electricity.Length; i++) pa.electricity[i] = 1f;
+        GrowTrack(pa, Yard + YardTracks * YardTrackN);
 
         // the line, joined head to head with the loop at the junction
         for (int k = 0; k < LineN; k++)
@@ -859,23 +868,7 @@ public static class Scenes
 
     static void BuildTurntable(PathAnalizer pa)
     {
-        int old = pa.points.Length, n = TurntableSouth + TurntableTrackN;
-        Array.Resize(ref pa.points, n);
-        Array.Resize(ref pa.next_point, n);
-        Array.Resize(ref pa.prev_point, n);
-        Array.Resize(ref pa.semaphore, n);
-        Array.Resize(ref pa.station_border, n);
-        Array.Resize(ref pa.station_type, n);
-        Array.Resize(ref pa.station_side, n);
-        Array.Resize(ref pa.switch_increment, n);
-        Array.Resize(ref pa.electricity, n);
-        for (int i = old; i < n; i++)
-        {
-            pa.next_point[i] = pa.prev_point[i] = pa.semaphore[i] = -1;
-            pa.station_type[i] = new[] { 0 };
-            pa.station_side[i] = new[] { 0 };
-            pa.electricity[i] = 1f;
-        }
+        GrowTrack(pa, TurntableSouth + TurntableTrackN);
         int half = BridgeN / 2;
         for (int k = 0; k < BridgeN; k++) pa.points[Turntable + k] = TurntableCentre + new Vector3(2 * (k - half), 0, 0);
         for (int k = 0; k < TurntableTrackN; k++)
