@@ -55,15 +55,59 @@ public class FreePlay_Menu : MonoBehaviour
         show();
     }
 
-    public void next_task() { prefs.task_value++; show(); }
-    public void previous_task() { prefs.task_value--; show(); }
-    public void next_level() { prefs.level_value++; show(); }
-    public void next_train() { prefs.train_value++; show(); }
-    public void next_train_color() { prefs.train_color_value++; show(); }
-    public void next_difficulty() { prefs.difficulty_value++; show(); }
-    public void next_season() { prefs.season_value++; show(); }
-    public void next_time_of_day() { prefs.time_of_day_value++; show(); }
-    public void next_sediment() { prefs.sediment_value++; show(); }
+    public void next_task()
+    {
+        prefs.task_value++;
+        show();
+    }
+
+    public void previous_task()
+    {
+        prefs.task_value--;
+        show();
+    }
+
+    public void next_level()
+    {
+        prefs.level_value++;
+        show();
+    }
+
+    public void next_train()
+    {
+        prefs.train_value++;
+        show();
+    }
+
+    public void next_train_color()
+    {
+        prefs.train_color_value++;
+        show();
+    }
+
+    public void next_difficulty()
+    {
+        prefs.difficulty_value++;
+        show();
+    }
+
+    public void next_season()
+    {
+        prefs.season_value++;
+        show();
+    }
+
+    public void next_time_of_day()
+    {
+        prefs.time_of_day_value++;
+        show();
+    }
+
+    public void next_sediment()
+    {
+        prefs.sediment_value++;
+        show();
+    }
 
     /// <summary>
     /// A new game of the chosen level with the chosen settings.

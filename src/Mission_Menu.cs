@@ -40,11 +40,35 @@ public class Mission_Menu : MonoBehaviour
         return scenes;
     }
 
-    public void next_mission() { prefs.mission_value++; show(); }
-    public void previous_mission() { prefs.mission_value--; show(); }
-    public void next_time_of_day() { prefs.time_of_day_missions_value++; show(); }
-    public void next_sediment() { prefs.sediment_missions_value++; show(); }
-    public void next_difficulty() { prefs.mission_difficulty_value++; show(); }
+    public void next_mission()
+    {
+        prefs.mission_value++;
+        show();
+    }
+
+    public void previous_mission()
+    {
+        prefs.mission_value--;
+        show();
+    }
+
+    public void next_time_of_day()
+    {
+        prefs.time_of_day_missions_value++;
+        show();
+    }
+
+    public void next_sediment()
+    {
+        prefs.sediment_missions_value++;
+        show();
+    }
+
+    public void next_difficulty()
+    {
+        prefs.mission_difficulty_value++;
+        show();
+    }
 
     public void skip_mission()
     {
@@ -62,9 +86,7 @@ public class Mission_Menu : MonoBehaviour
     {
         show();
         prefs.SaveMissionPrefs();
-        List<string> scenes = mission_scenes();
-        if (prefs.mission_value <= scenes.Count)
-            SceneManager.LoadScene(scenes[prefs.mission_value - 1]);
+        SceneManager.LoadScene(mission_scenes()[prefs.mission_value - 1]);
     }
 
     // Keeps each value in its range (time of day 0-3, 3 a random one; sediment off/on;

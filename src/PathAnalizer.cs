@@ -1837,7 +1837,7 @@ public class PathAnalizer : MonoBehaviour
         Targets t = get_target(targetNum);
         if (t == null || t.wagons_tc == null) return false;
         for (int i = 0; i < t.wagons_tc.Length; i++)
-            if (t.wagons_tc[i] != null && wagon_speed(t.wagons_tc[i]) > 0.1f) return false;
+            if (t.wagons_tc[i] != null && wagon_speed(t.wagons_tc[i]) >= 0.001f) return false;
         return wagons_in_target(t, t.wagons_tc, t.wagons_tc.Length);
     }
 

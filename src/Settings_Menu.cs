@@ -27,15 +27,59 @@ public class Settings_Menu : MonoBehaviour
         show();
     }
 
-    public void next_antialiasing() { prefs.antialiasing_value++; show(); }
-    public void next_shadowquality() { prefs.shadowquality_value++; show(); }
-    public void next_fxvolume() { prefs.fxvolume_value = next_volume(prefs.fxvolume_value); show(); }
-    public void next_musicvolume() { prefs.musicvolume_value = next_volume(prefs.musicvolume_value); show(); }
-    public void next_realistic_mode() { prefs.realistic_mode_value++; show(); }
-    public void next_simple_terrain_shader() { prefs.simple_terrain_shader_value++; show(); }
-    public void next_wagon_color_variation() { prefs.use_different_wagon_color_multiplier_value++; show(); }
-    public void next_postprocess() { prefs.use_postprocess_value++; show(); }
-    public void next_z_depth_quality() { prefs.z_depth_quality_value++; show(); }
+    public void next_antialiasing()
+    {
+        prefs.antialiasing_value++;
+        show();
+    }
+
+    public void next_shadowquality()
+    {
+        prefs.shadowquality_value++;
+        show();
+    }
+
+    public void next_fxvolume()
+    {
+        prefs.fxvolume_value = next_volume(prefs.fxvolume_value);
+        show();
+    }
+
+    public void next_musicvolume()
+    {
+        prefs.musicvolume_value = next_volume(prefs.musicvolume_value);
+        show();
+    }
+
+    public void next_realistic_mode()
+    {
+        prefs.realistic_mode_value++;
+        show();
+    }
+
+    public void next_simple_terrain_shader()
+    {
+        prefs.simple_terrain_shader_value++;
+        show();
+    }
+
+    public void next_wagon_color_variation()
+    {
+        prefs.use_different_wagon_color_multiplier_value++;
+        show();
+    }
+
+    public void next_postprocess()
+    {
+        prefs.use_postprocess_value++;
+        show();
+    }
+
+    public void next_z_depth_quality()
+    {
+        prefs.z_depth_quality_value++;
+        show();
+    }
 
     // A quarter up, and from full back to silence.
     static float next_volume(float volume)

@@ -243,8 +243,8 @@ public class rotation_switch : MonoBehaviour
     /// </summary>
     private void carry_main_train(float turned)
     {
-        MainTrain t = controls.CTRL != null ? controls.CTRL.train : null;
-        if (t != null && check_point_on_switch(t.cur))
+        MainTrain t = controls.CTRL.train;
+        if (check_point_on_switch(t.cur))
         {
             t.pos = centre + Quaternion.Euler(0, turned, 0) * (t.pos - centre);
         }

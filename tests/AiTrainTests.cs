@@ -127,12 +127,9 @@ public class AiTrainTests
         DummyTrain ai = Ai();
         PlayerLoop.Run(6f);
         Assert.True(ai.speed > 20);
-        // a wagon left on the curve ahead, in a block no one holds
+        // one of the level's free wagons left on the curve ahead, in a block no one holds
         Vector3 ahead = PathAnalizer.PA.points[ai.cur + 40];
-        GameObject w = new GameObject("lost_wagon", typeof(Rigidbody), typeof(BoxCollider));
-        w.tag = "wagon";
-        w.transform.position = ahead;
-        w.GetComponent<BoxCollider>().size = new Vector3(3, 8, 3);
+        GameObject.Find("FreeTrain_1_wagon_1").transform.position = ahead;
 
         Assert.True(Game.RunUntil(() => ai.speed == 0, 20f));
         Assert.True(Vector3.Distance(ai.wagon[0].position, ahead) < 30, "stopped at " + ai.wagon[0].position);

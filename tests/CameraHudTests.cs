@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -301,9 +302,13 @@ public class CameraHudTests
         Assert.Equal(new Vector2(3840, 3840), GameObject.Find("Image_BUTTON_FOCUS").GetComponent<RectTransform>().sizeDelta);
         PlayerLoop.Run(2f);
         Assert.Equal(PlayerPrefs.GetFloat("Version").ToString("0.000") + "   50", Assert.Single(GUI.Labels));
+        // the level's overlay woken as in a distribution build: hidden
         Advertisment.AD.For_Distribution = true;
-        Assert.False(new GameObject("FPS", typeof(FPSDisplay)).GetComponent<FPSDisplay>().enabled);
+        FPSDisplay fps = GameObject.Find("FPSDisplay").GetComponent<FPSDisplay>();
+        typeof(FPSDisplay).GetMethod("Awake", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(fps, null);
+        Assert.False(fps.enabled);
         PlayerLoop.Run(1f);
+        Assert.Empty(GUI.Labels);
         Assert.Empty(PlayerLoop.Exceptions);
     }
 

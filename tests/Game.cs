@@ -118,11 +118,4 @@ static class Game
         BoxCollider box = go.GetComponent<BoxCollider>();
         return box != null ? go.transform.TransformPoint(box.center) : go.transform.position;
     }
-
-    public static GameObject Child(GameObject parent, string name, params Type[] components)
-    {
-        var go = new GameObject(name, components);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
 }
