@@ -14,11 +14,11 @@ namespace UnityEngine
     {
         internal readonly List<Component> m_components = new List<Component>();
         internal bool m_activeSelf = true;
-        internal string m_tag = "Untagged";
+        internal string m_tag = "";
         internal SceneData m_scene;
         Transform m_transform;
 
-        public GameObject() : this("New Game Object")
+        public GameObject() : this("GameObject")
         {
         }
 

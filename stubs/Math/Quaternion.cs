@@ -6,9 +6,6 @@ namespace UnityEngine
     [Serializable]
     public struct Quaternion
     {
-        // Unit quaternions whose dot product is this close to 1 are the same rotation.
-        const float DotSlack = 1e-6f;
-
         public float x;
         public float y;
         public float z;
@@ -40,16 +37,16 @@ namespace UnityEngine
         public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
         {
             Vector3 f = fromDirection.normalized, t = toDirection.normalized;
-            float d = Vector3.Dot(f, t);
-            if (d >= 1f - DotSlack) return identity;
-            if (d <= -1f + DotSlack)
+            Vector3 c = Vector3.Cross(f, t);
+            Quaternion q = new Quaternion(c.x, c.y, c.z, 1f + Vector3.Dot(f, t));
+            if (Dot(q, q) < 1e-12f)
             {
+                // Opposite directions: half a turn about an axis square to f.
                 Vector3 axis = Vector3.Cross(Vector3.right, f);
                 if (axis.sqrMagnitude < 1e-6f) axis = Vector3.Cross(Vector3.up, f);
                 return AngleAxis(180f, axis);
             }
-            Vector3 c = Vector3.Cross(f, t);
-            return Normalize(new Quaternion(c.x, c.y, c.z, 1f + d));
+            return Normalize(q);
         }
 
         public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
@@ -102,17 +99,23 @@ namespace UnityEngine
 
         public static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
 
+        // Scaled to unit length; all zeros become identity.
         public static Quaternion Normalize(Quaternion q)
         {
-            float mag = (float)Math.Sqrt(Dot(q, q));
-            if (mag < Mathf.Epsilon) return identity;
-            return new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
+            float sq = Dot(q, q);
+            if (sq == 0f) return identity;
+            float k = 1f / (float)Math.Sqrt(sq);
+            return new Quaternion(q.x * k, q.y * k, q.z * k, q.w * k);
         }
 
+        // Degrees of the turn from a to b: twice the arc between them on the unit sphere (b taken on a's
+        // side, as b and -b are one turn), half of which is the angle whose tangent is |a - b| / |a + b|.
         public static float Angle(Quaternion a, Quaternion b)
         {
-            float dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-            return dot > 1f - DotSlack ? 0f : (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
+            if (Dot(a, b) < 0f) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
+            Quaternion near = new Quaternion(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
+            Quaternion far = new Quaternion(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
+            return (float)Math.Atan2(Math.Sqrt(Dot(near, near)), Math.Sqrt(Dot(far, far))) * 4f * Mathf.Rad2Deg;
         }
 
         public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
@@ -155,7 +158,7 @@ namespace UnityEngine
             return point + t * rotation.w + Vector3.Cross(q, t);
         }
 
-        public static bool operator ==(Quaternion lhs, Quaternion rhs) { return Dot(lhs, rhs) > 1f - DotSlack; }
+        public static bool operator ==(Quaternion lhs, Quaternion rhs) { return lhs.x == rhs.x && lhs.y == rhs.y && lhs.z == rhs.z && lhs.w == rhs.w; }
         public static bool operator !=(Quaternion lhs, Quaternion rhs) { return !(lhs == rhs); }
 
         public override bool Equals(object other) { return other is Quaternion q && x == q.x && y == q.y && z == q.z && w == q.w; }

@@ -6,9 +6,6 @@ namespace UnityEngine
     [Serializable]
     public struct Vector3
     {
-        // Vectors closer than this are equal; shorter ones have no direction.
-        const float Tiny = 1e-5f;
-
         public float x;
         public float y;
         public float z;
@@ -51,11 +48,11 @@ namespace UnityEngine
 
         public static float Magnitude(Vector3 v) { return v.magnitude; }
         public static float SqrMagnitude(Vector3 v) { return v.sqrMagnitude; }
+        // A vector shorter than a micrometre has no direction: it normalizes to zero.
         public static Vector3 Normalize(Vector3 value)
         {
-            float mag = value.magnitude;
-            if (mag > Tiny) return value / mag;
-            return zero;
+            float sq = value.sqrMagnitude;
+            return sq < 1e-12f ? zero : value * (1f / (float)Math.Sqrt(sq));
         }
         public static float Dot(Vector3 lhs, Vector3 rhs) { return lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z; }
         public static Vector3 Cross(Vector3 lhs, Vector3 rhs)
@@ -91,12 +88,10 @@ namespace UnityEngine
             }
             return next;
         }
+        // Degrees between the two directions, from the sine (cross) and cosine (dot) parts; 0 when one is zero.
         public static float Angle(Vector3 from, Vector3 to)
         {
-            float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-            if (denominator < 1e-15f) return 0f;
-            float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
-            return (float)Math.Acos(dot) * Mathf.Rad2Deg;
+            return (float)Math.Atan2(Cross(from, to).magnitude, Dot(from, to)) * Mathf.Rad2Deg;
         }
 
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
@@ -104,7 +99,7 @@ namespace UnityEngine
         public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
         public static Vector3 operator *(float d, Vector3 a) { return new Vector3(a.x * d, a.y * d, a.z * d); }
         public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
-        public static bool operator ==(Vector3 lhs, Vector3 rhs) { return (lhs - rhs).sqrMagnitude < Tiny * Tiny; }
+        public static bool operator ==(Vector3 lhs, Vector3 rhs) { return lhs.x == rhs.x && lhs.y == rhs.y && lhs.z == rhs.z; }
         public static bool operator !=(Vector3 lhs, Vector3 rhs) { return !(lhs == rhs); }
 
         public override bool Equals(object other) { return other is Vector3 v && x == v.x && y == v.y && z == v.z; }

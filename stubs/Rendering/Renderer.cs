@@ -99,7 +99,6 @@ namespace UnityEngine
         {
             if (shared != null && instances.Contains(shared)) return shared;
             Material copy = shared != null ? new Material(shared) : new Material();
-            copy.name = (shared != null ? shared.name : "Default-Material") + " (Instance)";
             instances.Add(copy);
             return copy;
         }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Texture, Texture2D, RenderTexture, Sprite (sizes and settings only; no pixels on a GPU).
+// Stand-in for the Unity engine: Texture, RenderTexture, Sprite (sizes and settings only; no pixels on a GPU).
 using UnityEngine.Experimental.Rendering;
 
 namespace UnityEngine
@@ -7,21 +7,12 @@ namespace UnityEngine
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-
-        // A blank texture (what a missing asset becomes).
-        public Texture() { }
-    }
-
-    public class Texture2D : Texture
-    {
     }
 
     public class RenderTexture : Texture
     {
         public int antiAliasing = 1;
         public GraphicsFormat depthStencilFormat = GraphicsFormat.D24_UNorm_S8_UInt;
-
-        public RenderTexture() { }
 
         public RenderTexture(int width, int height, int depth)
         {

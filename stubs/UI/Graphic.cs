@@ -13,7 +13,7 @@ namespace UnityEngine.UI
         {
             get
             {
-                if (s_DefaultMaterial == null) s_DefaultMaterial = new Material { name = "Default UI Material" };
+                if (s_DefaultMaterial == null) s_DefaultMaterial = new Material();
                 return s_DefaultMaterial;
             }
         }
