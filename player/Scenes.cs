@@ -406,9 +406,10 @@ public static class Scenes
 
     static void BuildLevel(bool freePlay)
     {
-        // resources the level loads: the minimap picture of the level and the depth camera
+        // resources the level loads: the minimap picture of the level (the whole track, x -1960..900,
+        // z -1020..200, with 100 m around) and the depth camera
         GameObject scheme = Go(LevelName + "_scheme", null);
-        Go("map", scheme.transform, typeof(MeshRenderer)).GetComponent<MeshRenderer>().localBounds = new Bounds(new Vector3(400, 0, 90), new Vector3(1100, 1, 420));
+        Go("map", scheme.transform, typeof(MeshRenderer)).GetComponent<MeshRenderer>().localBounds = new Bounds(new Vector3(-530, 0, -410), new Vector3(3060, 1, 1420));
         Resources.Register(LevelName + "_scheme", scheme);
         GameObject depth = Go("DepthCamera", null, typeof(Camera), typeof(DepthCamera));
         depth.GetComponent<Camera>().targetTexture = new RenderTexture(960, 540, 16);
@@ -699,7 +700,8 @@ public static class Scenes
     // The free-play settings (the sorting hill, AI breakdowns) and the sorting yard: track 1 the
     // cargo siding, track 2 the main line past the switch; the hill with its braker before the
     // switch, the post beside it (a click asks for the sort type); the cut on the siding is mixed
-    // (its second wagon of type 1).
+    // (its second wagon of type 1), and a cut of five on the top straight west of station 3 has its
+    // wagons' types alternating (1 0 1 0 1), as a sorting task from the messages asks.
     static void BuildSortingYard()
     {
         controls ctrl = GameObject.Find("Interface Camera").GetComponent<controls>();
@@ -720,6 +722,10 @@ public static class Scenes
         post.GetComponent<BoxCollider>().center = new Vector3(0, 2, 0);
         post.GetComponent<BoxCollider>().size = new Vector3(1, 4, 1);
         GameObject.Find("FreeTrain_1_wagon_2").GetComponent<TrainCollisionMain>().type = 1;
+        FreeTrain mixed = Train("FreeTrain_2", typeof(FreeTrain), Enumerable.Range(1, 5).Select(i => "FreeTrain_2_wagon_" + i).ToArray(), false).GetComponent<FreeTrain>();
+        mixed.train_id = 11003;
+        mixed.start_cur = Top(240);
+        for (int i = 0; i < 5; i++) mixed.transform.GetChild(i).GetComponent<TrainCollisionMain>().type = (byte)(1 - i % 2);
     }
 
     // The other train a free-play game can start with, standing where the electric train stands: a

@@ -141,14 +141,18 @@ public class FreePlayTests
     [Fact]
     public void A_click_on_an_AI_train_asks_it_to_stop_or_to_back_off()
     {
-        Game.Load(Scenes.Mission);
-        DummyTrain ai = GameObject.Find("D_ai_1").GetComponent<DummyTrain>();
-        GameObject coach = GameObject.Find("D_ai_1_coach_1");
+        // a cargo train on the far ring, on the whole level's map as it opens
+        Game.FreePlay("train");
+        DummyTrain ai = GameObject.Find("D_cargo(Clone)_2").GetComponent<DummyTrain>();
+        GameObject coach = ai.wagon[1].gameObject;
         Assert.True(Game.RunUntil(() => ai.speed > 5, 60f));
+        Assert.InRange(ai.cur, Scenes.Ring, Scenes.Ring + Scenes.RingN - 1);
         GameObject dialog = GameObject.Find("Canvas").transform.Find("Panel_Dialog").gameObject;
 
         // stop
         Game.Press("Map");
+        Vector3 onMap = GameObject.Find("Camera_minimap").GetComponent<Camera>().WorldToViewportPoint(coach.transform.position);
+        Assert.True(onMap.x > 0 && onMap.x < 1 && onMap.y > 0 && onMap.y < 1);
         Game.Click(coach, GameObject.Find("Camera_minimap").GetComponent<Camera>());
         Assert.Equal(LocalDictionary.dictionary["ask_bot"], GameObject.Find("Text_Message").GetComponent<Text>().text);
         Game.PressUi("Button_1");
@@ -197,17 +201,30 @@ public class FreePlayTests
     }
 
     [Fact]
-    public void A_sorting_task_is_refused_when_no_free_train_is_mixed_enough()
+    public void A_sorting_task_from_the_messages_takes_the_mixed_cut_and_is_refused_without_it()
     {
         controls ctrl = StartFreePlay();
         Assert.True(ctrl.level_with_sorting_hill);
+        GameObject mixed = GameObject.Find("FreeTrain_2");
         Random.InitState(2);
         Game.Click(GameObject.Find("Image_MESSAGES"));
+
+        // with the mixed cut away, no free train is mixed enough
+        mixed.SetActive(false);
         Game.PressUi("Button_Action");
         Assert.Equal(LocalDictionary.dictionary["target_sort"], GameObject.Find("Text_btn3_v2").GetComponent<Text>().text);
         Game.PressUi("Button_3_v2");
         Assert.True(Game.RunUntil(() => Screen() == LocalDictionary.dictionary["task_is_not_generated"], 10f));
         Assert.Equal(-100, ctrl.targets[1].type);
+
+        // with it back, its five wagons are to be fetched and sorted on the yard
+        mixed.SetActive(true);
+        Game.PressUi("Button_Action");
+        Game.PressUi("Button_3_v2");
+        Assert.True(Game.RunUntil(() => Screen() == LocalDictionary.dictionary["task_is_generated"], 10f));
+        Assert.Equal(new[] { 2, 10 }, new[] { ctrl.targets[1].type, ctrl.targets[2].type });
+        Assert.Equal("FreeTrain_2", ctrl.targets[1].targetString);
+        Assert.Equal(new byte[] { 1, 0, 1, 0, 1 }, ctrl.targets[2].wagons_tc.Select(w => w.type));
         Assert.Empty(PlayerLoop.Exceptions);
     }
 
