@@ -11,14 +11,14 @@ public class CrashCollidersManager : MonoBehaviour
     private void OnDestroy()
     {
         // Clears the static reference so a reloaded scene can register a new instance.
-        if (CCM != null) CCM = null;
+        if (CCM == this) CCM = null;
     }
 
     void Awake()
     {
         if (CCM != null)
         {
-            Destroy(CCM);
+            Destroy(this);
         }
         else
         {

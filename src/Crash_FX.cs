@@ -23,7 +23,7 @@ public class Crash_FX : MonoBehaviour
 
     private void OnDestroy()
     {
-        if (FX != null) FX = null;
+        if (FX == this) FX = null;
     }
 
 

@@ -26,8 +26,8 @@ public class DepthCamera : MonoBehaviour
 		this.camera.allowMSAA = this.mainCamera.allowMSAA;
 		// The texture is released before its format and size change, then created again. Changing
 		// these while it exists has no effect until it is recreated.
-		this.camera.targetTexture.depthStencilFormat = UnityEngine.Experimental.Rendering.GraphicsFormat.D16_UNorm;
 		this.camera.targetTexture.Release();
+		this.camera.targetTexture.depthStencilFormat = UnityEngine.Experimental.Rendering.GraphicsFormat.D16_UNorm;
 		this.camera.targetTexture.height = this.mainCamera.pixelHeight / 2;
 		this.camera.targetTexture.width = this.mainCamera.pixelWidth / 2;
 		this.camera.targetTexture.antiAliasing = Mathf.Max(1, QualitySettings.antiAliasing);

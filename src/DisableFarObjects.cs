@@ -148,41 +148,35 @@ public class DisableFarObjects : MonoBehaviour
                                 
                                 if (materialShadowRed == null)
                                 {
-                                    materialShadowRed = terrain[k].GetComponent<Renderer>().materials[1];
-                                    materialShadowGreen = terrain[k].GetComponent<Renderer>().materials[1];
-                                    materialShadowBlue = terrain[k].GetComponent<Renderer>().materials[1];
+                                    materialShadowRed = new Material(terrain[k].GetComponent<Renderer>().materials[1]);
+                                    materialShadowGreen = new Material(terrain[k].GetComponent<Renderer>().materials[1]);
+                                    materialShadowBlue = new Material(terrain[k].GetComponent<Renderer>().materials[1]);
 
-                                    materialDepthRed = terrain[k].GetComponent<Renderer>().materials[2];
-                                    materialDepthGreen = terrain[k].GetComponent<Renderer>().materials[2];
-                                    materialDepthBlue = terrain[k].GetComponent<Renderer>().materials[2];
+                                    materialDepthRed = new Material(terrain[k].GetComponent<Renderer>().materials[2]);
+                                    materialDepthGreen = new Material(terrain[k].GetComponent<Renderer>().materials[2]);
+                                    materialDepthBlue = new Material(terrain[k].GetComponent<Renderer>().materials[2]);
 
                                 }
 
                                 if (z == 0)
                                 {
-                                    renderer.sharedMaterials[0] = materialRed;
+                                    renderer.sharedMaterials = new Material[] { materialRed, materialShadowRed, materialDepthRed };
                                     renderer.sharedMaterials[0].EnableKeyword("_COLOR_RED");
-                                    renderer.sharedMaterials[1] = materialShadowRed;
                                     renderer.sharedMaterials[1].EnableKeyword("_COLOR_RED");
-                                    renderer.sharedMaterials[2] = materialDepthRed;
                                     renderer.sharedMaterials[2].EnableKeyword("_COLOR_RED");
                                 }
                                 if (z == 1)
                                 {
-                                    renderer.sharedMaterials[0] = materialGreen;
+                                    renderer.sharedMaterials = new Material[] { materialGreen, materialShadowGreen, materialDepthGreen };
                                     renderer.sharedMaterials[0].EnableKeyword("_COLOR_GREEN");
-                                    renderer.sharedMaterials[1] = materialShadowGreen;
                                     renderer.sharedMaterials[1].EnableKeyword("_COLOR_GREEN");
-                                    renderer.sharedMaterials[2] = materialDepthGreen;
                                     renderer.sharedMaterials[2].EnableKeyword("_COLOR_GREEN");
                                 }
                                 if (z == 2)
                                 {
-                                    renderer.sharedMaterials[0] = materialBlue;
+                                    renderer.sharedMaterials = new Material[] { materialBlue, materialShadowBlue, materialDepthBlue };
                                     renderer.sharedMaterials[0].EnableKeyword("_COLOR_BLUE");
-                                    renderer.sharedMaterials[1] = materialShadowBlue;
                                     renderer.sharedMaterials[1].EnableKeyword("_COLOR_BLUE");
-                                    renderer.sharedMaterials[2] = materialDepthBlue;
                                     renderer.sharedMaterials[2].EnableKeyword("_COLOR_BLUE");
                                 }
                             }

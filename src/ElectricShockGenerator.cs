@@ -21,7 +21,7 @@ public class ElectricShockGenerator : MonoBehaviour
 
     void OnDestroy()
     {
-        if (instance != null)
+        if (instance == this)
         {
             instance = null;
         }
@@ -38,9 +38,10 @@ public class ElectricShockGenerator : MonoBehaviour
         {
             instance = this;
         }
-        else if (instance == this)
+        else if (instance != this)
         {
             Destroy(gameObject);
+            return;
         }
 
         ElectricShocks = new GameObject[quantity];
@@ -79,8 +80,8 @@ public class ElectricShockGenerator : MonoBehaviour
         }
         for (int i = 0; i < quantity; i++)
         {
-            // The offset here is 0 to 29, needing larger groups than Start.
-            rnd_step = UnityEngine.Random.Range(0, 30);
+            // The offset is 0 to 9, as in Start.
+            rnd_step = UnityEngine.Random.Range(0, 10);
             ElectricShocks[i].transform.position = points[switch_point_number[i * step + rnd_step]];
             if(Advertisment.AD != null && Advertisment.AD.Is_Chinese){
                 int next_pnt = PathAnalizer.PA.get_next_point(switch_point_number[i * step + rnd_step]);

@@ -256,6 +256,14 @@ public class AiTrainTests
         SceneManager.LoadScene(Scenes.FreePlay);
         PlayerLoop.Frame(0.02f);
         UnityEngine.Random.InitState(3);
+        // a second crash pool and a second crash-zone manager leave the first ones in service
+        Crash_FX pool = Crash_FX.FX;
+        CrashCollidersManager zones = CrashCollidersManager.CCM;
+        UnityEngine.Object.Instantiate(GameObject.Find("Crash_FX"));
+        GameObject.Find("Interface Camera").AddComponent<CrashCollidersManager>();
+        PlayerLoop.Frame(0.02f);
+        Assert.Same(pool, Crash_FX.FX);
+        Assert.Same(zones, CrashCollidersManager.CCM);
         GameObject loco = GameObject.Find("train_loco");
         Derail(loco);
         PlayerLoop.Run(1f);

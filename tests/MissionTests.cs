@@ -191,6 +191,22 @@ public class MissionTests
     }
 
     [Fact]
+    public void Restart_puts_five_hazards_back_on_the_switches()
+    {
+        Game.Fresh();
+        Scenes.RegisterAll();
+        SceneManager.LoadScene(Scenes.Mission);
+        GameObject.Find("ElectricShockGenerator").GetComponent<ElectricShockGenerator>().quantity = 5;
+        PlayerLoop.Frame(0.02f);
+        UnityEngine.Random.InitState(1);
+        Game.Press("Restart");
+        GameObject.Find("Button_1").GetComponent<Button>().onClick.Invoke();
+        PlayerLoop.Run(1f);
+        Assert.Null(GameObject.Find("Panel_Dialog"));
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
     public void The_menu_button_leaves_the_level_after_its_question()
     {
         Game.Load(Scenes.Mission);
