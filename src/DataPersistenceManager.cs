@@ -152,8 +152,8 @@ public class DataPersistenceManager : MonoBehaviour
             string fullPath = Path.Combine(path, file);
 
             // FileMode.Create truncates an existing file, so an overwrite replaces the whole save.
-            FileStream fs = new FileStream(fullPath, FileMode.Create);
-            StreamWriter writer = new StreamWriter(fs);
+            using FileStream fs = new FileStream(fullPath, FileMode.Create);
+            using StreamWriter writer = new StreamWriter(fs);
             writer.Write(dataToStore);
             writer.Dispose();
             fs.Close();

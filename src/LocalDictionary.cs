@@ -37,9 +37,9 @@ public static class LocalDictionary
             }
             else
                 strs = ta.text;
-            // Entries are split on carriage returns and each line must be key=value; a repeated
-            // key makes Add throw.
-            foreach (string line in strs.Split('\r'))
+            // Entries are split on line breaks, blank lines skipped, and each line must be
+            // key=value; a repeated key makes Add throw.
+            foreach (string line in strs.Split(new char[] { '\r', '\n' }, System.StringSplitOptions.RemoveEmptyEntries))
             {
                 string[] split = line.Split('=');
                 dictionary.Add(split[0].Trim(), split[1].Trim());

@@ -11,6 +11,7 @@ public class LocalizeText : MonoBehaviour
 
     private Text text;
     public string key;
+    private float lineSpacing;
 
 
 
@@ -21,14 +22,16 @@ public class LocalizeText : MonoBehaviour
         {
             // Turns the literal two-character \n into a real line break.
             text.text = LocalDictionary.dictionary[key].Replace("\\n", "\n");
-            // Spacing is multiplied, so each further call widens it again by 5%.
+            // Japanese and Korean get 5% more than the Text's own spacing, other languages its own.
+            text.lineSpacing = lineSpacing;
             if(LocalDictionary.CurrentLanguage == "Japanese" || LocalDictionary.CurrentLanguage == "Korean")
-                text.lineSpacing *= 1.05f;
+                text.lineSpacing = lineSpacing * 1.05f;
         }
     }
     public void Start()
     {
         text = GetComponent<Text>();
+        if (text != null) lineSpacing = text.lineSpacing;
         UpdateLocale();
     }
 }
