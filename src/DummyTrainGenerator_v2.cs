@@ -149,6 +149,9 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
 			}
 		}
 
+        // The slot table below keeps the step the sizing above checked; born ranges only change
+        // where the trains of its slots are placed.
+        int sized_step = step;
         bool useBornRange = false;
         if (bornRangeString != "")
         {
@@ -187,7 +190,7 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
 				if (electric) {
 					// Electric trains need a free electrified slot; this loop has no lap limit, so
 					// the sizing loop must guarantee one.
-					while(ttk[id] != -1 || pathanalizer.electricity[id * step] < 0.5f){
+					while(ttk[id] != -1 || pathanalizer.electricity[id * sized_step] < 0.5f){
 						id++;
 						if (id > quantity - 1) {
 							id = 0;
@@ -197,7 +200,7 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
 				} else {
 					int cnt_0 = 0;
 					if (!can_0) {
-						while(ttk[id] != -1 || pathanalizer.electricity[id * step] > 0.5f){
+						while(ttk[id] != -1 || pathanalizer.electricity[id * sized_step] > 0.5f){
 							cnt_0++;
 							if (cnt_0 > quantity) {
 								can_0 = true;
@@ -254,8 +257,13 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
         // Block data must be refreshed before points_block is read below.
         if (useBornRange) pathanalizer.updateBlockPoints();
 		int id_counter = 0;
-		// Two entries per slot: the block at the spawn point and the block behind it.
+		// Two entries per slot: the block at the spawn point and the block behind it; -1, which
+		// no block has, while the slot has no train.
 		int[] blocksUsed = new int[quantity * 2];
+		for (int i = 0; i < blocksUsed.Length; i++)
+		{
+			blocksUsed[i] = -1;
+		}
 		// Far-away start point so the first train passes the 400 distance check at once.
 		Vector3 lastPoint = new Vector3(0, 100000, 0);
 

@@ -398,4 +398,39 @@ public class AiTrainTests
         Assert.Contains("Train " + broken.train_id + " has broken down [show]", MessageRows());
         Assert.Empty(PlayerLoop.Exceptions);
     }
+
+    // The free-play level loaded straight, every AI train made, with a change to its generator and
+    // path before they wake; false if the load does not end.
+    static bool FreePlayWith(Action<DummyTrainGenerator_v2, PathAnalizer> change)
+    {
+        Game.Fresh();
+        PlayerPrefs.SetInt("Mission_Difficulty", 2);
+        SceneManager.Register(Scenes.FreePlay, () =>
+        {
+            Scenes.BuildFreePlayLevel();
+            change(GameObject.Find("DummyTrainGenerator_v2").GetComponent<DummyTrainGenerator_v2>(), GameObject.Find("path").GetComponent<PathAnalizer>());
+        });
+        return System.Threading.Tasks.Task.Run(() => SceneManager.LoadScene(Scenes.FreePlay)).Wait(20000);
+    }
+
+    [Fact]
+    public void A_born_range_train_after_a_black_listed_one_is_placed_at_its_own_point()
+    {
+        Assert.True(FreePlayWith((gen, pa) =>
+        {
+            gen.bornRangeString = (Scenes.Line + 50) + ":" + (Scenes.Line + 70) + ":";
+            gen.ids_black_list = new[] { 1 };
+        }));
+        Assert.Equal(Scenes.Line + 56, Generated().First().start_cur);     // the second of three slots 6 points apart
+    }
+
+    [Fact]
+    public void With_born_ranges_electric_ai_trains_get_slots_though_points_near_the_path_start_are_not_electrified()
+    {
+        Assert.True(FreePlayWith((gen, pa) =>
+        {
+            for (int p = 450; p < 1114; p++) if (p < 700 || p >= 1000) pa.electricity[p] = 0f;
+        }));
+        Assert.Equal(3, Generated().Length);
+    }
 }
