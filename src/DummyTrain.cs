@@ -282,7 +282,7 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
         }
         bool simple_terrain_shader = controls.CTRL.simple_terrain_shader_value;
         bool use_different_wagon_color_multiplier = controls.CTRL.use_different_wagon_color_multiplier_value;
-        bool is_left_emiss_tex = Random.value > -0.5f;
+        bool is_left_emiss_tex = Random.value > 0.5f;
         float rnd_value = Random.Range(0.7f, 1);
         Color different_color = Random.ColorHSV(0f, 1f, 0f, 0.05f, rnd_value - 0.05f, rnd_value + 0.2f, 0.9f, 1);
         string previous_wagon = "";
@@ -1271,7 +1271,7 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
         float prob = Random.value;
         if (prob > 0.5f)
         {
-            StopCoroutine(horn_greetings());
+            StopCoroutine("horn_greetings");
             if (prob > 0.9f)
             {
                 audiomanager.Play_Positional_Sound(tifon, wagon_pos[0], audiomanager.max_dummy_sound_distance, 0.35f);
@@ -2606,6 +2606,7 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
     {
 
         repair_train_running = true;
+        repair_train_state = 0;
         yield return null;
 
         FreeTrain freetrain_temp = null;
@@ -4346,7 +4347,7 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
                 // shows its wagon models again.
                 if (!near_main_status_last)
                 {
-                    StartCoroutine(horn_greetings());
+                    StartCoroutine("horn_greetings");
                     for (int i = 0; i < Real_wagon_count; i++)
                     {
                         wagon_parent[i].SetActive(true);

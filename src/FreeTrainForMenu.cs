@@ -59,7 +59,7 @@ public class FreeTrainForMenu : MonoBehaviour
     public void set_texture(int version_num)
     {
         texture_version = version_num;
-        Renderer[] R = gameObject.GetComponentsInChildren<Renderer>();
+        Renderer[] R = gameObject.GetComponentsInChildren<Renderer>(true);
         Texture tex;
         MaterialPropertyBlock matPropBlock = new MaterialPropertyBlock();
         string name;
@@ -360,7 +360,7 @@ public class FreeTrainForMenu : MonoBehaviour
             // Fills the history ring backwards from the start point so the rear axles have points
             // to look up. The newest point is at the highest index, which matches
             // points_passed_cur.
-            for (int i = points_passed.Length - 1; i > 0; i--)
+            for (int i = points_passed.Length - 1; i >= 0; i--)
             {
                 points_passed[i] = pathanalizer.get_prev_point(temp2, increment);
                 points_passed_increment[i] = increment;

@@ -276,4 +276,20 @@ public class MenuTests
         Assert.Equal(0f, GameObject.Find("menu_coach_2").transform.position.z, 3);
         Assert.Empty(PlayerLoop.Exceptions);
     }
+
+    [Fact]
+    public void The_menu_train_textures_a_car_that_starts_inactive()
+    {
+        Game.Fresh();
+        Resources.Register("textures/trains/parent", new Texture());     // the art of the cars' bodies
+        Scenes.RegisterAll();
+        SceneManager.LoadScene(Scenes.Menu);
+        GameObject coach = GameObject.Find("menu_coach_2");
+        coach.SetActive(false);                 // as a prefab's car that the train's Start enables
+        PlayerLoop.Frame(0.02f);
+        Assert.True(coach.activeSelf);
+        MaterialPropertyBlock block = new MaterialPropertyBlock();
+        coach.GetComponentInChildren<Renderer>().GetPropertyBlock(block);
+        Assert.NotNull(block.GetTexture("_MainTex"));
+    }
 }

@@ -16,5 +16,6 @@ namespace UnityEngine
         public Color GetColor(string name) { return Get<Color>(Shader.PropertyToID(name)); }
 
         public void SetTexture(string name, Texture value) { values[Shader.PropertyToID(name)] = value; }
+        public Texture GetTexture(string name) { return Get<Texture>(Shader.PropertyToID(name)); }
     }
 }
