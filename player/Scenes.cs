@@ -379,7 +379,7 @@ public static class Scenes
         pa.switch_increment[SwitchPoint] = pa.switch_increment[DepotSwitch] = 1;
 
         // stations: 1, 2 and 3 passenger (platform on the right going +1), 4 cargo, 5 a short
-        // cargo track at the head of the siding (random tasks draw from all stations but the last)
+        // cargo track at the head of the siding (random tasks draw from all stations)
         int[][] st = { new[] { Bottom(100), Bottom(260) }, new[] { Bottom(400), Bottom(560) }, new[] { Top(560), Top(400) }, new[] { LoopN + 25, LoopN + 75 }, new[] { LoopN + 2, LoopN + 12 } };
         pa.stations = st;
         for (int s = 0; s < st.Length; s++)

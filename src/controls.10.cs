@@ -299,7 +299,9 @@ public partial class controls : MonoBehaviour, IDataPersistence
                                 if (Physics.Raycast(ray, out hit,500, ~mask))
                                 {
                                     click_train_long();
-                                    touchtime = 0;
+                                    // NaN fails both time tests until the next press resets it,
+                                    // so the press fires once and its release is no short click.
+                                    touchtime = float.NaN;
                                 }
                             }
                             // Horizontal drag is scaled by 4 and vertical by 200. The scales
@@ -320,7 +322,9 @@ public partial class controls : MonoBehaviour, IDataPersistence
                                 if (Physics.Raycast(ray, out hit, 800, ~mask))
                                 {
                                     click_train_long();
-                                    touchtime = 0;
+                                    // NaN fails both time tests until the next press resets it,
+                                    // so the press fires once and its release is no short click.
+                                    touchtime = float.NaN;
                                 }
                             }
                             camMinimap.move(touchpointlast - touchpoint);//высчитываем изменение позиции курсора и осуществляем движение камеры карты по поезду

@@ -95,7 +95,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                     }
 
 
-                    int stationnum = UnityEngine.Random.Range(0, pathanalizer.stations.Length - 1);
+                    int stationnum = UnityEngine.Random.Range(0, pathanalizer.stations.Length);
                     int pathnum = UnityEngine.Random.Range(0, pathanalizer.stations[stationnum].Length / 2 - 1);
 
                     // An odd path number is lowered to the even one below it, so 3 becomes 2 and 2
@@ -459,7 +459,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
 
 
-                    trainnum = UnityEngine.Random.Range(0, trains.Length - 1);
+                    trainnum = UnityEngine.Random.Range(0, trains.Length);
 
                     if (trains[trainnum].name.Contains("FreeTrain"))
                     {
@@ -753,14 +753,23 @@ public partial class controls : MonoBehaviour, IDataPersistence
             pathend = 100;
 
             bool task_not_generated = true;
+            int count_trains = 0;
 
             while (task_not_generated == true)
             {
+                count_trains++;
+                // The random pick gives up after 199 trains, so the coroutine cannot spin forever
+                // when no free train fits, and clears the running flag so a later request can start.
+                if (count_trains > 199)
+                {
+                    freetrain_temp = null;
+                    ScreenMessages.SM.AddScreenMessage(LocalDictionary.dictionary["task_is_not_generated"], 1, 5, true);
+                    pathanalizer.displaytarget_by_num_queue(-1, 0, 1);
+                    generate_random_task_running = false;
+                    yield break;
+                }
 
-
-
-
-                trainnum = UnityEngine.Random.Range(0, trains.Length - 1);
+                trainnum = UnityEngine.Random.Range(0, trains.Length);
 
 
                 if (trains[trainnum].name.Contains("FreeTrain") || preselected_freetrain)
@@ -857,7 +866,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
 
 
-                        stationnum = UnityEngine.Random.Range(0, pathanalizer.stations.Length - 1);
+                        stationnum = UnityEngine.Random.Range(0, pathanalizer.stations.Length);
 
                         pathnum = UnityEngine.Random.Range(0, pathanalizer.stations[stationnum].Length / 2 - 1);
 
@@ -1190,10 +1199,10 @@ public partial class controls : MonoBehaviour, IDataPersistence
                     }
                     
 
-                    // Activation is refused when the train, plus a 2-unit margin, does not fit
-                    // path 0 of the target station. targets store the station 1-based, hence the -
-                    // 1.
-                    if(this.train.length+2.0f>pathanalizer.calculate_station_legth(targets[currentTarget].station - 1,0))
+                    // Activation is refused when the train, less its allowed lengthExceeding, plus
+                    // a 2-unit margin, does not fit path 0 of the target station. targets store the
+                    // station 1-based, hence the - 1.
+                    if(this.train.length-Mathf.Max(0f,this.train.lengthExceeding)+2.0f>pathanalizer.calculate_station_legth(targets[currentTarget].station - 1,0))
                     {
                         ScreenMessages.SM.AddScreenMessage(LocalDictionary.dictionary["message_too_long"], 1, 5, true);
                         return;

@@ -608,18 +608,18 @@ public partial class controls : MonoBehaviour, IDataPersistence
                         }
                         else
                         {
-                            // targets[i] is read before the length test, so this scan relies on a
-                            // type 1 entry existing further on.
+                            // The length test comes first, so the scan stops at the end of the
+                            // list when no type 1 entry follows.
                             i += 2;
                             for (; ; )
                             {
-                                if (targets[i].type == 1)
-                                    break;
                                 if (i >= targets.Length)
+                                    break;
+                                if (targets[i].type == 1)
                                     break;
                                 i++;
                             }
-                            if (targets[i].completeTime < -99)
+                            if (i < targets.Length && targets[i].completeTime < -99)
                             {
                                 save_target = i;
                                 break;
@@ -672,14 +672,15 @@ public partial class controls : MonoBehaviour, IDataPersistence
                                 i += 2;
                                 for (; ; )
                                 {
-                                    if (targets[i].type == 1)
-                                        break;
                                     if (i >= targets.Length)
+                                        break;
+                                    if (targets[i].type == 1)
                                         break;
                                     i++;
                                 }
 
-                                save_target = i;
+                                if (i < targets.Length)
+                                    save_target = i;
                                 break;
                             }
                         }

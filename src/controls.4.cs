@@ -831,7 +831,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
             // the arrow to it, so clearing is detected only by running the check again.
             if (Snowdrifts.SD.GetSnowdriftIsClear(i) == false)
             {
-                if (currentTarget > 0 && targets[currentTarget].type == TargetType.clear_snow_by_train)
+                if (currentTarget >= 0 && targets[currentTarget].type == TargetType.clear_snow_by_train)
                 {
                     pathanalizer.target_pos_for_signal_arrow = Snowdrifts.SD.GetSnowdriftPosition(i);
                 }

@@ -73,6 +73,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 			if (!type_set_interface.gameObject.activeSelf)
 			{
 				type_set_interface.gameObject.SetActive(true);
+				sort_type_image.gameObject.SetActive(true);
 			}
 		}
 	}

@@ -296,7 +296,7 @@ public partial class controls : MonoBehaviour , IDataPersistence
     /// Clears the static reference so nothing keeps using a destroyed controller.
     /// </summary>
     private void OnDestroy()    {
-        if (CTRL != null)
+        if (CTRL == this)
         {
             CTRL = null;
         }

@@ -378,4 +378,17 @@ public class CameraHudTests
         Assert.False(far.activeSelf);
         Assert.Empty(PlayerLoop.Exceptions);
     }
+
+    [Fact]
+    public void The_sort_type_selector_shown_again_after_a_hide_shows_its_image_and_hides_again()
+    {
+        StartFreePlay();
+        GameObject selector = controls.CTRL.type_set_interface.gameObject;
+        GameObject image = selector.transform.Find("Image_TYPE_SWITCH").gameObject;
+        controls.CTRL.set_sort_type_controller_opacity(0f);
+        controls.CTRL.set_sort_type_controller_opacity(1f);
+        Assert.True(image.activeInHierarchy);
+        controls.CTRL.set_sort_type_controller_opacity(0f);
+        Assert.False(selector.activeSelf);
+    }
 }

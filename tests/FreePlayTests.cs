@@ -49,10 +49,10 @@ public class FreePlayTests
     }
 
     // Free play with a freight task picked from the messages (seeded), the messages closed again.
-    static controls StartFreightTask()
+    static controls StartFreightTask(int seed = 3)
     {
         controls ctrl = StartFreePlay();
-        Random.InitState(1);
+        Random.InitState(seed);
         Game.Click(GameObject.Find("Image_MESSAGES"));
         Game.PressUi("Button_Action");
         Game.PressUi("Button_2_v2");
@@ -81,7 +81,7 @@ public class FreePlayTests
     public void A_random_passenger_task_from_the_messages_is_done_by_boarding_at_its_station()
     {
         controls ctrl = StartFreePlay();
-        Random.InitState(3);
+        Random.InitState(4);
         Game.Click(GameObject.Find("Image_MESSAGES"));
         Game.PressUi("Button_Action");
         Assert.Equal(LocalDictionary.dictionary["target_type_question"], GameObject.Find("Text_Message_v2").GetComponent<Text>().text);
@@ -136,6 +136,14 @@ public class FreePlayTests
         Assert.True(ctrl.targets[2].completeTime > 0);
         Assert.Equal("00200", GameObject.Find("Text_SCORES").GetComponent<Text>().text);
         Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void A_random_freight_task_can_go_to_the_last_station()
+    {
+        controls ctrl = StartFreightTask(7);
+        Assert.Equal(LocalDictionary.dictionary["task_is_generated"], Screen());
+        Assert.Equal(PathAnalizer.PA.stations.Length, ctrl.targets[2].station);
     }
 
     [Fact]
@@ -374,6 +382,66 @@ public class FreePlayTests
         Input.SetAxis("Vertical", 1);
         Assert.True(Game.RunUntil(() => train.engine_force_ext > 0, 2f));
         Assert.True(GameObject.Find("M_loco_2_loco/smoke").GetComponent<ParticleSystem>().isPlaying);
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    // Holds the mouse still on a wagon in the main view for the given time, and lets go.
+    static void HoldOn(string wagon, float seconds)
+    {
+        GameObject go = GameObject.Find(wagon);
+        Input.SetMousePosition(GameObject.Find("Main Camera").GetComponent<Camera>().WorldToScreenPoint(go.transform.TransformPoint(go.GetComponent<BoxCollider>().center)));
+        Input.SetMouseButton(0, true);
+        PlayerLoop.Run(seconds);
+        Input.SetMouseButton(0, false);
+        PlayerLoop.Frame(0.02f);
+    }
+
+    [Fact]
+    public void A_long_press_on_the_post_let_go_soon_after_is_no_short_click()
+    {
+        controls ctrl = StartFreePlay();
+        Assert.True(Game.RunUntil(() => { Input.SetAxis("Vertical", ctrl.train.speed < 10 ? 1 : 0); return ctrl.train.cur >= 250; }, 60f));
+        Input.SetAxis("Vertical", -1);
+        Assert.True(Game.RunUntil(() => ctrl.train.speed == 0, 10f));
+        Input.SetAxis("Vertical", 0);
+        PlayerLoop.Run(3f);                       // the camera settles
+        GameObject dialog = GameObject.Find("Canvas").transform.Find("Panel_Dialog").gameObject;
+        HoldOn("post", 0.6f);
+        Assert.False(dialog.activeSelf);
+        HoldOn("post", 0.02f);      // a short click asks for the sort type
+        Assert.True(dialog.activeSelf);
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void A_long_press_on_a_cut_whose_freight_task_is_done_shows_no_task()
+    {
+        controls ctrl = StartFreightTask();
+        ctrl.targets[1].completeTime = ctrl.targets[2].completeTime = 1f;   // fetched and delivered
+        ctrl.targets[1].station = 1;
+        Game.Press("SwitchTrack");
+        DriveUpTo(ctrl.train, GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>());
+        HoldOn("FreeTrain_1_wagon_2", 0.6f);
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void A_freight_task_with_no_free_train_at_hand_is_refused_and_can_be_asked_for_again()
+    {
+        controls ctrl = StartFreePlay();
+        GameObject cut = GameObject.Find("FreeTrain_1");
+        cut.SetActive(false);
+        GameObject.Find("FreeTrain_2").SetActive(false);
+        Game.Click(GameObject.Find("Image_MESSAGES"));
+        Game.PressUi("Button_Action");
+        Game.PressUi("Button_2_v2");
+        Assert.True(Game.RunUntil(() => Screen() == LocalDictionary.dictionary["task_is_not_generated"], 10f));
+
+        cut.SetActive(true);
+        Game.PressUi("Button_Action");
+        Game.PressUi("Button_2_v2");
+        Assert.True(Game.RunUntil(() => Screen() == LocalDictionary.dictionary["task_is_generated"], 10f));
+        Assert.Equal("FreeTrain_1", ctrl.targets[1].targetString);
         Assert.Empty(PlayerLoop.Exceptions);
     }
 }
