@@ -313,7 +313,8 @@ public partial class controls : MonoBehaviour, IDataPersistence
                             if (minimap_follow_train_status)
                                 minimap_follow_train();
                             touchpoint = camera.WorldToViewportPoint(hit.point);//переводим координаты касания с координат мира в координаты экрана
-                            touchtime += Time.deltaTime;
+                            // Unscaled, as the map pauses the game.
+                            touchtime += Time.unscaledDeltaTime;
                             //если разница между первоначальным касанием экрана и касанием в текущий момент мениьше значения и прошло 0.5с - ищем какая кнопка активна
                             if ((touchpoint - touchpointstart).sqrMagnitude < 0.00001f && touchtime > 0.5f)
                             {

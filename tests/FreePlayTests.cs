@@ -385,11 +385,11 @@ public class FreePlayTests
         Assert.Empty(PlayerLoop.Exceptions);
     }
 
-    // Holds the mouse still on a wagon in the main view for the given time, and lets go.
-    static void HoldOn(string wagon, float seconds)
+    // Holds the mouse still on a wagon in the main view (or the named camera's) for the given time, and lets go.
+    static void HoldOn(string wagon, float seconds, string camera = "Main Camera")
     {
         GameObject go = GameObject.Find(wagon);
-        Input.SetMousePosition(GameObject.Find("Main Camera").GetComponent<Camera>().WorldToScreenPoint(go.transform.TransformPoint(go.GetComponent<BoxCollider>().center)));
+        Input.SetMousePosition(GameObject.Find(camera).GetComponent<Camera>().WorldToScreenPoint(go.transform.TransformPoint(go.GetComponent<BoxCollider>().center)));
         Input.SetMouseButton(0, true);
         PlayerLoop.Run(seconds);
         Input.SetMouseButton(0, false);
@@ -410,6 +410,18 @@ public class FreePlayTests
         Assert.False(dialog.activeSelf);
         HoldOn("post", 0.02f);      // a short click asks for the sort type
         Assert.True(dialog.activeSelf);
+        Assert.Empty(PlayerLoop.Exceptions);
+    }
+
+    [Fact]
+    public void A_long_press_on_a_free_wagon_on_the_paused_map_offers_a_task_for_it()
+    {
+        StartFreePlay();
+        Game.Press("Map");
+        HoldOn("FreeTrain_1_wagon_2", 0.6f, "Camera_minimap");
+        GameObject offer = GameObject.Find("Button_Minimap");
+        Assert.NotNull(offer);
+        Assert.Equal(LocalDictionary.dictionary["random_task_btn"], offer.GetComponentInChildren<Text>().text);
         Assert.Empty(PlayerLoop.Exceptions);
     }
 
