@@ -132,7 +132,7 @@ public class ElectricShock : MonoBehaviour
             rend.sharedMaterial.SetTextureOffset("_MainTex", offset);
             rend.sharedMaterial.SetTextureScale("_MainTex", size);
             // Turns the sprite to face the camera.
-            spritetransform.forward = ((Transform)camera.transform).forward;
+            spritetransform.forward = camera.transform.forward;
         }
     }
 }
