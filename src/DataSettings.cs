@@ -47,7 +47,7 @@ public class DataSettings : MonoBehaviour
             float wagon_multiplier = (float)wagon_count_to_set / 60;
 
 
-            points_passed_count = (int)Mathf.Round((float)wagon_multiplier * 240);
+            points_passed_count = (int)Mathf.Round(wagon_multiplier * 240);
             steps_to_refresh_objects = (int)(wagon_multiplier * 30);
             // The distances are squared values, so the root is scaled before squaring. Doubling
             // the multiplier makes the value four times larger, which doubles the real distance.
