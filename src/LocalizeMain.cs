@@ -43,13 +43,13 @@ public class LocalizeMain : MonoBehaviour {
         }
         // Every component is refreshed even when the language is unchanged, so calling this
         // reapplies text and images.
-        var cur = FindObjectsOfType<LocalizeText>();
-        foreach (var curText in cur)
+        var localizeTexts = FindObjectsOfType<LocalizeText>();
+        foreach (var curText in localizeTexts)
         {
             curText.UpdateLocale();
         }
-        var curImage = FindObjectsOfType<LocalizeImage>();
-        foreach (var curIm in curImage)
+        var localizeImages = FindObjectsOfType<LocalizeImage>();
+        foreach (var curIm in localizeImages)
         {
             curIm.UpdateLocale();
         }
