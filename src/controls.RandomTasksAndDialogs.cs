@@ -43,11 +43,11 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
             yield return null;
 
-            for (int tcs = 0; tcs < number_of_tasks; tcs++)
+            for (int task_num = 0; task_num < number_of_tasks; task_num++)
             {
 
                 bool task_not_generated = true;
-                int target_num = tcs + 1;
+                int target_num = task_num + 1;
 
                 // When only one task is regenerated, it replaces the target that is not active. If
                 // target 1 is current, slot 2 is rewritten and target 1's station is avoided.
@@ -67,18 +67,18 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
 
 
-                int count_1;
+                int attempts;
 
-                count_1 = 0;
+                attempts = 0;
                 while (task_not_generated == true)
                 {
-                    count_1++;
+                    attempts++;
 
                      
                     // The search gives up after 199 attempts so the coroutine cannot spin forever
                     // on a map with no suitable platform. The running flag is cleared before
                     // leaving so that a later request can start.
-                    if (count_1 > 199)
+                    if (attempts > 199)
                     {
 
                         if (messagesPanel.activeSelf == true)
@@ -152,18 +152,18 @@ public partial class controls : MonoBehaviour, IDataPersistence
                                     if ((pathanalizer.station_type[localsp][0] == 1) || (pathanalizer.station_type[localsp][0] == 2))
                                     {
 
-                                        float param_1 = this.train.length;
+                                        float effective_length = this.train.length;
 
                                         if (this.train.lengthExceeding > 0f)
                                         {
-                                            param_1 = param_1- this.train.lengthExceeding;
+                                            effective_length = effective_length- this.train.lengthExceeding;
                                         }
 
 
                                         // The platform must exceed the effective train length by
                                         // more than 2 units. For example, a 40 m train with 5 m of
                                         // lengthExceeding needs a platform longer than 37 m.
-                                        if (pathanalizer.calculate_station_legth(stationnum, pathnum) > (param_1 + 2.0f))
+                                        if (pathanalizer.calculate_station_legth(stationnum, pathnum) > (effective_length + 2.0f))
                                         {
                                             targets[target_num] = new Targets(0, stationnum + 1, -1, 0, 100, null, "none", -100, -100, -100, 0);
                                             
@@ -319,7 +319,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
     private int calculate_num_of_type_changes()
     {
-        int count_1 = 0;
+        int type_changes = 0;
 
         byte type_cur = freetrain_temp.wagon_tc[0].type;
 
@@ -335,7 +335,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                
 
                 type_cur = freetrain_temp.wagon_tc[i].type;
-                count_1++;
+                type_changes++;
 
             }
 
@@ -347,7 +347,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
         }
 
-        return count_1;
+        return type_changes;
     }
 
 
@@ -405,7 +405,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
 
 
-                int num_of_type_changes_1 = calculate_num_of_type_changes();
+                int num_of_type_changes = calculate_num_of_type_changes();
 
 
 
@@ -414,7 +414,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
                 // A preselected train that is already in one type block has nothing to sort. It is
                 // refused unless the level also checks sort type.
-                if (num_of_type_changes_1 == 0)
+                if (num_of_type_changes == 0)
                 {
                     if (level_with_sort_type_control == false)
                     {
@@ -445,12 +445,12 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
 
 
-                int count1, porog_1;
+                int attempts, porog;
 
-                count1 = 0;
+                attempts = 0;
                 // Random free trains must first have more than 3 type changes. After 50 tries the
                 // bar drops to more than 1, and after 100 tries the search gives up.
-                porog_1 = 3;
+                porog = 3;
 
 
                 bool freetrain_not_selected = true;
@@ -477,11 +477,11 @@ public partial class controls : MonoBehaviour, IDataPersistence
                         }
 
 
-                        int num_of_type_changes_1 = calculate_num_of_type_changes();
+                        int num_of_type_changes = calculate_num_of_type_changes();
 
 
 
-                        if (num_of_type_changes_1 > porog_1)
+                        if (num_of_type_changes > porog)
                         {
                            
 
@@ -498,15 +498,15 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
 
 
-                    count1++;
-                    if (count1 > 50)
+                    attempts++;
+                    if (attempts > 50)
                     {
-                        porog_1 = 1;
+                        porog = 1;
 
 
 
 
-                        if (count1 > 100)
+                        if (attempts > 100)
                         {
                             ScreenMessages.SM.AddScreenMessage(LocalDictionary.dictionary["task_is_not_generated"], 1, 5, true);
                             generate_random_sorting_task_running = false;
