@@ -780,7 +780,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
                 // The cabin light state is saved before the switch and put back after the lights
                 // are set again in night mode.
-                bool temp = train.insidelight_status;
+                bool insidelight_status_before = train.insidelight_status;
                 if (train.switch_train_inside_train(clicked_wagon.index, check_train_name))
                 {
                     train = clicked_wagon.mtcur;
@@ -805,7 +805,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                             train.TurnOnLights();
                         else
                             train.TurnOffLights();
-                        train.insidelight_status = temp;
+                        train.insidelight_status = insidelight_status_before;
                     }
 
                     if (train.all_power_status)
@@ -975,7 +975,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
     /// </summary>
     public bool recovery_in_progress()
     {
-        bool flag = false;
+        bool in_progress = false;
         if (last_clicked_wagon_for_repair != null)
         {
             if (last_clicked_wagon_for_repair.ftcur != null)
@@ -983,7 +983,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                 if (last_clicked_wagon_for_repair.ftcur.enabled)
                 {
                     if (last_clicked_wagon_for_repair.ftcur.repair_train_running)
-                        flag = true;
+                        in_progress = true;
                 }
             }
             if (last_clicked_wagon_for_repair.dt != null)
@@ -991,11 +991,11 @@ public partial class controls : MonoBehaviour, IDataPersistence
                 if (last_clicked_wagon_for_repair.dt.enabled)
                 {
                     if (last_clicked_wagon_for_repair.dt.repair_train_running)
-                        flag = true;
+                        in_progress = true;
                 }
             }
         }
-        return flag;
+        return in_progress;
     }
     void disconnect()
     {
