@@ -85,7 +85,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
         // A station target's path reservation is released whenever coupling changes, and it is
         // taken again when the station watcher restarts.
-        if (currentTarget >= 0 && targets[currentTarget].type == 1)
+        if (currentTarget >= 0 && targets[currentTarget].type == TargetType.station)
         {
             pathanalizer.dereserve_station_path(targets[currentTarget].station, targets[currentTarget].path, train.train_id);
             target_path_reserved = false;
@@ -100,7 +100,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
             if (currentTarget >= 0)
             {
-                if (targets[currentTarget].type == 2 || targets[currentTarget].type == 1)
+                if (targets[currentTarget].type == TargetType.spot_to_target || targets[currentTarget].type == TargetType.station)
                 {
                     int c = targets[currentTarget].wagons_tc.Length;
                     for (int i = 0; i < c; i++)
@@ -130,7 +130,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
             // completeTime below -99 marks an objective not yet done (-100 is the reset value used
             // further down), so this delivery scores once. The train must also be connected and
             // the wagons already on the station.
-            if (train.connect_status == true && currentTarget >= 0 && targets[currentTarget].type == 1 && targets[currentTarget].completeTime < -99 && pathanalizer.check_wagons_is_on_station(currentTarget)) 
+            if (train.connect_status == true && currentTarget >= 0 && targets[currentTarget].type == TargetType.station && targets[currentTarget].completeTime < -99 && pathanalizer.check_wagons_is_on_station(currentTarget)) 
             {
                 score_add += score_free_train_transportation;
                 targets[currentTarget].completeTime = timer;
@@ -244,10 +244,10 @@ public partial class controls : MonoBehaviour, IDataPersistence
                                 currentTarget = i - 1;
                             }
                         }
-                        else if (targets[i].gameobject.name == train.wagon_tc[train.index_for_target].ft.name && targets[i].type == 2 && targets[i].station == 1)
+                        else if (targets[i].gameobject.name == train.wagon_tc[train.index_for_target].ft.name && targets[i].type == TargetType.spot_to_target && targets[i].station == 1)
                         {
                             i++;
-                            while (targets[i].type != 1)
+                            while (targets[i].type != TargetType.station)
                             {
                                 i++;
                                 if (i >= targets.Length)
