@@ -1009,7 +1009,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                 for (int i = 0; i < freetrain_temp.Real_wagon_count; i++)
                 {
                     if (!target_string.Contains(freetrain_temp.wagon_tc[i].ft.name)) {
-                        target_string = target_string + " " + freetrain_temp.wagon_tc[i].ft.name; ;
+                        target_string = target_string + " " + freetrain_temp.wagon_tc[i].ft.name;
                     }
 
                 }
