@@ -7,7 +7,7 @@ using UnityEngine;
 public class TrainCollisionFree : MonoBehaviour
 {
     Rigidbody rb;
-    FreeTrain dt;
+    FreeTrain ft;
     MainTrain mt;
     int index;
     /// <summary>
@@ -27,7 +27,7 @@ public class TrainCollisionFree : MonoBehaviour
     {
 
         rb = GetComponent<Rigidbody>();
-        dt = GetComponentInParent<FreeTrain>();
+        ft = GetComponentInParent<FreeTrain>();
         // The sibling index is the wagon index in the FreeTrain arrays.
         index = transform.GetSiblingIndex();
 
@@ -51,15 +51,15 @@ public class TrainCollisionFree : MonoBehaviour
 
         // An enabled FreeTrain takes the hit itself; otherwise it goes to the main train wagon.
         // Unlike TrainCollision, a weak hit has no further effect here.
-        if (dt.enabled)
+        if (ft.enabled)
 
         {
 
 
-            if (dt.wagon_collided[index] == false)
+            if (ft.wagon_collided[index] == false)
             {
                 imp = col.impulse.magnitude;
-                wagon_dir = dt.wagon_dir[index];
+                wagon_dir = ft.wagon_dir[index];
 
 
 
@@ -75,8 +75,8 @@ public class TrainCollisionFree : MonoBehaviour
                 {
 
                     rb.useGravity = true;
-                    dt.wagon_collided[index] = true;
-                    dt.train_collided = true;
+                    ft.wagon_collided[index] = true;
+                    ft.train_collided = true;
                 }
 
                 
@@ -145,14 +145,14 @@ public class TrainCollisionFree : MonoBehaviour
     void OnCollisionStay(Collision col)
     {
 
-        if (dt.enabled)
+        if (ft.enabled)
         {
 
 
-            if (dt.wagon_collided[index] == false)
+            if (ft.wagon_collided[index] == false)
             {
                 imp = col.impulse.magnitude;
-                wagon_dir = dt.wagon_dir[index];
+                wagon_dir = ft.wagon_dir[index];
 
                 angle = 90 - Mathf.Abs((Vector3.Angle(col.contacts[0].normal, wagon_dir)) - 90);
 
@@ -164,8 +164,8 @@ public class TrainCollisionFree : MonoBehaviour
                 {
 
                     rb.useGravity = true;
-                    dt.wagon_collided[index] = true;
-                    dt.train_collided = true;
+                    ft.wagon_collided[index] = true;
+                    ft.train_collided = true;
                 }
                 
 
