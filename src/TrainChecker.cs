@@ -643,32 +643,32 @@ public class TrainChecker : MonoBehaviour,IDataPersistence
                                     if (ids_dict.ContainsKey(next_block_occupator_id))
                                     {
 
-                                        int id_of_other_train = ids_dict[next_block_occupator_id];
+                                        int other_train_index = ids_dict[next_block_occupator_id];
 
                                         // A hidden train's claim is released. The checks below can
                                         // release it again.
-                                        if (dt[id_of_other_train].train_hidden)
+                                        if (dt[other_train_index].train_hidden)
                                         {
                                             pathanalizer.deoccupy(dt[cur_train].next_block_point);
                                             pathanalizer.dereserve_full(dt[cur_train].next_block_point);
                                         }
 
-                                        if (!dt[id_of_other_train].enabled)
+                                        if (!dt[other_train_index].enabled)
                                         {
                                             // A disabled train with collision_type 0 releases at
                                             // once. With type 1 the claim is released only when
                                             // the train's ftcur is not in the block.
-                                            if (dt[id_of_other_train].wagon_tc[0].collision_type == 0)
+                                            if (dt[other_train_index].wagon_tc[0].collision_type == 0)
                                             {
 
                                                 pathanalizer.deoccupy(dt[cur_train].next_block_point);
                                                 pathanalizer.dereserve_full(dt[cur_train].next_block_point);
                                             }
-                                            if (dt[id_of_other_train].wagon_tc[0].collision_type == 1)
+                                            if (dt[other_train_index].wagon_tc[0].collision_type == 1)
                                             {
                                                 int block_number = pathanalizer.points_block[dt[cur_train].next_block_point];
 
-                                                if (!dt[id_of_other_train].wagon_tc[0].ftcur.CheckTrainIsInBlock(block_number))
+                                                if (!dt[other_train_index].wagon_tc[0].ftcur.CheckTrainIsInBlock(block_number))
                                                 {
 
 
@@ -683,7 +683,7 @@ public class TrainChecker : MonoBehaviour,IDataPersistence
 
                                         // A holder far from the point, or not inside its block,
                                         // has a stale claim, which is released.
-                                        if ((dt[id_of_other_train].wagon[0].position - pathanalizer.points[dt[cur_train].next_block_point]).sqrMagnitude > far_distance)
+                                        if ((dt[other_train_index].wagon[0].position - pathanalizer.points[dt[cur_train].next_block_point]).sqrMagnitude > far_distance)
                                         {
                                             pathanalizer.deoccupy(dt[cur_train].next_block_point);
                                             pathanalizer.dereserve_full(dt[cur_train].next_block_point);
@@ -694,7 +694,7 @@ public class TrainChecker : MonoBehaviour,IDataPersistence
 
                                             int block_number = pathanalizer.points_block[dt[cur_train].next_block_point];
 
-                                            if (!dt[id_of_other_train].CheckTrainIsInBlock(block_number))
+                                            if (!dt[other_train_index].CheckTrainIsInBlock(block_number))
                                             {
                                                 pathanalizer.deoccupy(dt[cur_train].next_block_point);
                                                 pathanalizer.dereserve_full(dt[cur_train].next_block_point);
