@@ -134,44 +134,44 @@ public class FreeTrainForMenu : MonoBehaviour
                 // first child is "parent", the root is one level lower.
                 if (R[i].transform.name.Contains("dver")) //специально для дверей
                 {
-                    bool flag = false;
+                    bool door_named = false;
                     name = R[i].transform.parent.parent.parent.GetChild(0).name;
                     if (name == "parent")
                     {
                         name = R[i].transform.parent.parent.GetChild(0).name;
                     }
                     
-                    // Checks run in priority order, and the flag stops a later, shorter match from
+                    // Checks run in priority order, and door_named stops a later, shorter match from
                     // overwriting an earlier one. A "red" name would also contain "r200" and "r2".
                     if (name.Contains("red"))
                     {
                         name = "r200_dveri_red";
-                        flag = true;
+                        door_named = true;
                     }
-                    if (name.Contains("r200") && !flag)
+                    if (name.Contains("r200") && !door_named)
                     {
                         name = "r200_dveri";
-                        flag = true;
+                        door_named = true;
                     }
-                    if (name.Contains("d1") && !flag)
+                    if (name.Contains("d1") && !door_named)
                     {
                         name = "d1_golovnoi";
-                        flag = true;
+                        door_named = true;
                     }
-                    if (name.Contains("r2") && !flag)
+                    if (name.Contains("r2") && !door_named)
                     {
                         name = "r2_doors";
-                        flag = true;
+                        door_named = true;
                     }
-                    if (name.Contains("sr3") && !flag)
+                    if (name.Contains("sr3") && !door_named)
                     {
                         name = "sr3_dveri";
-                        flag = true;
+                        door_named = true;
                     }
-					if (name.Contains("dr1") && !flag)
+					if (name.Contains("dr1") && !door_named)
                     {
                         name = "dr1_pricepnoi";
-                        flag = true;
+                        door_named = true;
                     }
 
 				}
@@ -356,15 +356,15 @@ public class FreeTrainForMenu : MonoBehaviour
         if (Real_wagon_count > 0)
         {
             pos = points[cur];
-            int temp2 = cur;
+            int passed_point = cur;
             // Fills the history ring backwards from the start point so the rear axles have points
             // to look up. The newest point is at the highest index, which matches
             // points_passed_cur.
             for (int i = points_passed.Length - 1; i >= 0; i--)
             {
-                points_passed[i] = pathanalizer.get_prev_point(temp2, increment);
+                points_passed[i] = pathanalizer.get_prev_point(passed_point, increment);
                 points_passed_increment[i] = increment;
-                temp2 = points_passed[i];
+                passed_point = points_passed[i];
             }
             // calc_speed is 0 here, so this returns pos (the start point) and does not move the
             // head.

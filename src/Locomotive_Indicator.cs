@@ -13,7 +13,7 @@ public class Locomotive_Indicator : MonoBehaviour
     public void Set_Locomotive_to_Display()
     {
         // Remembers the start so the search stops after one full loop if no wagon qualifies.
-        int temp = wagon_cur;
+        int start_wagon = wagon_cur;
         wagon_cur--;
         if (wagon_cur < 0)
         {
@@ -26,7 +26,7 @@ public class Locomotive_Indicator : MonoBehaviour
             {
                 wagon_cur = ctrl.train.Real_wagon_count - 1;
             }
-            if (temp == wagon_cur)
+            if (start_wagon == wagon_cur)
                 break;
         }
     }
