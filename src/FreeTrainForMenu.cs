@@ -309,10 +309,9 @@ public class FreeTrainForMenu : MonoBehaviour
 
         Real_wagon_count = transform.childCount;
 
-        int num = Real_wagon_count;
-        first_axis_distance = new float[num];
-        second_axis_distance = new float[num];
-        wagon_tc = new TrainCollisionMain[num];
+        first_axis_distance = new float[Real_wagon_count];
+        second_axis_distance = new float[Real_wagon_count];
+        wagon_tc = new TrainCollisionMain[Real_wagon_count];
 
         for (int i = 0; i < Real_wagon_count; i++)
         {
