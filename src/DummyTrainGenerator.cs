@@ -137,7 +137,7 @@ public class DummyTrainGenerator : MonoBehaviour
                     /// пассажирские
                     if (Random.Range(0f, 100f) < service_trains[0].quantity)
                     {
-                        newobj = (GameObject)Instantiate(service_trains[0].obj, new Vector3(0, 0, 0), Quaternion.identity);
+                        newobj = Instantiate(service_trains[0].obj, new Vector3(0, 0, 0), Quaternion.identity);
                         newobj.GetComponent<DummyTrain>().sourceName = service_trains[0].obj.name;
                         // service_trains[0].quantity acts as a percent chance that drops by one
                         // per service train spawned, so later picks grow rarer.
@@ -148,7 +148,7 @@ public class DummyTrainGenerator : MonoBehaviour
                 }
                 if (need_generate_regular_train)
                 {
-                    newobj = (GameObject)Instantiate(objs[ttk[i]], new Vector3(0, 0, 0), Quaternion.identity);
+                    newobj = Instantiate(objs[ttk[i]], new Vector3(0, 0, 0), Quaternion.identity);
                     /// задаем полям дочернего класса базового класса значения
                     newobj.GetComponent<DummyTrain>().sourceName = objs[ttk[i]].name;
                 }
@@ -170,7 +170,7 @@ public class DummyTrainGenerator : MonoBehaviour
          {
             foreach (var item in DataPersistenceManager.DPM.GetData().DummyTrains)
             {
-                newobj = (GameObject)Instantiate(Resources.Load("prefab/" + item.Value.sourceName) as GameObject, new Vector3(0, 0, 0), Quaternion.identity);
+                newobj = Instantiate(Resources.Load("prefab/" + item.Value.sourceName) as GameObject, new Vector3(0, 0, 0), Quaternion.identity);
                 newobj.GetComponent<DummyTrain>().start_cur = item.Value.start_cur;
                 newobj.GetComponent<DummyTrain>().train_id = item.Value.train_id;
                 newobj.GetComponent<DummyTrain>().seed = item.Value.seed;
