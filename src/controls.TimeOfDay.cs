@@ -164,10 +164,10 @@ public partial class controls : MonoBehaviour, IDataPersistence
             if (MaterialChangedByTimeofDay[i].paramToChangeType == 0)
             {
                 Opac = MaterialChangedByTimeofDay[i].Opacity * lightMult;
-                float TargetOpacity = MaterialChangedByTimeofDay[i].material.GetFloat(_Opacity);
-                float newOpacity = Mathf.Lerp(TargetOpacity, Opac, animTime);
+                float currentOpacity = MaterialChangedByTimeofDay[i].material.GetFloat(_Opacity);
+                float newOpacity = Mathf.Lerp(currentOpacity, Opac, animTime);
                 MaterialChangedByTimeofDay[i].material.SetFloat(_Opacity, newOpacity);
-                if (Mathf.Abs(Opac - TargetOpacity) > 0.05f)
+                if (Mathf.Abs(Opac - currentOpacity) > 0.05f)
                 {
                     updated = true;
                 }
@@ -188,12 +188,12 @@ public partial class controls : MonoBehaviour, IDataPersistence
             else
             {
                 Emis = MaterialChangedByTimeofDay[i].Emission * lightMult;
-                Color TargetEmission = MaterialChangedByTimeofDay[i].material.GetColor(_Emission);
-                Color newEmission = Color.Lerp(TargetEmission, Emis, animTime);
+                Color currentEmission = MaterialChangedByTimeofDay[i].material.GetColor(_Emission);
+                Color newEmission = Color.Lerp(currentEmission, Emis, animTime);
                 MaterialChangedByTimeofDay[i].material.SetColor(_Emission, newEmission);
                 // Only the red channel is compared to decide whether the emission is still
                 // changing.
-                if (Mathf.Abs(Emis.r - TargetEmission.r) > 0.05f)
+                if (Mathf.Abs(Emis.r - currentEmission.r) > 0.05f)
                 {
                     updated = true;
                 }
