@@ -477,7 +477,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         {
             targets[currentTarget].completeTime = timer;
             currentTarget++;//следующая цель
-            bool targetComplete = false;
+            bool targetDisplayed = false;
             // After a connect target (type 1) in free hunt, the highlight is shown only if the
             // train is coupled. Otherwise it is always re-checked.
             if (targets[currentTarget].type == 1)//цель сцепить состав
@@ -488,7 +488,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                     {
                         set_target_to_freetrain();
                         pathanalizer.displaytarget_by_num_queue(2, currentTarget, 1f);//показать цель состав
-                        targetComplete = true;
+                        targetDisplayed = true;
                     }
                 }
             }
@@ -526,7 +526,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                     cameracontrol.set_camera_point(4);
                 }
 
-                targetComplete = true;
+                targetDisplayed = true;
             }
 
             // A stop target is handled by Check_Target_Pereodicaly_Simple. Here it is only started
@@ -535,14 +535,14 @@ public partial class controls : MonoBehaviour, IDataPersistence
             {
                 StartCoroutine(Check_Target_Pereodicaly_Simple());
                 pathanalizer.displaytarget_by_num_queue(1, currentTarget, 1f);
-                targetComplete = true;
+                targetDisplayed = true;
             }
             audiomanager.Play_UI_Sound(audiomanager.objective_complete, 1f);
-            // targetComplete means the target's display was already set above, so the generic
+            // targetDisplayed means the target's display was already set above, so the generic
             // display is skipped.
             if (!free_hunt_mode)
             {
-                if (!targetComplete)
+                if (!targetDisplayed)
                 {
                     pathanalizer.displaytarget_by_num_queue(targets[currentTarget].type, currentTarget, 1f);//обновить цель
                 }
