@@ -56,9 +56,7 @@ public partial class controls : MonoBehaviour, IDataPersistence {
 				// example, an aspect of 1.6 scales it by about 0.9.
 				if (maincamera.aspect < 1.78f) {
 
-					RectTransform rt1 = signalrect;
-
-					rt1.localScale = rt1.localScale * (maincamera.aspect / 1.78f);
+					signalrect.localScale = signalrect.localScale * (maincamera.aspect / 1.78f);
 
 				}
 
