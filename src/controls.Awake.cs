@@ -712,12 +712,12 @@ public partial class controls : MonoBehaviour, IDataPersistence {
 						
 						}else{
 						
-						GameObject masObj = Instantiate(Resources.Load("DepthCamera") as GameObject);
+						GameObject depthCamera = Instantiate(Resources.Load("DepthCamera") as GameObject);
 						
-						masObj.transform.parent = maincamera.transform;
+						depthCamera.transform.parent = maincamera.transform;
 						
-						masObj.transform.localPosition = Vector3.zero;
-						masObj.transform.localRotation = Quaternion.identity;
+						depthCamera.transform.localPosition = Vector3.zero;
+						depthCamera.transform.localRotation = Quaternion.identity;
 						
 								
 
