@@ -663,12 +663,12 @@ public partial class controls : MonoBehaviour, IDataPersistence
                 int wagonnumsecond = 0;
                 int k = 0;
                 // If no earlier coupling target exists, index 0 is used.
-                int traincount = 0; //это номер предыдущего отцепочного таргета
+                int coupling_target = 0; //это номер предыдущего отцепочного таргета
                 for (int ll = index - 1; ll >= 0; ll--)
                 {
                     if (targets[ll].type == 2) //ищем предыдущий таргет отцепки              
                     {
-                        traincount = ll;
+                        coupling_target = ll;
                         break;
                     }                    
                 }
@@ -677,12 +677,12 @@ public partial class controls : MonoBehaviour, IDataPersistence
                 if (split_string.Length == 1)
                 {
                     wagonnumfirst = 0;
-                    wagonnumsecond = targets[traincount].wagons_tc.Length - 1;
+                    wagonnumsecond = targets[coupling_target].wagons_tc.Length - 1;
                 }
                 if (split_string.Length == 2) //устаревший код на данный момент он и не может быть использован
                 {
-                    wagonnumfirst = targets[traincount].wagons_tc.Length - int.Parse(split_string[1]);
-                    wagonnumsecond = targets[traincount].wagons_tc.Length - 1;
+                    wagonnumfirst = targets[coupling_target].wagons_tc.Length - int.Parse(split_string[1]);
+                    wagonnumsecond = targets[coupling_target].wagons_tc.Length - 1;
                 }
                 if (split_string.Length == 3)
                 {
@@ -694,7 +694,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                 k = 0;
                 for (int l = wagonnumfirst; l <= wagonnumsecond; l++)
                 {
-                    targets[index].wagons_tc[k] = targets[traincount].wagons_tc[l];
+                    targets[index].wagons_tc[k] = targets[coupling_target].wagons_tc[l];
                     k++;
                 }
                 if (free_hunt_mode) //если режим свободной охоты, то нам надо изменить строку чтобы при удержании кнопки показалась бы полная отцепка
@@ -716,7 +716,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                     k = 0;
                     for (int l = 0; l <= wagonnumsecond; l++)
                     {
-                        targets[index].wagons_tc_full[k] = targets[traincount].wagons_tc[l];
+                        targets[index].wagons_tc_full[k] = targets[coupling_target].wagons_tc[l];
                         k++;
                     }
                 }
