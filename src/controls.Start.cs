@@ -726,22 +726,22 @@ public partial class controls : MonoBehaviour, IDataPersistence
             if (targets[index].targetString.Contains("From"))  //значит есть такой блок и нам надо взять вагоны, начиная с переданного номера
             {
                 string[] split_string = targets[index].targetString.Split('|');
-                int traintoredex = int.Parse(split_string[1]);
+                int from_target = int.Parse(split_string[1]);
                 if (targets[index - 1].type != 2)  //если предыдущее действие не нацеплять то просто ставим вагоны
                 {
-                    targets[index].wagons_tc = new TrainCollisionMain[targets[traintoredex].wagons_tc.Length];
-                    Array.Copy(targets[traintoredex].wagons_tc, targets[index].wagons_tc,
-                        targets[traintoredex].wagons_tc.Length);
+                    targets[index].wagons_tc = new TrainCollisionMain[targets[from_target].wagons_tc.Length];
+                    Array.Copy(targets[from_target].wagons_tc, targets[index].wagons_tc,
+                        targets[from_target].wagons_tc.Length);
 
                 }
                 else //иначе создаем массив из предыдущего и вагонов. Поэтому важно добавлять таргеты именно таким образом
                 {
-                    targets[index].wagons_tc = new TrainCollisionMain[targets[traintoredex].wagons_tc.Length + targets[index - 1].wagons_tc.Length];
+                    targets[index].wagons_tc = new TrainCollisionMain[targets[from_target].wagons_tc.Length + targets[index - 1].wagons_tc.Length];
                     Array.Copy(targets[index - 1].wagons_tc, targets[index].wagons_tc,
                         targets[index - 1].wagons_tc.Length);
                     for (int j = targets[index - 1].wagons_tc.Length; j < targets[index].wagons_tc.Length; j++)
                     {
-                        targets[index].wagons_tc[j] = targets[traintoredex].wagons_tc[j - targets[index - 1].wagons_tc.Length];
+                        targets[index].wagons_tc[j] = targets[from_target].wagons_tc[j - targets[index - 1].wagons_tc.Length];
                     }
                 }
                 targets[index].wagons_tc_full = targets[index].wagons_tc;
