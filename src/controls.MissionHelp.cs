@@ -4,26 +4,7 @@ using UnityEngine.SceneManagement;
 using System;
 using System.Collections;
 using System.Collections.Generic;
- 
- 
- 
- 
- 
 using System.Linq;
- 
- 
- 
- 
- 
- 
- 
- 
- 
- 
- 
- 
- 
- 
 
 
 public partial class controls : MonoBehaviour, IDataPersistence
@@ -240,10 +221,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 		yield return check_period;
 		// The greeting appears only on the first play. The flag is cleared at once so a restart
 		// skips it.
-		if
-		(
-			first_play
-		)
+		if (first_play)
 		{
 			first_play = false;
 			yield return new WaitForSeconds(1);
@@ -467,10 +445,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
 	private IEnumerator mission_4_help()
 	{
-		if
-		(
-			first_play
-		)
+		if (first_play)
 		{
 			first_play = false;
 			// Speed is cut only on the first play so repeated runs do not stack the reduction.
@@ -568,10 +543,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
 	private IEnumerator mission_6_help()
 	{
-		if
-		(
-			first_play
-		)
+		if (first_play)
 		{
 			first_play = false;
 			// As in mission 4: difficulty 0 removes 8 and difficulty 1 removes 4, and only on the
