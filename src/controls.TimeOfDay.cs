@@ -223,7 +223,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         if ((object)sediment == null)
         {
             yield return null;
-            bool _isWinter = season == 2 ? true : false;
+            bool _isWinter = season == 2;
             sediment = gameObject.AddComponent<Sediment>();
             sediment.isWinter = _isWinter;
             yield return null;
