@@ -56,9 +56,7 @@ public partial class controls : MonoBehaviour, IDataPersistence {
 				// example, an aspect of 1.6 scales it by about 0.9.
 				if (maincamera.aspect < 1.78f) {
 
-					RectTransform rt1 = signalrect;
-
-					rt1.localScale = rt1.localScale * (maincamera.aspect / 1.78f);
+					signalrect.localScale = signalrect.localScale * (maincamera.aspect / 1.78f);
 
 				}
 
@@ -714,12 +712,12 @@ public partial class controls : MonoBehaviour, IDataPersistence {
 						
 						}else{
 						
-						GameObject masObj = Instantiate(Resources.Load("DepthCamera") as GameObject);
+						GameObject depthCamera = Instantiate(Resources.Load("DepthCamera") as GameObject);
 						
-						masObj.transform.parent = maincamera.transform;
+						depthCamera.transform.parent = maincamera.transform;
 						
-						masObj.transform.localPosition = Vector3.zero;
-						masObj.transform.localRotation = Quaternion.identity;
+						depthCamera.transform.localPosition = Vector3.zero;
+						depthCamera.transform.localRotation = Quaternion.identity;
 						
 								
 
