@@ -58,11 +58,11 @@ public class DummyTrainGenerator : MonoBehaviour
 
         /// генерируем массив тренов
 
-        int[] ttk = new int[quantity];
+        int[] slot_train = new int[quantity];
         // -1 marks a free slot; every slot is filled below because the quantitys sum to quantity.
         for (int i = 0; i < quantity; i++)
         {
-            ttk[i] = -1;
+            slot_train[i] = -1;
         }
         for (int i = 0; i < quantitys.Length; i++)
         {
@@ -71,16 +71,16 @@ public class DummyTrainGenerator : MonoBehaviour
                 // The int overload of Random.Range excludes the upper bound, so the last slot is
                 // only reached by the probe below.
                 int id = Random.Range(0, quantity - 1);
-                if (ttk[id] == -1)
+                if (slot_train[id] == -1)
                 {
-                    ttk[id] = i;
+                    slot_train[id] = i;
                 }
                 else
                 {
                     // Linear probe with wrap-around to the next free slot; it always ends because
                     // free slots remain.
                     int pos = id;
-                    while (ttk[pos] != -1)
+                    while (slot_train[pos] != -1)
                     {
                         pos++;
                         if (pos > quantity - 1)
@@ -88,7 +88,7 @@ public class DummyTrainGenerator : MonoBehaviour
                             pos = 0;
                         }
                     }
-                    ttk[pos] = i;
+                    slot_train[pos] = i;
                 }
             }
         }
@@ -148,9 +148,9 @@ public class DummyTrainGenerator : MonoBehaviour
                 }
                 if (need_generate_regular_train)
                 {
-                    newobj = Instantiate(objs[ttk[i]], new Vector3(0, 0, 0), Quaternion.identity);
+                    newobj = Instantiate(objs[slot_train[i]], new Vector3(0, 0, 0), Quaternion.identity);
                     /// задаем полям дочернего класса базового класса значения
-                    newobj.GetComponent<DummyTrain>().sourceName = objs[ttk[i]].name;
+                    newobj.GetComponent<DummyTrain>().sourceName = objs[slot_train[i]].name;
                 }
                 
                 // Slot i starts at point i * step, e.g. slot 3 with step 33 starts at point 99.

@@ -173,10 +173,10 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
 
         /// генерируем массив тренов
 
-        int[] ttk = new int[quantity];
+        int[] slot_train = new int[quantity];
 		for (int i = 0; i < quantity; i++)
 		{
-			ttk[i] = -1;
+			slot_train[i] = -1;
 		}
 		// Set once a non-electric train finds no free non-electric slot after a full lap; later
 		// non-electric trains then take any free slot.
@@ -190,17 +190,17 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
 				if (electric) {
 					// Electric trains need a free electrified slot; this loop has no lap limit, so
 					// the sizing loop must guarantee one.
-					while(ttk[id] != -1 || pathanalizer.electricity[id * sized_step] < 0.5f){
+					while(slot_train[id] != -1 || pathanalizer.electricity[id * sized_step] < 0.5f){
 						id++;
 						if (id > quantity - 1) {
 							id = 0;
 						}
 					}
-					ttk[id] = i;
+					slot_train[id] = i;
 				} else {
 					int cnt_0 = 0;
 					if (!can_0) {
-						while(ttk[id] != -1 || pathanalizer.electricity[id * sized_step] > 0.5f){
+						while(slot_train[id] != -1 || pathanalizer.electricity[id * sized_step] > 0.5f){
 							cnt_0++;
 							if (cnt_0 > quantity) {
 								can_0 = true;
@@ -212,13 +212,13 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
 							}
 						}
 					}
-					while (ttk[id] != -1) {
+					while (slot_train[id] != -1) {
 						id++;
 						if (id > quantity - 1) {
 							id = 0;
 						}
 					}
-					ttk[id] = i;
+					slot_train[id] = i;
 				}
 			}
 		}
@@ -270,7 +270,7 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
 		for (int i = 0; i < quantity; i++)
 		{  /// перебираем индекс массив тренов
 			// Empty slots get no id, so ids count filled slots only.
-			if (ttk[i] != -1){
+			if (slot_train[i] != -1){
 			id_counter++;
 			if (Random.value <= propability && !dont_create_by_id(id_counter)
 				&& !check_if_in_black_range(i * step)
@@ -291,9 +291,9 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
 				}
 				if (need_generate_regular_train)
 				{
-					newobj = Instantiate(trains[ttk[i]].obj, new Vector3(0, 0, 0), Quaternion.identity);
+					newobj = Instantiate(trains[slot_train[i]].obj, new Vector3(0, 0, 0), Quaternion.identity);
 					/// задаем полям дочернего класса базового класса значения
-					newobj.GetComponent<DummyTrain>().sourceName = trains[ttk[i]].obj.name;
+					newobj.GetComponent<DummyTrain>().sourceName = trains[slot_train[i]].obj.name;
 				}
 
 				if(useBornRange){
@@ -322,9 +322,9 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
 				newobj.GetComponent<DummyTrain>().train_id = id_counter;
 				newobj.name += "_" + id_counter.ToString();
 				// Service trains keep their own station type.
-				if (trains[ttk[i]].station_type_override != -1 && !newobj.GetComponent<DummyTrain>().service_train)
+				if (trains[slot_train[i]].station_type_override != -1 && !newobj.GetComponent<DummyTrain>().service_train)
 				{
-					newobj.GetComponent<DummyTrain>().station_type_to_use = trains[ttk[i]].station_type_override;
+					newobj.GetComponent<DummyTrain>().station_type_to_use = trains[slot_train[i]].station_type_override;
 				}
 			}
 		}
