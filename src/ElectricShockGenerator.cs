@@ -56,7 +56,7 @@ public class ElectricShockGenerator : MonoBehaviour
         for (int i = 0; i < quantity; i++)
         {
             rnd_step = UnityEngine.Random.Range(0, 10);
-            ElectricShocks[i] = (GameObject)Instantiate(obj, new Vector3(0, 0, 0), Quaternion.identity);
+            ElectricShocks[i] = Instantiate(obj, new Vector3(0, 0, 0), Quaternion.identity);
             // The offset is 0 to 9, so each group needs at least 10 switch points to stay in
             // range.
             ElectricShocks[i].transform.position = points[switch_point_number[i * step + rnd_step]];
