@@ -109,7 +109,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                 stop_last_wagons_showed = false;
                 last_wagon_in_target = false;
                 // Only untimed station stops get hints; timed stop goals stay silent here.
-                if (targets[currentTarget].type == 0 && targets[currentTarget].timeLimit < 0)
+                if (targets[currentTarget].type == TargetType.checkpoint && targets[currentTarget].timeLimit < 0)
                 {
                     // 0 means the open-door hint is still due; the loop below sets it to 1 once
                     // the train stops at the right station.
@@ -151,12 +151,12 @@ public partial class controls : MonoBehaviour, IDataPersistence
                                 5f);
                     }
                 }
-                if (targets[currentTarget].type == 2)
+                if (targets[currentTarget].type == TargetType.spot_to_target)
                 {
                     ScreenMessages.SM.AddScreenMessage(
                         LocalDictionary.dictionary["message_connecttargetwagons"], 0, 5f);
                 }
-                if (targets[currentTarget].type == 1)
+                if (targets[currentTarget].type == TargetType.station)
                 {
                     // Started once for each new type 1 goal; it sets last_wagon_in_target, which
                     // the stop hint below reads.
@@ -265,7 +265,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
             // All conditions must hold together: untimed stop, hint still due, speed below 0.1,
             // doors shut, and the train at the goal station and path.
-            if (targets[currentTarget].type == 0 && targets[currentTarget].timeLimit < 0 &&
+            if (targets[currentTarget].type == TargetType.checkpoint && targets[currentTarget].timeLimit < 0 &&
                 target_0_station_message == 0 && train.speed < 0.1f && !train.doors_status &&
                 pathanalizer.check_train_is_on_station(-1) &&
                 pathanalizer.check_train_is_near_right_station(targets[currentTarget].station,
@@ -275,7 +275,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                 target_0_station_message = 1;
             }
 
-            if (targets[currentTarget].type == 1)
+            if (targets[currentTarget].type == TargetType.station)
             {
                 // Shown at most once per goal, when the goal is under 0.8 units away and the last
                 // wagon is already inside.
@@ -570,8 +570,8 @@ public partial class controls : MonoBehaviour, IDataPersistence
     float TimeOfDayLightnessMultiplier = 0.25f;
 
     /// <summary>
-    /// Fractions of a full cycle: 1/360 and 1/180, so a sunrise or sunset lasts twice as long as
-    /// the day/night switch.
+    /// The clock's steps, scaled by the check time: 1/360 through day and night, 1/180 through a
+    /// sunrise or sunset, so the clock runs through those twice as fast.
     /// </summary>
     static float dayNightDuration = 0.0027777778f;
     static float sunriseSunsetDuration = 0.0055555557f;
