@@ -44,7 +44,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 			{
 				if (targets[i].gameobject != null)
 				{
-					if (targets[i].gameobject.name == train.wagon_tc[train.index_for_target].ft.name && targets[i].type == 1) // таргет это вагон
+					if (targets[i].gameobject.name == train.wagon_tc[train.index_for_target].ft.name && targets[i].type == TargetType.station) // таргет это вагон
 					{
 						// A completeTime below -99 marks a wagon target that is still undelivered.
 						// The pick is the entry just before the wagon's type 1 entry.
@@ -54,12 +54,12 @@ public partial class controls : MonoBehaviour, IDataPersistence
 							break;
 						}
 					}
-					else if (targets[i].gameobject.name == train.wagon_tc[train.index_for_target].ft.name && targets[i].type == 2 && targets[i].station == 1) // таргет это загрузчик
+					else if (targets[i].gameobject.name == train.wagon_tc[train.index_for_target].ft.name && targets[i].type == TargetType.spot_to_target && targets[i].station == 1) // таргет это загрузчик
 					{
 						// This advances the outer loop index past the loader to the next type 1
 						// entry. The for loop's own i++ then continues from there.
 						i++;
-						while (targets[i].type != 1)
+						while (targets[i].type != TargetType.station)
 						{
 							i++;
 							if (i >= targets.Length) { break; }
@@ -71,7 +71,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 						}
 					}
 				}
-				else if (targets[i].type == 1 && targets[i].targetString.Contains(train.wagon_tc[train.index_for_target].ft.name) && targets[i].completeTime < -99) // таргет это непривязанный к вагону трейлер
+				else if (targets[i].type == TargetType.station && targets[i].targetString.Contains(train.wagon_tc[train.index_for_target].ft.name) && targets[i].completeTime < -99) // таргет это непривязанный к вагону трейлер
 				{
 					// The trailer has no wagon object, so it is matched by name inside
 					// targetString. Entries from i onward are searched first, then entries before
@@ -109,7 +109,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 				{
 					if (targets[i].gameobject != null)
 					{
-						if (targets[i].gameobject.name == train.wagon_tc[train.index_for_target].ft.name && targets[i].type == 1) // таргет это вагон
+						if (targets[i].gameobject.name == train.wagon_tc[train.index_for_target].ft.name && targets[i].type == TargetType.station) // таргет это вагон
 						{
 							targets[i].completeTime = -100; // сдаём любые
 							// Only the first match sets currentTarget. Later matches are only
@@ -120,10 +120,10 @@ public partial class controls : MonoBehaviour, IDataPersistence
 								currentTarget = i - 1;
 							}
 						}
-						else if (targets[i].gameobject.name == train.wagon_tc[train.index_for_target].ft.name && targets[i].type == 2 && targets[i].station == 1) // таргет это загрузчик
+						else if (targets[i].gameobject.name == train.wagon_tc[train.index_for_target].ft.name && targets[i].type == TargetType.spot_to_target && targets[i].station == 1) // таргет это загрузчик
 						{
 							i++;
-							while (targets[i].type != 1)
+							while (targets[i].type != TargetType.station)
 							{
 								i++;
 								if (i >= targets.Length) { break; }
@@ -136,7 +136,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 							}
 						}
 					}
-					else if (targets[i].type == 1 && targets[i].targetString.Contains(train.wagon_tc[train.index_for_target].ft.name)) // таргет это непривязанный к вагону трейлер
+					else if (targets[i].type == TargetType.station && targets[i].targetString.Contains(train.wagon_tc[train.index_for_target].ft.name)) // таргет это непривязанный к вагону трейлер
 					{
 						targets[i].completeTime = -100; // сдаём любые
 
@@ -168,7 +168,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 				{
 					// With every target wagon already coupled, the target moves from the entry
 					// before the delivery to the type 1 delivery entry itself.
-					if (targets[currentTarget].type != 1) { currentTarget++; }
+					if (targets[currentTarget].type != TargetType.station) { currentTarget++; }
 					pathanalizer.displaytarget_by_num_queue(targets[currentTarget].type, currentTarget, 1);
 					StartCoroutine("Check_Target_Pereodicaly");
 					signal_arrow_on_screen.Set_Train_to_Display(null);

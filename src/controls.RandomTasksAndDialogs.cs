@@ -165,7 +165,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                                         // lengthExceeding needs a platform longer than 37 m.
                                         if (pathanalizer.calculate_station_legth(stationnum, pathnum) > (effective_length + 2.0f))
                                         {
-                                            targets[target_num] = new Targets(0, stationnum + 1, -1, 0, 100, null, "none", -100, -100, -100, 0);
+                                            targets[target_num] = new Targets(TargetType.checkpoint, stationnum + 1, -1, 0, 100, null, "none", -100, -100, -100, 0);
                                             
 
 
@@ -299,7 +299,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
     public void generate_snow_clean_task()
     {
-        targets[targets.Length - 2] = new Targets(11, -1, -1, 0, 100, null, "none", -100, -100, -100, 0);
+        targets[targets.Length - 2] = new Targets(TargetType.clear_snow_by_train, -1, -1, 0, 100, null, "none", -100, -100, -100, 0);
 
     }
 
@@ -576,12 +576,12 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
             if (check_if_wagons_from_the_same_freetrain)
             {
-                targets[1] = new Targets(2, -1, -1, 0, 100, freetrain_temp.gameObject, freetrain_temp.gameObject.name, -100, -100, -100, 0);
+                targets[1] = new Targets(TargetType.spot_to_target, -1, -1, 0, 100, freetrain_temp.gameObject, freetrain_temp.gameObject.name, -100, -100, -100, 0);
             }
 
             else
             {
-                targets[1] = new Targets(2, -1, -1, 0, 100, null, target_string, -100, -100, -100, 0);
+                targets[1] = new Targets(TargetType.spot_to_target, -1, -1, 0, 100, null, target_string, -100, -100, -100, 0);
 
             }
 
@@ -601,7 +601,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
 
             // Slot 2 gets its own copy of the wagon list, separate from slot 1's array.
-            targets[2] = new Targets(10, -1, -1, 0, 100, null, freetrain_temp.name, -100, -100, -100, 0);
+            targets[2] = new Targets(TargetType.train_switch, -1, -1, 0, 100, null, freetrain_temp.name, -100, -100, -100, 0);
 
             targets[2].wagons_tc = new TrainCollisionMain[freetrain_temp.Real_wagon_count];
 
@@ -1024,12 +1024,12 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
             if (check_if_wagons_from_the_same_freetrain)
             {
-                targets[1] = new Targets(2, -1, -1, 0, 100, freetrain_temp.gameObject, freetrain_temp.gameObject.name, -100, -100, -100, 0);
+                targets[1] = new Targets(TargetType.spot_to_target, -1, -1, 0, 100, freetrain_temp.gameObject, freetrain_temp.gameObject.name, -100, -100, -100, 0);
             }
 
             else
             {
-                targets[1] = new Targets(2, -1, -1, 0, 100, null, target_string, -100, -100, -100, 0);
+                targets[1] = new Targets(TargetType.spot_to_target, -1, -1, 0, 100, null, target_string, -100, -100, -100, 0);
 
             }
 
@@ -1048,13 +1048,13 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
             if (check_if_wagons_from_the_same_freetrain)
             {
-                targets[2] = new Targets(1, stationnum, pathnum, pathstart, pathend, freetrain_temp.gameObject, freetrain_temp.gameObject.name, -100, -100, -100, 0);
+                targets[2] = new Targets(TargetType.station, stationnum, pathnum, pathstart, pathend, freetrain_temp.gameObject, freetrain_temp.gameObject.name, -100, -100, -100, 0);
 
             }
 
             else
             {
-                targets[2] = new Targets(1, stationnum, pathnum, pathstart, pathend, null, target_string, -100, -100, -100, 0);
+                targets[2] = new Targets(TargetType.station, stationnum, pathnum, pathstart, pathend, null, target_string, -100, -100, -100, 0);
 
             }
 
@@ -1146,7 +1146,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
         // The branch is empty on purpose. Activation does nothing while target 2 is active with a
         // non-passenger type.
-        if ((currentTarget == 2)&&(targets[currentTarget].type != 0))
+        if ((currentTarget == 2)&&(targets[currentTarget].type != TargetType.checkpoint))
         {
 
 
@@ -1177,7 +1177,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
            
             currentTarget = 1;
-            if (targets[currentTarget].type == 0)
+            if (targets[currentTarget].type == TargetType.checkpoint)
             {
 
                 if (this.train.allow_door_open)

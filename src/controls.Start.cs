@@ -321,7 +321,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         // type 8 task. For example, 3 free trains give 3 * 4 + 4 = 16 slots, with the train blocks
         // at 3..14 and the closing task at 15.
         targets = new Targets[ft_number * 4 + 4];
-        targets[0] = new Targets(0, -1, -1, 0, 100, null, "none", -100, -100, -100, 0, false);
+        targets[0] = new Targets(TargetType.checkpoint, -1, -1, 0, 100, null, "none", -100, -100, -100, 0, false);
         targets[1] = new Targets(-100, -1, -1, 0, 100, null, "none", -100, -100, -100, 0, false);
         targets[2] = new Targets(-100, -1, -1, 0, 100, null, "none", -100, -100, -100, 0, false);
         targets[targets.Length - 1] = new Targets(8, -1, -1, 0, 100, null, "none", -100, -100, -100, 0, false);
@@ -429,20 +429,20 @@ public partial class controls : MonoBehaviour, IDataPersistence
                     if (number_of_type_changes > 0) //если надо переключать (значит есть хотя бы одно место для прицепки и поезд готов)
                     {
                         //то оставляем только задачу переключения
-                        targets[target_array_index] = new Targets(2, -1, -1, 0, 100, freetrain_temp.gameObject, freetrain_temp.name, -100, -100, -100, 0, false);
-                        targets[target_array_index + 1] = new Targets(10, -1, -1, 0, 100, freetrain_temp.gameObject, freetrain_temp.name, -100, -100, -100, 0, false);
-                        targets[target_array_index + 2] = new Targets(0, -1, -1, 0, 100, null, "none", -100, -100, -100, 0, false);
-                        targets[target_array_index + 3] = new Targets(0, -1, -1, 0, 100, null, "none", -100, -100, -100, 0, false);
+                        targets[target_array_index] = new Targets(TargetType.spot_to_target, -1, -1, 0, 100, freetrain_temp.gameObject, freetrain_temp.name, -100, -100, -100, 0, false);
+                        targets[target_array_index + 1] = new Targets(TargetType.train_switch, -1, -1, 0, 100, freetrain_temp.gameObject, freetrain_temp.name, -100, -100, -100, 0, false);
+                        targets[target_array_index + 2] = new Targets(TargetType.checkpoint, -1, -1, 0, 100, null, "none", -100, -100, -100, 0, false);
+                        targets[target_array_index + 3] = new Targets(TargetType.checkpoint, -1, -1, 0, 100, null, "none", -100, -100, -100, 0, false);
                         yield return null;
                     }
                     else //если не надо переключать, то пустую задачу
                     {
                         // Every block always fills all four slots, so target_array_index can
                         // advance by exactly 4 for each train.
-                        targets[target_array_index] = new Targets(0, -1, -1, 0, 100, null, "none", -100, -100, -100, 0, false);
-                        targets[target_array_index + 1] = new Targets(0, -1, -1, 0, 100, null, "none", -100, -100, -100, 0, false);
-                        targets[target_array_index + 2] = new Targets(0, -1, -1, 0, 100, null, "none", -100, -100, -100, 0, false);
-                        targets[target_array_index + 3] = new Targets(0, -1, -1, 0, 100, null, "none", -100, -100, -100, 0, false);
+                        targets[target_array_index] = new Targets(TargetType.checkpoint, -1, -1, 0, 100, null, "none", -100, -100, -100, 0, false);
+                        targets[target_array_index + 1] = new Targets(TargetType.checkpoint, -1, -1, 0, 100, null, "none", -100, -100, -100, 0, false);
+                        targets[target_array_index + 2] = new Targets(TargetType.checkpoint, -1, -1, 0, 100, null, "none", -100, -100, -100, 0, false);
+                        targets[target_array_index + 3] = new Targets(TargetType.checkpoint, -1, -1, 0, 100, null, "none", -100, -100, -100, 0, false);
                     }
                 }
                 else //если нашли
@@ -453,16 +453,16 @@ public partial class controls : MonoBehaviour, IDataPersistence
                     // Block pattern: couple the train (type 2), deliver it to the free spot found
                     // above (type 1, with check_free_part set), couple again, and bring it back to
                     // where it stood (type 1).
-                    targets[target_array_index] = new Targets(2, -1, -1, 0, 100, freetrain_temp.gameObject, freetrain_temp.name, -100, -100, -100, 0, false);
-                    targets[target_array_index + 1] = new Targets(1, tempstation, temppath, tempstart, tempend, freetrain_temp.gameObject, freetrain_temp.name, -100, -100, -100, 0, true);
+                    targets[target_array_index] = new Targets(TargetType.spot_to_target, -1, -1, 0, 100, freetrain_temp.gameObject, freetrain_temp.name, -100, -100, -100, 0, false);
+                    targets[target_array_index + 1] = new Targets(TargetType.station, tempstation, temppath, tempstart, tempend, freetrain_temp.gameObject, freetrain_temp.name, -100, -100, -100, 0, true);
                     // This overwrites tempstart and tempend with the train's current span. That is
                     // only safe because the delivery target on the line above has already taken
                     // the earlier values.
                     pathanalizer.get_station_position_params(freetrain_temp.pos, freetrain_temp.pos_for_reverse, cur_Sation - 1, cur_Path - 1, out tempstart, out tempend);
-                    targets[target_array_index + 2] = new Targets(2, -1, -1, 0, 100, freetrain_temp.gameObject, freetrain_temp.name, -100, -100, -100, 0, false);
+                    targets[target_array_index + 2] = new Targets(TargetType.spot_to_target, -1, -1, 0, 100, freetrain_temp.gameObject, freetrain_temp.name, -100, -100, -100, 0, false);
                     // cur_Sation and cur_Path are already 1-based, which is why the - 1 is used
                     // only in the call above.
-                    targets[target_array_index + 3] = new Targets(1, cur_Sation, cur_Path, tempstart, tempend, freetrain_temp.gameObject, freetrain_temp.name, -100, -100, -100, 0, false);
+                    targets[target_array_index + 3] = new Targets(TargetType.station, cur_Sation, cur_Path, tempstart, tempend, freetrain_temp.gameObject, freetrain_temp.name, -100, -100, -100, 0, false);
                 }
                 target_array_index += 4;
                 yield return null;
@@ -513,7 +513,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
     {
         int cur_index = index - 1;
         int wagons_full_count = targets[cur_index].wagons_tc.Length;
-        if (targets[cur_index].type == 1) //если предыдущая не просто путь, то там поезд. а значит есть отцепленная и, возможно активная (или нет)
+        if (targets[cur_index].type == TargetType.station) //если предыдущая не просто путь, то там поезд. а значит есть отцепленная и, возможно активная (или нет)
         {
             wagons_full_count = targets[cur_index].wagons_tc_full.Length - targets[cur_index].wagons_tc.Length;
         }
@@ -523,7 +523,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         int j = 0;
         for (int i = 0; i < wagons_full_count; i++)
         {
-            if (targets[cur_index].type == 1)
+            if (targets[cur_index].type == TargetType.station)
             {
                 // Skips every position in the full list whose wagon id appears among the delivered
                 // wagons, so only the wagons left behind are copied.
@@ -558,7 +558,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         {
             // A type 10 task covers every child of the train object, in child order. The object
             // reference is then cleared, so the target keeps only its wagon list.
-            if (targets[index].type == 10) //если задача только а переключении выбираем все вагоны локомотива как вагоны цели
+            if (targets[index].type == TargetType.train_switch) //если задача только а переключении выбираем все вагоны локомотива как вагоны цели
             {
                 targets[index].wagons_tc = new TrainCollisionMain[targets[index].gameobject.transform.childCount];
                 for (int j = 0; j < targets[index].wagons_tc.Length; j++)
@@ -600,7 +600,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                     // Only when this target and the one before it are both couplings does the list
                     // become the earlier wagons followed by this train's wagons. Targets must be
                     // added in that order for the concatenation to be right.
-                    if (targets[index - 1].type != 2 || targets[index].type != 2) //если предыдущее или следующее действие не нацеплять то просто ставим вагоны
+                    if (targets[index - 1].type != TargetType.spot_to_target || targets[index].type != TargetType.spot_to_target) //если предыдущее или следующее действие не нацеплять то просто ставим вагоны
                     {
                         targets[index].wagons_tc = new TrainCollisionMain[targets[index].gameobject.GetComponent<FreeTrain>().Real_wagon_count];
                         Array.Copy(targets[index].gameobject.GetComponent<FreeTrain>().wagon_tc, targets[index].wagons_tc,
@@ -666,7 +666,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                 int coupling_target = 0; //это номер предыдущего отцепочного таргета
                 for (int ll = index - 1; ll >= 0; ll--)
                 {
-                    if (targets[ll].type == 2) //ищем предыдущий таргет отцепки              
+                    if (targets[ll].type == TargetType.spot_to_target) //ищем предыдущий таргет отцепки              
                     {
                         coupling_target = ll;
                         break;
@@ -727,7 +727,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
             {
                 string[] split_string = targets[index].targetString.Split('|');
                 int from_target = int.Parse(split_string[1]);
-                if (targets[index - 1].type != 2)  //если предыдущее действие не нацеплять то просто ставим вагоны
+                if (targets[index - 1].type != TargetType.spot_to_target)  //если предыдущее действие не нацеплять то просто ставим вагоны
                 {
                     targets[index].wagons_tc = new TrainCollisionMain[targets[from_target].wagons_tc.Length];
                     Array.Copy(targets[from_target].wagons_tc, targets[index].wagons_tc,

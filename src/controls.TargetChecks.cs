@@ -228,7 +228,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                     PrepareTrainSwitchTarget();
                 }
 
-                if (targets[currentTarget].type == 2)//цель свободный состав
+                if (targets[currentTarget].type == TargetType.spot_to_target)//цель свободный состав
                 {
                     pathanalizer.displaytarget_by_num_queue(targets[currentTarget].type, currentTarget, 1f);//показать цель состав
                 }
@@ -319,7 +319,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         {
             for (int i = 0; i < targets.Length; i++)
             {
-                if(targets[i].type == 10) // только задачи сортировки, типизированные как 10
+                if(targets[i].type == TargetType.train_switch) // только задачи сортировки, типизированные как 10
                 {
                     // completeTime below -99 marks a target that is not yet complete. Completion
                     // stores the timer, which is never negative.
@@ -433,7 +433,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                 {
                     score_add -= score_free_train_connect;
                     currentTarget--;
-                    if (targets[currentTarget].type == 2)//цель свободный состав
+                    if (targets[currentTarget].type == TargetType.spot_to_target)//цель свободный состав
                     {
                         set_target_to_freetrain();
                         StartCoroutine("Check_Target_Pereodicaly_For_Accident");
@@ -480,7 +480,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
             bool targetDisplayed = false;
             // After a connect target (type 1) in free hunt, the highlight is shown only if the
             // train is coupled. Otherwise it is always re-checked.
-            if (targets[currentTarget].type == 1)//цель сцепить состав
+            if (targets[currentTarget].type == TargetType.station)//цель сцепить состав
             {
                 if (!free_hunt_mode || train.connect_status)
                 {
@@ -492,7 +492,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                     }
                 }
             }
-            if (targets[currentTarget].type == 2)//цель свободный состав
+            if (targets[currentTarget].type == TargetType.spot_to_target)//цель свободный состав
             {
                 if (free_hunt_mode)
                 {
@@ -562,7 +562,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                 targets[currentTarget].completeTime = timer;
                 currentTarget = 0;
                 audiomanager.Play_UI_Sound(audiomanager.objective_complete, 1f);
-                if ((targets[currentTarget].type == 2) && (!free_hunt_mode))//цель свободный состав
+                if ((targets[currentTarget].type == TargetType.spot_to_target) && (!free_hunt_mode))//цель свободный состав
                 {
                     set_target_to_freetrain();
                     StartCoroutine("Check_Target_Pereodicaly_For_Accident");
@@ -627,7 +627,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         {
             if (freeplay)
             {
-                if (targets[currentTarget].type == 1)//цель сцепить состав
+                if (targets[currentTarget].type == TargetType.station)//цель сцепить состав
                 {
                     set_target_after_connect();
                 }
@@ -646,11 +646,11 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
             if (loadedFromSave && (currentTarget > 0))
             {
-                if ((targets[currentTarget].type == 1) && (!train.connect_status))
+                if ((targets[currentTarget].type == TargetType.station) && (!train.connect_status))
                 {
                     return;
                 }
-                if ((targets[currentTarget].type == 0) && (!train.allow_door_open))
+                if ((targets[currentTarget].type == TargetType.checkpoint) && (!train.allow_door_open))
                 {
                     return;
                 }
@@ -662,7 +662,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                     signal_arrow_on_screen.Set_Wagon_to_Display(targets[currentTarget].wagons_tc[0].gameObject);
                 }
 
-                if (targets[currentTarget].type == 11)//цель ремонта вагона
+                if (targets[currentTarget].type == TargetType.clear_snow_by_train)//цель ремонта вагона
                 {
                     pathanalizer.displaytarget_by_num_queue(targets[currentTarget].type, currentTarget, 0);//показать цель
                 }
@@ -673,7 +673,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
             }
         }
 
-        if (targets[currentTarget].type == 2)//цель свободный состав
+        if (targets[currentTarget].type == TargetType.spot_to_target)//цель свободный состав
         {
             if (free_hunt_mode && !loadedFromSave)
             {
@@ -752,7 +752,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         if (currentTarget < 0)
             yield break;
 
-        if (targets[currentTarget].type != 10)
+        if (targets[currentTarget].type != TargetType.train_switch)
             yield break;
 
         set_target_to_freetrain_unsorted_running = true;
@@ -959,7 +959,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                 // Otherwise slot 0 is reused for whatever station the train is at.
                 if (currentTarget == 1 || currentTarget == 2)
                 {
-                    if (targets[currentTarget].type == 0)
+                    if (targets[currentTarget].type == TargetType.checkpoint)
                     {
                         free_hunt_is_active = false;
                     }
@@ -973,7 +973,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
             }
         }
 
-        if (targets[currentTarget].type != 0)//указанная цель
+        if (targets[currentTarget].type != TargetType.checkpoint)//указанная цель
         {
             yield break;
         }
@@ -1064,7 +1064,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
             if (currentTarget < targets.Length - 1)//чтобы после последней цели не обновлялась цель
             {
                 currentTarget++;//следующая цель
-                if (targets[currentTarget].type == 0)
+                if (targets[currentTarget].type == TargetType.checkpoint)
                 {
                     lastActivePassenderTarget = currentTarget;
                 }

@@ -308,7 +308,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
     void activate_task()
     {
         audiomanager.Play_UI_Sound_Unpaused(audiomanager.menu_click);
-        if (currentTarget >= 0 && targets[currentTarget].type == 1)
+        if (currentTarget >= 0 && targets[currentTarget].type == TargetType.station)
         {
             pathanalizer.dereserve_station_path(targets[currentTarget].station, targets[currentTarget].path, train.train_id);
             target_path_reserved = false;
@@ -319,7 +319,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
         currentTarget = save_target;
 
-        if (check_all_target_wagons_are_connected() && targets[currentTarget].type == 1)
+        if (check_all_target_wagons_are_connected() && targets[currentTarget].type == TargetType.station)
         {
             pathanalizer.displaytarget_by_num_queue(targets[currentTarget].type, currentTarget);
             if (!check_target_pereodicaly_running)
@@ -328,7 +328,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         }
         else
         {
-            if (targets[currentTarget].type == 1)
+            if (targets[currentTarget].type == TargetType.station)
                 set_target_to_freetrain();
         }
         // Closes the map and resumes the game.
@@ -416,7 +416,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                     {
                         minimapTarget.SetActive(true);
                     }
-                    if (targets[currentTarget].type == 11)
+                    if (targets[currentTarget].type == TargetType.clear_snow_by_train)
                     {
                         int s = Snowdrifts.SD.GetFirstSnowdriftNotClear();
                         // -1 means every snowdrift is cleared, so there is nothing to point at.
@@ -595,11 +595,11 @@ public partial class controls : MonoBehaviour, IDataPersistence
         {
             if (targets[i].gameobject != null)
             {
-                if (targets[i].gameobject.name == check_name && targets[i].type == 2)
+                if (targets[i].gameobject.name == check_name && targets[i].type == TargetType.spot_to_target)
                 {
                     // A type 2 task is followed by its type 1 task, so i + 1 must exist. If that
                     // pair is already done, the search moves to the next type 1 task.
-                    if (targets[i + 1].type == 1)
+                    if (targets[i + 1].type == TargetType.station)
                     {
                         if (targets[i].completeTime < -99 && targets[i + 1].completeTime < -99)
                         {
@@ -615,7 +615,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                             {
                                 if (i >= targets.Length)
                                     break;
-                                if (targets[i].type == 1)
+                                if (targets[i].type == TargetType.station)
                                     break;
                                 i++;
                             }
@@ -630,7 +630,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
             }
             else
             {
-                if (targets[i].type == 1 && targets[i].targetString.Contains(check_name))
+                if (targets[i].type == TargetType.station && targets[i].targetString.Contains(check_name))
                 {
                     if (targets[i].completeTime < -99)
                     {
@@ -638,7 +638,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                         break;
                     }
                 }
-                if (targets[i].type == 10)
+                if (targets[i].type == TargetType.train_switch)
                 {
                     if (targets[i].completeTime < -99)
 
@@ -662,19 +662,19 @@ public partial class controls : MonoBehaviour, IDataPersistence
                     {
                         if (targets[i].gameobject.name == check_name)
                         {
-                            if (targets[i].type == 1)
+                            if (targets[i].type == TargetType.station)
                             {
                                 save_target = i;
                                 break;
                             }
-                            if (targets[i].type == 2 && targets[i].station == 1)
+                            if (targets[i].type == TargetType.spot_to_target && targets[i].station == 1)
                             {
                                 i += 2;
                                 for (; ; )
                                 {
                                     if (i >= targets.Length)
                                         break;
-                                    if (targets[i].type == 1)
+                                    if (targets[i].type == TargetType.station)
                                         break;
                                     i++;
                                 }
@@ -687,7 +687,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                     }
                     else
                     {
-                        if (targets[i].type == 1 && targets[i].targetString.Contains(check_name))
+                        if (targets[i].type == TargetType.station && targets[i].targetString.Contains(check_name))
                         {
                             save_target = i;
                             break;
@@ -706,7 +706,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                 minimap_button.SetActive(true);
             }
             Vector3 new_pos;
-            if (targets[save_target].type != 10)
+            if (targets[save_target].type != TargetType.train_switch)
                 new_pos = pathanalizer.targetpos(targets[save_target].station, targets[save_target].path, targets[save_target].start, targets[save_target].end);
             else
                 new_pos = braker.BR.pos_for_target;

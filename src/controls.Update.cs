@@ -761,7 +761,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                         door_message_ones = true;
                     }
                 }
-                else if (train.connect_status && currentTarget>= 0 && targets[currentTarget].type != 10)
+                else if (train.connect_status && currentTarget>= 0 && targets[currentTarget].type != TargetType.train_switch)
                     Invoke("select_target_type_window", 0.5f);
             }
         }

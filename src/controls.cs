@@ -992,7 +992,7 @@ public partial class controls : MonoBehaviour , IDataPersistence
         {
             random_exist = true;
         }
-        if (targets[1].type == 0 && targets[1].completeTime < -99f)
+        if (targets[1].type == TargetType.checkpoint && targets[1].completeTime < -99f)
         {
             random_exist = true;
         }
