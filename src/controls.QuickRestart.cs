@@ -58,9 +58,9 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
 			// Assigning only on change avoids rebuilding the text every frame while the selector
 			// is visible.
-			if (text_type.text != typeString[(int)train.wagon_tc[typeIndex].userType])
+			if (text_type.text != typeString[train.wagon_tc[typeIndex].userType])
 			{
-				text_type.text = typeString[(int)train.wagon_tc[typeIndex].userType];
+				text_type.text = typeString[train.wagon_tc[typeIndex].userType];
 			}
 
 			// Anchors the label above the wagon's midpoint: the two end positions plus 2 units up,
