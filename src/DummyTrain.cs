@@ -268,7 +268,7 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
             return;
         }
         first_start = false;
-        Renderer[] n_of_renderers = GetComponentsInChildren<Renderer>();
+        Renderer[] renderers = GetComponentsInChildren<Renderer>();
         Texture t;
         MaterialPropertyBlock proprt = new MaterialPropertyBlock();
         string s;
@@ -288,25 +288,25 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
         string previous_wagon = "";
         string cur_wagon = "";
         bool dirty_wagon_flag = false;
-        for (int j = 0; j < n_of_renderers.Length; j++)
+        for (int j = 0; j < renderers.Length; j++)
         {
-            if (n_of_renderers[j].sharedMaterial.name != "train")
+            if (renderers[j].sharedMaterial.name != "train")
             {
                 continue;
             }
-            s = n_of_renderers[j].transform.parent.name;
+            s = renderers[j].transform.parent.name;
             if (s.Contains("hull"))
             {
                 if (Application.isPlaying)
                 {
-                    n_of_renderers[j].sharedMaterial = controls.CTRL.shadowCasterTrainMaterial;
-                    n_of_renderers[j].shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.ShadowsOnly;
+                    renderers[j].sharedMaterial = controls.CTRL.shadowCasterTrainMaterial;
+                    renderers[j].shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.ShadowsOnly;
                 }
                 continue;
             }
-            else if (simple_terrain_shader && n_of_renderers[j].sharedMaterial.name == "train")
+            else if (simple_terrain_shader && renderers[j].sharedMaterial.name == "train")
             {
-                n_of_renderers[j].sharedMaterial = controls.CTRL.simpleTrainMaterial;
+                renderers[j].sharedMaterial = controls.CTRL.simpleTrainMaterial;
             }
             t = null;
             dirty_wagon_flag = false;
@@ -358,13 +358,13 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
                 }
 
                 //for doors
-                if (n_of_renderers[j].transform.name.Contains("dver"))
+                if (renderers[j].transform.name.Contains("dver"))
                 {
                     bool need_door_to_break = false;
-                    s = n_of_renderers[j].transform.parent.parent.parent.GetChild(0).name;
+                    s = renderers[j].transform.parent.parent.parent.GetChild(0).name;
                     if (s == "parent")
                     {
-                        s = n_of_renderers[j].transform.parent.parent.GetChild(0).name;
+                        s = renderers[j].transform.parent.parent.GetChild(0).name;
                     }
 
                     if (s.Contains("red"))
@@ -471,20 +471,20 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
 
                 if (t != null)
                 {
-                    n_of_renderers[j].GetPropertyBlock(proprt);
+                    renderers[j].GetPropertyBlock(proprt);
                     proprt.SetTexture("_MainTex", t);
 
                     if (!simple_terrain_shader && use_different_wagon_color_multiplier)
                     {
-                        n_of_renderers[j].sharedMaterial.EnableKeyword("_COLOR_ENABLED");
-                        cur_wagon = n_of_renderers[j].transform.parent.parent.name;
+                        renderers[j].sharedMaterial.EnableKeyword("_COLOR_ENABLED");
+                        cur_wagon = renderers[j].transform.parent.parent.name;
                         if (cur_wagon == "parent")
                         {
-                            cur_wagon = n_of_renderers[j].transform.parent.parent.parent.name;
+                            cur_wagon = renderers[j].transform.parent.parent.parent.name;
                         }
                         if (cur_wagon == "doors")
                         {
-                            cur_wagon = n_of_renderers[j].transform.parent.parent.parent.parent.name;
+                            cur_wagon = renderers[j].transform.parent.parent.parent.parent.name;
                         }
                         if (cur_wagon != previous_wagon)
                         {
@@ -505,7 +505,7 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
                         proprt.SetColor("_Color", different_color);
                     }
 
-                    n_of_renderers[j].SetPropertyBlock(proprt);
+                    renderers[j].SetPropertyBlock(proprt);
                 }
 
             }
