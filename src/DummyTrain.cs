@@ -712,7 +712,7 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
                 }
                 if (train_collided)
                 {
-                    bool flag_1 = true;
+                    bool first_collided_wagon = true;
                     for (int i = 0; i < Real_wagon_count; i++)
                     {
                         if (wagon_collided[i])
@@ -723,9 +723,9 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
                             wagon[i].velocity = load_data.wagonRBVelocity[i];
                             wagon[i].angularVelocity = load_data.wagonRBAngularVelocity[i];
 
-                            if (flag_1)
+                            if (first_collided_wagon)
                             {
-                                flag_1 = false;
+                                first_collided_wagon = false;
                                 CrashCollidersManager.CCM.SetCollider(pos, train_id, wagon_tc[i]);
                             }
                         }
@@ -926,14 +926,14 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
         {
             if (transform.GetChild(i).name.Contains("vagon_platforma"))
             {
-                bool translate_flag = false;
+                bool empty_platform = false;
                 if (Random.value > 0.75f) //Пустая платформа
                 {
-                    translate_flag = true;
+                    empty_platform = true;
                     transform.GetChild(i).GetChild(0).GetChild(0).gameObject.SetActive(false);
                     transform.GetChild(i).GetChild(0).GetChild(1).gameObject.SetActive(false);
                 }
-                if (!translate_flag)
+                if (!empty_platform)
                 {
                     if (ver == 0)
                     {
@@ -2391,10 +2391,10 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
             StartCoroutine(Check_Collision_Stop());
         }
 
-        Vector3 collided_pos = (wagon[index].position - wagon_pos[index]) / deltaTime;
-        collided_pos = (collided_pos + wagon[index].velocity) / 2;
-        collided_pos.y = collided_pos.y * 0.1f;
-        speed = Vector3.Dot(collided_pos, wagon_dir[index]) / wagon_dir[index].magnitude;
+        Vector3 collided_vel = (wagon[index].position - wagon_pos[index]) / deltaTime;
+        collided_vel = (collided_vel + wagon[index].velocity) / 2;
+        collided_vel.y = collided_vel.y * 0.1f;
+        speed = Vector3.Dot(collided_vel, wagon_dir[index]) / wagon_dir[index].magnitude;
         // A negative projection means the wagon was pushed backward, so the train switches to
         // backward axle tracking.
         if (speed < 0)
