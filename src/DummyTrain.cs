@@ -2782,7 +2782,7 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
             freetrain_temp.wagon[i].gameObject.SetActive(true);
             freetrain_temp.wagon[i].isKinematic = true;
             //Задать ползунок
-            objgen.maintrain.ctrl.recover_slider_control(((float)(Real_wagon_count - i)) / ((float)(Real_wagon_count + 1)), true);
+            objgen.maintrain.ctrl.recover_slider_control((float)(Real_wagon_count - i) / (Real_wagon_count + 1), true);
             if (repair_train_state >= start_state)
             {
                 yield return null;
