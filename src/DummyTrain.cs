@@ -435,9 +435,9 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
                     }
                     // This tries variants from ver down to 2 and then falls back to the base
                     // texture.
-                    for (int a = ver; a > 1; a--)
+                    for (int try_ver = ver; try_ver > 1; try_ver--)
                     {
-                        t = Resources.Load(texture_path + "v" + a.ToString() + "\\" + s) as Texture;
+                        t = Resources.Load(texture_path + "v" + try_ver.ToString() + "\\" + s) as Texture;
                         if (t != null)
                         {
                             break;
@@ -512,15 +512,15 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
         }
         if (controls.CTRL.night_mode_value > 0 && door_mult.Length != 0)
         {
-            for (int a = 0; a < Real_wagon_count; a++)
+            for (int i = 0; i < Real_wagon_count; i++)
             {
                 if (controls.CTRL.IsTimeToInsideLight())
                 {
-                    wagon_tc[a].SetEmissionTex(true, is_left_emiss_tex);
+                    wagon_tc[i].SetEmissionTex(true, is_left_emiss_tex);
                 }
                 else
                 {
-                    wagon_tc[a].SetEmissionTex(false, is_left_emiss_tex);
+                    wagon_tc[i].SetEmissionTex(false, is_left_emiss_tex);
                 }
             }
         }
