@@ -268,7 +268,7 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
             return;
         }
         first_start = false;
-        Renderer[] n_of_renderers = GetComponentsInChildren<Renderer>();
+        Renderer[] renderers = GetComponentsInChildren<Renderer>();
         Texture t;
         MaterialPropertyBlock proprt = new MaterialPropertyBlock();
         string s;
@@ -288,25 +288,25 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
         string previous_wagon = "";
         string cur_wagon = "";
         bool dirty_wagon_flag = false;
-        for (int j = 0; j < n_of_renderers.Length; j++)
+        for (int j = 0; j < renderers.Length; j++)
         {
-            if (n_of_renderers[j].sharedMaterial.name != "train")
+            if (renderers[j].sharedMaterial.name != "train")
             {
                 continue;
             }
-            s = n_of_renderers[j].transform.parent.name;
+            s = renderers[j].transform.parent.name;
             if (s.Contains("hull"))
             {
                 if (Application.isPlaying)
                 {
-                    n_of_renderers[j].sharedMaterial = controls.CTRL.shadowCasterTrainMaterial;
-                    n_of_renderers[j].shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.ShadowsOnly;
+                    renderers[j].sharedMaterial = controls.CTRL.shadowCasterTrainMaterial;
+                    renderers[j].shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.ShadowsOnly;
                 }
                 continue;
             }
-            else if (simple_terrain_shader && n_of_renderers[j].sharedMaterial.name == "train")
+            else if (simple_terrain_shader && renderers[j].sharedMaterial.name == "train")
             {
-                n_of_renderers[j].sharedMaterial = controls.CTRL.simpleTrainMaterial;
+                renderers[j].sharedMaterial = controls.CTRL.simpleTrainMaterial;
             }
             t = null;
             dirty_wagon_flag = false;
@@ -358,13 +358,13 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
                 }
 
                 //for doors
-                if (n_of_renderers[j].transform.name.Contains("dver"))
+                if (renderers[j].transform.name.Contains("dver"))
                 {
                     bool need_door_to_break = false;
-                    s = n_of_renderers[j].transform.parent.parent.parent.GetChild(0).name;
+                    s = renderers[j].transform.parent.parent.parent.GetChild(0).name;
                     if (s == "parent")
                     {
-                        s = n_of_renderers[j].transform.parent.parent.GetChild(0).name;
+                        s = renderers[j].transform.parent.parent.GetChild(0).name;
                     }
 
                     if (s.Contains("red"))
@@ -435,9 +435,9 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
                     }
                     // This tries variants from ver down to 2 and then falls back to the base
                     // texture.
-                    for (int a = ver; a > 1; a--)
+                    for (int try_ver = ver; try_ver > 1; try_ver--)
                     {
-                        t = Resources.Load(texture_path + "v" + a.ToString() + "\\" + s) as Texture;
+                        t = Resources.Load(texture_path + "v" + try_ver.ToString() + "\\" + s) as Texture;
                         if (t != null)
                         {
                             break;
@@ -471,20 +471,20 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
 
                 if (t != null)
                 {
-                    n_of_renderers[j].GetPropertyBlock(proprt);
+                    renderers[j].GetPropertyBlock(proprt);
                     proprt.SetTexture("_MainTex", t);
 
                     if (!simple_terrain_shader && use_different_wagon_color_multiplier)
                     {
-                        n_of_renderers[j].sharedMaterial.EnableKeyword("_COLOR_ENABLED");
-                        cur_wagon = n_of_renderers[j].transform.parent.parent.name;
+                        renderers[j].sharedMaterial.EnableKeyword("_COLOR_ENABLED");
+                        cur_wagon = renderers[j].transform.parent.parent.name;
                         if (cur_wagon == "parent")
                         {
-                            cur_wagon = n_of_renderers[j].transform.parent.parent.parent.name;
+                            cur_wagon = renderers[j].transform.parent.parent.parent.name;
                         }
                         if (cur_wagon == "doors")
                         {
-                            cur_wagon = n_of_renderers[j].transform.parent.parent.parent.parent.name;
+                            cur_wagon = renderers[j].transform.parent.parent.parent.parent.name;
                         }
                         if (cur_wagon != previous_wagon)
                         {
@@ -505,22 +505,22 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
                         proprt.SetColor("_Color", different_color);
                     }
 
-                    n_of_renderers[j].SetPropertyBlock(proprt);
+                    renderers[j].SetPropertyBlock(proprt);
                 }
 
             }
         }
         if (controls.CTRL.night_mode_value > 0 && door_mult.Length != 0)
         {
-            for (int a = 0; a < Real_wagon_count; a++)
+            for (int i = 0; i < Real_wagon_count; i++)
             {
                 if (controls.CTRL.IsTimeToInsideLight())
                 {
-                    wagon_tc[a].SetEmissionTex(true, is_left_emiss_tex);
+                    wagon_tc[i].SetEmissionTex(true, is_left_emiss_tex);
                 }
                 else
                 {
-                    wagon_tc[a].SetEmissionTex(false, is_left_emiss_tex);
+                    wagon_tc[i].SetEmissionTex(false, is_left_emiss_tex);
                 }
             }
         }
@@ -712,7 +712,7 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
                 }
                 if (train_collided)
                 {
-                    bool flag_1 = true;
+                    bool first_collided_wagon = true;
                     for (int i = 0; i < Real_wagon_count; i++)
                     {
                         if (wagon_collided[i])
@@ -723,9 +723,9 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
                             wagon[i].velocity = load_data.wagonRBVelocity[i];
                             wagon[i].angularVelocity = load_data.wagonRBAngularVelocity[i];
 
-                            if (flag_1)
+                            if (first_collided_wagon)
                             {
-                                flag_1 = false;
+                                first_collided_wagon = false;
                                 CrashCollidersManager.CCM.SetCollider(pos, train_id, wagon_tc[i]);
                             }
                         }
@@ -926,14 +926,14 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
         {
             if (transform.GetChild(i).name.Contains("vagon_platforma"))
             {
-                bool translate_flag = false;
+                bool empty_platform = false;
                 if (Random.value > 0.75f) //Пустая платформа
                 {
-                    translate_flag = true;
+                    empty_platform = true;
                     transform.GetChild(i).GetChild(0).GetChild(0).gameObject.SetActive(false);
                     transform.GetChild(i).GetChild(0).GetChild(1).gameObject.SetActive(false);
                 }
-                if (!translate_flag)
+                if (!empty_platform)
                 {
                     if (ver == 0)
                     {
@@ -2391,10 +2391,10 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
             StartCoroutine(Check_Collision_Stop());
         }
 
-        Vector3 collided_pos = (wagon[index].position - wagon_pos[index]) / deltaTime;
-        collided_pos = (collided_pos + wagon[index].velocity) / 2;
-        collided_pos.y = collided_pos.y * 0.1f;
-        speed = Vector3.Dot(collided_pos, wagon_dir[index]) / wagon_dir[index].magnitude;
+        Vector3 collided_vel = (wagon[index].position - wagon_pos[index]) / deltaTime;
+        collided_vel = (collided_vel + wagon[index].velocity) / 2;
+        collided_vel.y = collided_vel.y * 0.1f;
+        speed = Vector3.Dot(collided_vel, wagon_dir[index]) / wagon_dir[index].magnitude;
         // A negative projection means the wagon was pushed backward, so the train switches to
         // backward axle tracking.
         if (speed < 0)
@@ -2782,7 +2782,7 @@ public class DummyTrain : MonoBehaviour, IDataPersistence
             freetrain_temp.wagon[i].gameObject.SetActive(true);
             freetrain_temp.wagon[i].isKinematic = true;
             //Задать ползунок
-            objgen.maintrain.ctrl.recover_slider_control(((float)(Real_wagon_count - i)) / ((float)(Real_wagon_count + 1)), true);
+            objgen.maintrain.ctrl.recover_slider_control((float)(Real_wagon_count - i) / (Real_wagon_count + 1), true);
             if (repair_train_state >= start_state)
             {
                 yield return null;
